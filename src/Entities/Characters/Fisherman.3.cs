@@ -1,0 +1,244 @@
+using System;
+using System.Collections.Generic;
+using SFML.Audio;
+using SFML.System;
+using TALBETRA.AI;
+using TALBETRA.Display;
+using TALBETRA.Levels;
+using TALBETRA.Modding;
+using TALBETRA.Networking;
+using TALBETRA.Weapons.Enemy;
+
+namespace TALBETRA.Entities.Characters
+{
+    internal partial class Fisherman : Boss
+    {
+        public void Blow(Entity target = null)
+        {
+            Attacking = true;
+            CanMove = false;
+
+            // A fresh list for each blow, so entities hit by an earlier blow can be hit again.
+            HitEntities = new List<PhysicalEntity>();
+
+            BlewBackPlayer = false;
+
+            if (AI != null && target != null)
+            {
+                if (AI.Target == null)
+                    AI.SetTarget(target);
+
+                AI.TurnToTarget(target);
+                AI.FaceTarget = true;
+            }
+
+            ((dynamic)Model).SetFrame(3);
+
+            // The CPointer check skips a sound whose native handle is already gone before its
+            // status is read.
+            if (SoundLaugh != null && SoundLaugh.CPointer != System.IntPtr.Zero && SoundLaugh.Status == SoundStatus.Playing)
+            {
+                SoundLaugh.Stop();
+                SoundLaugh = null;
+            }
+
+            Audio.PlaySound("voice/fisherman/blow.ogg", 3, 1, 1.75F);
+        }
+
+        public void Enrage(bool syncOverNetwork = true)
+        {
+            Enraged = true;
+
+            // Reset attack stuff
+            CanMove = false;
+            Attacking = false;
+            Attack = false;
+
+            ((dynamic)Model).SetFrame(5);
+
+            // Increase speed & acceleration
+
+            SpeedMax = 600;
+            Acc = 6000;
+            Friction = 14000;
+
+            // Sync enraged stats
+            if (syncOverNetwork)
+                NetworkObjectEvent(NET_ENRAGE);
+
+            // Clients only apply the visual and stat changes. Targeting and enemy spawning are
+            // decided by the server.
+            if (!Game.IsServer) // Not the server? Don't need to do all the AI stuff lower
+                return;
+
+            if (AI != null)
+            {
+                AI.RangeIncludesColBox = true;
+
+                AI.Range       = new Vector2f(80, 4);
+                AI.AttackRange = new Vector2f(275, 50);
+                
+                AI.FaceTarget = true;
+                AI.MoveWhenInAttackRange = true;
+                AI.IgnoreDamage = true;
+            }
+
+            // Spawn enemies
+            if (MainBoss)
+            {
+                int rate = 200;
+                
+                // Hard and below use rate 500, Extreme and above use 175, and anything in between
+                // keeps 200.
+                if (Game.Difficulty <= GameDifficulty.Hard)
+                {
+                    rate = 500;
+                    Game.AIManager.MaxEnemies = 20;
+                }
+                else if (Game.Difficulty >= GameDifficulty.Extreme)
+                {
+                    rate = 175;
+                    Game.AIManager.MaxEnemies = 36;
+                }
+                else
+                {
+                    Game.AIManager.MaxEnemies = 30;
+                }
+
+                // More players on server? Spawn more enemies lol
+                if (Game.Players.Count > 0)
+                {
+                    // Max enemies
+                    Game.AIManager.MaxEnemies = (uint)Math.Min(Game.AIManager.MaxEnemies + (Game.AIManager.MaxEnemies * ((Game.Players.Count - 1) * 0.25F)), 45);
+
+                    // Rate
+                    rate = (int)(rate * (1 - ((Game.Players.Count - 1) * 0.2F)));
+                }
+
+                // Stop any running spawner before starting a new one with the new rate.
+                Game.AIManager.StopSpawnEnemiesOverTime();
+
+                if (Game.Level.Mode == GameMode.BaseDefence)
+                {
+                    if (Game.Level is BaseDefenceLevel)
+                        (Game.Level as BaseDefenceLevel).WaveSpawner.SetDefaultAIManagerSettings();
+
+                    Game.AIManager.SpawnLeft = Game.AIManager.SpawnRight = true;
+                    // Base defence multiplies the cap after the player scaling, so it can go past
+                    // 45. The rate is scaled by 0.75 and floored at 100.
+                    Game.AIManager.MaxEnemies = (uint)(Game.AIManager.MaxEnemies * 1.5F);
+                    rate = Math.Max((int)(rate * 0.75F), 100);
+                }
+
+                Game.AIManager.SpawnEnemiesOverTime(ObjectSpawnType.Character_Zombie, -1, rate);
+            }
+        }
+
+        public void ThrowFish(float angle, Vector2f startPos, Vector2f targetPos, int netID = -1, bool syncOverNetwork = true)
+        {
+            ThrewFish = true;
+            FishThrowCount++;
+
+            FishThrower.Frame = CurrentFishType;
+            FishThrower.ProjectileScale = new Vector2f(CurrentFishScale, ScaleX);
+
+            // Fire returns the ID it used. The server then sends that same ID so clients can match
+            // the projectile.
+            netID = FishThrower.Fire(startPos, angle, targetPos, null, netID);
+
+            if (Game.IsServer && syncOverNetwork)
+                NetworkObjectEvent(NET_THROW_FISH, angle, startPos.X, startPos.Y, targetPos.X, targetPos.Y, (short)netID);
+
+            // Throws come in bursts: 3 slow throws, then 6 fast, then the cycle switches back. The
+            // counter resets on each switch.
+            if ((FastThrowing && FishThrowCount >= 6) || (!FastThrowing && FishThrowCount >= 3))
+            {
+                FishThrowCount = 0;
+                FastThrowing = !FastThrowing;
+            }
+        }
+
+        public override uint Damage(uint amount, uint damageType = 0, object sourceObject = null, object hitObject = null)
+        {
+            // Unless he is already enraged and posed on frame 5, a hit bigger than remaining
+            // health is cut to leave 1 HP (or 0 if at 1), so a single blow cannot skip the enrage
+            // phase.
+            if (amount > Health && ((Enraged && ((dynamic)Model).CurrentFrame == 5) || !Enraged))
+                amount = Health <= 1 ? 0 : Health - 1;
+
+            // Damage and die haha
+            base.Damage(amount, damageType, sourceObject, hitObject);
+
+            // Enrage enemies if he's less than half health
+            if (!Enraged && Health <= HealthMax / 2 && Game.IsServer)
+                Enrage();
+
+            return Health;
+        }
+
+        protected override void OnDeath(object sourceObject = null, uint damageType = 0)
+        {
+            base.OnDeath(sourceObject, damageType);
+
+            ((dynamic)Model).SetFrame(8);
+            IgnoreEntityCollision = true;
+
+            // Mirror the finishing text when he faces left so it still reads correctly.
+            if (ScaleX == -1 && ((dynamic)Model).CurrentFrame == 8)
+                ((AnimatedSprite)((dynamic)Model).Anim.GetNode("finishHimText")).ScaleX = -1;
+
+            if (Game.IsServer && MainBoss)
+            {
+                Game.AIManager.StopSpawnEnemiesOverTime();
+
+                if (Game.Level is BaseDefenceLevel)
+                    (Game.Level as BaseDefenceLevel).WaveSpawner.SetDefaultAIManagerSettings();
+            }
+
+            if (MainBoss)
+            {
+                if (Audio.Music != null && Audio.Music.Tracks.ContainsKey("main"))
+                    Audio.Music.Tracks["main"].VolumeTarget = 0F;
+                
+                Audio.PlaySound(Assets.Music_Fisherman_FinishHim, 1, -1, 1F);
+            }
+            else
+                Audio.PlaySound(Assets.Music_Boss_FinishHim, 1, -1, 1F);
+        }
+
+        protected override void SetFinishingChar(Character obj)
+        {
+            base.SetFinishingChar(obj);
+
+            // Place the finisher 188 units in front of him on the side he is facing.
+            FinishingChar.Position = new Vector2f(X + (188 * ScaleX), Y + 3);
+        }
+
+        public void SetAsDead()
+        {
+            Health = 0;
+
+            IgnoreEntityCollision = true;
+
+            ((dynamic)Model).GotoAndStop(9);
+            ((dynamic)Model).Anim.GotoAndStop(((dynamic)Model).Anim.TotalFrames);
+
+            if (SoundPuff != null && SoundPuff.CPointer != System.IntPtr.Zero && SoundPuff.Status == SoundStatus.Playing)
+                SoundPuff.Stop();
+
+            SoundPuff = null;
+
+            if (Game.AIManager != null)
+            {
+                Removed -= Game.AIManager.OnEnemyRemoved;
+                // Only decremented here because the Removed handler, which would otherwise count
+                // this removal, was detached just above.
+                Game.AIManager.EnemyCount--;
+                Game.AIManager.SpecialEnemyCount--;
+                Game.Level.LightUpExits();
+            }
+
+            DropHeart();
+        }
+    }
+}

@@ -1,0 +1,39 @@
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework;
+using TALBETRA.Particles;
+using TALBETRA.Particles.Particles;
+using TALBETRA.Items;
+using static TALBETRA.GameKernel;
+using TALBETRA.Camera;
+using TALBETRA.Animations;
+using TALBETRA.Sounds;
+using TALBETRA.Collisions;
+using Newtonsoft.Json.Linq;
+using TALBETRA.Particles.Emitters;
+
+namespace TALBETRA.Entities.Characters
+{
+    partial class Rupert : MeleeComboCharacter
+    {
+        /// <summary>
+        /// Sets the front arm, back arm and head nodes to zero rotation, clearing any pose left on
+        /// them from earlier frames.
+        /// </summary>
+        private void ResetNodeRotations()
+        {
+            Model.Anim.GetNode("armfront").Rotation = 0;
+            Model.Anim.GetNode("armback").Rotation = 0;
+            Model.Anim.GetNode("head").Rotation = 0;
+        }
+        public override float GetFriction()
+        {
+            // Frame 4 is treated as the evade frame, so only that frame slides with
+            // FrictionEvading; every other frame uses the normal Friction.
+            if (Model.CurrentFrame == 4)
+                return FrictionEvading;
+            else
+                return Friction;
+        }
+    }
+}

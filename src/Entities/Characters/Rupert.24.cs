@@ -1,0 +1,68 @@
+using TALBETRA.Algorithms.Movement.Directions;
+using TALBETRA.Collections.Splines;
+using TALBETRA.Collections.Requirements;
+using TALBETRA.Collections.Items;
+using TALBETRA.Services.Effects;
+using TALBETRA.Services.Players;
+using TALBETRA.Entities.Observables;
+using TALBETRA.Entities.Attacks;
+using TALBETRA.Algorithms.Statistics;
+using TALBETRA.Collections.Statistics;
+using TALBETRA.Collections.Attacks;
+using TALBETRA.Collections.Effects.Levels;
+using TALBETRA.Services;
+using TALBETRA.Entities.Effects;
+using TALBETRA.Services.Enemies;
+using TALBETRA.Entities.Enemies;
+using TALBETRA.Services.Uis;
+using TALBETRA.Collections.Objects.Unlockables;
+using TALBETRA.Services.Unlockables;
+using TALBETRA.Collections.Notifications;
+using TALBETRA.Collections.Languages;
+using TALBETRA.Entities.Items;
+using TALBETRA.Services.Uis.MenuItems;
+using TALBETRA.Collections.Debug;
+using TALBETRA.Collections.Maps;
+using TALBETRA.Collections.SkillTree;
+
+namespace TALBETRA.Entities.Characters
+{
+    partial class Rupert : MeleeComboCharacter
+    {
+        /// <summary>
+        /// Shows the maggot frame on the body and one maggot animation per maggot carried. Does
+        /// nothing when MaggotCount is zero or below, so existing maggot nodes keep their
+        /// visibility.
+        /// </summary>
+        private void UpdateMaggots()
+        {
+            if (MaggotCount > 0)
+            {
+                // The switch happens only while the body frame is below NET_UPDATE_INVENTORY, so a
+                // body already on a later frame is not moved back.
+                if (Model.Anim.GetNode("body").CurrentFrame < NET_UPDATE_INVENTORY)
+                {
+                    Model.Anim.GetNode("body").GotoAndStop(MaggotCount > 0 ? (CurrentBody + NET_UPDATE_MONEY) : CurrentBody);
+                }
+                for (int i = 1; i <= ANIM_KNOCKBACK; ++i)
+                {
+                    if (i <= MaggotCount)
+                    {
+                        // Only a hidden maggot gets a new random start frame, so visible ones keep
+                        // playing without restarting on each update.
+                        if (!Model.Anim.GetNode("body").GetNode($"maggot{i}").Visible)
+                        {
+                            Model.Anim.GetNode("body").GetNode($"maggot{i}").GotoAndPlay(Utils.RandomInt(0, NET_THROW_DYNAMITE));
+                            Model.Anim.GetNode("body").GetNode($"maggot{i}").Show();
+                        }
+                    }
+                    else
+                    {
+                        // Slots above MaggotCount, up to ANIM_KNOCKBACK, are hidden.
+                        Model.Anim.GetNode("body").GetNode($"maggot{i}").Hide();
+                    }
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace TALBETRA.Entities.Characters
+{
+    internal partial class Surgeon : Boss
+    {
+    }
+}
