@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
-using TALBETRA.Level;
 using TALBETRA.Display;
-using TALBETRA.Character;
 using SFML.Graphics;
 using SFML.System;
 

@@ -1,5 +1,4 @@
 using Lidgren.Network;
-using UnityEngine;
 
 namespace TALBETRA
 {

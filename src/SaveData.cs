@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using TALBETRA.BaseBuildingAndDefence;
-using TALBETRA.ShopItems;
 
 namespace TALBETRA {
     public class SaveData {

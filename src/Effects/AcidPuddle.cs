@@ -4,14 +4,10 @@ using SFML.Audio;
 using SFML.Graphics;
 using SFML.Window;
 using SFML.System;
-using SFML.Network;
 using TALBETRA.Display;
 using TALBETRA.Entities;
 using TALBETRA.Entities.Characters;
-using TALBETRA.GUI;
-using TALBETRA.Input;
 using TALBETRA.Levels;
-using TALBETRA.Levels.Tiles;
 
 namespace TALBETRA.Effects
 {

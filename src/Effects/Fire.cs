@@ -3,11 +3,9 @@ using Lidgren.Network;
 using SFML.Graphics;
 using SFML.System;
 using TALBETRA;
-using TALBETRA.Data;
 using TALBETRA.Display;
 using TALBETRA.Entities;
 using TALBETRA.Entities.Characters;
-using TALBETRA.Graphical;
 
 namespace TALBETRA.Effects
 {

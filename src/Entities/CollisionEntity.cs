@@ -4,7 +4,6 @@ using SFML.System;
 using TALBETRA;
 using System;
 using System.Xml.Linq;
-using TALBETRA.Graphics;
 
 
 namespace TALBETRA.Entities

@@ -3,7 +3,6 @@ using System.Linq;
 
 using Lidgren.Network;
 
-using TALBETRA.Core;
 using TALBETRA.Display;
 using TALBETRA.Effects;
 using TALBETRA.Effects.Particles;

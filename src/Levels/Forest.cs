@@ -8,7 +8,6 @@ namespace TALBETRA.Levels
     using TALBETRA.Display;
     using TALBETRA.Entities;
     using TALBETRA.Entities.Objects;
-    using TALBETRA.Entities.NPCs;
 
     /// <summary>
     /// Forest module, with no enemies.

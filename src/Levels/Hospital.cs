@@ -9,9 +9,7 @@ using SFML.Graphics;
 using TALBETRA;
 using TALBETRA.Display;
 using TALBETRA.Entities;
-using TALBETRA.Entities.Weapons;
 using TALBETRA.Entities.Characters;
-using TALBETRA.Networking;
 using TALBETRA.Entities.AI;
 using TALBETRA.Effects;
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using SFML.System;
 using SFML.Graphics;
 using TALBETRA.Entities.Characters;
-using TALBETRA.Entities.Particles;
 using TALBETRA.Entities;
 using TALBETRA.UI.Components;
 

@@ -8,7 +8,6 @@ using SFML.System;
 using SFML.Graphics.Glsl;
 using TALBETRA.UI.Components;
 using TALBETRA.Network;
-using static TALBETRA.Display.Text;
 
 namespace TALBETRA.UI {
     class BuildUpgradeMenu : UserInterface {

@@ -1,11 +1,9 @@
 using TALBETRA.Display;
 using TALBETRA.Entities;
 using TALBETRA.Entities.Characters;
-using TALBETRA.Resources;
 using TALBETRA.UI.Components;
 using TALBETRA.Weapons;
 using TALBETRA.Weapons.Primary;
-using TALBETRA.Weapons.Secondary;
 using Sentry;
 using SFML.Graphics;
 using SFML.System;

@@ -1,6 +1,5 @@
 using SFML.System;
 
-using TALBETRA.Common;
 using TALBETRA.Display;
 using TALBETRA.UI.Components;
 

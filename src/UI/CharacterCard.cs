@@ -6,9 +6,6 @@ using TALBETRA.Display;
 using TALBETRA.UI.Components;
 using TALBETRA.Entities;
 using TALBETRA.Entities.Characters;
-using TALBETRA.Resources.BitmapFonts;
-using TALBETRA.Utility;
-using static TALBETRA.UI.Components.Component;
 
 namespace TALBETRA.UI
 {

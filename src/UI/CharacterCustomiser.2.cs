@@ -4,11 +4,8 @@ using TALBETRA.Weapons;
 using TALBETRA.Weapons.Special;
 using TALBETRA.Entities.Characters;
 using TALBETRA.Weapons.Primary;
-using TALBETRA.Weapons.Sidearm;
-using NLua;
 using TALBETRA.Display;
 using TALBETRA.Effects;
-using TALBETRA.MathEx;
 
 namespace TALBETRA.UI
 {

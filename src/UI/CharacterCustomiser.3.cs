@@ -4,9 +4,6 @@ using SFML.Window;
 using TALBETRA.Display;
 using TALBETRA.Entities;
 using TALBETRA.Entities.Characters;
-using TALBETRA.Saving;
-using TALBETRA.Maps;
-using TALBETRA.Entities.Active;
 
 namespace TALBETRA.UI
 {

@@ -1,7 +1,6 @@
 using SFML.Graphics;
 using SFML.System;
 using TALBETRA.Display;
-using TALBETRA.SFMLBackend;
 using TALBETRA.UI.Components;
 
 namespace TALBETRA.UI {

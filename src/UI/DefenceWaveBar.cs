@@ -5,13 +5,11 @@ using SFML.System;
 using TALBETRA;
 using TALBETRA.Display;
 using TALBETRA.Entities;
-using TALBETRA.Entities.Level;
 using TALBETRA.Entities.AI;
 using TALBETRA.Network;
 using TALBETRA.UI.Components;
 using Lidgren.Network;
 using Steamworks;
-using OptimizedPriorityQueue;
 
 namespace TALBETRA.UI
 {

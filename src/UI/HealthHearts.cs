@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using TALBETRA.Effects;
 using TALBETRA.Display;
-using TALBETRA.Utils;
 using SFML.Graphics;
 
 namespace TALBETRA.UI

@@ -3,14 +3,10 @@ using SFML.System;
 using SFML.Graphics;
 using System.Collections.Generic;
 using TALBETRA.Display;
-using TALBETRA.Display.Particles;
 using TALBETRA.Entities;
 using TALBETRA.Entities.Characters;
 using TALBETRA.Network;
-using TALBETRA.Network.NetEvents;
-using TALBETRA.Saving;
 using TALBETRA.UI.Components;
-using GIBZ;
 
 namespace TALBETRA.UI {
     internal class HubShop : UserInterface {

@@ -5,7 +5,6 @@ using SFML.System;
 using TALBETRA;
 using TALBETRA.UI;
 using TALBETRA.UI.Components;
-using TALBETRA.Audio;
 using TALBETRA.Display;
 
 namespace TALBETRA.UI

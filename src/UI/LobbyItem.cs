@@ -11,7 +11,6 @@ using TALBETRA.Display;
 
 using System.Timers;
 
-using ExtensionMethods;
 
 using Steamworks;
 

@@ -7,7 +7,6 @@ using TALBETRA.Effects;
 using TALBETRA.Effects.Particles;
 using TALBETRA.Entities;
 using TALBETRA.Entities.Characters;
-using TALBETRA.HubShop;
 using TALBETRA.Levels;
 using TALBETRA.UI.Components;
 

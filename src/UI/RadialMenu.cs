@@ -14,7 +14,6 @@ using SFML.System;
 using SFML.Window;
 using SFML.Graphics;
 
-using ExtensionMethods;
 
 namespace TALBETRA.UI {
 	/// <summary>

@@ -5,7 +5,6 @@ using SFML.System;
 using SFML.Graphics;
 
 using TALBETRA.Display;
-using TALBETRA.Input;
 using TALBETRA.UI.Components;
 
 namespace TALBETRA.UI

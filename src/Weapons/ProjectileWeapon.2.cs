@@ -1,9 +1,7 @@
 using System;
 using TALBETRA.Entities;
 using TALBETRA.Entities.Characters;
-using TALBETRA.Physics;
 using TALBETRA.Display;
-using TALBETRA.Collections;
 using SFML.Graphics;
 using SFML.Window;
 using SFML.System;

@@ -4,9 +4,6 @@ using TALBETRA.Display;
 using TALBETRA.Entities;
 using TALBETRA.Entities.Characters;
 using TALBETRA.Entities.Objects.Base;
-using TALBETRA.Events;
-using TALBETRA.Scenes;
-using TALBETRA.Utilities;
 
 namespace TALBETRA.Weapons
 {

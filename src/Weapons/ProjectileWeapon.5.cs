@@ -4,7 +4,7 @@ using SFML.Window;
 
 namespace TALBETRA.Weapons
 {
-    class ProjectileWeapon: Weapon
+    partial class ProjectileWeapon: Weapon
     {
         /// <summary>
         /// Returns the eject point in camera-relative coordinates, or null when the source isn't

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using TALBETRA.UI;
-using TALBETRA.Netcode.Structs;
 using System.Linq;
-using static TALBETRA.Utils.CommonEnums;
 
 namespace TALBETRA.Entities.AI
 {

@@ -2,7 +2,6 @@ using SFML.Graphics;
 using SFML.System;
 using System.Collections.Generic;
 using TALBETRA.Entities.Characters;
-using TALBETRA.GameRenderer;
 
 namespace TALBETRA.Entities.AI
 {

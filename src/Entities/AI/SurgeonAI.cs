@@ -7,7 +7,6 @@ using TALBETRA.Display;
 using TALBETRA.Effects;
 using TALBETRA.Entities.Characters;
 using TALBETRA.Levels;
-using TALBETRA.Networking;
 
 namespace TALBETRA.Entities.AI
 {

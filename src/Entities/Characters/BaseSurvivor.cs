@@ -5,8 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using TALBETRA.Entities.AI;
 using TALBETRA.Entities.Objects.Base;
-using TALBETRA.Entities.Weapons;
-using TALBETRA.Generic;
 using TALBETRA.UI;
 using SFML.System;
 

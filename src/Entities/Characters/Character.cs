@@ -5,16 +5,10 @@ using SFML.Audio;
 using SFML.Graphics;
 using SFML.System;
 using SFML.Window;
-using FarseerPhysics.Dynamics;
-using FarseerPhysics.Factories;
 
 using TALBETRA.Entities.AI;
 
-using TALBETRA.Graphics;
-using TALBETRA.Objects;
-using TALBETRA.Graphics.Animation;
 using TALBETRA.Levels;
-using TALBETRA.IO;
 using TALBETRA.Effects.Particles;
 using TALBETRA.Network;
 using TALBETRA.UI;

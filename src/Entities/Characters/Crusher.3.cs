@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using Lidgren.Network;
 using SFML.Graphics;
 using SFML.System;
-using TALBETRA.Entities.Level;
 using TALBETRA.Entities.Objects.Base;
 using TALBETRA.Levels;
-using TALBETRA.Players;
 using TALBETRA.Weapons;
 using TALBETRA.Weapons.Enemy;
 

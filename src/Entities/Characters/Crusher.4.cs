@@ -1,7 +1,6 @@
 using SFML.System;
 using TALBETRA.Weapons.Enemy;
 using TALBETRA.Weapons;
-using TALBETRA.Weapons.Projectiles.Enemy;
 
 namespace TALBETRA.Entities.Characters
 {

@@ -12,14 +12,9 @@ using TALBETRA;
 using TALBETRA.Entities;
 using TALBETRA.Entities.Characters;
 using TALBETRA.Entities.AI;
-using TALBETRA.Networking;
 using TALBETRA.Display;
-using TALBETRA.Menus;
-using TALBETRA.Display.Lighting;
 using TALBETRA.Effects.Particles;
 
-using TALBETRA.Entities.Characters.Equipment;
-using TALBETRA.Entities.Characters.Equipment.Helmets;
 
 namespace TALBETRA.Entities.Characters
 {

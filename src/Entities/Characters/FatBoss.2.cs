@@ -1,6 +1,5 @@
 using System.Drawing;
 using System.Timers;
-using TALBETRA.Graphics;
 using SFML.System;
 using SFML.Window;
 using SFML.Graphics;
@@ -15,7 +14,6 @@ using RectangleF = System.Drawing.RectangleF;
 using Color2 = System.Drawing.Color;
 using TALBETRA;
 using TALBETRA.Levels;
-using GIBZ;
 
 
 namespace TALBETRA.Entities.Characters

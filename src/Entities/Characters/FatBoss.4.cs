@@ -3,7 +3,6 @@ using TALBETRA;
 using TALBETRA.Display;
 using SFML.Graphics;
 using SFML.System;
-using Shapes = TALBETRA.Shapes;
 
 namespace TALBETRA.Entities.Characters
 {

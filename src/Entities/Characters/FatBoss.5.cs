@@ -3,17 +3,10 @@ using SFML.Audio;
 using SFML.Graphics;
 using SFML.System;
 using System;
-using TALBETRA.Animations;
 using TALBETRA.Effects.Particles;
 using TALBETRA.Entities.AI;
-using TALBETRA.Entities.AI.NodeGraphs;
-using TALBETRA.Entities.AI.ZombieAI;
-using TALBETRA.Entities.Collision;
-using TALBETRA.Entities.Objects.Bullets;
 using TALBETRA.Entities.Objects.Pickups;
-using TALBETRA.Entities.Weapons.Primary;
 using TALBETRA.Levels;
-using TALBETRA.Particles;
 
 namespace TALBETRA.Entities.Characters
 {

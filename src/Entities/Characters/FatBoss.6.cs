@@ -1,18 +1,11 @@
 using System;
-using TALBETRA.Entities.Creatures;
-using TALBETRA.Lighting;
 using Lidgren.Network;
 using TALBETRA;
 using TALBETRA.Display;
-using TALBETRA.GameGeometry;
-using TALBETRA.GameInfrastructure;
-using TALBETRA.GenericSimulation;
-using Microsoft.Xna.Framework;
-using TALBETRARollaball.Entities;
 
 namespace TALBETRA.Entities.Characters
 {
-    class FatBoss : Boss
+    partial class FatBoss : Boss
     {
         public override bool UnpackUpdate(NetBuffer buffer)
         {

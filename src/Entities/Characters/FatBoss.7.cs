@@ -1,11 +1,7 @@
-using TALBETRA.Characters;
 using SFML.System;
 using SFML.Graphics;
-using TALBETRA.Graphics;
 using TALBETRA.Levels;
-using TALBETRA.Graphics.Sprites;
 using TALBETRA.Weapons;
-using TALBETRA.DataStructures;
 using Lidgren.Network;
 
 namespace TALBETRA.Entities.Characters

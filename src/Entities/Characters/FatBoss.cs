@@ -5,7 +5,6 @@ using SFML.Graphics;
 using SFML.System;
 
 using TALBETRA.Display;
-using TALBETRA.Display.Shaders;
 using TALBETRA.Entities.AI;
 
 namespace TALBETRA.Entities.Characters

@@ -1,12 +1,8 @@
 using System;
 using TALBETRA.Display;
-using TALBETRA.Display.Tilesets;
 using SFML.Graphics;
 using SFML.System;
-using TALBETRA.Audio;
 using TALBETRA.UI.Components;
-using Shapes = TALBETRA.Display.Shapes;
-using TALBETRA.Graphics;
 
 namespace TALBETRA.Entities.Characters
 {

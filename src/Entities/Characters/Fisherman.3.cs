@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using SFML.Audio;
 using SFML.System;
-using TALBETRA.AI;
 using TALBETRA.Display;
 using TALBETRA.Levels;
-using TALBETRA.Modding;
-using TALBETRA.Networking;
 using TALBETRA.Weapons.Enemy;
 
 namespace TALBETRA.Entities.Characters

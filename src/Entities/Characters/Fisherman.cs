@@ -8,12 +8,9 @@ using SFML.Window;
 
 
 using TALBETRA.Entities.AI;
-using TALBETRA.Physics;
 using TALBETRA.Display;
-using TALBETRA.Display.Effects;
 using TALBETRA.Weapons;
 using TALBETRA.Entities.Characters;
-using TALBETRA.Weapons.Player;
 using TALBETRA.Levels;
 using TALBETRA.Weapons.Enemy;
 

@@ -1,8 +1,5 @@
 using SFML.Graphics;
 using SFML.System;
-using TALBETRA.Assets;
-using TALBETRA.Bullets;
-using TALBETRA.Entities.Attachments;
 using TALBETRA.Levels;
 
 namespace TALBETRA.Entities.Characters

@@ -2,10 +2,7 @@ using System;
 using SFML.Graphics;
 using SFML.System;
 using TALBETRA.Display;
-using TALBETRA.Entities.Physics;
-using TALBETRA.Loot;
 using TALBETRA.Network;
-using TALBETRA.States;
 using TALBETRA.Weapons;
 using TALBETRA.Weapons.Enemy;
 

@@ -5,7 +5,6 @@ using SFML.System;
 
 using TALBETRA.Display;
 using TALBETRA.Entities;
-using TALBETRA.Locations;
 
 namespace TALBETRA.Entities.Characters
 {

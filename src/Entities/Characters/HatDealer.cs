@@ -7,7 +7,6 @@ using Sentry;
 using TALBETRA;
 using TALBETRA.Display;
 
-using TALBETRA.Input;
 
 namespace TALBETRA.Entities.Characters
 {

@@ -7,7 +7,6 @@ using TALBETRA.Effects.Particles;
 using TALBETRA.Entities.AI;
 using TALBETRA.Entities.Objects;
 using TALBETRA.Entities.Objects.Base;
-using TALBETRA.Graphics;
 using TALBETRA.Levels;
 using TALBETRA.Weapons;
 

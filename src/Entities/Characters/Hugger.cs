@@ -1,5 +1,4 @@
 using System;
-using lib = TALBETRA.Library;
 using SFML.Window;
 using SFML.Graphics;
 using SFML.System;
@@ -75,7 +74,7 @@ namespace TALBETRA.Entities.Characters
                 Damage = 2000,
                 Reach = 110,
                 BackReach = 5,
-                HitMax = new lib::MinMax(1),
+                HitMax = new MinMax(1),
                 VerticalReach = 0.95f,
                 SoundEffects_Hit = Assets.Sounds_Hit_Sharp
             };

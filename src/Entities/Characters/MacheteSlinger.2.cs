@@ -2,11 +2,8 @@ using System;
 using System.Drawing;
 using SFML.Graphics;
 using SFML.System;
-using TALBETRA.Assets;
 using TALBETRA.Display;
 using TALBETRA.Levels;
-using TALBETRA.UI.Splatters;
-using TALBETRA.Utilities;
 
 namespace TALBETRA.Entities.Characters
 {

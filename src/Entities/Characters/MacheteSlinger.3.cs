@@ -4,7 +4,6 @@ using SFML.System;
 using SFML.Window;
 using TALBETRA.Display;
 using TALBETRA.Effects.Particles;
-using TALBETRA.Entities.Objects.Other;
 using TALBETRA.Entities.Objects.Pickups;
 
 namespace TALBETRA.Entities.Characters

@@ -1,11 +1,8 @@
 using System;
 using System.Linq;
 using TALBETRA;
-using TALBETRA.Collision;
-using TALBETRA.Graphics.UserInterface;
 using TALBETRA.Levels;
 using TALBETRA.Network;
-using TALBETRA.Physics;
 using TALBETRA.Effects.Particles;
 using SFML.System;
 using Steamworks;

@@ -7,7 +7,6 @@ using System.Linq;
 using TALBETRA.Display;
 using TALBETRA.UI;
 using TALBETRA.UI.Components;
-using TALBETRA.Work;
 using TALBETRA.Levels;
 
 namespace TALBETRA.Entities.Characters

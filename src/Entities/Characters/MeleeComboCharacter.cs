@@ -1,8 +1,4 @@
 using TALBETRA;
-using TALBETRA.Sprites;
-using TALBETRA.Components.TileSheetAnimation;
-using TALBETRA.Behaviors;
-using TALBETRA.Tiles;
 using System.Collections.Generic;
 
 namespace TALBETRA.Entities.Characters

@@ -3,11 +3,9 @@ using SFML.System;
 using System;
 using System.Linq;
 using TALBETRA.Entities.Objects.Pickups;
-using TALBETRA.Hazards;
 using TALBETRA.Effects.Particles;
 using TALBETRA.Weapons;
 using TALBETRA.Weapons.Sidearms;
-using TALBETRA.Audio;
 
 namespace TALBETRA.Entities.Characters
 {

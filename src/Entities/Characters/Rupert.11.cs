@@ -1,16 +1,9 @@
 using System;
 using SFML.System;
-using TALBETRA.Effects.Decals;
 using TALBETRA.Effects.Particles;
 using TALBETRA.Entities;
-using TALBETRA.Entities.Levels.BaseDefence;
-using TALBETRA.Entities.Levels.DeathRun;
-using TALBETRA.Entities.Levels.GatlingDefence;
-using TALBETRA.Entities.Levels.NightmareBaseDefence;
 using TALBETRA.Entities.Objects.Pickups;
 using TALBETRA.Levels;
-using TALBETRA.Maths;
-using TALBETRA.Physics.Temporary;
 using TALBETRA.UI.Components;
 using static TALBETRA.Audio;
 

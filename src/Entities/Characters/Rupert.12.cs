@@ -5,8 +5,6 @@ using SFML.Graphics;
 using SFML.System;
 
 using TALBETRA.Weapons;
-using TALBETRA.Projectiles;
-using TALBETRA.AI;
 using TALBETRA.Levels;
 
 namespace TALBETRA.Entities.Characters

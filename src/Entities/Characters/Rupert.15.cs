@@ -1,16 +1,3 @@
-using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework;
-using TALBETRA.Particles;
-using TALBETRA.Particles.Particles;
-using TALBETRA.Items;
-using static TALBETRA.GameKernel;
-using TALBETRA.Camera;
-using TALBETRA.Animations;
-using TALBETRA.Sounds;
-using TALBETRA.Collisions;
-using Newtonsoft.Json.Linq;
-using TALBETRA.Particles.Emitters;
 
 namespace TALBETRA.Entities.Characters
 {

@@ -1,24 +1,10 @@
-using Microsoft.Xna.Framework;
 using TALBETRA;
 using TALBETRA.Network;
 
 namespace TALBETRA.Entities.Characters
 {
-    class Rupert : MeleeComboCharacter
+    partial class Rupert : MeleeComboCharacter
     {
-
-        public const int ANIM_LEAP_FORWARD = 13;
-        const int ANIM_LEAP_FORWARD_STAND = 14;
-
-        public int CurrentWeapon;
-
-        public bool Leap;
-        public bool Leaping;
-        public float LeapForce;
-
-        public bool Evade;
-        public float EvadeForce;
-        public bool CollideWhileEvading;
 
         void DoLeap(float dir, int frame = -1, bool moveUp = false, bool moveDown = false)
         {

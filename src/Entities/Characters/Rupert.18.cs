@@ -2,7 +2,7 @@
 
 namespace TALBETRA.Entities.Characters
 {
-    class Rupert : MeleeComboCharacter
+    partial class Rupert : MeleeComboCharacter
     {
         protected override bool OnAttack()
         {

@@ -1,7 +1,5 @@
 namespace TALBETRA.Entities.Characters
 {
-    using TALBETRA.Core;
-    using TALBETRA.Entities.Projectiles;
     using SFML.System;
 
     partial class Rupert : MeleeComboCharacter

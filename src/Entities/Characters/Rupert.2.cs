@@ -1,8 +1,7 @@
-using TALBETRA.Character;
 
 namespace TALBETRA.Entities.Characters
 {
-    class Rupert : MeleeComboCharacter
+    partial class Rupert : MeleeComboCharacter
     {
         /// <summary>
         /// Called when the damage flash ends, to put the player's chosen colours back on every

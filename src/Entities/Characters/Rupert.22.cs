@@ -5,12 +5,8 @@ namespace TALBETRA.Entities.Characters
     using SFML.System;
 
     using TALBETRA.Entities;
-    using TALBETRA.Graphics;
-    using TALBETRA.Voxels;
     using TALBETRA.Network;
-    using TALBETRA.Network.Packets;
     using TALBETRA.UI.Components;
-    using TALBETRA.Utility;
 
     partial class Rupert : MeleeComboCharacter
     {

@@ -1,7 +1,5 @@
 using SFML.System;
 using TALBETRA.Effects.Particles;
-using TALBETRA.Level;
-using TALBETRA.Resources;
 
 namespace TALBETRA.Entities.Characters
 {

@@ -1,29 +1,3 @@
-using TALBETRA.Algorithms.Movement.Directions;
-using TALBETRA.Collections.Splines;
-using TALBETRA.Collections.Requirements;
-using TALBETRA.Collections.Items;
-using TALBETRA.Services.Effects;
-using TALBETRA.Services.Players;
-using TALBETRA.Entities.Observables;
-using TALBETRA.Entities.Attacks;
-using TALBETRA.Algorithms.Statistics;
-using TALBETRA.Collections.Statistics;
-using TALBETRA.Collections.Attacks;
-using TALBETRA.Collections.Effects.Levels;
-using TALBETRA.Services;
-using TALBETRA.Entities.Effects;
-using TALBETRA.Services.Enemies;
-using TALBETRA.Entities.Enemies;
-using TALBETRA.Services.Uis;
-using TALBETRA.Collections.Objects.Unlockables;
-using TALBETRA.Services.Unlockables;
-using TALBETRA.Collections.Notifications;
-using TALBETRA.Collections.Languages;
-using TALBETRA.Entities.Items;
-using TALBETRA.Services.Uis.MenuItems;
-using TALBETRA.Collections.Debug;
-using TALBETRA.Collections.Maps;
-using TALBETRA.Collections.SkillTree;
 
 namespace TALBETRA.Entities.Characters
 {

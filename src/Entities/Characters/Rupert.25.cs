@@ -1,25 +1,12 @@
 namespace TALBETRA.Entities.Characters
 {
-    class Rupert : MeleeComboCharacter
+    partial class Rupert : MeleeComboCharacter
     {
         #region Net Event IDs
-        public const int
-            NET_UPDATE_MONEY = 40,
-            NET_UPDATE_INVENTORY = 41,
-            NET_PLAY_ANIM = 45;
         #endregion
 
         #region Internal Variables
-        public int
-            CurrentBody;
-        bool
-            PlayingCharAnim;
-        int
-            MaggotCount;
         #endregion
-
-        public bool
-            Leaping;
 
         SFML.System.Vector2f GetMaggotPos(int no)
         {

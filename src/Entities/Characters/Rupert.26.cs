@@ -4,25 +4,9 @@ using SFML.System;
 using SFML.Window;
 using SFML.Audio;
 using SFML.Graphics;
-using TALBETRA.Controls;
-using TALBETRA.Entities.Effects;
-using TALBETRA.Entities.Level;
-using TALBETRA.Entities.Weapons;
-using TALBETRA.Entities.Weapons.Projectiles;
-using TALBETRA.Game.Modes;
-using TALBETRA.Data;
-using TALBETRA.Data.Save;
-using TALBETRA.Data.Stats;
-using TALBETRA.Game;
 using TALBETRA.Levels;
-using TALBETRA.Overlays;
-using TALBETRA.Scripts;
 using TALBETRA.UI;
 using TALBETRA.UI.Components;
-using TALBETRA.UI.Messages;
-using TALBETRA.UI.Overlays;
-using TALBETRA.UI.Title;
-using TALBETRA.UI.Windows;
 
 namespace TALBETRA.Entities.Characters
 {

@@ -8,10 +8,7 @@ using SFML.Window;
 
 using TALBETRA.Effects;
 using TALBETRA.Entities.Objects;
-using TALBETRA.Items;
-using TALBETRA.Items.Perks;
 using TALBETRA.Levels;
-using TALBETRA.Levels.Tiles;
 using TALBETRA.Weapons;
 
 namespace TALBETRA.Entities.Characters

@@ -2,42 +2,13 @@ using System;
 
 using TALBETRA.Weapons;
 using TALBETRA.Weapons.Melee;
-using TALBETRA.Weapons.Projectile;
 using TALBETRA.Levels;
-using TALBETRA.ParticleFX;
 
-using GIBZ;
 
 namespace TALBETRA.Entities.Characters
 {
-    class Rupert : MeleeComboCharacter
+    partial class Rupert : MeleeComboCharacter
     {
-        public Character EnemyOnTop;
-
-        public ProjectileWeapon Weapon
-        {
-            get
-            {
-                return this.Weapon_Ranged;
-            }
-        }
-
-        public MeleeWeapon Weapon_Melee;
-
-        const int ANIM_HUGGER_PUSHOFF = 16;
-        const int ANIM_HUGGER_PUSHOFF_DEATH = 17;
-        const int ANIM_HUGGER_HUG_DEATH = 18;
-
-        public bool ControllingSomething = false;
-
-        public bool ThrowDynamite = false;
-        bool ThrewDynamite = false;
-        public int ThrowAnimFrame = 1;
-
-        bool WeaponStab = false;
-
-        public bool HealOnMoveDirChange = false;
-
         protected override void OnDeath(Object sourceObject = null, uint damageType = 0)
         {
             StopJoystickVibrate();

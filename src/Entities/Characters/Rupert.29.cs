@@ -1,24 +1,12 @@
 using System;
-using TALBETRA.Particles;
-using TALBETRA.Util;
-using TALBETRA.Entities.Weapons;
-using TALBETRA.Game;
-using TALBETRA.Entities.Pickups;
 using TALBETRA.Levels;
-using TALBETRA.Entities.Particles;
 using XInputDotNetPure;
 using System.Timers;
 using static System.Math;
 using System.Drawing.Imaging;
 using TALBETRA.Display;
 
-using static TALBETRA.Render.PropertyName;
-using static TALBETRA.Entities.Character.CharacterStateFlag;
-using static TALBETRA.Entities.Character.CharacterState;
-using static TALBETRA.Entities.AnimationState;
 using static TALBETRA.DamageType;
-using static TALBETRA.Entities.Character.Model;
-using TALBETRA.Steam;
 
 namespace TALBETRA.Entities.Characters
 {

@@ -4,21 +4,16 @@ using SFML.System;
 using SFML.Graphics;
 
 using TALBETRA.Display;
-using TALBETRA.Entities.Projectiles;
 using TALBETRA.Entities.Objects;
-using TALBETRA.Helpers;
-using TALBETRA.Items;
 using TALBETRA.Levels;
-using TALBETRA.Particles;
 using TALBETRA.Weapons;
 using TALBETRA.Weapons.Melee;
-using TALBETRA.Weapons.Ranged;
 using TALBETRA.UI.Components;
 using System.Collections.Generic;
 
 namespace TALBETRA.Entities.Characters
 {
-	class Rupert : MeleeComboCharacter
+	partial class Rupert : MeleeComboCharacter
 	{
 		public void MountGun(GatlingGun gun)
 		{

@@ -1,6 +1,3 @@
-using GIBZ.Enums;
-using GIBZ.Levels;
-using GIBZ.Weapons;
 using Microsoft.CSharp.RuntimeBinder;
 using SFML.Audio;
 using SFML.Graphics;
@@ -9,10 +6,8 @@ using System.Runtime.CompilerServices;
 using TALBETRA;
 using TALBETRA.Effects;
 using TALBETRA.Entities;
-using TALBETRA.Entities.Effects;
 using TALBETRA.Entities.Objects;
 using TALBETRA.Entities.Objects.Pickups;
-using TALBETRA.Entities.Projectiles;
 using TALBETRA.Levels;
 
 namespace TALBETRA.Entities.Characters

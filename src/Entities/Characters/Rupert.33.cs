@@ -1,18 +1,11 @@
-using TALBETRA.Audio;
 using TALBETRA.Display;
-using TALBETRA.ExtensionMethods;
-using TALBETRA.Language;
 using TALBETRA.Levels;
-using TALBETRA.Particles;
 using TALBETRA.Weapons;
 using TALBETRA.Weapons.Melee;
-using TALBETRA.Weapons.Projectiles;
 using TALBETRA.UI;
-using TALBETRA.Timers;
 using SFML.System;
 using SFML.Graphics;
 using System;
-using TALBETRA.Characters;
 using TALBETRA.UI.Components;
 using TALBETRA.Entities.Objects;
 

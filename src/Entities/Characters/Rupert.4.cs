@@ -1,10 +1,3 @@
-using TALBETRA.Utils;
-using TALBETRA.Entities.Attacks;
-using TALBETRA.Utils.CharacterAnimationTool;
-using TALBETRA.Gamestates;
-using TALBETRA.Entities.Weapons;
-using TALBETRA.Item;
-using TALBETRA.Entities.Bullets;
 
 namespace TALBETRA.Entities.Characters
 {

@@ -1,11 +1,8 @@
 using System.Windows.Forms;
-using static TALBETRA.ModManager;
-using static TALBETRA.World;
-using static TALBETRA.Art;
 
 namespace TALBETRA.Entities.Characters
 {
-	class Rupert : MeleeComboCharacter
+	partial class Rupert : MeleeComboCharacter
 	{
 		/// <summary>
 		/// Only frames 5 to 7 and 32 to 34 count as melee; &amp;&amp; binds tighter than ||, so the

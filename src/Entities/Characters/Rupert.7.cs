@@ -1,8 +1,4 @@
 using SFML.System;
-using TALBETRA.Core.Graphics;
-using TALBETRA.Core.Resource_Managers;
-using TALBETRA.Entities.Level;
-using TALBETRA.Entities.Weapons;
 
 namespace TALBETRA.Entities.Characters
 {

@@ -3,22 +3,15 @@ using SFML.System;
 using Sentry;
 using System;
 using System.Collections.Generic;
-using TALBETRA.Core;
 using TALBETRA.Display;
 using TALBETRA.Effects;
-using TALBETRA.Entities.Hazards;
-using TALBETRA.Entities.NPC;
 using TALBETRA.Entities.Objects;
-using TALBETRA.Events;
 using TALBETRA.Levels;
-using TALBETRA.Networks;
-using TALBETRA.Particles;
 using TALBETRA.UI;
 using TALBETRA.UI.Components;
 using TALBETRA.Weapons;
 using TALBETRA.Weapons.Melee;
 using TALBETRA.Weapons.Sidearms;
-using TALBETRA.Weapons.Specials;
 
 namespace TALBETRA.Entities.Characters
 {

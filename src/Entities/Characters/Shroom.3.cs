@@ -1,6 +1,4 @@
 using System;
-using TALBETRA.Entities.Characters.AI;
-using TALBETRA.Entities.Essentials;
 
 namespace TALBETRA.Entities.Characters
 {

@@ -1,10 +1,6 @@
 using TALBETRA.Entities.Objects.Base;
 using SFML.System;
 using TALBETRA.Display;
-using TALBETRA.Sound;
-using TALBETRA.Game.States;
-using TALBETRA.Utility;
-using TALBETRA.Commands;
 
 namespace TALBETRA.Entities.Characters
 {

@@ -5,7 +5,6 @@ using SFML.Graphics;
 using SFML.Audio;
 using TALBETRA.Weapons;
 using TALBETRA.Effects.Particles;
-using TALBETRA.Entities.Projectiles;
 
 namespace TALBETRA.Entities.Characters {
     partial class Shroom : Character

@@ -2,7 +2,6 @@ using SFML.Graphics;
 using SFML.System;
 using TALBETRA.Entities.AI;
 using TALBETRA.Network;
-using TALBETRA.Physics;
 
 namespace TALBETRA.Entities.Characters
 {

@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using TALBETRA.Entities.StatusEffects;
-using TALBETRA.Entities.Projectiles;
 using Lidgren.Network;
 using TALBETRA.Display;
 using SFML.System;

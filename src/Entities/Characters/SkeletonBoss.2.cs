@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using TALBETRA.Entities.AI;
-using TALBETRA.Entities.Collectables;
 
 namespace TALBETRA.Entities.Characters
 {

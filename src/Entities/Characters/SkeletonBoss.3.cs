@@ -3,9 +3,6 @@ using SFML.System;
 using TALBETRA.Display;
 using TALBETRA.Entities.AI;
 using TALBETRA.Entities.Objects;
-using TALBETRA.Languages;
-using TALBETRA.Main;
-using TALBETRA.Networking.DataObjects;
 
 namespace TALBETRA.Entities.Characters
 {

@@ -1,6 +1,4 @@
 using TALBETRA.Entities.AI;
-using TALBETRA.Entities.Weapons;
-using TALBETRA.Entities.Weapons.SkeletonBoss;
 
 namespace TALBETRA.Entities.Characters
 {

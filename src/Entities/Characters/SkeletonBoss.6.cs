@@ -1,10 +1,8 @@
 using Lidgren.Network;
 using SFML.Graphics;
 using SFML.System;
-using TALBETRA.GameStates;
 using TALBETRA.Display;
 using TALBETRA.Effects;
-using TALBETRA.Mathematics;
 
 namespace TALBETRA.Entities.Characters
 {

@@ -3,7 +3,6 @@ using SFML.System;
 using System;
 using System.Collections.Generic;
 using TALBETRA.Display;
-using TALBETRA.Entities.Weapons;
 using static TALBETRA.Display.Graphics;
 
 namespace TALBETRA.Entities.Characters

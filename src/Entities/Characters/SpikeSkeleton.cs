@@ -1,4 +1,3 @@
-using TALBETRA.Entities.Particles;
 
 namespace TALBETRA.Entities.Characters
 {

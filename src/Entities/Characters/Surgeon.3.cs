@@ -2,17 +2,11 @@ using System;
 using System.Linq;
 using System.Runtime.InteropServices.ComTypes;
 using SFML.Window;
-using TALBETRA.Assets;
 using TALBETRA.Display;
 using TALBETRA.Entities.AI;
 using TALBETRA.Entities.Characters;
-using TALBETRA.Entities.Characters.Players;
 using TALBETRA.Levels;
-using TALBETRA.Multiplayer.Networking;
-using TALBETRA.Shapes;
 using TALBETRA.UI;
-using TALBETRA.UI.Menus;
-using TALBETRA.UI.Menus.Menu_Level;
 using TALBETRA.Entities.Objects;
 using Steamworks;
 

@@ -3,8 +3,6 @@ using SFML.Audio;
 using SFML.System;
 using System;
 using TALBETRA.Entities.AI;
-using TALBETRA.Managers;
-using TALBETRA.Networking;
 
 namespace TALBETRA.Entities.Characters {
     partial class Surgeon : Boss {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using TALBETRA.Entities.AI;
-using TALBETRA.Entities.Weapons;
 using SFML.Audio;
 using SFML.Graphics;
 using SFML.System;

@@ -1,8 +1,5 @@
 using System;
 using TALBETRA.Display;
-using TALBETRA.Helpers;
-using TALBETRA.Util;
-using TALBETRAMath;
 
 namespace TALBETRA.Entities.Characters
 {

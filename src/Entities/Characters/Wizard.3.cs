@@ -1,7 +1,3 @@
-using TALBETRA.Entities.Bullets;
-using TALBETRA.Entities.HUD;
-using TALBETRA.Handlers;
-using TALBETRA.Utilities;
 
 namespace TALBETRA.Entities.Characters
 {

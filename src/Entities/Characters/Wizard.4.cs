@@ -4,23 +4,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using TALBETRA;
-using TALBETRA.Weapons.Projectiles;
 using TALBETRA.Weapons;
-using TALBETRA.Entities.Actions;
-using TALBETRA.Sprites.Attachments;
-using TALBETRA.Sprites;
-using TALBETRA.Entities.Props;
 using TALBETRA.UI;
 using TALBETRA.Entities.Objects;
-using TALBETRA.Graphics.Renderers;
-using TALBETRA.Networkings;
 using TALBETRA.Network;
-using TALBETRA.Network.Messages;
-using GIBZ_3DS.Shared.Entities.Props;
 using TALBETRA.Levels;
 using Steamworks;
 using TALBETRA.Weapons.Sidearms;
-using TALBETRA.Weapons.Melees;
 
 namespace TALBETRA.Entities.Characters
 {

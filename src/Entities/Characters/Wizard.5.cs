@@ -3,12 +3,7 @@ using SFML.Graphics;
 using SFML.System;
 using SFML.Audio;
 using TALBETRA;
-using TALBETRA.Physics;
-using TALBETRA.Weapons.Bullets;
 using TALBETRA.Weapons.Sidearms;
-using TALBETRA.Entities.Projectiles;
-using TALBETRA.Particles;
-using GIBZ.Explosives;
 
 namespace TALBETRA.Entities.Characters
 {

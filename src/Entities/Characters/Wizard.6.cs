@@ -2,7 +2,6 @@ using System.Linq;
 using Lidgren.Network;
 using SFML.Graphics;
 using SFML.Window;
-using TALBETRA.Entities.Effects;
 using static TALBETRA.Game;
 
 namespace TALBETRA.Entities.Characters

@@ -1,15 +1,8 @@
 using System;
 using Lidgren.Network;
 using SFML.System;
-using TALBETRA_Shared;
-using TALBETRA_Shared.Entity;
-using TALBETRA_Shared.Math;
-using TALBETRA_Server.Entities.Projectiles;
 
-using TALBETRA_Shared.Readers;
 using TALBETRA.Entities;
-using TALBETRA.Networking;
-using TALBETRA_Server.Networking;
 
 namespace TALBETRA.Entities.Characters
 {

@@ -4,12 +4,10 @@ using SFML.System;
 using TALBETRA.Display;
 using TALBETRA.Effects.Particles;
 using TALBETRA.Levels;
-using TALBETRA.MapData;
-using TALBETRA.Utils;
 
 namespace TALBETRA.Entities.Characters;
 
-internal class Zombie : Character
+internal partial class Zombie : Character
 {
     /// <summary>
     /// Turns one body part into gib particles. Part 0 returns the spawned head Particle. Parts 3

@@ -1,9 +1,5 @@
-using TALBETRA.Effects.Animations;
 using TALBETRA.Effects.Particles;
 using TALBETRA.Entities.Objects.Pickups;
-using TALBETRA.Globalization;
-using TALBETRA.Structs;
-using TALBETRA.Structs.Enums;
 
 namespace TALBETRA.Entities.Characters
 {

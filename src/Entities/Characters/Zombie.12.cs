@@ -1,18 +1,12 @@
 using SFML.Graphics;
 using SFML.System;
 
-using TALBETRA.Entities.Characters.AI;
 using TALBETRA.Entities.Objects;
-using TALBETRA.Entities.Objects.Characters;
-using TALBETRA.Entities.Objects.Facewears;
-using TALBETRA.Entities.Objects.Hats;
 using TALBETRA.Entities.Objects.Pickups;
-using TALBETRA.Entities.Objects.Shadows;
-using TALBETRA.Objects;
 
 namespace TALBETRA.Entities.Characters
 {
-    class Zombie : Character
+    partial class Zombie : Character
     {
         protected void DropFacewear(MinMax forceX = null)
         {

@@ -2,10 +2,6 @@ using SFML.System;
 using SFML.Graphics;
 using SFML.Window;
 using TALBETRA.Entities.Characters;
-using TALBETRA.LevelManagement;
-using TALBETRA.Graphics;
-using TALBETRA.Tiles;
-using TALBETRA.Entities.Projectiles;
 using TALBETRA;
 
 namespace TALBETRA.Entities.Characters

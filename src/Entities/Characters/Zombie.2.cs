@@ -1,12 +1,5 @@
 using System;
 using SFML.System;
-using TALBETRA.AI;
-using TALBETRA.Entities.Weapons;
-using TALBETRA.Models;
-using TALBETRA.Physics;
-using TALBETRA.Resources;
-using TALBETRA.Rounds;
-using TALBETRA.Utilities;
 
 namespace TALBETRA.Entities.Characters;
 

@@ -1,10 +1,5 @@
 using SFML.Graphics;
 using SFML.System;
-using TALBETRA.Core.Graphics;
-using TALBETRA.Systems.Main;
-using TALBETRA.Core.Utility;
-using TALBETRA.Core.DataManagement;
-using TALBETRA.Core;
 using SFML.Window;
 
 namespace TALBETRA.Entities.Characters

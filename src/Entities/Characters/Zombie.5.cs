@@ -1,22 +1,13 @@
 using SFML.Graphics;
 using SFML.System;
 using TALBETRA.Levels;
-using TALBETRA.Entities.Weapons;
-using static TALBETRA.Entities.Character;
 using TALBETRA.Entities.Objects.Base;
 using TALBETRA.Entities.Objects;
 
 namespace TALBETRA.Entities.Characters
 {
-    class Zombie : Character
+    partial class Zombie : Character
     {
-        protected const int ANIM_KNOCKDOWN = 10;
-        protected const int ANIM_CRIPPLED = 13;
-
-        private const int NET_SURFING_HIT = 24;
-
-        public int[] BodyParts;
-
         public override void KnockBack(Vector2f amount, bool knockBackAnim = true, bool ignoreKnockBackMultiplier = false, bool syncOverNetwork = true)
         {
             // The caller's syncOverNetwork is ignored and true is always passed to the base, so

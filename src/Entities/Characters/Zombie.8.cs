@@ -1,7 +1,6 @@
 using Sentry.Protocol;
 using System.Linq;
 using System.Windows.Forms;
-using TALBETRA.Graphics;
 
 namespace TALBETRA.Entities.Characters
 {

@@ -1,6 +1,4 @@
 using SFML.System;
-using TALBETRA.Assets;
-using TALBETRA.Worlds;
 using TALBETRA.Display;
 
 namespace TALBETRA.Entities.Characters

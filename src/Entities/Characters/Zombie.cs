@@ -2,11 +2,7 @@ using SFML.Graphics;
 using SFML.System;
 using TALBETRA.Display;
 using TALBETRA.Entities.AI;
-using TALBETRA.Game;
-using TALBETRA.Graphics;
 using TALBETRA.Levels;
-using TALBETRA.Networking;
-using TALBETRA.Sound;
 using TALBETRA.Weapons;
 
 namespace TALBETRA.Entities.Characters

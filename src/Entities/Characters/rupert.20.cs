@@ -1,6 +1,4 @@
 using System.Windows.Forms;
-using TALBETRA.Entities.Effects;
-using TALBETRA.Entities.Items;
 
 namespace TALBETRA.Entities.Characters
 {

@@ -5,8 +5,6 @@ using System;
 using TALBETRA.Display;
 using TALBETRA.Entities.Characters;
 using TALBETRA.Entities.Objects.Base;
-using TALBETRA.Module;
-using TALBETRA.Module.Weapons.Base;
 
 namespace TALBETRA.Entities.Objects
 {

@@ -4,7 +4,6 @@ using SFML.System;
 using Lidgren.Network;
 using TALBETRA.Display;
 using TALBETRA.Entities.Characters;
-using TALBETRA.Entities.HUD_Elements;
 
 namespace TALBETRA.Entities.Objects
 {

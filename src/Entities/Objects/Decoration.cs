@@ -4,7 +4,6 @@ using TALBETRA.Display;
 using TALBETRA.Effects.Particles;
 using SFML.System;
 using SFML.Graphics;
-using TALBETRA.Entities.Elements;
 
 namespace TALBETRA.Entities.Objects
 {

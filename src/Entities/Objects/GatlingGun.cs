@@ -6,7 +6,6 @@ using SFML.System;
 using TALBETRA.Display;
 using TALBETRA.Effects;
 using TALBETRA.Entities.Characters;
-using TALBETRA.Physics;
 using TALBETRA.UI.Components;
 using TALBETRA.Weapons;
 using XInputDotNetPure;

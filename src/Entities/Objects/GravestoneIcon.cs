@@ -5,7 +5,6 @@ using TALBETRA.Display;
 using TALBETRA.Effects.Particles;
 using SFML.System;
 using SFML.Graphics;
-using TALBETRA.Entities.Elements;
 using TALBETRA.Entities.Characters;
 
 namespace TALBETRA.Entities.Objects

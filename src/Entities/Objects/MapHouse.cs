@@ -1,8 +1,4 @@
 using Lidgren.Network;
-using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
-using TALBETRA.Generics;
-using TALBETRA.Utilities;
 
 namespace TALBETRA.Entities.Objects
 {

@@ -5,7 +5,6 @@ using Steamworks;
 using TALBETRA.Display;
 using TALBETRA.Effects;
 using TALBETRA.Effects.Particles;
-using TALBETRA.Entities.Weapons;
 
 namespace TALBETRA.Entities.Objects
 {

@@ -4,7 +4,6 @@ using SFML.System;
 using System;
 using TALBETRA.Display;
 using TALBETRA.Entities.Characters;
-using TALBETRA.Levels.Surf.Platforming;
 
 namespace TALBETRA.Entities.Objects
 {

@@ -6,7 +6,6 @@ using TALBETRA.Display;
 
 using TALBETRA.Entities.Characters;
 using TALBETRA.Entities.Objects;
-using TALBETRA.Physics;
 
 using TALBETRA.Effects;
 

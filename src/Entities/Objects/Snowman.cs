@@ -2,7 +2,6 @@ using Lidgren.Network;
 using SFML.Graphics;
 using SFML.System;
 using Steamworks;
-using TALBETRA.Display.Animations;
 using TALBETRA.Effects.Particles;
 using TALBETRA.Entities.Characters;
 using Graphics = TALBETRA.Display.Graphics;

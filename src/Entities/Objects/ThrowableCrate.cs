@@ -3,7 +3,6 @@ using SFML.Graphics;
 using SFML.System;
 using System;
 using System.Collections.Generic;
-using TALBETRA.Display.Animations;
 using TALBETRA.Effects;
 using TALBETRA.Effects.Particles;
 using TALBETRA.Entities.Characters;

@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Timers;
 using TALBETRA.Display;
-using TALBETRA.Managers;
 
 namespace TALBETRA.UI.Components
 {

@@ -4,7 +4,6 @@ using SFML.Graphics;
 using SFML.System;
 using SFML.Window;
 using TALBETRA.Display;
-using TALBETRA.Managers;
 
 namespace TALBETRA.UI.Components
 {

@@ -6,19 +6,11 @@ using SFML.Graphics;
 
 using TALBETRA;
 using TALBETRA.Display;
-using TALBETRA.Engine;
-using TALBETRA.Engine.Networking.Packets;
 using TALBETRA.Levels;
 using TALBETRA.Entities;
 using TALBETRA.Network;
 using TALBETRA.Entities.Characters;
-using GIBZ.Zombies.Classic;
 using System.Linq;
-using static TALBETRA.Physics.DymanicMapTile;
-using TALBETRA.Display.Particles;
-using TALBETRA.Entities.Characters.Zombies;
-using TALBETRA.Components;
-using TALBETRA.Utility.Particles;
 using Sentry;
 
 namespace TALBETRA.UI.Components

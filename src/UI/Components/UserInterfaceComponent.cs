@@ -2,7 +2,6 @@ using SFML.Graphics;
 using SFML.System;
 
 using TALBETRA.Display;
-using TALBETRA.Physics;
 
 namespace TALBETRA.UI.Components
 {

@@ -8,7 +8,6 @@ using SFML.System;
 using SFML.Window;
 using TALBETRA;
 using TALBETRA.Display;
-using TALBETRA.Scene;
 using TALBETRA.UI.Components;
 using TALBETRA.UI;
 using TALBETRA.Levels;

@@ -4,7 +4,6 @@ using TALBETRA;
 using TALBETRA.Display;
 using TALBETRA.Entities;
 using TALBETRA.Network;
-using TALBETRA.Projectiles;
 
 namespace TALBETRA.Weapons.Enemy
 {

@@ -1,5 +1,4 @@
 using System;
-using TALBETRA.Graphics;
 using TALBETRA.Weapons;
 
 namespace TALBETRA.Weapons.Primary

@@ -3,7 +3,7 @@ namespace TALBETRA.Weapons.Primary
     /// <summary>
     /// Represents a projectile weapon.
     /// </summary>
-    class AutomaticRifle : ProjectileWeapon
+    partial class AutomaticRifle : ProjectileWeapon
     {
         public override void ResetAnimation()
         {

@@ -4,16 +4,8 @@ using TALBETRA.Entities.Characters;
 
 namespace TALBETRA.Weapons.Primary
 {
-    class AutomaticRifle : ProjectileWeapon
+    partial class AutomaticRifle : ProjectileWeapon
     {  
-        private float ReloadTime;
-        private float ReloadTimer;
-
-        private int ReloadPart;
-        private float ReloadPartLastCheck;
-
-        private bool ReloadingAnimation;
-
         public override void Reload(bool syncOverNetwork = true)
         {
             base.Reload(syncOverNetwork);
@@ -47,15 +39,5 @@ namespace TALBETRA.Weapons.Primary
             ReloadPartLastCheck = 0;
             ReloadingAnimation = true;
         }
-
-        private float ArmRot;
-        private float ArmRotStart;
-        private float ArmX;
-        private float ArmXTarget;
-        private float ArmXStart;
-
-        private float ArmRotGrabTarget;
-
-        private float ArmScaleXTarget;
     }
 }

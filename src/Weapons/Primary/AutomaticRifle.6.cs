@@ -5,10 +5,7 @@ using SFML.Window;
 using SFML.System;
 using System.Drawing;
 using TALBETRA.Entities;
-using TALBETRA.Entities.Platformer;
 using TALBETRA.Effects.Particles;
-using TALBETRA.Networking;
-using Packet = TALBETRA.Networking.Packet;
 using Color = SFML.Graphics.Color;
 namespace TALBETRA.Weapons.Primary
 {

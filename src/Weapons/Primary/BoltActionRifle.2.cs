@@ -4,11 +4,10 @@ using TALBETRA.Entities;
 using SFML.Graphics;
 using SFML.System;
 using TALBETRA.Entities.Characters;
-using TALBETRA.Projectiles;
 
 namespace TALBETRA.Weapons.Primary
 {
-    class BoltActionRifle : ProjectileWeapon
+    partial class BoltActionRifle : ProjectileWeapon
     {
         public override void UpdateAnimation(float dt)
         {

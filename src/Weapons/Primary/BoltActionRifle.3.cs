@@ -1,12 +1,8 @@
 using System.Drawing;
 using TALBETRA.Entities.Characters;
-using TALBETRA.Entities.Weapons;
 using SFML.Graphics;
 using SFML.System;
-using TALBETRA.Graphics;
 using TALBETRA.Entities;
-using TALBETRA.Weapons.Projectiles;
-using TALBETRA.Performance;
 using TALBETRA.Display;
 
 namespace TALBETRA.Weapons.Primary

@@ -5,7 +5,7 @@ using Microsoft.CSharp;
 
 namespace TALBETRA.Weapons.Primary
 {
-    class BoltActionRifle : ProjectileWeapon
+    partial class BoltActionRifle : ProjectileWeapon
     {
         public override void ResetAnimation()
         {

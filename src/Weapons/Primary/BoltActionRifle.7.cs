@@ -1,14 +1,8 @@
-using OpenTK.Graphics.ES11;
 using SFML.Graphics;
 using SFML.System;
 using TALBETRA.Display;
-using TALBETRA.Display.Gui;
 using TALBETRA.Entities;
 using TALBETRA.Entities.Characters;
-using TALBETRA.Entities.Project;
-using TALBETRA.Scenes.Loading.LoadingSteps.Tiles;
-using TALBETRA.Weapons.Projectiles;
-using Utils = TALBETRA.Entities.Project.Utils;
 namespace TALBETRA.Weapons.Primary
 {
     partial class BoltActionRifle 

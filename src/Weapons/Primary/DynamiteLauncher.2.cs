@@ -3,7 +3,6 @@ using SFML.Window;
 using SFML.System;
 using SFML.Graphics;
 using Lidgren.Network;
-using static TALBETRA.ProjectileWeapon;
 using static TALBETRA.Utils;
 
 namespace TALBETRA.Weapons.Primary

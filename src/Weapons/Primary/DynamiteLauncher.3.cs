@@ -1,9 +1,5 @@
-using TALBETRA.Graphics;
 using TALBETRA.Weapons;
-using TALBETRA.Framework;
 using TALBETRA.Entities;
-using TALBETRA.Entities.Entity2D;
-using TALBETRA.Physics;
 
 namespace TALBETRA.Weapons.Primary
 {

@@ -2,7 +2,7 @@ using SFML.System;
 
 namespace TALBETRA.Weapons.Primary
 {
-    class DynamiteLauncher : ProjectileWeapon
+    partial class DynamiteLauncher : ProjectileWeapon
     {
         public override void ResetAnimation()
         {

@@ -2,12 +2,8 @@ using SFML.Graphics;
 using SFML.System;
 using System;
 using System.Linq;
-using TALBETRA.Abstracts;
-using TALBETRA.Abstracts.Attributes;
 using TALBETRA.Entities;
 using TALBETRA.Entities.Characters;
-using TALBETRA.Entities.Weapons.Bullets;
-using TALBETRA.Entities.Weapons.Primary;
 using TALBETRA;
 
 namespace TALBETRA.Weapons.Primary

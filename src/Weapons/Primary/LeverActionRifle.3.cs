@@ -1,4 +1,3 @@
-using TALBETRA.Graphics;
 using TALBETRA.Entities;
 
 namespace TALBETRA.Weapons.Primary

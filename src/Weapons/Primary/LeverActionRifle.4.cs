@@ -2,7 +2,7 @@ using SFML.System;
 
 namespace TALBETRA.Weapons.Primary
 {
-    class LeverActionRifle : ProjectileWeapon
+    partial class LeverActionRifle : ProjectileWeapon
     {
         public override void ResetAnimation()
         {

@@ -1,11 +1,7 @@
-using GIBZ;
-using GIBZ.SaveSystem;
 using SFML.Graphics;
 using SFML.System;
 using System.Collections.Generic;
 using TALBETRA;
-using TALBETRA.GameObjects.Projectiles;
-using TALBETRA.GameObjects.Weapons;
 using TALBETRA.Weapons;
 
 namespace TALBETRA.Weapons.Primary

@@ -1,11 +1,8 @@
-using TALBETRA.Entities.Projectiles;
 using SFML.System;
 using System.Security.AccessControl;
-using TALBETRA.Entities.GameObjects;
 using SFML.Graphics;
 using SFML.Audio;
 using TALBETRA.Entities.Characters;
-using SpriteSystem;
 using SFML.Window;
 using TALBETRA.Weapons;
 

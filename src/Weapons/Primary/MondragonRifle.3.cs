@@ -1,8 +1,5 @@
 using TALBETRA.Display;
-using TALBETRA.Display.Textures;
 using TALBETRA.Entities.Characters;
-using TALBETRA.Snapshots;
-using TALBETRA.Weapons.Types;
 
 namespace TALBETRA.Weapons.Primary
 {

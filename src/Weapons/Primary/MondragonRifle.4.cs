@@ -1,4 +1,3 @@
-using TALBETRA.Projectiles.Primary;
 using SFML.System;
 using SFML.Graphics;
 

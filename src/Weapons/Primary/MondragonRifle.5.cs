@@ -1,7 +1,4 @@
-using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
 using TALBETRA.Entities.Characters;
-using TALBETRA.Weapons.Secondary;
 
 namespace TALBETRA.Weapons.Primary
 {

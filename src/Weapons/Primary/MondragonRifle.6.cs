@@ -1,13 +1,10 @@
 using System.Drawing;
 using SFML.Graphics;
 using TALBETRA;
-using TALBETRA.Physics;
 using TALBETRA.Display;
 using TALBETRA.Entities;
 using TALBETRA.Effects.Particles;
 using SFML.System;
-using TALBETRA.Weapon;
-using TALBETRA.Sound;
 
 namespace TALBETRA.Weapons.Primary
 {

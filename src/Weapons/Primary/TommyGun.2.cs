@@ -1,17 +1,6 @@
-using GIBZ.Entities;
-using GIBZ.Entities.Components;
-using GIBZ.Entities.Decorations;
-using GIBZ.Extensions;
-using GIBZ.Networking;
 using SFML.Graphics;
 using System;
 using System.Linq;
-using TALBETRA.GameCore;
-using TALBETRA.GameCore.Networking;
-using TALBETRA.GameCore.Validation;
-using TALBETRA.Graphics;
-using TALBETRA.Graphics.Shaders;
-using TALBETRA.Networking;
 
 namespace TALBETRA.Weapons.Primary
 {

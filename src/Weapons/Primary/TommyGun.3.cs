@@ -2,7 +2,6 @@ using SFML.System;
 using TALBETRA.Display;
 using static SFML.Window.Keyboard;
 using TALBETRA.Entities.Characters;
-using GIBZ;
 
 namespace TALBETRA.Weapons.Primary
 {

@@ -1,10 +1,6 @@
 using SFML.Graphics;
 using SFML.System;
 using TALBETRA;
-using TALBETRA.Abilities.Types;
-using TALBETRA.Characters;
-using TALBETRA.Geometry;
-using TALBETRA.Structures;
 
 namespace TALBETRA.Weapons.Primary
 {

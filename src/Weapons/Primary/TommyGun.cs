@@ -5,7 +5,6 @@ using TALBETRA;
 using TALBETRA.Display;
 using TALBETRA.Effects;
 using TALBETRA.Entities;
-using static TALBETRA.Utils.Tools;
 
 namespace TALBETRA.Weapons.Primary
 {

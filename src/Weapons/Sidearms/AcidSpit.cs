@@ -5,7 +5,6 @@ using TALBETRA.Display;
 using TALBETRA.Effects;
 using TALBETRA.Entities;
 using TALBETRA.Entities.Characters;
-using TALBETRA.Weapons.Projectiles;
 using static TALBETRA.Display.Graphics;
 
 namespace TALBETRA.Weapons.Sidearms

@@ -8,7 +8,6 @@ using TALBETRA.Entities.Characters;
 using TALBETRA.Entities;
 using TALBETRA.Effects;
 using TALBETRA;
-using TALBETRA.Sound;
 
 namespace TALBETRA.Weapons.Sidearms
 {

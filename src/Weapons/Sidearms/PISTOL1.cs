@@ -1,11 +1,7 @@
 using TALBETRA;
 
 using TALBETRA.Display;
-using TALBETRA.Display.Emitters;
 using TALBETRA.Entities;
-using TALBETRA.Physics;
-using TALBETRA.Networking;
-using TALBETRA.Users;
 using TALBETRA.Weapons;
 
 namespace TALBETRA.Weapons.Sidearms {

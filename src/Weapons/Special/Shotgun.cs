@@ -8,7 +8,6 @@ using TALBETRA.Display;
 using TALBETRA.Effects;
 using TALBETRA.Entities;
 using TALBETRA.Entities.Characters;
-using TALBETRA.Graph;
 
 namespace TALBETRA.Weapons.Special 
 {

@@ -4,7 +4,6 @@ using TALBETRA.Effects;
 using TALBETRA.Entities;
 using TALBETRA.Entities.Characters;
 using TALBETRA.Weapons;
-using TALBETRA.Weapons.Projectiles;
 using static TALBETRA.Display.Graphics;
 
 namespace TALBETRA.Weapons.Special

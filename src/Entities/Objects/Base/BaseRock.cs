@@ -4,7 +4,6 @@ using SFML.System;
 using TALBETRA;
 using TALBETRA.Display;
 using TALBETRA.Effects.Particles;
-using TALBETRA.Entities.Objects.Playable;
 
 namespace TALBETRA.Entities.Objects.Base
 {

@@ -1,13 +1,9 @@
 using TALBETRA.Display;
 using TALBETRA.Entities.Characters;
-using TALBETRA.Entities.Enemies;
 using TALBETRA.Entities.Objects;
-using TALBETRA.Entities.Projectiles;
-using TALBETRA.Interface;
 using TALBETRA.UI;
 using SFML.Graphics;
 using SFML.System;
-using TALBETRA.Units;
 
 namespace TALBETRA.Entities.Objects.Base
 {

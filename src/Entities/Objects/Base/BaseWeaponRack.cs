@@ -8,7 +8,6 @@ using TALBETRA.Effects;
 using TALBETRA.Effects.Particles;
 using TALBETRA.Display;
 using TALBETRA.Entities;
-using TALBETRA.Entities.Weapons;
 using TALBETRA.UI;
 
 namespace TALBETRA.Entities.Objects.Base

@@ -7,7 +7,6 @@ using Lidgren.Network;
 using TALBETRA.Display;
 using TALBETRA.Effects.Particles;
 using TALBETRA.Entities.Characters;
-using TALBETRA.Events;
 
 namespace TALBETRA.Entities.Objects.Base
 {

@@ -1,6 +1,5 @@
 using TALBETRA.Display;
 using TALBETRA.Effects.Particles;
-using TALBETRA.Entities.Base;
 using TALBETRA.Levels;
 using SFML.Audio;
 using SFML.Graphics;

@@ -1,5 +1,4 @@
 using TALBETRA.Display;
-using TALBETRA.Entities.Base;
 using TALBETRA.Entities.Characters;
 using TALBETRA.Levels;
 using TALBETRA.UI;

@@ -6,10 +6,8 @@ using Lidgren.Network;
 using SFML.System;
 using SFML.Graphics;
 using SFML.Window;
-using TALBETRA.Events;
 using TALBETRA;
 using TALBETRA.Levels;
-using TALBETRA.Save;
 using TALBETRA.UI;
 namespace TALBETRA.Entities.Objects.Pickups
 {

@@ -7,7 +7,6 @@ using TALBETRA.Effects.Particles;
 using TALBETRA.UI;
 using TALBETRA.Entities.Objects;
 using TALBETRA.Entities.Objects.Base;
-using TALBETRA.Entities.Objects.Playable;
 
 using Lidgren.Network;
 
