@@ -1,5 +1,4 @@
 using Sentry;
-using Sentry.Protocol;
 using SFML.Graphics;
 using SFML.System;
 using Steamworks;

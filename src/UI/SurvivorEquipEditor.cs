@@ -9,7 +9,6 @@ using TALBETRA.Display;
 using TALBETRA.UI.Components;
 
 using Sentry;
-using Sentry.Protocol;
 
 namespace TALBETRA.UI
 {

@@ -18,7 +18,6 @@ using Lidgren.Network;
 using XInputDotNetPure;
 
 using Sentry;
-using Sentry.Protocol;
 
 namespace TALBETRA.Entities.Characters
 {

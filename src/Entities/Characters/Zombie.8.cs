@@ -1,4 +1,3 @@
-using Sentry.Protocol;
 using System.Linq;
 using System.Windows.Forms;
 
