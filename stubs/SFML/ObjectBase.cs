@@ -1,0 +1,47 @@
+// Stand-in for SFML.Net's SFML.ObjectBase, written from the game's callers; the base of the classes
+// that own a CSFML object (Texture, Sound, ...). CPointer is the native handle, IntPtr.Zero once disposed.
+using System;
+
+namespace SFML
+{
+    public abstract class ObjectBase : IDisposable
+    {
+        public IntPtr CPointer { get; protected set; }
+
+        protected ObjectBase(IntPtr cPointer)
+        {
+            CPointer = cPointer;
+        }
+
+        ~ObjectBase()
+        {
+            Dispose(false);
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        private void Dispose(bool disposing)
+        {
+            if (CPointer != IntPtr.Zero)
+            {
+                Destroy(disposing);
+                CPointer = IntPtr.Zero;
+            }
+        }
+
+        /// <summary>Frees the native object behind CPointer.</summary>
+        protected abstract void Destroy(bool disposing);
+    }
+
+    /// <summary>Raised when CSFML fails to create an object (file missing, bad data, ...).</summary>
+    public class LoadingFailedException : Exception
+    {
+        public LoadingFailedException(string what) : base("Failed to load " + what)
+        {
+        }
+    }
+}
