@@ -581,6 +581,14 @@ namespace TALBETRA
         }
         
         //get assets from stream
+        /// <summary>
+        /// The archives AssetStream reads by type.
+        /// </summary>
+        public static class ASSET_STREAMS
+        {
+            public const int GRAPHICS = 0, SOUND = 1, MUSIC = 2;
+        }
+
         public static MemoryStream AssetStream(string file, int type = 0) {
             // Callers that don't care about the 4k scale use this overload, and the scale is
             // discarded.

@@ -25,6 +25,14 @@ namespace TALBETRA
         /// </summary>
         public const int GENERAL = 0, MUSIC = 1, UI = 2, VOICE = 3, WEAPON = 4;
 
+        /// <summary>
+        /// Sound categories by what makes the sound.
+        /// </summary>
+        public static class SoundType
+        {
+            public const int Auto = GENERAL, Enemy = VOICE;
+        }
+
         public static int DEFAULT_MAX_SOUNDS = 20;
 
         static List<SoundBuffer> SoundBuffers = new List<SoundBuffer>();
@@ -132,12 +140,15 @@ namespace TALBETRA
             return sound;
         }
 
-        public static Sound PlayRandomSound(List<string> files, int type = GENERAL, float volume = 1, float pitch = 1)
+        public static Sound PlayRandomSound(List<string> files, int type = GENERAL, float volume = 1, float pitch = 1, float minPitch = 1, float maxPitch = 1)
         {
             if (files.Count == 0)
                 return null;
             // Assumes RandomInt includes both bounds, so any index from 0 to Count - 1 can be
             // picked.
+            // A pitch range picks a random pitch in it, in steps of 0.01.
+            if (minPitch != maxPitch)
+                pitch *= Utils.RandomInt((int)(minPitch * 100), (int)(maxPitch * 100)) / 100f;
             return PlaySound(files[Utils.RandomInt(0, files.Count - 1)], type, -1, volume, pitch);
         }
 

@@ -11,6 +11,8 @@ namespace TALBETRA
 		Joypad2,
 		Joypad3,
 		Joypad4,
-		Joypad1_Keyboard
+		Joypad1_Keyboard,
+		KeyboardAndMouse,
+		XboxOne
 	}
 }

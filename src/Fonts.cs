@@ -6,6 +6,12 @@ namespace TALBETRA
 
         public static SFML.Graphics.Font ToonTorrunt;
 
+        // The same font under the name the credits and the language list use
+        public static SFML.Graphics.Font ToonBrivolin
+        {
+            get { return ToonTorrunt; }
+        }
+
         public static SFML.Graphics.Font LanguageFontOverride;
 
         public static SFML.Graphics.Font Default

@@ -104,6 +104,18 @@ namespace TALBETRA
 		Base_WeaponRack,
 		Base_Shop,
 		Base_Dummy,
-		Base_Rock
+		Base_Rock,
+		Base_Wall,
+		Base_Cannon,
+		Base_Block,
+		Base_Button,
+		Base_None,
+		Blood,
+		Character_Armored,
+		Character_Manhack,
+		Character_Zombie_Hand_Front,
+		Character_Zombie_Hand_Back,
+		Image_Gib_Zumbie_Arm,
+		Image_Gib_Zumbie_Head
 	}
 }

@@ -12,6 +12,14 @@ namespace TALBETRA
     {
         static readonly Random rnd = new Random();
 
+        /// <summary>
+        /// Sound categories of Audio.PlaySound by how much a sound matters.
+        /// </summary>
+        public static class SoundParamPriority
+        {
+            public const int None = Audio.GENERAL, High = Audio.WEAPON;
+        }
+
         public const float
             ANGLE_UP = -(float)(System.Math.PI / 2),
             ANGLE_DOWN = (float)(System.Math.PI / 2),

@@ -673,6 +673,19 @@ namespace TALBETRA
         
         public static string SURVIVOR_NAMES_FEMALE;
 
+        // Front-end prompts
+        public static string UI_FRONTEND_ACCEPT;
+        public static string UI_FRONTEND_BACK;
+
+        /// <summary>
+        /// Values of FONT: the number Fonts.GetFont takes.
+        /// </summary>
+        public static class Font
+        {
+            // The default font: titles are drawn in Grobold with it
+            public const int FONT_Grobold = 0;
+        }
+
         /// <summary>
         /// Resets every field to the English text. Lines left as "" here are filled from other
         /// lines by AutomateDuplicateLines, so they must stay empty for that to happen.
@@ -1343,6 +1356,10 @@ namespace TALBETRA
             SURVIVOR_NAMES_MALE = "Rupert, Abraham, Alfred, Archie, Arnold, Bernard, Bob, Charley, Claude, Corey, Douglas, Edgar, Erin, Fredric, Fletcher, Frank, George, Grey, Harold, Henry, Jack, John, Louis, Luther, Martin, Oliver, Oscar, Watson, Ron, Arin, Barry, Brian, Dan, Jesse, Jirard, Jared, Ross, Tyler, Zeke, Adrian, Kyle";
         
             SURVIVOR_NAMES_FEMALE = "Lucy, Ada, Alice, Annie, Becky, Blanche, Catherine, Clementine, Crystal, Diane, Effie, Elizabeth, Emily, Hannah, Isabella, Jane, Josie, Krista, Lily, Mabel, Mary, Mikasa, Minori, Rosie, Sylvia, Victoria, Violet, Holly, Riko, Sasha, Suzy, Talia, Zoe";
+
+            // Front-end prompts
+            UI_FRONTEND_ACCEPT = "accept";
+            UI_FRONTEND_BACK = "back";
         }
 
         /// <summary>

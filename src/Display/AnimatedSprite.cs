@@ -584,7 +584,7 @@ namespace TALBETRA.Display
 			if (index != -1) UpdateNode(node, CurrentFrameInfo.Nodes[index]);
 		}
 
-		public object GetNode(string name, bool currentNumberedVersion = false, int maxNumber = 10, bool evenIfHidden = false)
+		public dynamic GetNode(string name, bool currentNumberedVersion = false, int maxNumber = 10, bool evenIfHidden = false)
 		{
 			if (currentNumberedVersion)
 			{

@@ -92,7 +92,7 @@ namespace TALBETRA.Levels
             (Background as AnimatedSprite).Update(dt);
         }
 
-        public override void OnTriggerEnter(Entity obj, Level.Trigger trigger)
+        public override void OnTriggerEnter(Entity obj, Trigger trigger)
         {
             base.OnTriggerEnter(obj, trigger);
 

@@ -141,7 +141,7 @@ namespace TALBETRA.Levels
             }
         }
 
-        public override void OnTriggerEnter(Entity obj, Level.Trigger trigger)
+        public override void OnTriggerEnter(Entity obj, Trigger trigger)
         {
             base.OnTriggerEnter(obj, trigger);
 

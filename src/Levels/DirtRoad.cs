@@ -35,7 +35,7 @@ namespace TALBETRA.Levels
             church.X = church.Width;
             Background.AddChild(church);
 
-            Floor.AddChildAt(Graphics.GetAnimatedSprite(Game, "level/ChurchYard/Background.xml", false, true));
+            Floor.AddChildAt(Graphics.GetAnimatedSprite(Game, "level/ChurchYard/Background.xml", false, true), 0);
 
             Offset_Background = 0;
 

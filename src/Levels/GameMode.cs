@@ -13,6 +13,11 @@ namespace TALBETRA.Levels
 		GatlingDefence,
 		Treasure,
 		Mayhem,
-		BaseDefence
+		BaseDefence,
+		/// <summary>
+		/// The ordinary levels' mode, which is left unset (None).
+		/// </summary>
+		Normal = None,
+		DeathMatch = None
 	}
 }

@@ -783,14 +783,14 @@ namespace TALBETRA.Levels
 					else Game.Player.DistanceTillNextEncounter = 220;
 				}
 
-				if(Game.Player.BattleZone != null) (Game.OverworldLevel as OverMap).Battle(Game.ClientNo);
+				if(Game.Player.BattleZone != null) (Game.OverworldLevel as OverMap).Battle(Game.ClientNo, 2);
 
 				// Tell other clients to start battle or go into battle room
 				if(Game.Multiplayer && Game.IsServer && Game.Conn.Clients.Count > 1)
 				{
 					Lidgren.Network.NetBuffer outmsg = new Lidgren.Network.NetBuffer();
 					// BATTLE message: packet type, this client's number, then 2.
-					outmsg.Write((byte)PacketTypes.BATTLE);
+					outmsg.Write((byte)TALBETRA.Network.DataMessageType.Battle);
 					outmsg.Write((byte)Game.ClientNo);
 					outmsg.Write((byte)2);
 					Game.Conn.SendMessage(outmsg, Steamworks.EP2PSend.k_EP2PSendReliable, 0);

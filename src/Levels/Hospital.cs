@@ -19,6 +19,12 @@ namespace TALBETRA.Levels
     {
 
         #region Vars
+        // Actions of the hospital's triggers; the front door is the exit back to the map.
+        new enum Triggers
+        {
+            EXIT_FRONTDOOR = 1
+        }
+
         public Surgeon SurgeonBoss;
         public List<Fire> Fires = new List<Fire>();
         public Sound SoundEffect_Flames;

@@ -761,12 +761,12 @@ namespace TALBETRA.Levels
                     {
                         // Minigames are counted only until the hat is unlocked. The tenth one
                         // unlocks it.
-                        if (!Game.Players[c].SaveData.HatUnlocks[(byte)Hats.PithHelmet])
+                        if (!Game.Players[c].SaveData.HatUnlocks[(byte)HatUnlocks.PithHelmet])
                         {
                             Game.Players[c].SaveData.Stats.MiniGamesPlayed++;
                             if (Game.Players[c].SaveData.Stats.MiniGamesPlayed >= 10)
                             {
-                                Game.Players[c].SaveData.HatUnlocks[(byte)Hats.PithHelmet] = true;
+                                Game.Players[c].SaveData.HatUnlocks[(byte)HatUnlocks.PithHelmet] = true;
                                 if (Game.SteamworksEnabled == true)
                                 {
                                     Steamworks.SteamUserStats.SetAchievement("UNLOCK_PITHHELMET");

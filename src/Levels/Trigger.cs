@@ -9,6 +9,11 @@ namespace TALBETRA.Levels
     /// </summary>
     class Trigger
     {
+        /// <summary>
+        /// Action of a plain exit back to the map, the 1 the other levels use.
+        /// </summary>
+        public const int TO_LEVEL = 1;
+
         public Shape Shape;
         public int Action = 0;
         public List<Entities.Entity> Entities = new List<Entities.Entity>();

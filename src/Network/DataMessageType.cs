@@ -38,6 +38,7 @@ namespace TALBETRA.Network
 		ServerChangedDifficulty,
 		GetTimeLimit,
 		GetTimeLimitBack,
-		ReservedNetworkIDs
+		ReservedNetworkIDs,
+		ConnectionRequest
 	}
 }

@@ -7,6 +7,10 @@ namespace TALBETRA.Network
     /// </summary>
     internal class ObjectEvent
     {
+        // Event ids of objects that name theirs here
+        public const int HuggerGiveUp = 20, HuggerNewTarget = 21, HuggerUnangry = 22;
+        public const int Event_MapHouseDespawn = 20;
+
         public NetBuffer Args;
         /// <summary>
         /// -1 marks an id that has not been assigned.

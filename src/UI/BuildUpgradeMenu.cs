@@ -197,7 +197,7 @@ namespace TALBETRA.UI {
 
             OverMenuLayer.AddChild(PlayerHUD);
 
-            ControlPrompt = Game.ControlTutorials.AddPrompt(Game.Config.PlayerControls[PlayerNo != -1 && PlayerNo < Game.Config.PlayerControls.Count ? PlayerNo : 0].Control_Cancel, new Vector2f(Back.Width - 30 - 8, Back.Height - 30), visible: true, playerNo: PlayerNo, relativeTo: this);
+            ControlPrompt = Game.ControlTutorials.AddPrompt(Game.Config.PlayerControls[PlayerNo != -1 && PlayerNo < Game.Config.PlayerControls.Count ? PlayerNo : 0].Control_Cancel, new Vector2f(Back.Width - 30 - 8, Back.Height - 30), layer: this, limitToOne: true, playerNoOnly: PlayerNo);
             ControlPrompt.VisibleChange += OnControlPromptVisibleChange;
             ControlPrompt.Visible = false;
 
@@ -292,8 +292,8 @@ namespace TALBETRA.UI {
             if (Game.HUD.BuildMode.Count > PlayerNo && Game.HUD.BuildMode[PlayerNo] != null && (Game.Players[PlayerNo].SaveData.BuildUpgrades.bu01 || Game.Players[PlayerNo].SaveData.BuildUpgrades.bu21)) Game.HUD.BuildMode[PlayerNo].CanBuildMoreThanOneObject = true;
 
             UpgradeIcons[id].SetOwn();
-            BuildUpgradePopup?.UpdateInfo();
-            BuildUpgradePopup2?.UpdateInfo();
+            BuildUpgradePopup?.UpdateInfo(true);
+            BuildUpgradePopup2?.UpdateInfo(true);
 
             // Unlocks only icons that depend on the upgrade just bought, and only once all of
             // their requirements are owned.

@@ -259,7 +259,7 @@ namespace TALBETRA.UI
         {
             // Wheel scrolling applies only while a card holds the selection; wheel up moves left.
             if (!(Selection is CharacterCard)) return;
-            MoveSelection(e.Delta > 0 ? Components.Constraints.Directional.MoveLeft : Components.Constraints.Directional.MoveRight, -1);
+            MoveSelection(e.Delta > 0 ? Constraints.Directional.MoveLeft : Constraints.Directional.MoveRight, -1);
         }
 
         public void SlideTo(CharacterCard card)

@@ -71,7 +71,7 @@ namespace TALBETRA.UI
 
         private RectangleShape OverGrey;
 
-        public TALBETRA.UI.Components.SurvivorEquipEditor SurvivorEquipEditor;
+        public TALBETRA.UI.SurvivorEquipEditor SurvivorEquipEditor;
         public TALBETRA.UI.Components.SurvivorPerkEditor SurvivorPerkEditor;
         private byte OverGreyAlphaTarget = 0;
 
@@ -402,9 +402,9 @@ namespace TALBETRA.UI
             if (Main.ScaleX != MainScaleTarget)
             {
                 if (Closing)
-                    Main.SetScale(Utils.LinearInterpolate(Main.ScaleX, MainScaleTarget, 30 * dt, snapTo: 0.005f, isAbsolute: true, snapByLerpResult: true));
+                    Main.SetScale(Utils.LinearInterpolate(Main.ScaleX, MainScaleTarget, 30 * dt, roundRange: 0.005f, round: true, floating: true));
                 else
-                    Main.SetScale(Utils.LinearInterpolate(Main.ScaleX, MainScaleTarget, MainScaleSpeed * dt, snapTo: 0.005f, isAbsolute: true, snapByLerpResult: true));
+                    Main.SetScale(Utils.LinearInterpolate(Main.ScaleX, MainScaleTarget, MainScaleSpeed * dt, roundRange: 0.005f, round: true, floating: true));
                 // Re-centre the layer each frame so it scales around the middle of the screen
                 // instead of its top-left corner. For example, at scale 0.5 on a width of 1280, X
                 // is (1280 - 154) / 2 = 563.
@@ -428,7 +428,7 @@ namespace TALBETRA.UI
             {
                 // The HUD slides in slowly (speed 6) and leaves fast (speed 20). The backdrop
                 // follows it 12 pixels above.
-                PlayerHUD.Y = Utils.LinearInterpolate(PlayerHUD.Y, PlayerHUDYTarget, (Closing ? 20 : 6) * dt, snapTo: 1, isAbsolute: true, snapByLerpResult: true);
+                PlayerHUD.Y = Utils.LinearInterpolate(PlayerHUD.Y, PlayerHUDYTarget, (Closing ? 20 : 6) * dt, roundRange: 1, round: true, floating: true);
                 PlayerHUDBack.Y = PlayerHUD.Y - 12;
             }
 
@@ -570,7 +570,7 @@ namespace TALBETRA.UI
                 case FuncEvent.ColourSetter:
                     // A colour argument comes from a preset or a slider and is applied directly.
                     // Any other call is passed back into the setter.
-                    if (args.Length > 0 && args[0] is Color) SetBodyColour((Color)args[0], setInput: true);
+                    if (args.Length > 0 && args[0] is Color) SetBodyColour((Color)args[0], updateCharacter: true);
                     else ColourSetter.OnFunction(id, joystickID, args);
                     break;
                 case FuncEvent.HairColourSetter:

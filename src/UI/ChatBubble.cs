@@ -124,7 +124,7 @@ namespace TALBETRA.UI
 			base.Update(dt);
 
 			if (ScaleY != TargetScale)
-				ScaleY = Utils.LinearInterpolate(ScaleY, TargetScale, 10f * 1.8f * dt, precisionValue: 0.01f);
+				ScaleY = Utils.LinearInterpolate(ScaleY, TargetScale, 10f * 1.8f * dt, roundRange: 0.01f);
 
 			if (Fading)
 			{

@@ -88,7 +88,7 @@ namespace TALBETRA.UI
             Back.SetAlpha(0);
             AddChild(Back);
 
-            Button_Credits = AddTextButton(Language.UI_CREDITS);
+            Button_Credits = AddTextButton(Language.UI_CREDITS, 40, CLOSE);
             (Button_Credits as TextButton).TextDefaultColor = new Color(252, 201, 27);
             (Button_Credits as TextButton).Text.OutlineColour = new Color(28, 20, 0);
             (Button_Credits as TextButton).TextHoverColor = new Color(254, 239, 186);

@@ -218,6 +218,12 @@ namespace TALBETRA.UI {
         public int PlayerNo = -1;
 
         public int ShopNo = 0;
+
+        // Values of ShopNo: the hat and facewear shop is where unlocks are bought
+        public enum ShopLocations
+        {
+            Home = 10
+        }
         private bool LongShop = false;
 
         private float ControlPromptAcceptTargetY = 0;

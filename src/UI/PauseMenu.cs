@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using SFML.System;
 using SFML.Window;
 
+using TALBETRA.Display;
 using TALBETRA.UI.Components;
 
 namespace TALBETRA.UI
@@ -187,7 +188,7 @@ namespace TALBETRA.UI
             }
 
             // The prompt is placed relative to Menu, so it moves with the menu slide.
-            ControlPrompt = Game.ControlTutorials.AddPrompt(Game.Config.PlayerControls[0].Control_AcceptUse, Button_Resume.Position + new Vector2f(600, 100), Menu, added:true);
+            ControlPrompt = Game.ControlTutorials.AddPrompt(Game.Config.PlayerControls[0].Control_AcceptUse, Button_Resume.Position + new Vector2f(600, 100), Menu, limitToOne: true);
             ControlPromptTarget = ControlPrompt.Position;
             ControlPromptDefaultX = ControlPrompt.X;
 
@@ -284,7 +285,7 @@ namespace TALBETRA.UI
 
             if (Menu.Y != PosDestinationY)
             {
-                PosDestinationPerc = Utils.LinearInterpolate(PosDestinationPerc, 1.0f, 6.0f * dt, forceMin: 0.005f);
+                PosDestinationPerc = Utils.LinearInterpolate(PosDestinationPerc, 1.0f, 6.0f * dt, roundRange: 0.005f);
                 Menu.Y = Utils.CosineInterpolate(PosStartY, PosDestinationY, PosDestinationPerc, true);
             }
 

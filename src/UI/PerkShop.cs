@@ -770,7 +770,7 @@ namespace TALBETRA.UI
             else if(PlayerNo >= 0 && PlayerNo < Game.Players.Count && Game.Players[PlayerNo]?.Character != null)
                 Game.Players[PlayerNo].Character.CanControl = true;
             if (Game.CurrentLevel == Game.LEVEL.OVERMAP && Game.Level != null && (Game.Level as OverMap).PartyLeader != null)
-                Game.OverworldLevel.PartyLeader.CanMove = true;
+                (Game.OverworldLevel as OverMap).PartyLeader.CanMove = true;
         }
 
         public override void Update(float dt)

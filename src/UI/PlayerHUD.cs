@@ -486,7 +486,7 @@ namespace TALBETRA.UI
 						continue;
 
 					// Slot index i maps to item (Item)(i+1).
-					Items[i] = new ItemButton(Game, (Item)i + 1, amount, PlayerNo);
+					Items[i] = new ItemButton(Game, (HubShop.Item)i + 1, amount, PlayerNo);
 					Items[i].Position = new Vector2f(30 * xiw, 0);
 					Items[i].SetScale(0.6f);
 					Items[i].BarContainer.ScaleY = 0.6f;

@@ -51,9 +51,9 @@ namespace TALBETRA.UI
 			BuyingForSurvivor = buyingForSurvivor;
 			// Back and PriceBack are both children of this item, so their X values are relative to
 			// the item's own X.
-			Back = Graphics.GetAnimatedSprite(Game, "gui/menu/hubShop/item.xml", addToObjects: true, setTexture: true);
+			Back = Graphics.GetAnimatedSprite(Game, "gui/menu/hubShop/item.xml", addToUpdateList: true, setFrame: true);
 			AddChild(Back, true, true);
-			PriceBack = Graphics.GetAnimatedSprite(Game, "gui/menu/hubShop/itemPrice.xml", addToObjects: true, setTexture: true);
+			PriceBack = Graphics.GetAnimatedSprite(Game, "gui/menu/hubShop/itemPrice.xml", addToUpdateList: true, setFrame: true);
 			PriceBack.Position = new Vector2f(490.0f, 0.0f);
 			AddChild(PriceBack, true, true);
 			// Frame 1 is the unselected look and frame 2 the selected look, as Select() and
@@ -547,14 +547,14 @@ namespace TALBETRA.UI
 			// every player with save data.
 			if (Game.Players[PlayerNo].SaveData.Stats.BossRevives >= 5)
 			{
-				Game.Players[PlayerNo].SaveData.HatUnlocks[(int)HatID.Army_Hat] = true;
+				Game.Players[PlayerNo].SaveData.HatUnlocks[(int)HatUnlocks.ArmyHat] = true;
 
 				if (Game.LocalMultiplayer)
 				{
 					for (int t = 0; t < Game.Players.Count; t++)
 					{
 						if (Game.Players[t]?.SaveData != null)
-							Game.Players[t].SaveData.HatUnlocks[(int)HatID.Army_Hat] = true;
+							Game.Players[t].SaveData.HatUnlocks[(int)HatUnlocks.ArmyHat] = true;
 					}
 				}
 
@@ -606,7 +606,7 @@ namespace TALBETRA.UI
 			}
 
 			if (Shop is HubShop)
-				((HubShop)Shop).SetMessage();
+				((HubShop)Shop).SetMessage("");
 		}
 
 		public void Close()

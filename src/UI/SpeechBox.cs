@@ -85,7 +85,7 @@ namespace TALBETRA.UI
             // controls; it is only dropped when another accept control remains to show.
             List<int> controlPrompt = new List<int>(Game.Config.PlayerControls[PlayerNo].Control_AcceptUse);
             if (controlPrompt.Count > 1)
-                controlPrompt.Remove((int)EventHandler.MouseButton.Left);
+                controlPrompt.Remove((int)SFML.Window.Mouse.Button.Left + 150);
 
             ControlTut = Game.ControlTutorials.AddPrompt(controlPrompt, new Vector2f(), Main, true, true, false, -1, true, "", "");
             ControlTut.Position = new Vector2f(Back.Width - 10, Back.Height - 10);

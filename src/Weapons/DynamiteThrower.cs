@@ -154,13 +154,13 @@ namespace TALBETRA.Weapons
 
         public override void Explode(Projectile proj, dynamic hitTarget)
         {
-            base.Explode(proj, hitTarget);
+            base.Explode(proj, (object)hitTarget);
             // Dynamite stops after the base explosion; snowballs add a snow burst, landing at the
             // hit target's Y or 30 below the projectile.
             if (!Snowballs)
                 return;
             else
-                Particle.Explosion(typeof(Particle), new Vector2f(proj.X, proj.Y - 82), 10, Game.Layer_Objects, Game, Graphics.GetAnimatedSpriteData("effect/snow.xml"),
+                Particle.Explosion(new Vector2f(proj.X, proj.Y - 82), 10, Game.Layer_Objects, Game, Graphics.GetAnimatedSpriteData("effect/snow.xml"),
                     hitTarget != null ? hitTarget.Y : proj.Y + 30, new MinMax(-60, 60), new MinMax(-1000, -300), new MinMax(-800, 800), syncOverNetwork: false, canRotate: true, modelFrame: 0, fadeOnHitGround: true, shadow: true, scale: Utils.RandomInt(50, 100), gravityMod: 0.6f, canBounce: false);
         }
     }

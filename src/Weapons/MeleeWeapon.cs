@@ -73,7 +73,7 @@ namespace TALBETRA.Weapons
                 if (Hits >= (hitMaxOverride == -1 ? HitMax.Max : hitMaxOverride))
                     break;
 
-                var obj = Game.Level.CollisionList[i];
+                dynamic obj = Game.Level.CollisionList[i];
 
                 // Allies are skipped only when they are characters, base objects or dummies; other
                 // same-team entities can still be struck.

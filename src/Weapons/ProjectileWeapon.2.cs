@@ -41,7 +41,7 @@ namespace TALBETRA.Weapons
             // repeated marks look different.
             if (Decal != null && hitTarget == null && Game.Config.BulletHoleDecals)
             {
-                AnimatedSprite decal = new AnimatedSprite(Game, Decal, autoRelease: true);
+                AnimatedSprite decal = new AnimatedSprite(Game, Decal, addToUpdateList: true);
 
                 decal.Position = proj.Position;
                 decal.GotoAndStop(Utils.RandomInt(1, decal.TotalFrames));
@@ -137,7 +137,7 @@ namespace TALBETRA.Weapons
             AnimatedSprite critHit = Graphics.GetAnimatedSprite(Game, Utils.RandomInt(0, 1) == 1 ? "effect/meleeHit1.xml" : "effect/meleeHit2.xml", true, true);
             critHit.RemoveOnAnimationFinish = true;
             critHit.Position = proj.Position;
-            Game.Layer_OtherAbove.AddChild(critHit, sort: true, autoRelease: true);
+            Game.Layer_OtherAbove.AddChild(critHit, callOnAdded: true, updateTransformB: true);
 
             // The hit counter text only appears from the second repel onward, e.g. "2HIT".
             if (proj.TimesRepelled >= 2)
@@ -145,7 +145,7 @@ namespace TALBETRA.Weapons
                 TextParticle critText = new TextParticle(Game, proj.TimesRepelled + "HIT", (hitTarget as DisplayObject).Y, -700, Utils.RandomInt(-200, 200), 500, "", default, default, 35);
                 critText.Position = new Vector2f(proj.X, critText.GroundY);
                 critText.Model.Y = -Math.Abs(critText.GroundY - (proj.Y - 100));
-                Game.Layer_OtherAbove.AddChild(critText, sort: true, autoRelease: true);
+                Game.Layer_OtherAbove.AddChild(critText, callOnAdded: true, updateTransformB: true);
             }
 
             // Networking

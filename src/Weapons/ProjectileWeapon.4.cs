@@ -248,7 +248,7 @@ namespace TALBETRA.Weapons
             // The one-shot start sound plays alongside the loop rather than before it.
             if (SoundEffect_LoopStart.Length != 0) Audio.PlaySound(
                 SoundEffect_LoopStart,
-                OpenALSoundSource.HighthitchAttack,
+                4,
                 -1,
                 Audio.VolumeScaleBasedOnPos(SourceObject.X, Game.Camera)
             );

@@ -69,7 +69,7 @@ namespace TALBETRA.Effects.Particles
         public float StaticFallSpeed = 0;
 
         public Particle(Game Game, dynamic model, float groundY, float forceY, float forceX, float frictionX = 500f)
-            : base(Game, model)
+            : base(Game, (object)model)
         {
             SpawnType = ObjectSpawnType.Particle;
             GroundY = groundY;
@@ -145,7 +145,7 @@ namespace TALBETRA.Effects.Particles
                 if (Parent == null)
                     Deinit();
                 else
-                    Parent.RemoveChild(this, isDeinitAllowed: true);
+                    Parent.RemoveChild(this, callOnRemoved: true);
                 return;
             }
 
@@ -255,7 +255,7 @@ namespace TALBETRA.Effects.Particles
             }
 
             Model.Y += Velocity.Y * dt;
-            Move(Velocity.X * dt);
+            Move(Velocity.X * dt, 0);
         }
 
         protected virtual void OnHitGround()
@@ -312,7 +312,7 @@ namespace TALBETRA.Effects.Particles
                     Model = null;
                 }
                 RemoveShadow();
-                Parent.RemoveChild(this, isDeinitAllowed: true);
+                Parent.RemoveChild(this, callOnRemoved: true);
             }
             else if (FadeOnHitGround && !Fading && !FadeTimerRunning)
             {
@@ -345,14 +345,14 @@ namespace TALBETRA.Effects.Particles
             if (ShadowBack != null)
             {
                 if (ShadowBack.Parent != null)
-                    ShadowBack.Parent.RemoveChild(ShadowBack, isDeinitAllowed: true);
+                    ShadowBack.Parent.RemoveChild(ShadowBack, callOnRemoved: true);
                 ShadowBack = null;
             }
 
             if (Shadow == null)
                 return;
             if (Shadow.Parent != null)
-                Shadow.Parent.RemoveChild(Shadow, isDeinitAllowed: true);
+                Shadow.Parent.RemoveChild(Shadow, callOnRemoved: true);
             Shadow = null;
         }
 

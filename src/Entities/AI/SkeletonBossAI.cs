@@ -308,7 +308,7 @@ namespace TALBETRA.Entities.AI
 				}
 
 				// Targets further left than AttackRange.X from the boss are never swung at.
-				if (T.X < Obj.X - AttackRange.X) return;
+				if (Target.X < Obj.X - AttackRange.X) return;
 				 
 				SkeletonBoss caster = (SkeletonBoss)Obj;
                 if (caster.Retrating != 0) return;

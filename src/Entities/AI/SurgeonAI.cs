@@ -214,7 +214,7 @@ namespace TALBETRA.Entities.AI
 
                 // The total on screen is capped at 45 however many players join.
                 ModdedZombieEncounter.MaxEnemies = (uint)System.Math.Min(System.Math.Ceiling(ModdedZombieEncounter.MaxEnemies * diffAmountI), 45);
-                ModdedZombieEncounter.MinEnemies = (uint)System.Math.Ceiling(ModdedZombieEncounter.MinEnemies + (4 * (Game.Players.Count - 1)));
+                ModdedZombieEncounter.MinEnemies = (uint)System.Math.Ceiling((float)ModdedZombieEncounter.MinEnemies + (4 * (Game.Players.Count - 1)));
                 ModdedZombieEncounter.SpawnInterval = (uint)System.Math.Ceiling(ModdedZombieEncounter.SpawnInterval * diffIntervalI);
                 ModdedZombieEncounter.MaxSpecialEnemies = (uint)(ModdedZombieEncounter.MaxSpecialEnemies + (Game.Players.Count - 1));
             }

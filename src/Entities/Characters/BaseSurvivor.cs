@@ -19,6 +19,13 @@ namespace TALBETRA.Entities.Characters
         private const int NET_AUTO_REVIVE = 103;
         public const int NET_GRID_MOVE = 104;
 
+        // Object events that BaseSurvivorSpawn sends through its survivor
+        public enum BaseSurvivorNetworkEvent
+        {
+            GridMove = NET_GRID_MOVE,
+            SyncAppearance = GameObject.NetworkEvent_Type.Revive
+        }
+
         public override SaveData GetSaveData()
         {
             if(Manager != null)

@@ -433,6 +433,12 @@ namespace TALBETRA.Entities.Characters
 				Audio.PlayRandomSound(Assets.Sounds_Splat, 0, volume * Audio.VolumeScaleBasedOnPos(X, Game.Camera));
 		}
 
+		// Character animations played by objects (Rupert.PlayCharacterAnimation)
+		public enum CharacterState
+		{
+			Use_Door = Rupert.ANIM_DOOR_KNOCK
+		}
+
 		public bool CanAttack = true;
 		public bool Attack = false;
 		public bool Attacking = false;

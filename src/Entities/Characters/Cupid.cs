@@ -94,7 +94,7 @@ namespace TALBETRA.Entities.Characters
                 // the starting 150.
                 if(Coins > 0)
                 {
-                    Particle.Explosion(new Vector2f(X, Y + 2), Coins, Game.Layer_Objects, Game, spawnType: ObjectSpawnType.Pickup_Coin);
+                    Particle.Explosion(new Vector2f(X, Y + 2), Coins, Game.Layer_Objects, Game, ObjectSpawnType.Pickup_Coin, Y, new MinMax(-40, 40), new MinMax(-1200, -400), new MinMax(-300, 300));
                 }
             }
         }
@@ -113,7 +113,7 @@ namespace TALBETRA.Entities.Characters
                 // 2500 damage gives 2 coins, 400 gives 1, and with 1 coin left any hit gives 1.
                 int coins = Math.Min((int)Math.Max(Math.Floor((float)amount / 1000), 1), Coins);
 
-                Particle.Explosion(new Vector2f(X, Y - 158), coins, Game.Layer_Objects, Game, spawnType: ObjectSpawnType.Pickup_Coin);
+                Particle.Explosion(new Vector2f(X, Y - 158), coins, Game.Layer_Objects, Game, ObjectSpawnType.Pickup_Coin, Y, new MinMax(-40, 40), new MinMax(-1200, -400), new MinMax(-300, 300));
 
                 Coins -= coins;
             }

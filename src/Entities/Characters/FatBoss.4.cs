@@ -65,7 +65,7 @@ namespace TALBETRA.Entities.Characters
                         TALBETRA.Effects.Particles.Particle.Explosion(new Vector2f(X, Y - 55), particles, Game.Layer_Objects,
                                                                     Game, ObjectSpawnType.Character_Maggot, Y + 1,
                                                                     new MinMax(0, 150), new MinMax(-1600, -600), new MinMax(-400, 400),
-                                                                    setFadeOut: 500);
+                                                                    frictionX: 500);
 
                         LastBodyFrame = CurrentBodyFrame;
                     }

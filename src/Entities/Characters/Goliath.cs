@@ -53,7 +53,7 @@ namespace TALBETRA.Entities.Characters
 
         public Goliath(Game game) : base(game, Display.Graphics.GetAnimatedSprite(game, "character/goliath/goliath.xml", true, true))
         {
-            SpawnType = TALBETRA.Entities.ObjectSpawnType.Character_Goliath;
+            SpawnType = TALBETRA.ObjectSpawnType.Character_Goliath;
             
             Collision_Body = new SFML.Graphics.RectangleShape(new SFML.System.Vector2f(160, 280));
             Collision_Body.Origin = new SFML.System.Vector2f(80, 275);
@@ -172,7 +172,7 @@ namespace TALBETRA.Entities.Characters
                 }
                 // Zombies keep spawning, one group every timeBetweenGroup, with the other values
                 // passed as given.
-                this.Game.AIManager.SpawnEnemiesOverTime(TALBETRA.Entities.ObjectSpawnType.Character_Zombie, -1, timeBetweenGroup, 0);
+                this.Game.AIManager.SpawnEnemiesOverTime(TALBETRA.ObjectSpawnType.Character_Zombie, -1, timeBetweenGroup, 0);
             }
             
             // Base Defence keeps its own music. Every other mode gets the Goliath track.

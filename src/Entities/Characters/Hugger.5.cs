@@ -8,6 +8,7 @@ using TALBETRA.Entities.AI;
 using TALBETRA.Entities.Objects;
 using TALBETRA.Entities.Objects.Base;
 using TALBETRA.Levels;
+using TALBETRA.Network;
 using TALBETRA.Weapons;
 
 namespace TALBETRA.Entities.Characters {

@@ -56,7 +56,7 @@ namespace TALBETRA.Entities.Characters
 				{
 					if (Model.Anim.CurrentFrame == 42)
 					{
-						Audio.PlaySound(Assets.Music_Boss_FinishHimHit, priority: 1);
+						Audio.PlaySound(Assets.Music_Boss_FinishHimHit, type: 1);
 						Audio.PlaySound("weapons/melee/sfx_sharp_hit_3.ogg", volume: 1.25f, pitch: 0.9f);
 					}
 					else if (Model.Anim.CurrentFrame == Model.Anim.TotalFrames && FinishingChar != null)
@@ -77,7 +77,7 @@ namespace TALBETRA.Entities.Characters
 						if (MainBoss && Game.Level.Mode == Levels.GameMode.BaseDefence)
 						{
 							// Spawn treasure chest!
-							Particle.SpawnParticle(new Vector2f(X, Y), Game.Layer_Objects, Game, ObjectSpawnType.Object_TreasureChest, Y, new MinMax(0), new MinMax(-1200, -1000), Utils.RandomInt(0, 1) == 0 ? new MinMax(-700, -600) : new MinMax(600, 700), 500, false, false, depthOffsetOfParent: -1, spinToHitGround: true, visible: false, gibCollision: ObjectSpawnType.Invalid, gibShadowConfig: true);
+							Particle.SpawnParticle(new Vector2f(X, Y), Game.Layer_Objects, Game, ObjectSpawnType.Object_TreasureChest, Y, new MinMax(0), new MinMax(-1200, -1000), Utils.RandomInt(0, 1) == 0 ? new MinMax(-700, -600) : new MinMax(600, 700), 500, false, false, modelFrame: -1, syncOverNetwork: true, decalOnHitGround: false, decal: ObjectSpawnType.Invalid, shadow: true);
 						}
 						else if (MainBoss)
 						{
@@ -202,7 +202,7 @@ namespace TALBETRA.Entities.Characters
 					if (Model.Anim.CurrentFrame == 13 && !PlaySFXThisFrame)
 					{
 						Audio.PlaySound((Utils.RandomInt(0, 1) == 1 ? "voice/macheteSlinger/attack1.ogg" : "voice/macheteSlinger/attack2.ogg"),
-							priority: 3, volume: Audio.VolumeScaleBasedOnPos(X, Game.Camera) * 0.7f, pitch: Utils.RandomInt(85, 95) / 100.0f);
+							type: 3, volume: Audio.VolumeScaleBasedOnPos(X, Game.Camera) * 0.7f, pitch: Utils.RandomInt(85, 95) / 100.0f);
 					}
 					else if (Model.Anim.CurrentFrame == 19)
 					{
@@ -215,7 +215,7 @@ namespace TALBETRA.Entities.Characters
 							// vertically of the boss.
 							if (Game.Players[i]?.Character != null && Game.Players[i].Character.CanTakeDamage && Math.Abs(Position.Y - Game.Players[i].Character.Position.Y) <= 120 && Math.Abs(Position.X - Game.Players[i].Character.Position.X) <= 280)
 							{
-								Game.Players[i].Character.Damage(AttackDamage, sentByPlayerID: 0, attacker: this);
+								Game.Players[i].Character.Damage(AttackDamage, damageType: 0, sourceObject: this);
 								hit = true;
 							}
 						}
@@ -226,14 +226,14 @@ namespace TALBETRA.Entities.Characters
 							{
 								if (Game.AISurvivors[i] != null && Game.AISurvivors[i].CanTakeDamage && Math.Abs(Position.Y - Game.AISurvivors[i].Position.Y) <= 120 && Math.Abs(Position.X - Game.AISurvivors[i].Position.X) <= 280)
 								{
-									Game.AISurvivors[i].Damage(AttackDamage, sentByPlayerID: 0, attacker: this);
+									Game.AISurvivors[i].Damage(AttackDamage, damageType: 0, sourceObject: this);
 									hit = true;
 								}
 							}
 
 							// Shockwave is evaluated first so it always runs even when something
 							// was already hit.
-							hit = Shockwave() || hit;
+							hit = Shockwave(new Vector2f()) || hit;
 						}
 
 						if (hit)

@@ -470,7 +470,7 @@ namespace TALBETRA.Entities.Characters
                     {
                         // Ignored while Escape or Return is held, so confirming a menu does not
                         // also use an item.
-                        if (this.Game.HUD == null || this.Game.Controller.GetDownStatus(TALBETRA.Work.Controls.Escape, this.Game.Players[this.PlayerNo].JoystickId) || this.Game.Controller.GetDownStatus(TALBETRA.Work.Controls.Return, this.Game.Players[this.PlayerNo].JoystickId))
+                        if (this.Game.HUD == null || this.Game.Controller.GetDownStatus(Controller.B, this.Game.Players[this.PlayerNo].JoystickId) || this.Game.Controller.GetDownStatus(Controller.A, this.Game.Players[this.PlayerNo].JoystickId))
                             return;
 
                         // Single Player or multiplayer

@@ -18,7 +18,7 @@ namespace TALBETRA.Entities.Characters
         protected List<string> SoundEffects_Attack = new List<string> { };
         protected bool SoundEffects_AttackEnabled = true;
 
-        public MeleeComboCharacter(Game Game, dynamic model = null) : base(Game, model) { }
+        public MeleeComboCharacter(Game Game, dynamic model = null) : base(Game, (object)model) { }
 
         protected void SetAttackAnimations(int firstAttack, int lastAttack = 0)
         {

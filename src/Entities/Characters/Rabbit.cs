@@ -20,7 +20,7 @@ namespace TALBETRA.Entities.Characters
         public Rabbit(Game game)
             : base(game, Graphics.GetAnimatedSprite(game, "character/rabbit/rabbit.xml", true, true))
         {
-            SpawnType = Editor.ObjectSpawnType.Character_Rabbit;
+            SpawnType = ObjectSpawnType.Character_Rabbit;
 
             Collision_Body = new RectangleShape() { Size = new Vector2f(60, 80) };
             Collision_Body.Origin = new Vector2f(30, 75);

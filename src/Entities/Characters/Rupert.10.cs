@@ -40,9 +40,9 @@ namespace TALBETRA.Entities.Characters
 					// A primary id of -1 equips weapon 0 instead, so the special slot is never
 					// given a negative id.
 					if (Weapon_PrimaryID == -1)
-						ChangeSpecialWeapon(0, sendNetworkEvent: true, forceEquip: true);
+						ChangeSpecialWeapon(0, sendNetworkEvent: true, sfx: true);
 					else
-						ChangeSpecialWeapon(Weapon_PrimaryID, sendNetworkEvent: true, forceEquip: true);
+						ChangeSpecialWeapon(Weapon_PrimaryID, sendNetworkEvent: true, sfx: true);
 
 					Weapon.StartFireGap();
 					// The nested Reload(true) runs only for this character's own client, and only
@@ -179,7 +179,7 @@ namespace TALBETRA.Entities.Characters
 			else
 				dropPos = new Vector2f(X, Y - 80);
 
-			var particle = Particle.SpawnParticle(dropPos, Game.Layer_Objects, Game, ObjectSpawnType.Pickup_Hat, Y + 1, new MinMax(-100, 100), new MinMax(-1200, -400), new MinMax(-400, 400), 500, forceValue: hat);
+			var particle = Particle.SpawnParticle(dropPos, Game.Layer_Objects, Game, ObjectSpawnType.Pickup_Hat, Y + 1, new MinMax(-100, 100), new MinMax(-1200, -400), new MinMax(-400, 400), 500, modelFrame: hat);
 
 			if (particle?.Model != null)
 			{

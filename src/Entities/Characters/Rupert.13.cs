@@ -13,7 +13,7 @@ namespace TALBETRA.Entities.Characters
 		/// </summary>
 		public void ChangeMeleeWeapon(int type, bool sendNetworkEvent = true)
 		{
-			Audio.PlaySound(@"weapons/sfx_weapon_swap_1.ogg", Volume: Audio.VolumeScaleBasedOnPos(X, Game.Camera));
+			Audio.PlaySound(@"weapons/sfx_weapon_swap_1.ogg", volume: Audio.VolumeScaleBasedOnPos(X, Game.Camera));
 			if (Weapon_Melee is ChainBoneSaw)
 				(Weapon_Melee as ChainBoneSaw).Release();
 			if (CurrentWeapon == ANIM_LEAP_FORWARD || CurrentWeapon == ANIM_LEAP_FORWARD_STAND)

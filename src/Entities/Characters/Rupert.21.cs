@@ -12,7 +12,7 @@ namespace TALBETRA.Entities.Characters {
 
             // The grunt and alignment only run after this frame is set.
             Model.SetFrame(ANIM_HUGGER_PUSHOFF_DEATH);
-            Audio.PlaySound("voice/hugger/grunt2.ogg", voice, -1, 1.3f);
+            Audio.PlaySound("voice/hugger/grunt2.ogg", Audio.VOICE, -1, 1.3f);
 
             (EnemyOnTop as Hugger).ScaleX = ScaleX;
             (EnemyOnTop as Hugger).Position = Position;

@@ -7,6 +7,7 @@ using System.Drawing.Imaging;
 using TALBETRA.Display;
 
 using static TALBETRA.DamageType;
+using static TALBETRA.Game;
 
 namespace TALBETRA.Entities.Characters
 {

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 using SFML.System;
 using SFML.Graphics;
@@ -80,7 +81,7 @@ namespace TALBETRA.Entities.Characters
 
 			if (Game?.Player?.SaveData?.Progress != null && !Game.Player.SaveData.Progress.Tutorial_GatlingRotate)
 			{
-				ControlTutorial t = Game.ControlTutorials.AddTutorial(new List<int>() { (int)Controls.RotateUp, (int)Controls.RotateDown }, Language.UI_TUT_ROTATE, new Vector2f());
+				ControlTutorial t = Game.ControlTutorials.AddTutorial(Game.Config.PlayerControls[0].Control_MoveUp.Concat(Game.Config.PlayerControls[0].Control_MoveDown).ToList(), Language.UI_TUT_ROTATE, new Vector2f());
 				t.Position = new Vector2f((float)Game.Size.X / 2, 300);
 				// Calling RemoveTutorialMessagesIn with ANIM_KNOCKBACK as its argument (a name
 				// taken from the animation constants) looks odd, but the call is kept exactly as

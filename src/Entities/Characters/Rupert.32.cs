@@ -120,7 +120,7 @@ namespace TALBETRA.Entities.Characters
                 RampSurfBoost(-200, 1.5f);
                 SurfJumpVelocityAdd = 150;
             }
-            Audio.PlaySound("misc/sfx_woosh_1.wav", loop: 0, vol: Audio.VolumeScaleBasedOnPos(X, Game.Camera));
+            Audio.PlaySound("misc/sfx_woosh_1.wav", type: 0, volume: Audio.VolumeScaleBasedOnPos(X, Game.Camera));
             if (syncOverNetwork) NetworkObjectEvent(32);
         }
 
@@ -141,7 +141,7 @@ namespace TALBETRA.Entities.Characters
             CurrentWeapon = ANIM_LEAP_BACK_STAND;
             BackupWeaponID = Weapon_MeleeID;
             BackupWeaponFrame = Weapon_Melee.Frame;
-            ChangeMeleeWeapon(9, sendNetworkObjectEvent: false);
+            ChangeMeleeWeapon(9, sendNetworkEvent: false);
             ToggleAimline(false);
 
             if (sendNetworkEvent) NetworkObjectEvent(34);
@@ -157,7 +157,7 @@ namespace TALBETRA.Entities.Characters
         {
             // Restores the backed-up melee weapon. Only the server spawns the shovel pickup and
             // then broadcasts the spawn.
-            ChangeMeleeWeapon(BackupWeaponID, sendNetworkObjectEvent: false);
+            ChangeMeleeWeapon(BackupWeaponID, sendNetworkEvent: false);
             UsingShovel = false;
             CurrentWeapon = 1;
             BackupWeaponID = 0;

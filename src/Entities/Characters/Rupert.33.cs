@@ -85,7 +85,7 @@ namespace TALBETRA.Entities.Characters
             if (!EvadeFireTutorial && IsPlayer())
             {
                 EvadeFireTutorial = true;
-                ControlTutorial Tutorial = Game.ControlTutorials.AddTutorial(Game.Config.PlayerControls[0].Control_Evade, Language.Language.UI_TUT_DODGE);
+                ControlTutorial Tutorial = Game.ControlTutorials.AddTutorial(Game.Config.PlayerControls[0].Control_Evade, Language.UI_TUT_DODGE);
                 Tutorial.Position = new Vector2f(Game.Size.X / 2f, Game.Size.Y - 100);
                 Game.ControlTutorials.RemoveTutorialMessagesIn(8);
 

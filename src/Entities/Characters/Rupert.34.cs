@@ -28,7 +28,7 @@ partial class Rupert : MeleeComboCharacter
 
         switch (eventID)
         {
-            case (int)PacketTypes.ObjectRequest:
+            case NET_SHOOT:
             {
                 var angle = args.ReadFloat();
                 var velocity = new Vector2f(args.ReadFloat(), args.ReadFloat());
@@ -56,32 +56,32 @@ partial class Rupert : MeleeComboCharacter
                 break;
             }
             
-            case (int)PacketTypes.ObjectStop:
+            case NET_RELEASE_WEAPON:
             {
                 ReleaseWeapon();
                 break;
             }
             
-            case (int)PacketTypes.ObjectStart:
+            case NET_CHARGE_WEAPON:
             {
                 if (Weapon.ChargeShots)
                     Weapon.StartCharging();
                 break;
             }
             
-            case (int)PacketTypes.ObjectRequest2:
+            case NET_CHANGE_SPECIAL:
             {
                 ChangeSpecialWeapon(args.ReadByte(), false, true);
                 break;
             }
             
-            case (int)PacketTypes.ObjectStatus: 
+            case NET_RELOAD: 
             {
                 Reload(false);
                 break;
             }
             
-            case (int)PacketTypes.Info:
+            case NET_LEAP:
             {
                 int wepNo = args.ReadByte();
                 int leapNo = args.ReadByte();
@@ -91,7 +91,7 @@ partial class Rupert : MeleeComboCharacter
                 break;
             }
             
-            case (int)PacketTypes.Start:
+            case NET_LEAP_GETUP:
             {
                 if (Leaping && Model.CurrentFrame != ANIM_LEAP_BACK_STAND && Model.CurrentFrame != ANIM_LEAP_FORWARD_STAND)
                 {
@@ -105,20 +105,20 @@ partial class Rupert : MeleeComboCharacter
                 break;
             }
 
-            case (int)PacketTypes.Reload:
+            case NET_EVADE:
             {
                 DoEvade(args.ReadByte() - 1, false);
                 break;
             }
             
-            case (int)PacketTypes.Reload2:
+            case NET_PKNOCKBACK:
             {
                 Velocity = new Vector2f(args.ReadFloat(), args.ReadFloat());
                 KnockBackAnim();
                 break;
             }
 
-            case (int)PacketTypes.ObjectClose:
+            case NET_ATTACK_COMBO:
             {
                 Attacking = true;
                 CurrentAttack = args.ReadByte();
@@ -150,13 +150,13 @@ partial class Rupert : MeleeComboCharacter
                 break;
             }
 
-            case (int)PacketTypes.ObjectClose2:
+            case NET_ATTACK_STOP:
             {
                 StopAttacking();
                 break;
             }
             
-            case (int)PacketTypes.StatUpdate2: //Drop hat/facewear
+            case NET_DROP_HAT: //Drop hat/facewear
             {
                 if (args.ReadBoolean())
                     DropFacewear(args.ReadByte()); //DroppingItemType
@@ -165,7 +165,7 @@ partial class Rupert : MeleeComboCharacter
                 break;
             }
 
-            case (int)PacketTypes.StatUpdate:
+            case NET_CHANGE_HAT:
             {
                 if (args.ReadBoolean())
                     ChangeFacewear(args.ReadByte(), false); //Change Facewear
@@ -174,13 +174,13 @@ partial class Rupert : MeleeComboCharacter
                 break;
             }
 
-            case (int)PacketTypes.StatUpdate3:
+            case NET_CHANGE_SIDEARM:
             {
                 ChangeSidearm(args.ReadByte(), false); //Change Sidearm
                 break;
             }
 
-            case (int)PacketTypes.StatUpdate4:
+            case NET_CHANGE_MELEE:
             {
                 var meleeNo = args.ReadByte();
                 if (args.ReadBoolean())
@@ -190,43 +190,43 @@ partial class Rupert : MeleeComboCharacter
                 break;
             }
 
-            case (int)PacketTypes.StatUpdate5:
+            case NET_SURF_JUMP:
             {
                 SurfJump(-700, false);
                 break;
             }
 
-            case (int)PacketTypes.StatUpdate6:
+            case NET_DIG:
             {
                 DigHole(false);
                 break;
             }
             
-            case (int)PacketTypes.StatUpdate7:
+            case NET_SHOVEL_USE:
             {
                 UseShovel(false);
                 break;
             }
             
-            case (int)PacketTypes.StatUpdate8:
+            case NET_SHOVEL_DROP:
             {
                 DropShovel(false, args.ReadBoolean());
                 break;
             }
 
-            case (int)PacketTypes.StatUpdate9:
+            case NET_REVIVE:
             {
                 Revive(args.ReadByte(), false);
                 break;
             }
 
-            case (int)PacketTypes.StatUpdate10:
+            case NET_REVIVE_END:
             {
                 ReviveEnd(false);
                 break;
             }
 
-            case (int)PacketTypes.StatUpdate11: //Change max health
+            case NET_INC_HEALTH_MAX: //Change max health
             {
                 var newHearts = args.ReadByte();
                 HealthMax = (uint)(newHearts * 20000);
@@ -250,13 +250,13 @@ partial class Rupert : MeleeComboCharacter
                 break;
             }
 
-            case (int)PacketTypes.StatUpdate12:
+            case NET_THINK:
             {
                 StartThinking = args.ReadBoolean();
                 break;
             }
 
-            case (int)PacketTypes.StatUpdate13:
+            case NET_MAGGOTS:
             {
                 MaggotCount = args.ReadByte();
                 UpdateMaggots();
@@ -270,28 +270,28 @@ partial class Rupert : MeleeComboCharacter
                 break;
             }
 
-            case (int)PacketTypes.StatUpdate14:
+            case NET_UPDATE_MONEY:
             {
                 Game.Players[PlayerNo].Money = args.ReadInt32();
                 Game.HUD.UpdatePlayersMoney(PlayerNo);
                 break;
             }
 
-            case (int)PacketTypes.StatUpdate17:
+            case NET_SPENT_MONEY:
             {
                 if (Game.Players[PlayerNo].SaveData?.Progress != null)
                     Game.Players[PlayerNo].SaveData.Progress.SpentMoney = true;
                 break;
             }
 
-            case (int)PacketTypes.StatUpdate16:
+            case NET_UPDATE_MATERIALS:
             {
                 Game.Players[PlayerNo].Materials = args.ReadInt32();
                 Game.HUD.UpdatePlayersMaterials(PlayerNo);
                 break;
             }
 
-            case (int)PacketTypes.StatUpdate15:
+            case NET_UPDATE_INVENTORY:
             {
                 var itemNo = args.ReadByte();
                 var amount = args.ReadInt32();
@@ -302,13 +302,13 @@ partial class Rupert : MeleeComboCharacter
                 break;
             }
 
-            case (int)PacketTypes.StatUpdate18:
+            case NET_USE_INVENTORY_ITEM:
             {
                 Game.HUD.UpdatePlayersItemInUse(PlayerNo, args.ReadByte(), args.ReadBoolean());
                 break;
             }
 
-            case (int)PacketTypes.StatUpdate19:
+            case NET_CHANGED_BODY:
             {
                 CurrentBody = args.ReadByte();
                 byte bodyR = args.ReadByte();
@@ -322,7 +322,7 @@ partial class Rupert : MeleeComboCharacter
                 break;
             }
 
-            case (int)PacketTypes.StatUpdate20:
+            case NET_RECUSTOMISED_CHAR:
             {
                 //Read new info
                 CurrentBody = args.ReadByte();
@@ -375,7 +375,7 @@ partial class Rupert : MeleeComboCharacter
                 break;
             }
             
-            case (int)PacketTypes.StatUpdate22:
+            case NET_CHANGED_HAT_COLOUR:
             {
                 bool changingFacewear = args.ReadBoolean();
                 byte r = args.ReadByte();
@@ -400,14 +400,14 @@ partial class Rupert : MeleeComboCharacter
                 break;
             }
 
-            case (int)PacketTypes.StatUpdate23:
+            case NET_PLAY_ANIM:
             {
                 int charAnimNo = args.ReadByte();
                 PlayCharacterAnimation(charAnimNo, false);
                 break;
             }
 
-            case (int)PacketTypes.StatUpdate26:
+            case NET_THROW_DYNAMITE:
             {
                 ThrowDynamite = true;
                 ThrewDynamite = false;
@@ -418,7 +418,7 @@ partial class Rupert : MeleeComboCharacter
                 break;
             }
 
-            case (int)PacketTypes.StatUpdate27:
+            case NET_WEAPON_STAB:
             {
                 if (CurrentWeapon != ANIM_LEAP_FORWARD && CurrentWeapon != ANIM_LEAP_FORWARD_STAND)
                     return;
@@ -436,14 +436,14 @@ partial class Rupert : MeleeComboCharacter
                 break;
             }
 
-            case (int)PacketTypes.StatUpdate24:
+            case NET_SET_SCORE:
             {
                 if (Game.HUD != null)
                     Game.HUD.SetPlayerScore(PlayerNo, args.ReadInt16(), false);
                 break;
             }
 
-            case (int)PacketTypes.StatUpdate25: //Place Object
+            case NET_BASE_PLACE_REQUEST: //Place Object
             {
                 var objType = (ObjectSpawnType)args.ReadByte();
                 Vector2i objSize = new Vector2i(args.ReadByte(), args.ReadByte());
@@ -470,7 +470,7 @@ partial class Rupert : MeleeComboCharacter
                 break;
             }
 
-            case (int)PacketTypes.StatUpdate31: //Move Object
+            case NET_BASE_MOVE_REQUEST: //Move Object
             {
                 var objNo = args.ReadInt16();
                 Vector2i objSize = new Vector2i(args.ReadByte(), args.ReadByte());
@@ -488,7 +488,7 @@ partial class Rupert : MeleeComboCharacter
                 break;
             }
 
-            case (int)PacketTypes.StatUpdate32: //Character build mode toggle
+            case NET_BUILD_MODE_SET: //Character build mode toggle
             {
                 var buildMode = args.ReadBoolean();
                 if (!IsPlayer())
@@ -496,7 +496,7 @@ partial class Rupert : MeleeComboCharacter
                 break;
             }
             
-            case (int)PacketTypes.StatUpdate33: //Character build mode: object type/frame toggle
+            case NET_BUILD_MODE_CHANGE_OBJ: //Character build mode: object type/frame toggle
             {
                 int onObjNo = args.ReadByte();
                 int onObjFrameNo = args.ReadByte();
@@ -508,7 +508,7 @@ partial class Rupert : MeleeComboCharacter
                 break;
             }
             
-            case (int)PacketTypes.StatUpdate28:
+            case NET_BUILD_MODE_PLACING:
             {
                 BuildModeAnim?.StartPlacingObject(false);
                 

@@ -79,7 +79,7 @@ namespace TALBETRA.Entities.Characters
         bool ZombieExtraVisible;
         Color ZombieLegColor;
 
-        object SurfingZombieCol;
+        RectangleShape SurfingZombieCol;
 
         Vector2f DigTargetPos;
 

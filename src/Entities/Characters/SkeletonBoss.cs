@@ -2,6 +2,7 @@ using SFML.Graphics;
 using System;
 using TALBETRA.Display;
 using TALBETRA.Entities.AI;
+using AIModule = TALBETRA.Entities.AI.ArtificialIntelligence;
 
 namespace TALBETRA.Entities.Characters
 {

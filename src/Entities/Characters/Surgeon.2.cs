@@ -161,7 +161,7 @@ namespace TALBETRA.Entities.Characters
 							if (Math.Abs(arm.RotateSpeed - arm.TargetRotation) >= 60)
 							{
 								Audio.PlayRandomSound(Assets.Sounds_Hit_Sharp, 0, 0.3f * Math.Max(1 - Math.Abs(Math.Abs(Game.Camera.X) + Game.Camera.Width / 2f - X) / 1200, 0.01f));
-								Bleed(Entities.DamageType.STAB, new Vector2f(X - 60, Y + 40), 0.75f * Math.Max(1 - Math.Abs(Math.Abs(Game.Camera.X) + Game.Camera.Width / 2f - X) / 1200, 0.01f));
+								Bleed(DamageType.STAB, new Vector2f(X - 60, Y + 40), 0.75f * Math.Max(1 - Math.Abs(Math.Abs(Game.Camera.X) + Game.Camera.Width / 2f - X) / 1200, 0.01f));
 							}
 						}
 					}
@@ -269,7 +269,7 @@ namespace TALBETRA.Entities.Characters
 
 										if (check is Vector2f)
 										{
-											Game.Players[i].Character.Damage(StabDamage, Entities.DamageType.STAB, this, (Vector2f)check);
+											Game.Players[i].Character.Damage(StabDamage, DamageType.STAB, this, (Vector2f)check);
 											Audio.PlayRandomSound(Assets.Sounds_Hit_Sharp, 0);
 										}
 									}
@@ -280,7 +280,7 @@ namespace TALBETRA.Entities.Characters
 						else
 						{
 							Audio.PlayRandomSound(Assets.Sounds_Hit_Sharp, 0, 0.3f * Math.Max(1 - Math.Abs(Math.Abs(Game.Camera.X) + Game.Camera.Width / 2f - X) / 1200, 0.01f));
-							Bleed(Entities.DamageType.STAB, new Vector2f(X - 60, Y + 40), 0.75f * Math.Max(1 - Math.Abs(Math.Abs(Game.Camera.X) + Game.Camera.Width / 2f - X) / 1200, 0.01f));
+							Bleed(DamageType.STAB, new Vector2f(X - 60, Y + 40), 0.75f * Math.Max(1 - Math.Abs(Math.Abs(Game.Camera.X) + Game.Camera.Width / 2f - X) / 1200, 0.01f));
 						}
 					}
 				}
@@ -307,7 +307,7 @@ namespace TALBETRA.Entities.Characters
 
 										if (check is Vector2f)
 										{
-											Game.Players[i].Character.Damage(ChainsawDamage, Entities.DamageType.SAW, this, (Vector2f)check);
+											Game.Players[i].Character.Damage(ChainsawDamage, DamageType.SAW, this, (Vector2f)check);
 											hitSomething = true;
 											TimeSinceLastAttack = 0;
 											ChainSawDMGTimer = 0.03f;

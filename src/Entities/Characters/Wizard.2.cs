@@ -262,7 +262,7 @@ namespace TALBETRA.Entities.Characters
                             }
 
                             // The volume is scaled by the wizard's X relative to the camera.
-                            Audio.PlaySound("misc/PoofReverse.ogg", 0, VolumeScale: Audio.VolumeScaleBasedOnPos(X, Game.Camera));
+                            Audio.PlaySound("misc/PoofReverse.ogg", 0, volume: Audio.VolumeScaleBasedOnPos(X, Game.Camera));
                         }
                     }
                 }
@@ -567,7 +567,7 @@ namespace TALBETRA.Entities.Characters
                 }
 
                 //Green Blast charge sound
-                if (ChargingSpellBlastGreen && SpellChargeSound != null && SpellBlastGreen?.Charge != null) SpellChargeSound.Volume = Audio.GetVolumeIncMaster() * (0.4f + SpellBlastGreen.Charge.ScaleX);
+                if (ChargingSpellBlastGreen && SpellChargeSound != null && SpellBlastGreen?.Charge != null) SpellChargeSound.Volume = Audio.GetVolumeIncMaster(0) * (0.4f + SpellBlastGreen.Charge.ScaleX);
 
                 //Update control player position for HUD
                 if (PlayerControlling && ControllingPlayer != null) ControllingPlayer.Position = Position;

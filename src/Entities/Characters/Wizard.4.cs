@@ -193,7 +193,7 @@ namespace TALBETRA.Entities.Characters
                 SpellChargeSound.Stop();
 
             if (HandBlast.Charging)
-                HandBlast.StopCharging();
+                HandBlast.StopCharging(false);
 
             // In base defence the boss death just restores wave settings and music, with no
             // rewards.

@@ -12,7 +12,7 @@ namespace TALBETRA.Entities.Characters
         /// True only when a player exists at this index and has a character; events 21 and 22 skip
         /// an index without one instead of throwing.
         /// </summary>
-        private static bool HasPlayerCharacter(int index)
+        private bool HasPlayerCharacter(int index)
         {
             var player = Game.Players.ElementAtOrDefault(index);
             return player != null && player.Character != null;

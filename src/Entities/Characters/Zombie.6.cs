@@ -32,7 +32,7 @@ namespace TALBETRA.Entities.Characters
                 // velocity for the network event.
                 Particle gibMask = null;
                 if(GoopHead)
-                    gibMask = GibBodyPart(0, OriginPosition);
+                    gibMask = (Particle)GibBodyPart(0, OriginPosition);
                 else
                 {
                     int count = Utils.RandomInt(5, 8);
@@ -166,7 +166,7 @@ namespace TALBETRA.Entities.Characters
             {
                 // Arms can explode only when the caller allows it, the zombie allows it, and the
                 // random roll returns 1.
-                int[] gibs = GibBodyPart(index, OriginPosition, false, 0, 0, 0, (canExplode && ArmsCanExplode && Utils.RandomInt(0, 1) == 1));
+                int[] gibs = (int[])GibBodyPart(index, OriginPosition, false, 0, 0, 0, (canExplode && ArmsCanExplode && Utils.RandomInt(0, 1) == 1));
                 if(Game.IsServer)
                 {
                     // Index 3 sends event 20 and index 4 sends 21. When gibs exist, the first two
@@ -211,7 +211,7 @@ namespace TALBETRA.Entities.Characters
             // LEG DECAPPITTATION
             else if(index == 2)
             {
-                int[] gibs = GibBodyPart(index, OriginPosition, false, 0, 0, 0, false);
+                int[] gibs = (int[])GibBodyPart(index, OriginPosition, false, 0, 0, 0, false);
                 
                 // Losing the legs stops all movement and entity collision. It also caps speed and
                 // acceleration for any later movement.

@@ -3,6 +3,7 @@ using SFML.System;
 using TALBETRA.Display;
 using TALBETRA.Entities.AI;
 using TALBETRA.Levels;
+using static TALBETRA.Game;
 using TALBETRA.Weapons;
 
 namespace TALBETRA.Entities.Characters

@@ -88,7 +88,7 @@ namespace TALBETRA.Entities.Characters
                             FuseSound.Stop();
                             FuseSound = null;
                         }
-                        if (Game.Config.SoundVolume != 0) Display.Audio.PlaySound("misc/explode2.ogg", 4, -1, 0.3f * Display.Audio.VolumeScaleBasedOnPos(X, Game.Camera));
+                        if (Game.Config.SoundVolume != 0) Audio.PlaySound("misc/explode2.ogg", 4, -1, 0.3f * Audio.VolumeScaleBasedOnPos(X, Game.Camera));
                         if (Game.Level.Mode == GameMode.BaseDefence)
                         {
                             for (int i = 0; i < Game.Level.CollisionList.Count; i++)
@@ -202,7 +202,7 @@ namespace TALBETRA.Entities.Characters
             IgnoreEntityCollision = true;
             if(Game.Config.SoundVolume != 0)
             {
-                FuseSound = TALBETRA.Display.Audio.PlaySound("misc/fuse.ogg", 0, -1, 0.75f * Display.Audio.VolumeScaleBasedOnPos(X, Game.Camera));
+                FuseSound = TALBETRA.Audio.PlaySound("misc/fuse.ogg", 0, -1, 0.75f * Audio.VolumeScaleBasedOnPos(X, Game.Camera));
                 FuseSound.Loop = true;
                 FuseSound.Pitch *= 1.5f;
             }

@@ -76,7 +76,7 @@ namespace TALBETRA.Entities.Objects
                         Text.SetScale(Utils.LinearInterpolate(Text.ScaleX, 0, 8 * dt, true, 0.01f));
                         // The caption's alpha is set directly rather than inherited from the
                         // model, so both fade together off the shared Alpha.
-                        Text.SetColor(new Color(255, 255, 255, Alpha), inheritTransparency: false);
+                        Text.SetColor(new Color(255, 255, 255, Alpha), ignoreAlpha: false);
                     }
                     // Removal waits until the model's scale reaches exactly 0, so the
                     // interpolation has to snap to its target. The 0.01 argument appears to be
@@ -95,7 +95,7 @@ namespace TALBETRA.Entities.Objects
                 Model.SetColor(new Color(255, 255, 255, Alpha));
                 if (Text != null) {
                     Text.SetScale(Utils.LinearInterpolate(Text.ScaleX, 1, 8 * dt, true, 0.01f));
-                    Text.SetColor(new Color(255, 255, 255, Alpha), inheritTransparency: false);
+                    Text.SetColor(new Color(255, 255, 255, Alpha), ignoreAlpha: false);
                 }
                 // The opening ends only when the scale lands exactly on 1. ClosingAnim is checked
                 // first, so a close request cuts the opening short.

@@ -175,17 +175,17 @@ namespace TALBETRA.Entities.Objects
                     {
                         // The crates are particles with fixed velocities. The outer pair land 260
                         // below the door and the inner three land 150 below.
-                        Particle.SpawnParticle(new Vector2f(X, Y - 150), Game.Layer_Objects, Game, ObjectSpawnType.Object_ThrowableCrate, Bottom: (Y + 260),
-                            MaxRunTime: 0, Life: new MinMax(800, 800), VelX: new MinMax(-270, -270), VelY: 500, AddLight: false);
-                        Particle.SpawnParticle(new Vector2f(X, Y - 150), Game.Layer_Objects, Game, ObjectSpawnType.Object_ThrowableCrate, Bottom: (Y + 260),
-                            MaxRunTime: 0, Life: new MinMax(800, 800), VelX: new MinMax(270, 270), VelY: 500, AddLight: false);
+                        Particle.SpawnParticle(new Vector2f(X, Y - 150), Game.Layer_Objects, Game, ObjectSpawnType.Object_ThrowableCrate, groundY: (Y + 260),
+                            groundYOffset: new MinMax(0), forceY: new MinMax(800, 800), forceX: new MinMax(-270, -270), frictionX: 500, canRotate: false);
+                        Particle.SpawnParticle(new Vector2f(X, Y - 150), Game.Layer_Objects, Game, ObjectSpawnType.Object_ThrowableCrate, groundY: (Y + 260),
+                            groundYOffset: new MinMax(0), forceY: new MinMax(800, 800), forceX: new MinMax(270, 270), frictionX: 500, canRotate: false);
                     }
-                    Particle.SpawnParticle(new Vector2f(X, Y - 150), Game.Layer_Objects, Game, ObjectSpawnType.Object_ThrowableCrate, Bottom: (Y + 150),
-                        MaxRunTime: 0, Life: new MinMax(500, 500), VelX: new MinMax(0, 0), VelY: 500, AddLight: false);
-                    Particle.SpawnParticle(new Vector2f(X, Y - 150), Game.Layer_Objects, Game, ObjectSpawnType.Object_ThrowableCrate, Bottom: (Y + 150),
-                        MaxRunTime: 0, Life: new MinMax(500, 500), VelX: new MinMax(-400, -400), VelY: 500, AddLight: false);
-                    Particle.SpawnParticle(new Vector2f(X, Y - 150), Game.Layer_Objects, Game, ObjectSpawnType.Object_ThrowableCrate, Bottom: (Y + 150),
-                        MaxRunTime: 0, Life: new MinMax(500, 500), VelX: new MinMax(400, 400), VelY: 500, AddLight: false);
+                    Particle.SpawnParticle(new Vector2f(X, Y - 150), Game.Layer_Objects, Game, ObjectSpawnType.Object_ThrowableCrate, groundY: (Y + 150),
+                        groundYOffset: new MinMax(0), forceY: new MinMax(500, 500), forceX: new MinMax(0, 0), frictionX: 500, canRotate: false);
+                    Particle.SpawnParticle(new Vector2f(X, Y - 150), Game.Layer_Objects, Game, ObjectSpawnType.Object_ThrowableCrate, groundY: (Y + 150),
+                        groundYOffset: new MinMax(0), forceY: new MinMax(500, 500), forceX: new MinMax(-400, -400), frictionX: 500, canRotate: false);
+                    Particle.SpawnParticle(new Vector2f(X, Y - 150), Game.Layer_Objects, Game, ObjectSpawnType.Object_ThrowableCrate, groundY: (Y + 150),
+                        groundYOffset: new MinMax(0), forceY: new MinMax(500, 500), forceX: new MinMax(400, 400), frictionX: 500, canRotate: false);
                     Audio.PlayRandomSound(Assets.Sounds_Woosh2, 0, 0.7f, Utils.RandomInt(110, 130) / 100f);
                     Game.Level.LightUpExits();
                     Building.NetworkObjectEvent(21); // Door open event. (no ambush)

@@ -219,7 +219,7 @@ namespace TALBETRA.Entities.Objects
 			ExitedRange?.Invoke(this, EventArgs.Empty);
 		}
 
-		public virtual void SetControlPrompt(int playerNo, int playerNo2 = -1)
+		public virtual void SetControlPrompt(int playerNo = -1, int playerNo2 = -1)
 		{
 			// If we're checking the same guys, we only really need to check whether they can be used now, and adjust the tint of the control prompt
 			if (ControlPromptCurrent == playerNo && ControlPromptCurrent2 == playerNo2)

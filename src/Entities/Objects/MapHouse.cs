@@ -1,4 +1,5 @@
 using Lidgren.Network;
+using TALBETRA.Network;
 
 namespace TALBETRA.Entities.Objects
 {

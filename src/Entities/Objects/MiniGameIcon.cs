@@ -45,7 +45,7 @@ namespace TALBETRA.Entities.Objects
             {
                 // Shrinks toward zero; removal happens below 0.05 rather than at zero, since the
                 // interpolation may approach it slowly.
-                SetScale(Utils.LinearInterpolate(ScaleX, 0, 6f * dt, 0.005f));
+                SetScale(Utils.LinearInterpolate(ScaleX, 0, 6f * dt, true, 0.005f));
 
                 // Without a parent the icon keeps shrinking each frame and is never deinitialised
                 // here.
@@ -58,7 +58,7 @@ namespace TALBETRA.Entities.Objects
             else
             {
                 if (ScaleX != 1)
-                    SetScale(Utils.LinearInterpolate(ScaleX, 1, 8f * dt, 0.005f));
+                    SetScale(Utils.LinearInterpolate(ScaleX, 1, 8f * dt, true, 0.005f));
                 if (Snow)
                 {
                     SnowTimer += dt;

@@ -44,7 +44,7 @@ namespace TALBETRA.Entities.Objects
             // Keeps other entities from colliding with the smashed pumpkin.
             this.IgnoreEntityCollision = true;
 
-            Explosion explosion = new Explosion(typeof(Explosion), this.Game, sourceObject as Entity, 14000, 600, false, 0.5f, 150);
+            Explosion explosion = new Explosion(this.Game, sourceObject as Entity, 14000, 600, false, 0.5f, 150);
             explosion.Position = this.Position;
 
             explosion.SetColor(new Color(252, 232, 78, 220));
@@ -59,7 +59,7 @@ namespace TALBETRA.Entities.Objects
 
         protected override void OnDeath(dynamic sourceObject = null, uint damageType = 0)
         {
-            base.OnDeath(sourceObject, damageType);
+            base.OnDeath((object)sourceObject, damageType);
 
             // Only the local player's kills count, and only when Steam is available; other
             // players' kills and remote deaths leave the stat alone.

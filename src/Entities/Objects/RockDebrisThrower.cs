@@ -64,15 +64,15 @@ namespace TALBETRA.Entities.Objects
             AS2.SetScale(Utils.RandomInt(30, 40) / 100f);
             if (Utils.RandomInt(0, 1) == 1)
                 AS2.ScaleX = -AS2.ScaleX;
-            AS2.SetBaseColor(new Color(255, 225, 255, Utils.RandomInt(160, 220)));
-            AS.AddChildAt(AS2);
+            AS2.SetBaseColor(new Color(255, 225, 255, (byte)Utils.RandomInt(160, 220)));
+            AS.AddChildAt(AS2, 0);
 
             return AS;
         }
 
         public override void OnProjectileCollision(Projectile proj, dynamic hitTarget = null, int blocked = 0)
         {
-            base.OnProjectileCollision(proj, hitTarget, blocked);
+            base.OnProjectileCollision(proj, (object)hitTarget, blocked);
 
 
             Vector2f Pos = proj.Position;

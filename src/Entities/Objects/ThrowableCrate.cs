@@ -3,6 +3,7 @@ using SFML.Graphics;
 using SFML.System;
 using System;
 using System.Collections.Generic;
+using TALBETRA.Display;
 using TALBETRA.Effects;
 using TALBETRA.Effects.Particles;
 using TALBETRA.Entities.Characters;

@@ -74,7 +74,7 @@ namespace TALBETRA.UI.Components
             Sprite.Removed += OnSpriteRemoved;
         }
 
-        public Button(UserInterface ui, int id, string sprite, object[] arguments) : base(ui, id)
+        public Button(UserInterface ui, int id, string sprite, params object[] arguments) : base(ui, id)
         {
             // An empty name leaves Sprite null. A caller can then drive the button through Graphic
             // and HitRect instead.
@@ -89,7 +89,7 @@ namespace TALBETRA.UI.Components
                 Arguments = (object[])arguments.Clone();
         }
 
-        public Button(UserInterface ui, int id, object[] arguments) : base(ui, id)
+        public Button(UserInterface ui, int id, params object[] arguments) : base(ui, id)
         {
             if (arguments != null)
                 Arguments = (object[])arguments.Clone();

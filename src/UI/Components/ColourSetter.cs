@@ -60,7 +60,7 @@ namespace TALBETRA.UI.Components
             sliderBack.FillColor = new Color(160, 160, 160, 255);
             sliderBack.Position = new Vector2f(0, -3);
             AnimatedSprite s = Graphics.GetAnimatedSprite(Game, "gui/component/colourSetterSlider.xml");
-            Slider slider = new Slider(this, ID, s, new Vector2f(sliderBack.Size.X, 0), new Vector2f(), 0, argument);
+            Slider slider = new Slider(this, ID, s, new Vector2f(sliderBack.Size.X, 0), new Vector2f(), 0, new object[] { argument });
             // The offset is captured when the slider is added. A setter moved afterwards does not
             // update this slider's offset.
             slider.Offset = GlobalPosition();

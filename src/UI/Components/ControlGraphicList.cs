@@ -41,11 +41,11 @@ namespace TALBETRA.UI.Components
             Setup(Game, controls, false, slashes);
         }
 
-        public void Setup(Game Game, List<int> controls, bool clear, bool slashes = false)
+        public void Setup(Game Game, List<int> controls, bool deleteGraphics, bool slashes = false)
         {
             ControlGraphics = new List<ControlGraphic>();
 
-            if (clear)
+            if (deleteGraphics)
             {
                 for (int i = 0; i < NumChildren; i++)
                 {

@@ -242,7 +242,7 @@ namespace TALBETRA.UI.Components
                     }
 
                     // The parent is told only when the choice actually changes.
-                    UI.OnFunction(this.ID, -1, this.SelectedItem);
+                    UI.OnFunction(this.ID, -1, new object[] { this.SelectedItem });
                 }
             }
 

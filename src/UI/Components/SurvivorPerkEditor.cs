@@ -46,7 +46,7 @@ namespace TALBETRA.UI.Components
             DamageUpgrades = damageUpgrades;
             StatBuffList = new List<StatBuffInfo>()
             {
-                new StatBuffInfo(Language.UI_STATBUFF_SURVIVOR1_NAME, Language.UI_STATBUFF_SURVIVOR1_DESC, "p2small", "Blue", 250, custom: -1),
+                new StatBuffInfo(Language.UI_STATBUFF_SURVIVOR1_NAME, Language.UI_STATBUFF_SURVIVOR1_DESC, "p2small", "Blue", 250, no: -1),
                 new StatBuffInfo(Language.UI_STATBUFF_1_NAME, Language.UI_STATBUFF_1_DESC, "s1", "Blue", 100, 0),
                 new StatBuffInfo(Language.UI_STATBUFF_4_NAME, Language.UI_STATBUFF_4_DESC, "s4", "Purple", 100, 3),
                 new StatBuffInfo(Language.UI_STATBUFF_5_NAME, Language.UI_STATBUFF_5_DESC, "s5", "Orange", 100, 4)

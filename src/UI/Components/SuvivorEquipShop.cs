@@ -90,7 +90,7 @@ namespace TALBETRA.UI.Components
                 case 0:
                     // Row 0 uses icon 0 and takes the item off. It is only enabled when something
                     // is worn.
-                    AddShopItem(item: HubShop.Item.Hat, name: "", price: 0, icon: 0, enabled: CharEditor.Player.CurrentHat != 0);
+                    AddShopItem(id: HubShop.Item.Hat, name: "", price: 0, icon: 0, enabled: CharEditor.Player.CurrentHat != 0);
                     // Item icons start at 1, so hat i is id i + 1 and 0 stays free for "none". A
                     // row is enabled only if it is unlocked and not the one already worn.
                     for (int i = 0; i < HubShop.Hats.Count; i++)
@@ -338,7 +338,7 @@ namespace TALBETRA.UI.Components
                     // When the list moves under a still mouse, hover is re-checked so that
                     // highlighting follows the item now under the cursor.
                     for (int i = 0; i < Components.Count; i++)
-                        if (Components[i] is Button) ((Components[i] as Button).OnMouseMoved(null, null));
+                        if (Components[i] is Button) (Components[i] as Button).OnMouseMoved(null, null);
                 }
             }
 
@@ -357,7 +357,7 @@ namespace TALBETRA.UI.Components
         {
             // Items are stacked 48 px apart, but ActualHeight adds 52 for each one. The button
             // index is the item's position in the list, which OnItemSelected reads back.
-            ShopItem newItem = new ShopItem(Game, PlayerNo, this, id: id, name: name, description: description, price: price, icon: icon, offset: ShopItems.Count * 50, subDescription: subDescription, statBuff: true);
+            ShopItem newItem = new ShopItem(Game, PlayerNo, this, id: id, name: name, description: description, price: price, icon: icon, animOffset: ShopItems.Count * 50, subDescription: subDescription, buyingForSurvivor: true);
             newItem.Position = new Vector2f(Main.X + 44, Main.Y + 40 + (48 * ShopItems.Count));
             newItem.Button = AddButton(newItem, 2, newItem, ShopItems.Count);
             newItem.Button.TintOnHover = false;

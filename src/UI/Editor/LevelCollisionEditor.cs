@@ -330,7 +330,7 @@ namespace TALBETRA.UI.Editor
                 for (uint i = 0; i < cs.GetPointCount(); i++)
                     points.Add(cs.GetPoint(i));
                 Vector2f largestPoint = Collision.CalculateConvexShapeCenter(cs);
-                Vector2f directionalPoint = Utils.GetPointInDirection(mousePos, Utils.GetAngle(largestPoint, mousePos), 1000);
+                Vector2f directionalPoint = Utils.GetPointInDirection(mousePos, (float)Utils.GetAngle(largestPoint, mousePos), 1000);
                 for (int i = 0; i < points.Count; i++)
                 {
                     // Each edge runs from the previous point (wrapping from point 0 to the last

@@ -53,7 +53,7 @@ namespace TALBETRA.Weapons.Enemy
 
         public override object GetProjectileModel()
         {
-            AnimatedSprite ths = Graphics.GetAnimatedSprite(Game, "character/fisherman/fish.xml", playing: true, showNow: true);
+            AnimatedSprite ths = Graphics.GetAnimatedSprite(Game, "character/fisherman/fish.xml", true, true);
             ths.GotoAndStop(Frame);
             ths.SetScale(ProjectileScale);
             return ths;
@@ -141,7 +141,7 @@ namespace TALBETRA.Weapons.Enemy
 
             // One of the two slash effects is picked at random and removes itself when its
             // animation finishes.
-            AnimatedSprite slash = Graphics.GetAnimatedSprite(Game, Utils.RandomInt(0, 1) == 1 ? "effect/meleeHit1.xml" : "effect/meleeHit2.xml", playing: true, showNow: true);
+            AnimatedSprite slash = Graphics.GetAnimatedSprite(Game, Utils.RandomInt(0, 1) == 1 ? "effect/meleeHit1.xml" : "effect/meleeHit2.xml", true, true);
             slash.RemoveOnAnimationFinish = true;
             slash.Position = proj.Position;
             Game.Layer_OtherAbove.AddChild(slash, true, true);

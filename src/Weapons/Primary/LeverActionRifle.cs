@@ -87,8 +87,8 @@ namespace TALBETRA.Weapons.Primary
             SoundEffects_Fire.Add("weapons/SFX_Revolver2.ogg");
             SoundEffects_Fire.Add("weapons/SFX_Revolver3.ogg");
 
-            SoundEffects_Explosion = TALBETRA.Display.Assets.Sounds_Ricochet;
-            SoundEffects_Explosion_Flesh = TALBETRA.Display.Assets.Sounds_Splat;
+            SoundEffects_Explosion = TALBETRA.Assets.Sounds_Ricochet;
+            SoundEffects_Explosion_Flesh = TALBETRA.Assets.Sounds_Splat;
             // Flesh hits use the splat sound set instead of the ricochet set.
             this.ExplosionDifferentOnFlesh = true;
 

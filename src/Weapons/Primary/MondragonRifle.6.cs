@@ -16,7 +16,7 @@ namespace TALBETRA.Weapons.Primary
         /// </summary>
         private void ReleaseMag()
         {
-            Particle mag = new Particle(Game, Display.Graphics.GetAnimatedSprite(Game, "object/mondragonMag.xml"), SourceObject.Y, 0, (SourceObject as PhysicalEntity).GetActualVelocity().X, 500);
+            Particle mag = new Particle(Game, Display.Graphics.GetAnimatedSprite(Game, "object/mondragonMag.xml"), SourceObject.Y, 0, (SourceObject as PhysicalEntity).GetActualVelocity(1f).X, 500);
             mag.FadeOnHitGround = true;
             mag.CanRotate = true;
 

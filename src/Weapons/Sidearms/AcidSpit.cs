@@ -102,7 +102,7 @@ namespace TALBETRA.Weapons.Sidearms
         /// </summary>
         public override void Explode(Projectile proj, dynamic hitTarget)
         {
-            base.Explode(proj, hitTarget);
+            base.Explode(proj, (object)hitTarget);
 
             // Size comes from RandomNumber: up to 2 gives 2, 3 to 5 gives 3, anything larger gives
             // 1. The flag is set only for even nonzero values, so 4 gives size 3 with the flag and

@@ -58,7 +58,7 @@ namespace TALBETRA.Weapons.Special
 
         public override void OnProjectileCollision(Projectile proj, dynamic hitTarget = null, int blocked = 0)
         {
-            base.OnProjectileCollision(proj, hitTarget, blocked);
+            base.OnProjectileCollision(proj, (object)hitTarget, blocked);
             Vector2f targetPos = proj.Position;
             if (hitTarget != null)
             {

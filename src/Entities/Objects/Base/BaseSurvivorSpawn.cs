@@ -57,12 +57,12 @@ namespace TALBETRA.Entities.Objects.Base
 
             SpriteObj = new DisplayObject();
 
-            Sprite = Graphics.GetAnimatedSprite(Game, "object/building/survivorSpawn.xml", cache: true, playing: true);
+            Sprite = Graphics.GetAnimatedSprite(Game, "object/building/survivorSpawn.xml", true, true);
             Sprite.Position = new Vector2f(20, 25); // Account for shade
-            Sprite.SetAlpha(150, affectBar: true);
+            Sprite.SetAlpha(150, colorChildren: true);
             SpriteObj.AddChild(Sprite);
 
-            var s = Graphics.GetAnimatedSprite(Game, "effect/shadow.xml", cache: true, playing: true);
+            var s = Graphics.GetAnimatedSprite(Game, "effect/shadow.xml", true, true);
             s.SetScale(0.077f, 0.052f);
             s.Position = new Vector2f(6.6f, 3.48f);
             Sprite.AddChildAt(s, 0);
@@ -161,16 +161,16 @@ namespace TALBETRA.Entities.Objects.Base
 
             if (Survivor != null)
             {
-                Survivor.Parent?.RemoveChild(Survivor, hide: false);
+                Survivor.Parent?.RemoveChild(Survivor, keepChildsChildrenIntact: false);
                 Survivor = null;
             }
 
-            if (EditorUI?.Parent != null) EditorUI.Parent.RemoveChild(EditorUI, hide: false);
+            if (EditorUI?.Parent != null) EditorUI.Parent.RemoveChild(EditorUI, keepChildsChildrenIntact: false);
             EditorUI = null;
 
-            Text?.Parent?.RemoveChild(Text, hide: false);
-            HealthUI?.Parent?.RemoveChild(HealthUI, hide: false);
-            if (!Ghost) SpriteObj?.Parent?.RemoveChild(SpriteObj, hide: false);
+            Text?.Parent?.RemoveChild(Text, keepChildsChildrenIntact: false);
+            HealthUI?.Parent?.RemoveChild(HealthUI, keepChildsChildrenIntact: false);
+            if (!Ghost) SpriteObj?.Parent?.RemoveChild(SpriteObj, keepChildsChildrenIntact: false);
         }
 
         public override void OnPlaced(bool fromSave)
@@ -296,7 +296,7 @@ namespace TALBETRA.Entities.Objects.Base
                 BodyG = SaveData.BodyG,
                 BodyB = SaveData.BodyB,
                 Hearts = SaveData.Hearts,
-                CurrentHealth = (int)(Survivor == null ? SaveData.CurrentHealth : Survivor.Health),
+                CurrentHealth = (int)(Survivor == null ? SaveData.CurrentHealth : (int)Survivor.Health),
                 CustomHatColour = SaveData.CustomHatColour,
                 HatR = SaveData.HatR,
                 HatG = SaveData.HatG,
@@ -335,7 +335,7 @@ namespace TALBETRA.Entities.Objects.Base
                 }
                 else
                 {
-                    Game.Layer_OtherAbove.RemoveChild(Text, hide: true);
+                    Game.Layer_OtherAbove.RemoveChild(Text, keepChildsChildrenIntact: true);
                 }
             }
 
@@ -448,7 +448,7 @@ namespace TALBETRA.Entities.Objects.Base
             HealthUI.HeartYGap = 62;
             HealthUI.HeartsPerLine = 5;
 
-            HealthUI.SetHealthMax(Survivor.HealthMax, animated: false);
+            HealthUI.SetHealthMax(Survivor.HealthMax, clear: false);
 
             HealthUI.SetScale(0.35f);
             HealthUI.Position = Survivor.Position + new Vector2f(-(HealthUI.ActualWidth * HealthUI.ScaleX) / 2, -(SaveData.Hearts > 5 ? 185 : 155));
@@ -474,7 +474,7 @@ namespace TALBETRA.Entities.Objects.Base
 
             // Any editor already open is closed first, so only one editor is bound to this
             // survivor.
-            if (EditorUI?.Parent != null) EditorUI.Close(transition: false);
+            if (EditorUI?.Parent != null) EditorUI.Close(esc: false);
 
             EditorUI = new CharacterCustomiser(Game, ((Rupert)e.Obj).PlayerNo, Survivor, SaveData, null);
             Game.Layer_GUI.AddChild(EditorUI);

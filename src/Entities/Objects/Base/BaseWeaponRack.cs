@@ -170,12 +170,12 @@ namespace TALBETRA.Entities.Objects.Base
         {
             if (e.Obj == null) return;
             if (EditorUI?.Parent != null) EditorUI.Close(false);
-            this.EditorUI = new WeaponRackEditor(Game, (obj as dynamic), e.Obj);
+            this.EditorUI = new WeaponRackEditor(Game, (obj as dynamic), (e.Obj as dynamic));
             EditorUI.RackPosition = Position + (obj as dynamic).Position;
             EditorUI.SelectWeapon((obj as dynamic).WeaponType, (obj as dynamic).Type);
             Game.Layer_GUI.AddChild(EditorUI, true, true);
             // The interacting entity is frozen while the editor is open.
-            e.Obj.CanMove = false;
+            (e.Obj as dynamic).CanMove = false;
         }
 
         protected override void UpdateDamageFrame()

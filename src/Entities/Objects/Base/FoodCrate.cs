@@ -346,19 +346,19 @@ namespace TALBETRA.Entities.Objects.Base
         protected override void Activated(object sender, InteractableEventArgs e)
         {
             base.Activated(sender, e);
-            if (e.Obj == null || e.Obj.Health >= e.Obj.HealthMax || this.FoodAmount <= 0)
+            if (e.Obj == null || (e.Obj as Rupert).Health >= (e.Obj as Rupert).HealthMax || this.FoodAmount <= 0)
                 return;
-            e.Obj.PlayCharacterAnimation(29);
+            (e.Obj as Rupert).PlayCharacterAnimation(29);
             if (this.FoodAmount < 4)
             {
                 // With fewer than 4 units the heal is scaled down; 3 units heal 15000 and empty
                 // the crate.
-                e.Obj.Heal((uint)(20000 * this.FoodAmount / 4));
+                (e.Obj as Rupert).Heal((uint)(20000 * this.FoodAmount / 4));
                 this.FoodAmount = 0;
             }
             else
             {
-                e.Obj.Heal(20000);
+                (e.Obj as Rupert).Heal(20000);
                 this.FoodAmount -= 4;
             }
             // Eating pauses refilling for 6 seconds, and the new stock is sent to other peers as a

@@ -51,7 +51,7 @@ namespace TALBETRA.Entities.Objects.Pickups
                 // The step is PullAcc * dt, a constant speed rather than a true acceleration. At
                 // 60 fps it moves about 3.3 units per frame within 100 units.
                 if (Utils.Distance(Position, closest.Position) <= PullRange)
-                    Position = Utils.GetPointInDirection(Position, Utils.GetAngle(Position, closest.Position), PullAcc * dt);
+                    Position = Utils.GetPointInDirection(Position, (float)Utils.GetAngle(Position, closest.Position), PullAcc * dt);
             }
         }
 

@@ -14,7 +14,7 @@ namespace TALBETRA.Entities.Objects.Pickups
         protected uint Health = 20000;
         protected bool Candy = false;
 
-        public Food(Game Game) : base(Game, Graphics.GetAnimatedSpriteData("object/pickup/food.xml"))
+        public Food(Game Game, object model = null) : base(Game, model ?? Graphics.GetAnimatedSpriteData("object/pickup/food.xml"))
         {
             SpawnType = ObjectSpawnType.Pickup_Food;
             ClientCanActivate = true;
@@ -55,7 +55,7 @@ namespace TALBETRA.Entities.Objects.Pickups
 
             // Move closer to target.
             if (target != null && Utils.Distance(Position, target.Position) <= PullRange)
-                Position = Utils.GetPointInDirection(Position, Utils.GetAngle(Position, target.Position, true), PullAcc * dt);
+                Position = Utils.GetPointInDirection(Position, (float)Utils.GetAngle(Position, target.Position, true), PullAcc * dt);
         }
 
         public override void Activate(dynamic obj = null)
@@ -88,7 +88,7 @@ namespace TALBETRA.Entities.Objects.Pickups
                         return;
 
                     // Used up only here, after health has actually risen.
-                    base.Activate(obj);
+                    base.Activate((object)obj);
                     if (Game.SteamworksEnabled)
                     {
                         int food;

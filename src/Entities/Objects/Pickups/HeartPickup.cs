@@ -36,11 +36,11 @@ namespace TALBETRA.Entities.Objects.Pickups
             // A null activator still runs the base activation but grants nothing.
             if (obj == null)
             {
-                base.Activate(obj);
+                base.Activate((object)obj);
             }
             else if (obj is Character && (obj as Character).IsPlayer())
             {
-                base.Activate(obj);
+                base.Activate((object)obj);
                 if (Game.LocalMultiplayer)
                 {
                     foreach (Player p in Game.Players)

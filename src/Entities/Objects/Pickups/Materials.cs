@@ -119,7 +119,7 @@ namespace TALBETRA.Entities.Objects.Pickups
             {
                 if (ClosestPlayerDistance <= PullRange)
                 {
-                    Position = Utils.GetPointInDirection(Position, Utils.GetAngle(Position, ClosestPlayer.Position), PullAcc * dt);
+                    Position = Utils.GetPointInDirection(Position, (float)Utils.GetAngle(Position, ClosestPlayer.Position), PullAcc * dt);
                     if (Game.Level.Mode == GameMode.BaseDefence)
                         SetFadeTime(31f);
                 }
@@ -128,7 +128,7 @@ namespace TALBETRA.Entities.Objects.Pickups
 
         public override void Activate(dynamic obj = null)
         {
-            base.Activate(obj);
+            base.Activate((object)obj);
             Audio.PlaySound("misc/matpickup.ogg", 0, 6, Audio.VolumeScaleBasedOnPos(X, Game.Camera) * (AutoCollected ? 0.3f : 1f), Utils.RandomInt(80, 100) / 100f);
             // The poof matches the pickup's random scale and uses a random alpha between 150 and
             // 229.

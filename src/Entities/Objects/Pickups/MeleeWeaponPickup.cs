@@ -42,7 +42,7 @@ namespace TALBETRA.Entities.Objects.Pickups
 					if (Type == 9)
 					{
 						(obj as Rupert).UseShovel(true);
-						base.Activate(obj);
+						base.Activate((object)obj);
 					}
 					else
 					{

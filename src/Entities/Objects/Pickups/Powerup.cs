@@ -62,7 +62,7 @@ namespace TALBETRA.Entities.Objects.Pickups
                     // While the reinteract timer is still running, a touching player gets nothing.
                     if (ReinteractTime > 0) return;
 
-                    base.Activate(obj);
+                    base.Activate((object)obj);
                     (obj as Rupert).ChangeSpecialWeapon(Type, true, true);
                     (obj as Rupert).ClearKillStreak();
 

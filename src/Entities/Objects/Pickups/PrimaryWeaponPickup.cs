@@ -38,7 +38,7 @@ namespace TALBETRA.Entities.Objects.Pickups
 						SetType((obj as Rupert).Weapon_SpecialID, true);
 						ReinteractTime = .25f;
 					}
-					else base.Activate(obj);
+					else base.Activate((object)obj);
 					(obj as Rupert).ChangeSpecialWeapon(t, true, true);
 				}
 			}

@@ -64,12 +64,12 @@ namespace TALBETRA.Entities.Objects.Pickups
             // A null activator still runs the base activation but grants nothing.
             if (obj == null)
             {
-                base.Activate(obj);
+                base.Activate((object)obj);
             }
 
             else if(obj is Characters.Character && (obj as Characters.Character).PlayerNo != -1)
             {
-                base.Activate(obj);
+                base.Activate((object)obj);
 
                 // The upper bound may be exclusive depending on Utils.RandomInt, so the amount is
                 // 400 up to about 1000.

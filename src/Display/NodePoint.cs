@@ -1,0 +1,33 @@
+using System;
+
+using SFML.System;
+
+namespace TALBETRA.Display
+{
+	/// <summary>
+	/// A named position on an AnimatedSprite's frame, with nothing to draw. It is kept in the
+	/// sprite's node list, not among its children, so Parent is set without adding it.
+	/// </summary>
+	class NodePoint : DisplayObject
+	{
+		public NodePoint(string name, float x, float y, AnimatedSprite parent)
+		{
+			Name = name;
+			Position = new Vector2f(x, y);
+			Parent = parent;
+		}
+
+		/// <summary>
+		/// The point in global space through its sprite's transforms. With textureScaled the point is
+		/// first scaled by the sprite's TextureScale, as the sprite's Model is.
+		/// </summary>
+		public Vector2f GlobalPosition(bool textureScaled)
+		{
+			AnimatedSprite sprite = Parent as AnimatedSprite;
+
+			if (sprite == null) return GlobalPosition();
+
+			return sprite.LocalToGlobal(textureScaled ? Position * sprite.Data.TextureScale : Position);
+		}
+	}
+}

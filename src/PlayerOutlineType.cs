@@ -1,0 +1,9 @@
+namespace TALBETRA
+{
+    // Config.PlayerOutline
+    public enum PlayerOutlineType
+    {
+        Disabled,
+        ColourByPlayer
+    }
+}
