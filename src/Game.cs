@@ -283,6 +283,19 @@ namespace TALBETRA
             CreateWindow();
             Graphics.Init();
             Config.ShadersEnabled = Assets.SetupShaders();
+            // The shaders are used only where the device builds them.
+            if (Config.ShadersEnabled)
+            {
+                try
+                {
+                    Shader.FromString(null, null, Assets.Shader_Outline).Dispose();
+                    Shader.FromString(null, null, Assets.Shader_Tint).Dispose();
+                }
+                catch (SFML.LoadingFailedException)
+                {
+                    Config.ShadersEnabled = false;
+                }
+            }
 
             // Input
             Controller = new Controller();
@@ -1111,7 +1124,9 @@ namespace TALBETRA
                 case LEVEL.SNOW: return new SnowHills(this);
                 case LEVEL.SNOW_SURF: return new SnowSurf(this);
                 case LEVEL.TOWER_BRIDGE: return new TowerBridge(this);
+                case LEVEL.PARLIAMENT_COURTYARD: return new ParliamentCourtyard(this);
                 case LEVEL.PARLIAMENT_COURTYARD_SURF: return new ParliamentCourtyardSurf(this);
+                case LEVEL.PARLIAMENT_BUILDING: return new ParliamentBuilding(this);
                 case LEVEL.BASE_DEFENCE_FOREST: return new BaseDefenceLevel(this);
                 default: return new GrassyHills(this);
             }
