@@ -12,7 +12,7 @@ namespace TALBETRA
 		Joypad3,
 		Joypad4,
 		Joypad1_Keyboard,
-		KeyboardAndMouse,
-		XboxOne
+		KeyboardAndMouse = Joypad1_Keyboard,
+		XboxOne = Joypad1
 	}
 }

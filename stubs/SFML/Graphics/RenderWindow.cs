@@ -19,7 +19,11 @@ namespace SFML.Graphics
             if (CPointer == IntPtr.Zero)
                 throw new LoadingFailedException("render window");
             defaultView = new View(sfRenderWindow_getDefaultView(CPointer));
+            OwnerThreadId = global::System.Threading.Thread.CurrentThread.ManagedThreadId;
         }
+
+        /// <summary>The thread whose GL context is the window's (Texture.Bind keeps one for the others).</summary>
+        internal static int OwnerThreadId;
 
         public bool IsOpen
         {

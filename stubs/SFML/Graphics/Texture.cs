@@ -68,11 +68,22 @@ namespace SFML.Graphics
             get { return sfTexture_getMaximumSize(); }
         }
 
-        /// <summary>Binds the texture for raw OpenGL calls; null unbinds.</summary>
+        [ThreadStatic] private static IntPtr threadContext;
+
+        /// <summary>
+        /// Binds the texture for raw OpenGL calls; null unbinds. The GL calls that follow need a context
+        /// that stays active, as SFML.Net 2.4 kept one on each thread: CSFML 2.5 only lends one for the
+        /// bind itself, so a thread other than the window's (the game's loading threads) gets its own.
+        /// </summary>
         public static void Bind(Texture texture)
         {
+            if (threadContext == IntPtr.Zero && global::System.Threading.Thread.CurrentThread.ManagedThreadId != RenderWindow.OwnerThreadId)
+                threadContext = sfContext_create();
             sfTexture_bind(texture != null ? texture.CPointer : IntPtr.Zero);
         }
+
+        [DllImport("csfml-window", CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity]
+        static extern IntPtr sfContext_create();
 
         public Image CopyToImage()
         {
