@@ -278,6 +278,7 @@ namespace TALBETRA
 
             //outline
             Shader_Outline =
+            "#version 120\r\n" +
             "uniform sampler2D texture;\r\n" +
             "uniform float stepSize;\r\n" +
             "uniform vec4 outlineColour;\r\n" +
@@ -297,7 +298,7 @@ namespace TALBETRA
 
             //tint
             Shader_Tint =
-            "\r\n" +
+            "#version 120\r\n" +
             "uniform sampler2D texture;\r\n" +
             "uniform vec4 tintColour = vec4(1, 1, 1, 1);\r\n" +
             "uniform float tintMultiplier = 0;\r\n" +
