@@ -1165,6 +1165,9 @@ namespace TALBETRA
             else
             {
                 character = new Rupert(this, player.SaveData);
+                // The players' side is team 1 (as their AI partners, survivors and base); the
+                // characters' default team is the enemies'.
+                character.Team = 1;
                 if (networkID != -1)
                     character.SyncOverNetwork(networkID);
                 character.Position = SpawnPosition(playerNo);
