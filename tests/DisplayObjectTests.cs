@@ -10,7 +10,7 @@ public class DisplayObjectTests
     [Fact]
     public void ChildrenAreDrawnThroughTheParentsTransformAndHiddenChildrenAreSkipped()
     {
-        var target = new RenderTexture(32, 32);
+        using var target = new RenderTexture(32, 32);
         var parent = new DisplayObject();
         parent.SetPosition(10, 4);
         parent.AddChild(new RectangleShape(new Vector2f(4, 4)) { FillColor = Color.Red });
