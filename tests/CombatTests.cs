@@ -1,0 +1,84 @@
+using System.Collections.Generic;
+using System.Linq;
+using SFML.System;
+using TALBETRA;
+using TALBETRA.Entities;
+using TALBETRA.Entities.Characters;
+using TALBETRA.Weapons;
+using TALBETRA.Weapons.Sidearms;
+using Xunit;
+
+public class CombatTests
+{
+    static Zombie SpawnZombie(Game game, Vector2f position)
+    {
+        Zombie zombie = Spawning.Spawn(ObjectSpawnType.Character_Zombie, game);
+        zombie.Position = position;
+        game.Layer_Objects.AddChild(zombie);
+        return zombie;
+    }
+
+    [Fact]
+    public void AZombieIsKnockedBackHurtAndKilledOnceAndThenItsCorpseGoes()
+    {
+        var game = TestGame.InLevel(Game.LEVEL.GRASSY_HILLS);
+        var zombie = SpawnZombie(game, new Vector2f(1000, 700));
+        var deaths = new List<DeathEventArgs>();
+        zombie.Death += (sender, e) => deaths.Add(e);
+
+        zombie.KnockBack(new Vector2f(-500, 0));
+        game.Step(0.05f);
+        Assert.InRange(zombie.X, 950, 999);
+        Assert.InRange(zombie.Velocity.X, -499, 0);
+
+        Assert.Equal(zombie.HealthMax - 4000, zombie.Damage(4000, DamageType.BLUNT));
+        Assert.Empty(deaths);
+        Assert.Equal(0u, zombie.Damage(zombie.HealthMax, DamageType.SHARP));
+        zombie.Damage(1000, DamageType.BLUNT);
+        Assert.Equal(DamageType.SHARP, Assert.Single(deaths).DamageType);
+
+        // The death animation, Config.CorpseShowTime (10 s) and the fade, then the body is gone
+        for (int i = 0; i < 300 && zombie.Parent != null; i++)
+            game.Step(0.05f);
+        Assert.Null(zombie.Parent);
+    }
+
+    [Fact]
+    public void APlayersShotPassesATeammateHitsTheZombieBehindAndIsUsedUp()
+    {
+        var game = TestGame.InLevel(Game.LEVEL.GRASSY_HILLS);
+        var rupert = game.SpawnPlayer(0, -1).Character;
+        var teammate = SpawnZombie(game, rupert.Position + new Vector2f(200, 0));
+        teammate.Team = rupert.Team;
+        var zombie = SpawnZombie(game, rupert.Position + new Vector2f(400, 0));
+        var pistol = new Pistol1(game, rupert);
+
+        // The placeholder limbs hang from the zombie's position down
+        var from = new Vector2f(rupert.X, zombie.Y + 20);
+        pistol.Fire(from, 0, from + new Vector2f(1000, 0));
+        for (int i = 0; i < 30 && zombie.Health == zombie.HealthMax; i++)
+            game.Step(1 / 60f);
+
+        Assert.Equal(zombie.HealthMax - pistol.Damage, zombie.Health);
+        Assert.Equal(teammate.HealthMax, teammate.Health);
+        Assert.DoesNotContain(game.Level.UpdateList, e => e is Projectile);
+    }
+
+    [Fact]
+    public void MinMaxGivesEveryValueFromMinToMaxAndStepsFromMin()
+    {
+        var hitMax = new MinMax(1, 3);
+        Assert.Equal(new[] { 1, 2, 3 }, Enumerable.Range(0, 300).Select(i => hitMax.Random()).Distinct().OrderBy(n => n));
+        var offset = new MinMax(5, 45);
+        Assert.Equal(new[] { 5, 15, 25, 35, 45 }, Enumerable.Range(0, 300).Select(i => offset.Random(10)).Distinct().OrderBy(n => n));
+    }
+
+    [Fact]
+    public void DamageKindsFallInTheGroupsThatCharactersReactTo()
+    {
+        var all = Enumerable.Range(0, 30).Select(n => (uint)n).ToArray();
+        Assert.Equal(new uint[] { DamageType.SHARP, DamageType.BLUNT, DamageType.STAB, DamageType.SAW }, all.Where(DamageType.MELEE));
+        Assert.Equal(new uint[] { DamageType.FIRE, DamageType.ACID }, all.Where(DamageType.CONSTANT));
+        Assert.Equal(new uint[] { DamageType.SUPA_MG, DamageType.SUPA_SHOTGUN, DamageType.SUPA_SNIPER }, all.Where(DamageType.SUPA));
+    }
+}

@@ -1,0 +1,42 @@
+using System.Reflection;
+using System.Runtime.Serialization;
+using TALBETRA;
+using TALBETRA.Display;
+using TALBETRA.Misc;
+
+// One OpenGL context, the game's static caches and the audio device: the tests run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+// Test scaffolding. `new Game(args)` runs the whole program, so the tests share one Game set up
+// only as far as they need: its field initialisers, default settings, its own window, render
+// textures, shaders, controller, stage and camera. Game.SetLevel then builds each test's level.
+static class TestGame
+{
+    static Game game;
+
+    public static Game InLevel(Game.LEVEL level)
+    {
+        if (game == null)
+        {
+            game = (Game)FormatterServices.GetUninitializedObject(typeof(Game));
+            // The constructor runs the field initialisers, then stops at the null args.
+            try { typeof(Game).GetConstructor(new[] { typeof(string[]) }).Invoke(game, new object[] { null }); }
+            catch (TargetInvocationException) { }
+            game.Config = new Config();
+            foreach (var step in new[] { "CreateWindow", "CreateRenderTextures" })
+                typeof(Game).GetMethod(step, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(game, null);
+            game.Config.ShadersEnabled = Assets.SetupShaders();
+            game.Controller = new Controller();
+            game.Stage = new Layer();
+            game.Layer_GUI = new Layer();
+            game.Camera = new Camera(game, game.Stage);
+            game.Running = true;
+        }
+        game.SetLevel(level);
+        return game;
+    }
+
+    // One turn of the main loop's update (the world, and what the game updates itself).
+    public static void Step(this Game game, float dt) =>
+        typeof(Game).GetMethod("Update", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(game, new object[] { dt });
+}
