@@ -475,7 +475,7 @@ namespace TALBETRA.UI
 						while ((line = file.ReadLine()) != null)
 							if (line.IndexOf("LANGUAGE_NAME") != -1)
 							{
-								LanguageFiles.Add(files[i].Replace("languages\\", "").Replace(".txt", ""));
+								LanguageFiles.Add(Path.GetFileNameWithoutExtension(files[i]));
 								LanguageNames.Add(line.Substring(line.IndexOf(':') + 1).Trim());
 								break;
 							}
