@@ -514,7 +514,6 @@ namespace TALBETRA
         void OnWindowKeyPressed(object sender, KeyEventArgs e)
         {
             TouchedMouseLast = false;
-            NavigatedUIWithMouseLast = false;
             if (TouchedJoystickLast)
                 SetTouchedJoystickLast(false);
 
@@ -550,7 +549,6 @@ namespace TALBETRA
         void OnJoystickUsed()
         {
             TouchedMouseLast = false;
-            NavigatedUIWithMouseLast = false;
             if (!TouchedJoystickLast)
                 SetTouchedJoystickLast(true);
         }
