@@ -89,7 +89,7 @@ namespace TALBETRA
 
         static string DefaultPath()
         {
-            return AppDomain.CurrentDomain.BaseDirectory + FileName;
+            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FileName);
         }
 
         /// <summary>
