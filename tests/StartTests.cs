@@ -1,0 +1,151 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Threading;
+using SFML.System;
+using Steamworks;
+using TALBETRA;
+using Xunit;
+
+// The start, the settings file and the saves share the settings file beside the tests, the Steam
+// stand-in's sign-in and a window: they run one after another.
+[CollectionDefinition("Start", DisableParallelization = true)]
+public class StartCollection { }
+
+[Collection("Start")]
+public class ConfigTests
+{
+    [Fact]
+    public void SettingsSavedAreLoadedBack()
+    {
+        string fileName = Config.FileName;
+        Config.FileName = "config-test-" + Guid.NewGuid().ToString("N") + ".txt";
+        string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Config.FileName);
+        try
+        {
+            var config = new Config();
+            config.Resolution = new Vector2i(1600, 900);
+            config.SkipTitleScreen = true;
+            config.MasterVolume = 35;
+            config.Language = "english";
+            config.PlayerOutline = PlayerOutlineType.Disabled;
+            config.PlayerControls[0].Control_MoveUp.Add((int)SFML.Window.Keyboard.Key.K);
+            config.PlayerControls[1].Control_Shoot.Clear();
+            config.Save();
+
+            var back = new Config();
+            back.Load();
+
+            Assert.Equal((1600, 900), (back.Resolution.X, back.Resolution.Y));
+            Assert.True(back.SkipTitleScreen);
+            Assert.Equal((35, 35), (back.MasterVolume, Audio.MasterVolume));
+            Assert.Equal(PlayerOutlineType.Disabled, back.PlayerOutline);
+            Assert.Equal("UP, W, K", Config.ControlsToString(back.PlayerControls[0].Control_MoveUp));
+            Assert.Empty(back.PlayerControls[1].Control_Shoot);
+            Assert.Equal(new Config().FPSLimit, back.FPSLimit);
+        }
+        finally
+        {
+            Config.FileName = fileName;
+            File.Delete(path);
+        }
+    }
+}
+
+[Collection("Start")]
+public class SaveTests
+{
+    [Fact]
+    public void ACharacterSavedIsListedAgainAndDeleted()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "steam-test-" + Guid.NewGuid().ToString("N"));
+        Environment.SetEnvironmentVariable("STEAM_STANDIN_DIR", folder);
+        SteamAPI.Shutdown();
+        // As Game starts: Steam first, and Save is the game's.
+        Game.SteamworksEnabled = SteamAPI.Init();
+        try
+        {
+            Assert.True(Game.SteamworksEnabled);
+            var game = (Game)FormatterServices.GetUninitializedObject(typeof(Game));
+
+            // A new character, as the main menu's card makes and accepts it.
+            var save = new Save(game);
+            SaveData data = save.NewGame("Tester");
+            data.Head = 3;
+            save.SaveGameToFile(data);
+            Assert.Equal("Saves\\save0.sav", data.FileName);
+
+            // Listed after a restart.
+            var restarted = new Save(game);
+            restarted.LoadGames();
+            Assert.Single(restarted.Saves);
+            Assert.Equal(("Tester", 3), (restarted.Saves[0].CharacterName, restarted.Saves[0].Head));
+
+            // Deleted, and gone after the next restart.
+            restarted.DeleteSave(0);
+            Assert.Empty(restarted.Saves);
+            var again = new Save(game);
+            again.LoadGames();
+            Assert.Empty(again.Saves);
+        }
+        finally
+        {
+            SteamAPI.Shutdown();
+            Game.SteamworksEnabled = false;
+            Environment.SetEnvironmentVariable("STEAM_STANDIN_DIR", null);
+            if (Directory.Exists(folder))
+                Directory.Delete(folder, true);
+        }
+    }
+}
+
+[Collection("Start")]
+public class GameStartTests
+{
+    // `new Game(args)` runs until the window closes, so the game is built on an object the test
+    // holds, and a watcher closes its window once the main menu is on screen.
+    [Fact]
+    public void TheStartReachesTheMainMenu()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "steam-test-" + Guid.NewGuid().ToString("N"));
+        Environment.SetEnvironmentVariable("STEAM_STANDIN_DIR", folder);
+        SteamAPI.Shutdown();
+        var game = (Game)FormatterServices.GetUninitializedObject(typeof(Game));
+        bool reached = false;
+        var watcher = new Thread(() =>
+        {
+            for (int i = 0; i < 1200 && !reached; i++)
+            {
+                Thread.Sleep(100);
+                reached = game.MainMenu != null && game.MainMenu.Parent == game.Layer_GUI;
+            }
+            // One more second of frames with the menu on screen, then the window closes.
+            Thread.Sleep(1000);
+            game.CloseWindow();
+        });
+        watcher.IsBackground = true;
+        watcher.Start();
+        try
+        {
+            typeof(Game).GetConstructor(new[] { typeof(string[]) }).Invoke(game, new object[] { new string[0] });
+            watcher.Join();
+
+            Assert.True(reached);
+            Assert.True(Game.SteamworksEnabled);
+            Assert.Equal(game.Config.Resolution.X, (int)Game.Resoltion.X);
+            Assert.Equal(1080u, game.Size.Y);
+            Assert.Empty(game.Save.Saves);
+        }
+        finally
+        {
+            if (game.Window != null)
+                game.Window.Close();
+            SteamAPI.Shutdown();
+            Game.SteamworksEnabled = false;
+            Environment.SetEnvironmentVariable("STEAM_STANDIN_DIR", null);
+            if (Directory.Exists(folder))
+                Directory.Delete(folder, true);
+        }
+    }
+}
