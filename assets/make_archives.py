@@ -141,11 +141,18 @@ def num(value):
     return ("%g" % value)
 
 
+# Menu art the code places (and hit-tests) by its middle: MainMenu's title, OptionsSubMenu's paper.
+CENTRED = ("gui/menu/main/title.xml", "gui/menu/paperbackground.xml")
+
+
 def origin_of(path, size, top_level):
-    """Menus, HUD and level art are placed by their top-left corner, characters and objects
-    stand on their bottom centre, effects and nodes are centred."""
+    """Menus, HUD and level art are placed by their top-left corner, buttons (placed and hit-tested
+    around their middle) and CENTRED art by their centre, characters and objects stand on their
+    bottom centre, effects and nodes are centred."""
     w, h = size
     root = path.split("/")[0].lower()
+    if path.lower().startswith("gui/button/") or path.lower() in CENTRED:
+        return w // 2, h // 2
     if root in ("gui", "level"):
         return 0, 0
     if root in ("character", "object") and top_level:
