@@ -104,13 +104,32 @@ public class SaveTests
 public class GameStartTests
 {
     // `new Game(args)` runs until the window closes, so the game is built on an object the test
-    // holds, and a watcher closes its window once the main menu is on screen.
+    // holds, and a watcher closes its window once the main menu is on screen. It runs in its own
+    // application domain, so the game's static caches (sounds, sprites) stay out of other tests.
     [Fact]
     public void TheStartReachesTheMainMenu()
     {
+        var domain = AppDomain.CreateDomain("Game start", null, AppDomain.CurrentDomain.SetupInformation);
+        try
+        {
+            domain.DoCallBack(StartGame);
+            Assert.Null(domain.GetData("error"));
+            Assert.True((bool)domain.GetData("reached"));
+            Assert.True((bool)domain.GetData("steam"));
+            Assert.Equal((int)domain.GetData("resolutionX"), (int)domain.GetData("windowX"));
+            Assert.Equal(1080u, (uint)domain.GetData("sizeY"));
+            Assert.Equal(0, (int)domain.GetData("saves"));
+        }
+        finally
+        {
+            AppDomain.Unload(domain);
+        }
+    }
+
+    static void StartGame()
+    {
         string folder = Path.Combine(Path.GetTempPath(), "steam-test-" + Guid.NewGuid().ToString("N"));
         Environment.SetEnvironmentVariable("STEAM_STANDIN_DIR", folder);
-        SteamAPI.Shutdown();
         var game = (Game)FormatterServices.GetUninitializedObject(typeof(Game));
         bool reached = false;
         var watcher = new Thread(() =>
@@ -130,19 +149,23 @@ public class GameStartTests
         {
             typeof(Game).GetConstructor(new[] { typeof(string[]) }).Invoke(game, new object[] { new string[0] });
             watcher.Join();
-
-            Assert.True(reached);
-            Assert.True(Game.SteamworksEnabled);
-            Assert.Equal(game.Config.Resolution.X, (int)Game.Resoltion.X);
-            Assert.Equal(1080u, game.Size.Y);
-            Assert.Empty(game.Save.Saves);
+            var domain = AppDomain.CurrentDomain;
+            domain.SetData("reached", reached);
+            domain.SetData("steam", Game.SteamworksEnabled);
+            domain.SetData("resolutionX", game.Config.Resolution.X);
+            domain.SetData("windowX", (int)Game.Resoltion.X);
+            domain.SetData("sizeY", game.Size.Y);
+            domain.SetData("saves", game.Save.Saves.Count);
+        }
+        catch (Exception e)
+        {
+            AppDomain.CurrentDomain.SetData("error", e.ToString());
         }
         finally
         {
             if (game.Window != null)
                 game.Window.Close();
             SteamAPI.Shutdown();
-            Game.SteamworksEnabled = false;
             Environment.SetEnvironmentVariable("STEAM_STANDIN_DIR", null);
             if (Directory.Exists(folder))
                 Directory.Delete(folder, true);
