@@ -527,7 +527,6 @@ namespace TALBETRA
         void OnWindowKeyPressed(object sender, KeyEventArgs e)
         {
             TouchedMouseLast = false;
-            NavigatedUIWithMouseLast = false;
             if (TouchedJoystickLast)
                 SetTouchedJoystickLast(false);
 
@@ -563,7 +562,6 @@ namespace TALBETRA
         void OnJoystickUsed()
         {
             TouchedMouseLast = false;
-            NavigatedUIWithMouseLast = false;
             if (!TouchedJoystickLast)
                 SetTouchedJoystickLast(true);
         }
