@@ -616,7 +616,9 @@ namespace TALBETRA
                 float elapsed = (float)clock.Elapsed.TotalSeconds;
                 if (elapsed < dtNormal)
                     Thread.Sleep((int)((dtNormal - elapsed) * 1000));
-                dt = Math.Min((float)clock.Elapsed.TotalSeconds, 0.1f);
+                // At most 1/30 s: the easing calls Utils.LinearInterpolate(a, b, k * dt) with k up to
+                // 40 converge only while k * dt < 2 (at 0.1 s the shop dialogs' scale diverged).
+                dt = Math.Min((float)clock.Elapsed.TotalSeconds, 1f / 30f);
                 clock.Restart();
             }
 
