@@ -38,6 +38,12 @@ namespace TALBETRA.Entities
         public int NetworkID = -1;
 
         /// <summary>
+        /// ID of the level the object was last dropped into (Particle.OnLand sets it when a
+        /// particle lets go of an entity model).
+        /// </summary>
+        public int LevelID = 0;
+
+        /// <summary>
         /// While set, being removed from the parent does not deinit the object, so it can be added
         /// again (a spawn message for its network id then hands it back as it is).
         /// </summary>
