@@ -1,6 +1,7 @@
 // Stand-in for SFML.Net's SFML.ObjectBase, written from the game's callers; the base of the classes
 // that own a CSFML object (Texture, Sound, ...). CPointer is the native handle, IntPtr.Zero once disposed.
 using System;
+using System.Collections.Concurrent;
 
 namespace SFML
 {
@@ -13,9 +14,21 @@ namespace SFML
             CPointer = cPointer;
         }
 
+        // Objects the garbage collector finalizes are freed later on the window's thread (Display):
+        // freeing GL objects and contexts on the finalizer thread crashed Mesa mid-frame.
+        private static readonly ConcurrentQueue<ObjectBase> finalized = new ConcurrentQueue<ObjectBase>();
+
         ~ObjectBase()
         {
-            Dispose(false);
+            if (CPointer != IntPtr.Zero)
+                finalized.Enqueue(this);
+        }
+
+        /// <summary>Frees the objects finalized since the last call; the window calls it once a frame.</summary>
+        internal static void DestroyFinalized()
+        {
+            while (finalized.TryDequeue(out ObjectBase obj))
+                obj.Dispose(false);
         }
 
         public void Dispose()
