@@ -1,0 +1,147 @@
+using System.Collections.Generic;
+using System.Linq;
+using SFML.System;
+using TALBETRA;
+using TALBETRA.Entities;
+using TALBETRA.Entities.AI;
+using TALBETRA.Entities.Characters;
+using TALBETRA.Levels;
+using TALBETRA.UI;
+using Xunit;
+
+// Issue 10's world jobs: out of the hub onto the overworld map, and a random encounter there.
+public class WorldTests
+{
+    // The shared test game as Game.Start leaves it for a saved character: the AI manager, the
+    // loading screen's layer, player 0 with a new save, and single-thread loading so a level
+    // change completes within the steps.
+    static Game InLevel(Game.LEVEL level)
+    {
+        var game = TestGame.InLevel(Game.LEVEL.GRASSY_HILLS);
+        game.Config.SingleThreadLoading = true;
+        if (game.AIManager == null)
+            game.AIManager = new AIManager(game);
+        if (game.Layer_GUI2 == null)
+            game.Layer_GUI2 = new TALBETRA.Display.Layer();
+        if (game.Player == null || game.Player.SaveData == null)
+        {
+            // As the main menu: the shop lists, and a new character's save
+            HubShop.SetupHatNames();
+            game.Players.Clear();
+            game.Player = new Player(null, new Save(game).NewGame("Rupert"));
+            game.Players.Add(game.Player);
+        }
+        // A loading screen left over from an earlier test would never fade in again
+        if (game.LoadingScreen != null)
+        {
+            game.LoadingScreen.Parent?.RemoveChild(game.LoadingScreen);
+            game.LoadingScreen = null;
+        }
+        if (level != Game.LEVEL.GRASSY_HILLS)
+            game.SetLevel(level);
+        game.SpawnPlayer(0, -1);
+        return game;
+    }
+
+    // Steps of 1/12 s: the loading screen eases its alpha by 12 * dt a step and truncates it to
+    // a byte, so with shorter steps it stops a few short of opaque and never ends its fade.
+    static void StepUntil(Game game, System.Func<bool> done, int maxSteps = 300, float dt = 1 / 12f)
+    {
+        for (int i = 0; i < maxSteps && !done(); i++)
+            game.Step(dt);
+    }
+
+    [Fact]
+    public void WalkingThroughTheChurchYardsGateLeadsOntoTheOverworldMap()
+    {
+        var game = InLevel(Game.LEVEL.CHURCH_YARD);
+        var rupert = game.Player.Character;
+        Assert.Equal(Game.LEVEL.CHURCH_YARD, game.CurrentLevel);
+
+        // The yard's right-hand exit (trigger 2) leads to the map
+        rupert.Position = new Vector2f(2870, 780);
+        StepUntil(game, () => game.CurrentLevel == Game.LEVEL.OVERMAP);
+
+        Assert.Equal(Game.LEVEL.OVERMAP, game.CurrentLevel);
+        Assert.IsType<OverMap>(game.Level);
+        Assert.Same(game.Level, game.OverworldLevel);
+    }
+
+    [Fact]
+    public void AnEncounterOnTheMapTakesThePartyToItsZonesLevelAndItsZombiesCome()
+    {
+        var game = InLevel(Game.LEVEL.OVERMAP);
+        var map = Assert.IsType<OverMap>(game.Level);
+        int zoneID = map.GetZoneID(game.Player.Character.Position);
+
+        map.Encounter();
+        // The party's jump on the map, in frames, then the fade
+        StepUntil(game, () => game.LoadingScreen != null, 600, 1 / 60f);
+        StepUntil(game, () => game.CurrentLevel != Game.LEVEL.OVERMAP && game.AIManager.CurrentEncounter != null);
+
+        Assert.NotEqual(Game.LEVEL.OVERMAP, game.CurrentLevel);
+        Assert.Equal(zoneID, game.CurrentZoneID);
+        var encounter = game.AIManager.CurrentEncounter;
+        Assert.NotNull(encounter);
+        Assert.Equal(zoneID, encounter.ZoneID);
+        Assert.True(encounter.Running);
+        StepUntil(game, () => game.AIManager.EnemyCount > 0, 120);
+        Assert.InRange(game.AIManager.EnemyCount, 1, (int)encounter.MaxEnemies);
+    }
+
+    [Fact]
+    public void EncountersGrowWithTheZoneDifficultyAndPlayers()
+    {
+        var game = InLevel(Game.LEVEL.GRASSY_HILLS);
+        int oldDifficulty = game.Difficulty;
+        try
+        {
+            game.Difficulty = 0;
+            // Past the two tutorial encounters
+            game.Player.Progress.Tutorial_Encounters = 2;
+            var near = game.AIManager.GenerateEncounter(0);
+            var far = game.AIManager.GenerateEncounter(8);
+            Assert.Equal(0, near.ZoneID);
+            Assert.True(far.MaxEnemies > near.MaxEnemies);
+            Assert.True(far.SpawnInterval < near.SpawnInterval);
+            Assert.Contains(far.SpawnInfo, s => s.Type == ObjectSpawnType.Character_Skeleton);
+            Assert.DoesNotContain(near.SpawnInfo, s => AIManager.IsSpecial(s.Type));
+            // Every entry SpawnChances names exists
+            foreach (var e in new[] { near, far })
+                Assert.All(e.SpawnChances, i => Assert.InRange(i, 0, e.SpawnInfo.Count - 1));
+
+            game.Difficulty = 1;
+            var hard = game.AIManager.GenerateEncounter(8);
+            Assert.True(hard.SpawnInterval < far.SpawnInterval);
+        }
+        finally { game.Difficulty = oldDifficulty; }
+    }
+
+    [Fact]
+    public void AnEncounterSpawnsOnlyTheEntriesItsChancesNameAndIsClearedWhenTheyAreDead()
+    {
+        var game = InLevel(Game.LEVEL.GRASSY_HILLS);
+        var encounter = new Encounter(game, game.AIManager, 0);
+        encounter.MaxEnemies = 10;
+        encounter.SpawnInterval = 100;
+        encounter.SpawnInfo.Add(new EnemySpawnInfo() { Type = ObjectSpawnType.Character_Zombie, Amount = 3, Max = 3 });
+        encounter.SpawnInfo.Add(new EnemySpawnInfo() { Type = ObjectSpawnType.Character_ZombieChicken, Amount = 2, Max = 2 });
+        encounter.SpawnChances = new List<int>() { 1 };
+        bool cleared = false;
+        encounter.Cleared += (s, e) => cleared = true;
+        game.AIManager.StartEncounter(encounter);
+
+        StepUntil(game, () => encounter.SpawnInfo[1].Spawned == 2, 300);
+        for (int i = 0; i < 30; i++)
+            game.Step(1 / 60f);
+        Assert.Equal(2, encounter.SpawnInfo[1].Spawned);
+        Assert.Equal(0, encounter.SpawnInfo[0].Spawned);
+        Assert.False(cleared);
+
+        foreach (var chicken in game.Level.UpdateList.OfType<Character>().Where(c => c.Team != game.Player.Character.Team).ToList())
+            chicken.Damage(chicken.HealthMax * 10, DamageType.BLUNT);
+        StepUntil(game, () => cleared, 60);
+        Assert.True(cleared);
+        Assert.Null(game.AIManager.CurrentEncounter);
+    }
+}
