@@ -19,8 +19,9 @@ public class WorldTests
     {
         var game = TestGame.InLevel(Game.LEVEL.GRASSY_HILLS);
         game.Config.SingleThreadLoading = true;
-        if (game.AIManager == null)
-            game.AIManager = new AIManager(game);
+        // A fresh AI manager, as each Game.Start makes: enemies of earlier tests count no more
+        game.AIManager?.StopAll();
+        game.AIManager = new AIManager(game);
         if (game.Layer_GUI2 == null)
             game.Layer_GUI2 = new TALBETRA.Display.Layer();
         if (game.Player == null || game.Player.SaveData == null)
@@ -87,6 +88,8 @@ public class WorldTests
         Assert.True(encounter.Running);
         StepUntil(game, () => game.AIManager.EnemyCount > 0, 120);
         Assert.InRange(game.AIManager.EnemyCount, 1, (int)encounter.MaxEnemies);
+        // and come for the party: each has its AI
+        Assert.All(game.Level.UpdateList.OfType<Character>().Where(c => c.Team != game.Player.Character.Team), c => Assert.NotNull(c.AI));
     }
 
     [Fact]
@@ -143,5 +146,41 @@ public class WorldTests
         StepUntil(game, () => cleared, 60);
         Assert.True(cleared);
         Assert.Null(game.AIManager.CurrentEncounter);
+    }
+
+    [Theory]
+    [InlineData(OverMap.PORT_FARMHOUSE, (int)Game.LEVEL.FARMHOUSE, typeof(MacheteSlinger))]
+    [InlineData(OverMap.PORT_SAWMILL, (int)Game.LEVEL.SAW_MILL, typeof(FatBoss))]
+    [InlineData(OverMap.PORT_FISHERMAN, (int)Game.LEVEL.BEACH, typeof(Fisherman))]
+    [InlineData(OverMap.PORT_GOLIATH, (int)Game.LEVEL.NONE, typeof(Goliath))]
+    [InlineData(OverMap.PORT_SKELETONGIANT, (int)Game.LEVEL.FOREST_GRAVE, typeof(SkeletonBoss))]
+    [InlineData(OverMap.PORT_PARLIAMENT, (int)Game.LEVEL.PARLIAMENT_BUILDING, typeof(Wizard))]
+    public void AStoryPortLeadsToItsLevelAndItsBoss(int port, int levelNo, System.Type boss)
+    {
+        var game = InLevel(Game.LEVEL.OVERMAP);
+        var map = Assert.IsType<OverMap>(game.Level);
+
+        map.Encounter(port);
+        StepUntil(game, () => game.LoadingScreen != null, 600, 1 / 60f);
+        StepUntil(game, () => game.CurrentLevel != Game.LEVEL.OVERMAP);
+        Assert.NotEqual(Game.LEVEL.OVERMAP, game.CurrentLevel);
+        if ((Game.LEVEL)levelNo != Game.LEVEL.NONE)
+            Assert.Equal((Game.LEVEL)levelNo, game.CurrentLevel);
+        // The boss comes (some after an intro)
+        System.Func<Character> findBoss = () =>
+        {
+            for (int i = 0; i < game.Layer_Objects.NumChildren; i++)
+                if (boss.IsInstanceOfType((object)game.Layer_Objects.GetChildAt(i)))
+                    return (Character)game.Layer_Objects.GetChildAt(i);
+            return null;
+        };
+        StepUntil(game, () => findBoss() != null, 1200, 1 / 30f);
+        var found = findBoss();
+        Assert.NotNull(found);
+        Assert.False(found.IsDead());
+        Assert.True(found.MainBoss);
+        Assert.NotNull(found.AI);
+        // The test game has no HUD, whose boss bar a main boss takes down when it leaves
+        found.MainBoss = false;
     }
 }
