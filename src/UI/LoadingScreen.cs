@@ -89,8 +89,9 @@ namespace TALBETRA.UI
 				// Update grey
 				if (Grey.FillColor.A != GreyAlphaTarget)
 				{
-					// Fading in uses rate 12 and fading out rate 8, both scaled by dt.
-					Grey.FillColor = new Color(0, 0, 0, (byte)Utils.LinearInterpolate(Grey.FillColor.A, GreyAlphaTarget, (GreyAlphaTarget == 0 ? 8 : 12) * dt));
+					// Fading in uses rate 12 and fading out rate 8, both scaled by dt. Whole steps
+					// (floating false), so the byte alpha reaches its target and FadeEnd fires.
+					Grey.FillColor = new Color(0, 0, 0, (byte)Utils.LinearInterpolate(Grey.FillColor.A, GreyAlphaTarget, (GreyAlphaTarget == 0 ? 8 : 12) * dt, true, 1f, false));
 
 					// CalledFadeEnd makes FadeEnd fire once per ClearEvents cycle.
 					if (!CalledFadeEnd && Grey.FillColor.A == GreyAlphaTarget)
