@@ -1013,6 +1013,9 @@ namespace TALBETRA
                 for (int i = 0; i < Players.Count; i++)
                 {
                     if (Players[i] == null || (Multiplayer && i != ClientNo)) continue;
+                    // As a client takes the ID the host sends (Connection's ChangeLevel); the AI
+                    // targets only players in its level
+                    Players[i].LevelID = Level.ID;
                     SpawnPlayer(i, -1);
                     if (position != default(Vector2f) && Players[i].Character != null)
                         Players[i].Character.Position = position + new Vector2f(0, 40 * i);
