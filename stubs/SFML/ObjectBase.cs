@@ -13,9 +13,25 @@ namespace SFML
             CPointer = cPointer;
         }
 
+        // Objects the finalizer gave up, freed by the window's thread
+        private static readonly global::System.Collections.Concurrent.ConcurrentQueue<ObjectBase> finalized = new global::System.Collections.Concurrent.ConcurrentQueue<ObjectBase>();
+
+        /// <summary>
+        /// The finalizer thread does not free a native object itself: freeing a texture there while
+        /// the window's thread draws crashes Mesa. The window frees it at its next Display.
+        /// </summary>
         ~ObjectBase()
         {
-            Dispose(false);
+            if (CPointer != IntPtr.Zero)
+                finalized.Enqueue(this);
+        }
+
+        /// <summary>Frees the objects the finalizer handed over (called on the window's thread).</summary>
+        internal static void DestroyFinalized()
+        {
+            ObjectBase obj;
+            while (finalized.TryDequeue(out obj))
+                obj.Dispose(false);
         }
 
         public void Dispose()

@@ -38,6 +38,7 @@ namespace SFML.Graphics
         public void Display()
         {
             sfRenderWindow_display(CPointer);
+            ObjectBase.DestroyFinalized();
         }
 
         public Vector2u Size
