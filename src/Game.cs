@@ -1013,9 +1013,6 @@ namespace TALBETRA
                 for (int i = 0; i < Players.Count; i++)
                 {
                     if (Players[i] == null || (Multiplayer && i != ClientNo)) continue;
-                    // As a client takes the ID the host sends (Connection's ChangeLevel); the AI
-                    // targets only players in its level
-                    Players[i].LevelID = Level.ID;
                     SpawnPlayer(i, -1);
                     if (position != default(Vector2f) && Players[i].Character != null)
                         Players[i].Character.Position = position + new Vector2f(0, 40 * i);
@@ -1161,6 +1158,9 @@ namespace TALBETRA
                     player.JoystickId = -1;
                 }
             }
+
+            // The AI targets only players in its level
+            player.LevelID = Level.ID;
 
             // Already in this level
             if (player.Character != null && LevelOf(player.Character) == Level)

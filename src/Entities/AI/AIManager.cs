@@ -179,7 +179,6 @@ namespace TALBETRA.Entities.AI
             Character enemy = Spawning.Spawn(type, Game) as Character;
             if (enemy == null)
                 return null;
-            // Its callers leave the enemy's (and a boss's own) AI to the manager
             enemy.SetDefaultAI();
 
             enemy.Position = position;
