@@ -1007,6 +1007,8 @@ namespace TALBETRA
                     HubShop.Parent?.RemoveChild(HubShop);
                     HubShop = null;
                 }
+                // Round results, speech bubbles, prompts and build modes belong to the old level
+                HUD?.ClearTempStuff();
 
                 SetLevel(level, id, mode);
 
