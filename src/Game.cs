@@ -1007,6 +1007,8 @@ namespace TALBETRA
                     HubShop.Parent?.RemoveChild(HubShop);
                     HubShop = null;
                 }
+                // Round results, speech bubbles, prompts and build modes belong to the old level
+                HUD?.ClearTempStuff();
 
                 SetLevel(level, id, mode);
 
@@ -1158,6 +1160,9 @@ namespace TALBETRA
                     player.JoystickId = -1;
                 }
             }
+
+            // The AI targets only players in its level
+            player.LevelID = Level.ID;
 
             // Already in this level
             if (player.Character != null && LevelOf(player.Character) == Level)
