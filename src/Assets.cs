@@ -278,6 +278,7 @@ namespace TALBETRA
 
             //outline
             Shader_Outline =
+            "#version 120\r\n" +
             "uniform sampler2D texture;\r\n" +
             "uniform float stepSize;\r\n" +
             "uniform vec4 outlineColour;\r\n" +
@@ -297,6 +298,7 @@ namespace TALBETRA
 
             //tint
             Shader_Tint =
+            "#version 120\r\n" +
             "\r\n" +
             "uniform sampler2D texture;\r\n" +
             "uniform vec4 tintColour = vec4(1, 1, 1, 1);\r\n" +
