@@ -35,7 +35,6 @@ namespace TALBETRA.Entities.Characters
         public void DoEvade(int dir = 0, bool syncOverNetwork = true)
         {
             Model.SetFrame(4);
-            Model.Anim = 7;
             // Damage is disabled here and is never restored in this method.
             CanTakeDamage = false;
             if (!CollideWhileEvading)
