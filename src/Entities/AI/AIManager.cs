@@ -179,6 +179,7 @@ namespace TALBETRA.Entities.AI
             Character enemy = Spawning.Spawn(type, Game) as Character;
             if (enemy == null)
                 return null;
+            enemy.SetDefaultAI();
 
             enemy.Position = position;
             if (AIDontMoveOnYAxisUntilDistance != null && enemy.AI != null)
@@ -317,6 +318,7 @@ namespace TALBETRA.Entities.AI
             Character enemy = Spawning.Spawn(type, Game) as Character;
             if (enemy == null)
                 return null;
+            enemy.SetDefaultAI();
 
             // The group stands around the chosen point
             Vector2f pos = point.Position;
