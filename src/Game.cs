@@ -1144,6 +1144,9 @@ namespace TALBETRA
                 }
             }
 
+            // The AI targets only players in its level
+            player.LevelID = Level.ID;
+
             // Already in this level
             if (player.Character != null && LevelOf(player.Character) == Level)
                 return player;
@@ -1165,6 +1168,9 @@ namespace TALBETRA
             else
             {
                 character = new Rupert(this, player.SaveData);
+                // The players' side is team 1 (as their AI partners, survivors and base); the
+                // characters' default team is the enemies'.
+                character.Team = 1;
                 if (networkID != -1)
                     character.SyncOverNetwork(networkID);
                 character.Position = SpawnPosition(playerNo);
