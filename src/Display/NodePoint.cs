@@ -15,6 +15,9 @@ namespace TALBETRA.Display
 			Name = name;
 			Position = new Vector2f(x, y);
 			Parent = parent;
+			// LocalToGlobal multiplies in every object's TransformB, which AddChild makes the
+			// identity; a point is never added, so it takes the identity here.
+			TransformB = SFML.Graphics.Transform.Identity;
 		}
 
 		/// <summary>
