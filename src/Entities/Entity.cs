@@ -28,6 +28,11 @@ namespace TALBETRA.Entities
         public ObjectSpawnType SpawnType = ObjectSpawnType.Invalid;
 
         /// <summary>
+        /// ID of the level the object was put in (a particle sets it when it lays its entity down).
+        /// </summary>
+        public int LevelID = 0;
+
+        /// <summary>
         /// Client number that controls this object and packs its updates; the server is 0.
         /// </summary>
         public int BelongsToClient = 0;
