@@ -28,6 +28,11 @@ namespace TALBETRA.Entities
         public ObjectSpawnType SpawnType = ObjectSpawnType.Invalid;
 
         /// <summary>
+        /// ID of the level the object was put in (a particle sets it when it lays its entity down).
+        /// </summary>
+        public int LevelID = 0;
+
+        /// <summary>
         /// Client number that controls this object and packs its updates; the server is 0.
         /// </summary>
         public int BelongsToClient = 0;
@@ -36,12 +41,6 @@ namespace TALBETRA.Entities
         /// Index in the level's NetworkUpdateList; -1 while the object is not synced.
         /// </summary>
         public int NetworkID = -1;
-
-        /// <summary>
-        /// ID of the level the object was last dropped into (Particle.OnLand sets it when a
-        /// particle lets go of an entity model).
-        /// </summary>
-        public int LevelID = 0;
 
         /// <summary>
         /// While set, being removed from the parent does not deinit the object, so it can be added
