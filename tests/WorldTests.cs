@@ -24,10 +24,10 @@ public class WorldTests
         game.AIManager = new AIManager(game);
         if (game.Layer_GUI2 == null)
             game.Layer_GUI2 = new TALBETRA.Display.Layer();
+        // As the main menu: the shop lists, and a new character's save
+        HubShop.SetupHatNames();
         if (game.Player == null || game.Player.SaveData == null)
         {
-            // As the main menu: the shop lists, and a new character's save
-            HubShop.SetupHatNames();
             game.Players.Clear();
             game.Player = new Player(null, new Save(game).NewGame("Rupert"));
             game.Players.Add(game.Player);
