@@ -1159,6 +1159,10 @@ namespace TALBETRA
                 }
             }
 
+            player.LevelID = Level.ID;
+            if (Multiplayer)
+                player.Client = Conn.GetClient(playerNo);
+
             // Already in this level
             if (player.Character != null && LevelOf(player.Character) == Level)
                 return player;
@@ -1169,8 +1173,8 @@ namespace TALBETRA
                 if (player.OverMapCharacter == null)
                 {
                     player.OverMapCharacter = new MapRupert(this, player.SaveData);
-                    if (networkID != -1)
-                        player.OverMapCharacter.SyncOverNetwork(networkID);
+                    if (Multiplayer)
+                        player.OverMapCharacter.SyncOverNetwork(networkID != -1 ? networkID : player.CharacterNetworkID);
                     player.OverMapCharacter.Position = SpawnPosition(playerNo);
                     player.OverMapCharacter.BelongsToClient = Multiplayer ? playerNo : 0;
                     Layer_Objects.AddChild(player.OverMapCharacter);
@@ -1183,8 +1187,8 @@ namespace TALBETRA
                 // The players' side is team 1 (as their AI partners, survivors and base); the
                 // characters' default team is the enemies'.
                 character.Team = 1;
-                if (networkID != -1)
-                    character.SyncOverNetwork(networkID);
+                if (Multiplayer)
+                    character.SyncOverNetwork(networkID != -1 ? networkID : player.CharacterNetworkID);
                 character.Position = SpawnPosition(playerNo);
                 character.BelongsToClient = Multiplayer ? playerNo : 0;
                 Layer_Objects.AddChild(character);
