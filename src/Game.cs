@@ -1196,6 +1196,12 @@ namespace TALBETRA
 
             player.SetCharacter(character);
             character.SetPlayer(true, playerNo, !local);
+            // A joining player's camera: the host's messages spawn it outside ChangeLevel.
+            if (local && Multiplayer && !IsServer)
+            {
+                Camera.Follow(character);
+                Camera.SetFocus(character.Position);
+            }
             return player;
         }
 
