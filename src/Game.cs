@@ -933,6 +933,7 @@ namespace TALBETRA
         /// </summary>
         public void Stop()
         {
+            bool online = Multiplayer;
             if (Multiplayer)
                 Conn.Disconnect(Player?.Character != null);
             else if (Started)
@@ -972,6 +973,9 @@ namespace TALBETRA
                 CurrentLevel = LEVEL.NONE;
                 PreviousLevel = LEVEL.NONE;
 
+                // The other machines' players leave with the connection.
+                if (online)
+                    Players.RemoveAll(p => p != Player);
                 for (int i = 0; i < Players.Count; i++)
                 {
                     if (Players[i] == null) continue;
