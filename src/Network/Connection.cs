@@ -1179,7 +1179,7 @@ namespace TALBETRA.Network
                     break;
 
                 case DataMessageType.ChatTypingIndicate:
-                    if (Game.HUD != null && Game.HUD.Chat != null) Game.HUD.Chat.TogglePlayerTypingBubble(sender.ClientNo, msg.ReadBoolean());
+                    if (Game.HUD != null && Game.HUD.Chat != null) Game.HUD.Chat.TogglePlayerTypingBubble(sender.ClientNo, msg.ReadBoolean(), false, false);
                     break;
 
                 // recieving spawn command from server
