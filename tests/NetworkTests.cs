@@ -1,0 +1,85 @@
+using System;
+using System.IO;
+using System.Reflection;
+using Lidgren.Network;
+using Steamworks;
+using TALBETRA;
+using TALBETRA.Entities;
+using TALBETRA.Network;
+using Xunit;
+
+// The message rules online play rests on, as Connection.ReadMessage takes them from a peer. A peer's
+// Client needs the Steam stand-in signed in (it asks for the peer's name): one local user in a folder
+// of its own.
+public class NetworkTests
+{
+    class Probe : Entity
+    {
+        public int EventID = -1, Arg = -1;
+        public Probe(Game game) : base(game) { }
+        public override void OnNetworkObjectEvent(int eventID, NetBuffer args) { EventID = eventID; Arg = args.ReadInt32(); }
+    }
+
+    static Connection Conn(Game game, out Client host)
+    {
+        if (!SteamAPI.IsSteamRunning())
+        {
+            Environment.SetEnvironmentVariable("STEAM_STANDIN_DIR", Path.Combine(Path.GetTempPath(), "steam-tests-" + Guid.NewGuid()));
+            Environment.SetEnvironmentVariable("STEAM_STANDIN_USER_ID", "4242");
+            Assert.True(SteamAPI.Init());
+        }
+        Language.Default();
+        var conn = new Connection(game);
+        host = new Client(new CSteamID(4343), 0);
+        conn.Clients.Add(host);
+        return conn;
+    }
+
+    // As Connection.CheckChannel hands a packet on: a fresh buffer over the bytes received.
+    static void Receive(Connection conn, Client sender, DataMessageType type, Action<NetBuffer> write)
+    {
+        var sent = new NetBuffer();
+        sent.Write((byte)type);
+        write(sent);
+        var msg = new NetBuffer { Data = sent.Data, LengthBytes = sent.LengthBytes };
+        typeof(Connection).GetMethod("ReadMessage", BindingFlags.NonPublic | BindingFlags.Instance)
+            .Invoke(conn, new object[] { msg, sender, sender != null ? sender.SteamID : CSteamID.Nil });
+    }
+
+    static string Status(Connection conn) =>
+        (string)typeof(Connection).GetField("CurrentConnStatusMsg", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(conn);
+
+    [Theory]
+    [InlineData(1, "Server is Full.")]
+    [InlineData(3, "IN_BOSS_FIGHT")]
+    public void AConnectionRequestRefusedByTheHostEndsTheJoinWithItsReason(byte answer, string reason)
+    {
+        var conn = Conn(TestGame.InLevel(Game.LEVEL.CHURCH), out Client host);
+        Assert.Equal("", Status(conn));
+
+        Receive(conn, host, DataMessageType.ConnectionResponse, m => m.Write(answer));
+
+        Assert.Equal(reason == "IN_BOSS_FIGHT" ? Language.UI_SERVER_IN_BOSS_FIGHT : reason, Status(conn));
+        Assert.False(string.IsNullOrEmpty(Status(conn)));
+    }
+
+    [Fact]
+    public void AnObjectEventReachesItsObjectOnlyFromAPeerInTheSessionAndOnDispatch()
+    {
+        Game game = TestGame.InLevel(Game.LEVEL.CHURCH);
+        var conn = Conn(game, out Client host);
+        var probe = new Probe(game);
+        game.Layer_Objects.AddChild(probe);
+        probe.SyncOverNetwork(300);
+
+        Receive(conn, null, DataMessageType.ObjectEvent, m => { m.Write((short)300); m.Write((byte)7); m.Write(1234); });
+        conn.DispatchPendingObjectEvents();
+        Assert.Equal(-1, probe.EventID);
+
+        Receive(conn, host, DataMessageType.ObjectEvent, m => { m.Write((short)300); m.Write((byte)7); m.Write(1234); });
+        Assert.Equal(-1, probe.EventID);
+        conn.DispatchPendingObjectEvents();
+        Assert.Equal((7, 1234), (probe.EventID, probe.Arg));
+        game.Layer_Objects.RemoveChild(probe);
+    }
+}
