@@ -82,4 +82,48 @@ public class NetworkTests
         Assert.Equal((7, 1234), (probe.EventID, probe.Arg));
         game.Layer_Objects.RemoveChild(probe);
     }
+    // The smallest joined pair the code offers in one process: the two ends of Game.SpawnPlayer,
+    // the host's for its own player and the joining machine's for the player the host's spawn
+    // message names as its own.
+    [Fact]
+    public void OnlineAPlayerSpawnsSyncedInItsLevelWithItsClientAndAJoinersCameraFollowsIt()
+    {
+        Game game = TestGame.InLevel(Game.LEVEL.CHURCH);
+        Connection oldConn = game.Conn;
+        Player oldPlayer = game.Player;
+        var conn = Conn(game, out Client host);
+        var me = new Client(new CSteamID(4242), 1);
+        conn.Clients.Add(me);
+        game.Conn = conn;
+        game.Multiplayer = true;
+        try
+        {
+            conn.Client = host;
+            game.IsServer = true;
+            Player hosting = game.SpawnPlayer(0, -1, "Alice");
+            Assert.Equal(game.Level.ID, hosting.LevelID);
+            Assert.Same(host, hosting.Client);
+            Assert.Same(hosting.Character, game.GetEntityViaNetworkID((short)hosting.Character.NetworkID));
+
+            conn.Client = me;
+            game.IsServer = false;
+            Player joined = game.SpawnPlayer(1, 77, "Bob");
+            Assert.Same(me, joined.Client);
+            Assert.Same(joined.Character, game.GetEntityViaNetworkID(77));
+            Assert.Same(joined.Character, game.Camera.Target);
+        }
+        finally
+        {
+            game.Multiplayer = false;
+            game.IsServer = true;
+            game.Conn = oldConn;
+            for (int i = game.Players.Count - 1; i >= 0; i--)
+            {
+                game.Players[i]?.Character?.Parent?.RemoveChild(game.Players[i].Character);
+                if (i > 0) game.Players.RemoveAt(i);
+            }
+            game.Player = oldPlayer;
+            game.Camera.Stop();
+        }
+    }
 }
