@@ -933,6 +933,7 @@ namespace TALBETRA
         /// </summary>
         public void Stop()
         {
+            bool online = Multiplayer;
             if (Multiplayer)
                 Conn.Disconnect(Player?.Character != null);
             else if (Started)
@@ -972,6 +973,9 @@ namespace TALBETRA
                 CurrentLevel = LEVEL.NONE;
                 PreviousLevel = LEVEL.NONE;
 
+                // The other machines' players leave with the connection.
+                if (online)
+                    Players.RemoveAll(p => p != Player);
                 for (int i = 0; i < Players.Count; i++)
                 {
                     if (Players[i] == null) continue;
@@ -1163,6 +1167,8 @@ namespace TALBETRA
 
             // The AI targets only players in its level
             player.LevelID = Level.ID;
+            if (Multiplayer)
+                player.Client = Conn.GetClient(playerNo);
 
             // Already in this level
             if (player.Character != null && LevelOf(player.Character) == Level)
@@ -1174,8 +1180,8 @@ namespace TALBETRA
                 if (player.OverMapCharacter == null)
                 {
                     player.OverMapCharacter = new MapRupert(this, player.SaveData);
-                    if (networkID != -1)
-                        player.OverMapCharacter.SyncOverNetwork(networkID);
+                    if (Multiplayer)
+                        player.OverMapCharacter.SyncOverNetwork(networkID != -1 ? networkID : player.CharacterNetworkID);
                     player.OverMapCharacter.Position = SpawnPosition(playerNo);
                     player.OverMapCharacter.BelongsToClient = Multiplayer ? playerNo : 0;
                     Layer_Objects.AddChild(player.OverMapCharacter);
@@ -1188,8 +1194,8 @@ namespace TALBETRA
                 // The players' side is team 1 (as their AI partners, survivors and base); the
                 // characters' default team is the enemies'.
                 character.Team = 1;
-                if (networkID != -1)
-                    character.SyncOverNetwork(networkID);
+                if (Multiplayer)
+                    character.SyncOverNetwork(networkID != -1 ? networkID : player.CharacterNetworkID);
                 character.Position = SpawnPosition(playerNo);
                 character.BelongsToClient = Multiplayer ? playerNo : 0;
                 Layer_Objects.AddChild(character);
@@ -1197,6 +1203,12 @@ namespace TALBETRA
 
             player.SetCharacter(character);
             character.SetPlayer(true, playerNo, !local);
+            // A joining player's camera: the host's messages spawn it outside ChangeLevel.
+            if (local && Multiplayer && !IsServer)
+            {
+                Camera.Follow(character);
+                Camera.SetFocus(character.Position);
+            }
             return player;
         }
 
