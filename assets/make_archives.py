@@ -34,12 +34,14 @@ DEFAULT_SIZE = (64, 64)
 # ---- names.txt -------------------------------------------------------------------------------
 
 class Sprite:
-    def __init__(self, size=DEFAULT_SIZE, frames=1, nest=0, depth=1):
+    def __init__(self, size=DEFAULT_SIZE, frames=1, nest=0, depth=1, plain=()):
         self.size = size
         self.frames = frames
         self.nest = nest
         self.depth = depth
+        self.plain = plain  # top-level frames (from 1) that are plain frames holding outer_nodes
         self.nodes = []  # (name, kind, value): kind "sprite" (Sprite), "ref" (path), "point" ((x, y))
+        self.outer_nodes = []  # the same, for the nodes marked ^ (on the outer frames of a nest)
 
 
 def parse_attrs(words, where):
@@ -50,9 +52,12 @@ def parse_attrs(words, where):
             attrs["size"] = (int(w), int(h))
         elif "=" in word:
             key, value = word.split("=", 1)
-            if key not in ("frames", "nest", "depth"):
+            if key not in ("frames", "nest", "depth", "plain"):
                 sys.exit("%s: unknown attribute %s" % (where, word))
-            attrs[key] = int(value)
+            if key == "plain":
+                attrs[key] = tuple(int(frame) for frame in value.split(","))
+            else:
+                attrs[key] = int(value)
         else:
             sys.exit("%s: cannot read %r" % (where, word))
     return attrs
@@ -96,14 +101,20 @@ def read_names():
                 sys.exit("%s: node outside a sprite" % where)
             parent = stack[-1][1]
             name = words[0]
+            nodes = parent.nodes
+            if name.startswith("^"):
+                if len(stack) != 1 or not parent.nest or not parent.plain:
+                    sys.exit("%s: ^ node outside a sprite with nest= and plain=" % where)
+                name = name[1:]
+                nodes = parent.outer_nodes
             if len(words) >= 3 and words[1] == "=":
-                parent.nodes.append((name, "ref", words[2]))
+                nodes.append((name, "ref", words[2]))
             elif len(words) >= 2 and words[1] == "point":
                 x, y = (words[2].split(",") if len(words) > 2 else ("0", "0"))
-                parent.nodes.append((name, "point", (float(x), float(y))))
+                nodes.append((name, "point", (float(x), float(y))))
             else:
                 node = Sprite(**parse_attrs(words[1:], where))
-                parent.nodes.append((name, "sprite", node))
+                nodes.append((name, "sprite", node))
                 stack.append((indent, node))
     return sprites, sections
 
@@ -163,24 +174,9 @@ def origin_of(path, size, top_level):
 def write_sprites(sprites, files):
     """Adds path -> bytes for every sprite XML and its texture to files."""
 
-    def emit(path, sprite, top_level):
-        base = path[:-4]
-        name = base.replace("/", "_")
-        if sprite.nest:
-            anim = base + "_anim.xml"
-            lines = ['<sprite name="%s">' % name]
-            lines += ['  <nested sprite="%s"/>' % anim] * sprite.nest
-            lines.append("</sprite>")
-            files[path] = ("\n".join(lines) + "\n").encode()
-            inner = Sprite(sprite.size, sprite.frames, 0, sprite.depth)
-            inner.nodes = sprite.nodes
-            emit(anim, inner, top_level)
-            return
-        texture = base + ".png"
-        w, h = sprite.size
-        ox, oy = origin_of(path, sprite.size, top_level)
+    def node_lines_of(base, nodes):
         node_lines = []
-        for node_name, kind, value in sprite.nodes:
+        for node_name, kind, value in nodes:
             if kind == "point":
                 node_lines.append('    <point name="%s" x="%s" y="%s"/>' % (node_name, num(value[0]), num(value[1])))
             else:
@@ -190,15 +186,43 @@ def write_sprites(sprites, files):
                     child, depth = base + "_" + node_name + ".xml", value.depth
                     emit(child, value, False)
                 node_lines.append('    <node name="%s" sprite="%s" depth="%d"/>' % (node_name, child, depth))
+        return node_lines
+
+    def frame_lines(size, origin, node_lines):
+        frame = '  <frame x="0" y="0" width="%d" height="%d" originX="%d" originY="%d"' % (size + origin)
+        if not node_lines:
+            return [frame + "/>"]
+        return [frame + ">"] + node_lines + ["  </frame>"]
+
+    def emit(path, sprite, top_level):
+        base = path[:-4]
+        name = base.replace("/", "_")
+        texture = base + ".png"
+        w, h = sprite.size
+        ox, oy = origin_of(path, sprite.size, top_level)
+        if sprite.nest:
+            # Frames listed in plain= are plain image frames holding the ^ nodes (which the code
+            # looks up on the outer model); every other top-level frame plays path_anim.xml.
+            anim = base + "_anim.xml"
+            outer_lines = node_lines_of(base, sprite.outer_nodes)
+            lines = ['<sprite name="%s"%s>' % (name, ' texture="%s"' % texture if sprite.plain else "")]
+            for frame in range(1, sprite.nest + 1):
+                if frame in sprite.plain:
+                    lines += frame_lines((w, h), (ox, oy), outer_lines)
+                else:
+                    lines.append('  <nested sprite="%s"/>' % anim)
+            lines.append("</sprite>")
+            files[path] = ("\n".join(lines) + "\n").encode()
+            if sprite.plain:
+                files[texture] = png(w, h)
+            inner = Sprite(sprite.size, sprite.frames, 0, sprite.depth)
+            inner.nodes = sprite.nodes
+            emit(anim, inner, top_level)
+            return
+        node_lines = node_lines_of(base, sprite.nodes)
         lines = ['<sprite name="%s" texture="%s">' % (name, texture)]
         for _ in range(sprite.frames):
-            frame = '  <frame x="0" y="0" width="%d" height="%d" originX="%d" originY="%d"' % (w, h, ox, oy)
-            if node_lines:
-                lines.append(frame + ">")
-                lines += node_lines
-                lines.append("  </frame>")
-            else:
-                lines.append(frame + "/>")
+            lines += frame_lines((w, h), (ox, oy), node_lines)
         lines.append("</sprite>")
         files[path] = ("\n".join(lines) + "\n").encode()
         files[texture] = png(w, h)
