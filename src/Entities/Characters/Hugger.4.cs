@@ -8,10 +8,10 @@ namespace TALBETRA.Entities.Characters{
         if(!this.Antlers)
         {
 dynamic head = this.Model.Anim.GetNode("head", true, 4);
-if(head != null) head.Hide(head.GetNode("antlerBack"));
+if(head != null) head.GetNode("antlerBack").Hide();
 // Head is looked up again before hiding the front part rather than reusing the earlier lookup.
 head = this.Model.Anim.GetNode("head", true, 4);
-if(head != null) head.Hide(head.GetNode("antlerFront"));
+if(head != null) head.GetNode("antlerFront").Hide();
 }
 }
     }

@@ -170,7 +170,7 @@ namespace TALBETRA.Entities.Characters {
 
                 for (int i = 0; i < Arms.Count; i++) {
                     if (i == 1 || i == 3) {
-                        Model.GetNode(Arms[i].Name).Anim.GotoAndStop(1);
+                        Model.Anim.GetNode(Arms[i].Name).Anim.GotoAndStop(1);
                         Arms[i].RotateSpeed = Utils.RandomInt(180, 270);
                     }
                     else
