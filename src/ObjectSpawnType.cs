@@ -113,8 +113,6 @@ namespace TALBETRA
 		Blood,
 		Character_Armored,
 		Character_Manhack,
-		Character_Zombie_Hand_Front,
-		Character_Zombie_Hand_Back,
 		Image_Gib_Zumbie_Arm,
 		Image_Gib_Zumbie_Head
 	}

@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using SFML.System;
 using TALBETRA;
+using TALBETRA.Effects.Particles;
 using TALBETRA.Entities;
 using TALBETRA.Entities.Characters;
 using TALBETRA.Weapons;
@@ -25,6 +27,12 @@ public class CombatTests
         var zombie = SpawnZombie(game, new Vector2f(1000, 700));
         var deaths = new List<DeathEventArgs>();
         zombie.Death += (sender, e) => deaths.Add(e);
+
+        // A melee blow takes the front arm off whole (as MeleeWeapon does): it flies as one particle
+        typeof(Zombie).GetField("ArmsCanExplode", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(zombie, false);
+        zombie.DamageBodyPart(3, 2500, null, true, DamageType.SHARP);
+        Assert.Equal(0, zombie.BodyParts[3]);
+        Assert.Contains(game.Level.UpdateList, e => e is Particle p && p.Model.GetNode("arm") != null);
 
         zombie.KnockBack(new Vector2f(-500, 0));
         game.Step(0.05f);

@@ -155,7 +155,7 @@ internal partial class Zombie : Character
                 else
                 {
                     Particle GibPart = Particle.SpawnParticle(spriteCenter, Game.Layer_Objects,
-                        Game, (object)(bodypart == 3 ? ObjectSpawnType.Character_Zombie_Hand_Front : ObjectSpawnType.Character_Zombie_Hand_Back),
+                        Game, (object)(bodypart == 3 ? ObjectSpawnType.Character_Zombie_ArmFront : ObjectSpawnType.Character_Zombie_ArmBack),
                         Position.Y, 
                         new MinMax(-40, 40),
                         new MinMax(-1500, -500), 
