@@ -112,8 +112,6 @@ namespace TALBETRA
 		Base_None,
 		Blood,
 		Character_Armored,
-		Character_Manhack,
-		Image_Gib_Zumbie_Arm,
-		Image_Gib_Zumbie_Head
+		Character_Manhack
 	}
 }

@@ -167,7 +167,7 @@ namespace TALBETRA.Entities.Objects
             var flip = ScaleX == -1;
             if (bodypart == ARMBACK)
                 flip = !flip;
-            var gib = Particle.SpawnParticle(pos, Game.Layer_Objects, Game, bodypart == HEAD ? ObjectSpawnType.Image_Gib_Zumbie_Head : ObjectSpawnType.Image_Gib_Zumbie_Arm, Position.Y,
+            var gib = Particle.SpawnParticle(pos, Game.Layer_Objects, Game, bodypart == HEAD ? ObjectSpawnType.Object_Dummy_Head : ObjectSpawnType.Object_Dummy_Arm, Position.Y,
                 new MinMax(-40, 40), new MinMax(-1300, -400), flyLeft ? new MinMax(-500, -150) : new MinMax(150, 500), 500f, true, true, 1, false, false, ObjectSpawnType.Invalid,
                 Game.Config.GibShadows, 0f, -1, -1f, 100f, 255, 1f, true, flip,
                 Game.Level.Mode == TALBETRA.Levels.GameMode.Mayhem || Game.Level.Mode == TALBETRA.Levels.GameMode.BaseDefence ? Game.Layer_Other : null);
