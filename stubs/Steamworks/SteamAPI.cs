@@ -103,6 +103,7 @@ namespace Steamworks {
 				return;
 			}
 			LocalClient.PollPresence(true);
+			SteamNetworking.CheckTimeouts();
 			CallbackQueue.Run();
 		}
 

@@ -3,16 +3,23 @@
 // connections of LoopbackTransport, in order and without loss, on the channels the game names (0 main,
 // 1 update, 2 event); every send type is delivered reliably. As with the Steam client: packets from a
 // user whose session this user has not accepted wait, and P2PSessionRequest_t is posted once; accepting
-// (AcceptP2PSessionWithUser, or sending to them) releases them. A session whose user goes away ends with
-// P2PSessionConnectFail_t (k_EP2PSessionErrorTimeout); one that cannot reach its user (not online on
-// this machine) with k_EP2PSessionErrorDestinationNotLoggedIn.
+// (AcceptP2PSessionWithUser, or sending to them) releases them. A session this user sends on stays
+// connecting until the other side answers (a packet from them: they accepted); if it does not within
+// ConnectTimeoutSeconds, or its user goes away, it ends with P2PSessionConnectFail_t
+// (k_EP2PSessionErrorTimeout); one that cannot reach its user (not online on this machine) with
+// k_EP2PSessionErrorDestinationNotLoggedIn. A failed session stays failed until the other side answers
+// or it is closed.
 using System;
 using System.Collections.Generic;
 
 namespace Steamworks {
 	public static class SteamNetworking {
+		private const double ConnectTimeoutSeconds = 10;
+
 		private sealed class Session {
 			public bool Accepted;
+			public bool Answered;
+			public DateTime ConnectingSince = DateTime.MinValue;
 			public byte Error;
 			public readonly List<KeyValuePair<int, byte[]>> Waiting = new List<KeyValuePair<int, byte[]>>();
 		}
@@ -51,7 +58,9 @@ namespace Steamworks {
 			bool sent = LoopbackTransport.Send(to, LoopbackTransport.KindPacket, body);
 			lock (s_Sync) {
 				if (sent) {
-					session.Error = 0;
+					if (!session.Answered && session.ConnectingSince == DateTime.MinValue) {
+						session.ConnectingSince = DateTime.UtcNow;
+					}
 				}
 				else if (session.Error == 0) {
 					session.Error = (byte)EP2PSessionError.k_EP2PSessionErrorDestinationNotLoggedIn;
@@ -137,10 +146,11 @@ namespace Steamworks {
 				if (!s_Sessions.TryGetValue(peer, out session)) {
 					return false;
 				}
+				CheckTimeout(peer, session);
 				if (session.Error != 0) {
 					pConnectionState.m_eP2PSessionError = session.Error;
 				}
-				else if (peer == LocalClient.UserId || LoopbackTransport.IsConnected(peer)) {
+				else if (peer == LocalClient.UserId || (session.Answered && LoopbackTransport.IsConnected(peer))) {
 					pConnectionState.m_bConnectionActive = 1;
 				}
 				else {
@@ -157,6 +167,24 @@ namespace Steamworks {
 				s_Sessions[peer] = session;
 			}
 			return session;
+		}
+
+		// A session still connecting after ConnectTimeoutSeconds (the other side never answered) fails.
+		private static void CheckTimeout(ulong peer, Session session) {
+			if (session.Error == 0 && !session.Answered && session.ConnectingSince != DateTime.MinValue && peer != LocalClient.UserId
+				&& (DateTime.UtcNow - session.ConnectingSince).TotalSeconds > ConnectTimeoutSeconds) {
+				session.Error = (byte)EP2PSessionError.k_EP2PSessionErrorTimeout;
+				PostConnectFail(peer, session.Error);
+			}
+		}
+
+		// From SteamAPI.RunCallbacks.
+		internal static void CheckTimeouts() {
+			lock (s_Sync) {
+				foreach (KeyValuePair<ulong, Session> session in s_Sessions) {
+					CheckTimeout(session.Key, session.Value);
+				}
+			}
 		}
 
 		private static void Enqueue(int channel, ulong from, byte[] data) {
@@ -193,6 +221,7 @@ namespace Steamworks {
 				Session session;
 				if (s_Sessions.TryGetValue(from, out session) && session.Accepted) {
 					session.Error = 0;
+					session.Answered = true;
 					Enqueue(channel, from, data);
 					return;
 				}
@@ -202,6 +231,7 @@ namespace Steamworks {
 					callback.m_steamIDRemote = new CSteamID(from);
 					CallbackQueue.Post(callback);
 				}
+				session.Answered = true;
 				session.Waiting.Add(new KeyValuePair<int, byte[]>(channel, data));
 			}
 		}
@@ -219,6 +249,7 @@ namespace Steamworks {
 					return;
 				}
 				session.Waiting.Clear();
+				session.Answered = false;
 				if (session.Error == 0) {
 					session.Error = (byte)EP2PSessionError.k_EP2PSessionErrorTimeout;
 					PostConnectFail(peer, session.Error);
