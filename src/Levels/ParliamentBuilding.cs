@@ -300,37 +300,7 @@ namespace TALBETRA.Levels
 					break;
 
 				case AREA_COURTYARD:
-					SetSky("level/GrassyHills/Sky.xml");
-					SetBackground("level/ParliamentCourtyard/Hills.xml");
-
-					AnimatedSprite horzMirror = Graphics.GetAnimatedSprite(Game, "level/ParliamentCourtyard/Trees.xml", false, true);
-					horzMirror.SetColor(new Color(180, 180, 180));
-					horzMirror.ScaleX = -1;
-					horzMirror.X = horzMirror.Width;
-					Background.AddChild(horzMirror);
-
-					SetFloor("level/ParliamentCourtyard/Floor.xml");
-					AnimatedSprite floor2 = Graphics.GetAnimatedSprite(Game, "level/ParliamentCourtyard/Floor.xml", false, true);
-					floor2.X = floor2.Width - 1;
-					Floor.AddChild(floor2);
-
-					AnimatedSprite trees = Graphics.GetAnimatedSprite(Game, "level/ParliamentCourtyard/Trees.xml", false, true);
-					AnimatedSprite trees2 = Graphics.GetAnimatedSprite(Game, "level/ParliamentCourtyard/Trees.xml", false, true);
-					trees2.X = trees.Width;
-					Floor.AddChildAt(trees2, 0);
-					Floor.AddChildAt(trees, 0);
-
-					SetForeground("level/ParliamentCourtyard/Foreground.xml");
-					AnimatedSprite foreground2 = Graphics.GetAnimatedSprite(Game, "level/ParliamentCourtyard/Foreground.xml", false, true);
-					foreground2.X = foreground2.Width;
-					Foreground.AddChild(foreground2);
-
-					Offset_Background = 0;
-					ParallaxVal_Background = 0.5f;
-					ParallaxVal_Foreground = -0.5f;
-					ParallaxVal_Sky = 1f;
-
-					Boundaries = new FloatRect(0, 410, 2900, Game.Size.Y - 410);
+					ParliamentCourtyard.AddScenery(this, Game);
 					break;
 			}
 		}
