@@ -55,7 +55,6 @@ namespace TALBETRA.Levels
 		private AnimatedSprite ChamberWalls;
 		private DisplayObject DoorCover;
 
-		private Layer FenceLayer;
 
 		public ParliamentBuilding(Game game) : base(game)
 		{
@@ -342,48 +341,6 @@ namespace TALBETRA.Levels
 			// The last fence run reaches past the right end of the street.
 			if (FenceSections[FenceSections.Count - 1] < Boundaries.Width + 30f)
 				FenceSections[FenceSections.Count - 1] = Boundaries.Width + 30f;
-		}
-
-		/// <summary>
-		/// Lays the fence along the street, one 30-wide piece at a time, broken where the buildings
-		/// stand. Without the server's sections (on clients) it runs unbroken.
-		/// </summary>
-		private void AddFences()
-		{
-			FenceLayer = new Layer();
-			Layer_Other.AddChild(FenceLayer, true, true);
-
-			float x = 0f;
-			if (FenceSections != null)
-			{
-				for (int i = 0; i < FenceSections.Count - 1; i += 2)
-				{
-					x = FenceSections[i];
-					while (x < FenceSections[i + 1] + 30f)
-					{
-						AddFencePiece(x);
-						x += 30f;
-					}
-				}
-			}
-			else
-			{
-				while (x < Boundaries.Width)
-				{
-					AddFencePiece(x);
-					x += 30f;
-				}
-			}
-		}
-
-		private void AddFencePiece(float x)
-		{
-			AnimatedSprite piece = Graphics.GetAnimatedSprite(Game, "object/level/FencePiece.xml");
-			piece.GotoAndStop(Utils.RandomInt(1, piece.TotalFrames));
-			piece.Position = new Vector2f(x, Boundaries.Top);
-			if (Utils.RandomInt(0, 1) == 0)
-				piece.ScaleX = -1f;
-			FenceLayer.AddChild(piece, true, true);
 		}
 
 		/// <summary>
