@@ -2,6 +2,7 @@ using System;
 using SFML.System;
 using XInputDotNetPure;
 using TALBETRA.Display;
+using TALBETRA.Levels;
 
 namespace TALBETRA.Entities.Characters
 {
@@ -26,6 +27,9 @@ namespace TALBETRA.Entities.Characters
 
             bool owner = AI != null || (Player && (!Game.Multiplayer || BelongsToClient == Game.ClientNo));
             bool busy = Leaping || Attacking || Model.CurrentFrame == ANIM_EVADE || EnemyOnTop != null || Surfing || UsingMountedGun;
+
+            if (Surfing)
+                UpdateSurfing(dt, owner);
 
             // --- Aim ---
             if (owner && CanControl)
@@ -146,6 +150,68 @@ namespace TALBETRA.Entities.Characters
         }
 
         /// <summary>
+        /// Rides the surf level. The owner is carried on at the level's speed and, unless the
+        /// game is online (where the camera follows), kept in view. A jump or a ramp's launch
+        /// lifts the model off the board's shadow (the character stays on the ground) until
+        /// gravity brings it down, which ends the ramp's boost; holding jump keeps gravity off
+        /// for up to SurfJumpVelocityAddMax more. Time in the air counts for the round's coins,
+        /// and on the server the board knocks down each zombie it runs into low enough to hit.
+        /// </summary>
+        private void UpdateSurfing(float dt, bool owner)
+        {
+            SurfLevel level = Game.Level as SurfLevel;
+            if (level == null)
+                return;
+
+            if (owner && CanMove)
+            {
+                X += level.MoveSpeed * dt;
+                if (!Game.Multiplayer)
+                    X = Math.Max(-Game.Camera.X + 60, Math.Min(X, -Game.Camera.X + Game.Camera.Width - 60));
+            }
+            if (!JumpHold)
+                LetGoOfJump = true;
+
+            // A ramp carries the model itself (Ramp.Update) until it lets go
+            if (OnRamp == null)
+            {
+                Model.Rotation = Utils.RotateTowards(Model.Rotation, 0, 80 * dt);
+                if (SurfJumpVelocity != 0 || Model.Y < 0)
+                {
+                    Jumping = true;
+                    level.TotalAirTime += dt;
+                    float gravity = Game.Gravity * dt;
+                    if (JumpHold && SurfJumpVelocity < 0 && SurfJumpVelocityAdd > SurfJumpVelocityAddMax)
+                    {
+                        SurfJumpVelocityAdd -= gravity;
+                        gravity = 0;
+                    }
+                    SurfJumpVelocity += gravity;
+                    if (Model.Y + SurfJumpVelocity * dt >= 0)
+                    {
+                        Model.Y = 0;
+                        SurfJumpVelocity = 0;
+                        Jumping = false;
+                        WasOnRamp = false;
+                        SurfCurrentBoost = 1;
+                    }
+                    else
+                        Model.Y += SurfJumpVelocity * dt;
+                }
+            }
+            SurfingShadow.Update(Position, 140 + Model.Y / 4, 30 + Model.Y / 16);
+
+            if (!Game.IsServer || Model.Y < -50)
+                return;
+            for (int i = 0; i < Game.Level.CollisionList.Count; i++)
+            {
+                Zombie zombie = Game.Level.CollisionList[i] as Zombie;
+                if (zombie != null && !zombie.IsDead() && Collision.IsPolygonsIntersecting(SurfingZombieCol, zombie.Collision_Body, Position, zombie.Position))
+                    zombie.SurfingHit(this, new Vector2f(1500, 0));
+            }
+        }
+
+        /// <summary>
         /// The aim angle: from the front arm to the mouse for the keyboard player, the right stick
         /// for a pad player (the last aim is kept while the stick is at rest), turned towards the
         /// target at AimAngleAISpeed for an AI. The character faces the side it aims at unless
@@ -228,6 +294,13 @@ namespace TALBETRA.Entities.Characters
                     if (Game.Multiplayer)
                         NetworkObjectEvent(NET_LEAP_GETUP);
                 }
+            }
+            // Up on the board (Surf): the surf pose, and control back
+            else if (Model.CurrentFrame == ANIM_SURF_START)
+            {
+                CanMove = true;
+                Model.SetFrame(ANIM_SURF);
+                UpdateNodes();
             }
             // A character animation (PlayCharacterAnimation) gives control back when it ends.
             else if (PlayingCharAnim)
