@@ -928,16 +928,15 @@ namespace TALBETRA
         }
 
         /// <summary>
-        /// Ends play (saving it) and clears the levels, the screens of play and the characters;
-        /// the local players stay for the main menu.
+        /// Ends play and clears the levels, the screens of play and the characters; the local
+        /// players stay for the main menu. Alone, what is kept was saved before (the pause menu
+        /// saves outside a battle; quitting one loses its money).
         /// </summary>
         public void Stop()
         {
             bool online = Multiplayer;
             if (Multiplayer)
                 Conn.Disconnect(Player?.Character != null);
-            else if (Started)
-                Save.SaveGames(Player?.Character != null);
 
             lock (LevelLock)
             {
@@ -1174,6 +1173,7 @@ namespace TALBETRA
             if (player.Character != null && LevelOf(player.Character) == Level)
                 return player;
 
+            Character previous = player.Character;
             Character character;
             if (CurrentLevel == LEVEL.OVERMAP)
             {
@@ -1203,6 +1203,17 @@ namespace TALBETRA
 
             player.SetCharacter(character);
             character.SetPlayer(true, playerNo, !local);
+            // Health goes with the player from level to level (at the start it is the save's); the
+            // dead come back whole, and a mayhem round's health does not go back to the map.
+            bool keepMapHealth = character == player.OverMapCharacter && AIManager != null && AIManager.SkipHealthTransferToOvermap;
+            uint health = character.Health;
+            if (previous != null && !keepMapHealth)
+                health = previous.IsDead() ? character.HealthMax : previous.Health;
+            else if (previous == null && player.SaveData != null && player.SaveData.CurrentHealth > 0)
+                health = (uint)player.SaveData.CurrentHealth;
+            character.Health = Math.Min(health, character.HealthMax);
+            if (keepMapHealth)
+                AIManager.SkipHealthTransferToOvermap = false;
             // A joining player's camera: the host's messages spawn it outside ChangeLevel.
             if (local && Multiplayer && !IsServer)
             {

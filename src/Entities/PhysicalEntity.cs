@@ -21,7 +21,20 @@ namespace TALBETRA.Entities
 
         #region Health
 
-        public uint Health = 100;
+        private uint _Health = 100;
+        public uint Health
+        {
+            get { return _Health; }
+            set
+            {
+                _Health = value;
+                // The hearts on the HUD follow the players' characters
+                if (Game?.HUD != null && Game.Player?.Character == this)
+                    Game.HUD.SetHealth(value);
+                if (Game?.HUD != null && Game.HUD.Players.Count > 0)
+                    Game.HUD.UpdatePlayersHealth(this);
+            }
+        }
         public uint HealthMax = 100;
         public bool CanTakeDamage = true;
 
