@@ -110,13 +110,14 @@ namespace TALBETRA.Entities.AI
             Obj = null;
         }
 
-        // Called when the character is added to a layer
+        // Called when the character is added to a layer. It comes for the closest player even
+        // when it does not search for targets itself (bats; callers clear this target to hold one)
         public virtual void OnObjAdded()
         {
             if (Game.Level != null && !Obj.IgnoreLevelBoundaries &&
                 (Obj.X < Game.Level.Boundaries.Left || Obj.X > Game.Level.Boundaries.Left + Game.Level.Boundaries.Width))
                 WalkingIntoMap = true;
-            else if (SearchForTarget)
+            else
                 TargetClosestPlayer();
         }
 
