@@ -271,7 +271,7 @@ namespace TALBETRA.Weapons
                     if ((target as Zombie).HitBodyPart(lastPos, Position, Damage, SourceObject, Weapon.DamageType) == null)
                         continue;
                 }
-                else if (target.RaycastAgainstBody(lastPos, Position, true) == null)
+                else if (target.RaycastAgainstBody(lastPos, Position) == null)
                     continue;
 
                 int blocked = Weapon.HitTargetBlockingDamage(this, target);

@@ -165,9 +165,9 @@ namespace TALBETRA.Entities.Characters
             // after the boss dies.
             if (EatingChar != null)
                 CancelEating();
-            Model.Anim.SetFrame(6);
+            Model.SetFrame(ANIM_FINISH_HIM);
             IgnoreEntityCollision = true;
-            if(ScaleX == -1 && Model.Anim.CurrentFrame == 6)
+            if(ScaleX == -1 && Model.CurrentFrame == ANIM_FINISH_HIM)
                 ((AnimatedSprite)Model.Anim.GetNode("finishHimText")).ScaleX = -1;
 
             if (Game.IsServer && MainBoss && Game.Level.Mode != Levels.GameMode.BaseDefence)
