@@ -23,6 +23,8 @@ namespace TALBETRA.Entities.Characters
 
             Weapon_Melee?.Update(dt);
             Weapon.UpdateAnimation(dt);
+            // Build mode's place swing (it places the object three quarters of the way through).
+            BuildModeAnim?.Update(dt);
 
             bool owner = AI != null || (Player && (!Game.Multiplayer || BelongsToClient == Game.ClientNo));
             bool busy = Leaping || Attacking || Model.CurrentFrame == ANIM_EVADE || EnemyOnTop != null || Surfing || UsingMountedGun;
