@@ -1216,11 +1216,11 @@ namespace TALBETRA
         {
             if (Level.PlayerSpawnPositions.Count > playerNo)
                 return Level.PlayerSpawnPositions[playerNo];
-            Vector2f pos = Level.PlayerSpawnPos;
-            // X -1 is the default spawn: the middle of the level.
-            if (pos.X == -1)
-                pos.X = Level.Boundaries.Width > 0 ? Level.Boundaries.Width / 2 : Size.X / 2;
-            return pos + new Vector2f(100 * playerNo, 0);
+            // X -1 is the default spawn: the middle of the level (the level keeps it, as the
+            // treasure hunt lays its shovels by it)
+            if (Level.PlayerSpawnPos.X == -1)
+                Level.PlayerSpawnPos = new Vector2f(Level.Boundaries.Width > 0 ? Level.Boundaries.Width / 2 : Size.X / 2, Level.PlayerSpawnPos.Y);
+            return Level.PlayerSpawnPos + new Vector2f(100 * playerNo, 0);
         }
 
         /// <summary>

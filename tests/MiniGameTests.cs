@@ -1,8 +1,11 @@
 using System.Linq;
 using SFML.System;
+using TALBETRA.Effects.Particles;
 using TALBETRA;
 using TALBETRA.Entities;
 using TALBETRA.Entities.Characters;
+using TALBETRA.Entities.Objects;
+using TALBETRA.Entities.Objects.Pickups;
 using TALBETRA.Levels;
 using TALBETRA.UI;
 using Xunit;
@@ -11,6 +14,97 @@ using Xunit;
 // results.
 public class MiniGameTests
 {
+    // The overworld map, its player on foot there, with a mini-game icon just ahead of them (as
+    // one appears on the way); single-thread loading so the way in completes within the steps
+    static Game WalkOntoMiniGame(int icon)
+    {
+        HubShop.SetupHatNames();
+        var game = BaseDefenceTests.Enter(Game.LEVEL.OVERMAP, GameMode.None);
+        game.Config.SingleThreadLoading = true;
+        game.Player.ControlType = ControlType.Keyboard;
+        var map = Assert.IsType<OverMap>(game.Level);
+        map.AddMiniGameIcon(game.Player.Character.Position + new Vector2f(10, 0), icon);
+        for (int i = 0; i < 600 && game.LoadingScreen == null; i++)
+            game.Step(1 / 60f);
+        // The loading screen's fade counts in whole alpha steps: 1/12 s steps reach its end
+        for (int i = 0; i < 300 && game.CurrentLevel == Game.LEVEL.OVERMAP; i++)
+            game.Step(1 / 12f);
+        Assert.NotEqual(Game.LEVEL.OVERMAP, game.CurrentLevel);
+        return game;
+    }
+
+    [Fact]
+    public void TheGatlingGunMountedAndCrankedKillsAndTheDefenceIsClearedWhenItsZombiesAreDead()
+    {
+        var game = WalkOntoMiniGame(2);
+        Assert.Equal(GameMode.GatlingDefence, game.Level.Mode);
+        var rupert = Assert.IsType<Rupert>(game.Player.Character);
+        var gun = Enumerable.Range(0, game.Layer_Objects.NumChildren).Select(i => (object)game.Layer_Objects.GetChildAt(i)).OfType<GatlingGun>().Single();
+
+        // The use key at the gun's handle mounts it
+        rupert.UseControlDown = true;
+        game.Step(1 / 60f);
+        rupert.UseControlDown = false;
+        Assert.True(rupert.UsingMountedGun);
+        Assert.Same(rupert, gun.MountedBy);
+
+        // Cranking (the mouse swung back and forth) fires along the barrel at what comes
+        var zombie = (Zombie)game.AIManager.SpawnEnemy(ObjectSpawnType.Character_Zombie, rupert.Position + new Vector2f(gun.FacingLeft ? -700 : 700, 0), true);
+        for (int i = 0; i < 120 && zombie.Health == zombie.HealthMax; i++)
+        {
+            game.MousePos = new Vector2i(i % 2 == 0 ? 400 : 1200, 400);
+            game.Step(1 / 60f);
+        }
+        Assert.True(zombie.Health < zombie.HealthMax);
+
+        // The round ends when the last of its horde is dead: cleared, free to leave
+        var horde = game.AIManager.CurrentEncounter.SpawnInfo[0];
+        horde.Amount = horde.Spawned + 3;
+        for (int i = 0; i < 600 && !game.Level.FreeToLeaveLevel(); i++)
+        {
+            foreach (var z in game.Level.UpdateList.OfType<Zombie>().ToList())
+                z.Damage(z.HealthMax, 0, rupert);
+            game.Step(1 / 12f);
+        }
+        Assert.Equal(horde.Amount, horde.Spawned);
+        Assert.True(game.Level.FreeToLeaveLevel());
+    }
+
+    [Fact]
+    public void TheTreasureHuntsShovelDigsHolesForCoinsAndTheHuntEndsWithItsTime()
+    {
+        var game = WalkOntoMiniGame(3);
+        Assert.Equal(GameMode.Treasure, game.Level.Mode);
+        var rupert = Assert.IsType<Rupert>(game.Player.Character);
+        Assert.False(game.Level.FreeToLeaveLevel());
+
+        // The shovel lies by the player's spawn
+        var shovel = Enumerable.Range(0, game.Layer_Objects.NumChildren).Select(i => (object)game.Layer_Objects.GetChildAt(i)).OfType<MeleeWeaponPickup>().Single();
+        Assert.InRange(Utils.Distance(shovel.Position, rupert.Position), 0, 150);
+        shovel.Activate(rupert);
+        Assert.True(rupert.UsingShovel);
+
+        // Each shot digs the hole in front one step deeper; the third pays out
+        var hole = game.Level.Holes.Where(h => h.Money > 0 && !h.Crate && !h.TreasureChest).OrderBy(h => Utils.Distance(h.Position, rupert.Position)).First();
+        game.Step(1 / 60f);
+        rupert.Position = hole.Position - new Vector2f(42 * rupert.ScaleX, 0);
+        for (int dig = 1; dig <= 3; dig++)
+        {
+            rupert.Shoot = true;
+            for (int i = 0; i < 120 && hole.Step < dig; i++)
+                game.Step(1 / 60f);
+            Assert.Equal(dig, hole.Step);
+            for (int i = 0; i < 120 && !rupert.CanMove; i++)
+                game.Step(1 / 60f);
+        }
+        Assert.Contains(Enumerable.Range(0, game.Layer_Objects.NumChildren).Select(i => (object)game.Layer_Objects.GetChildAt(i)).OfType<Particle>(), p => p.Model is Coin);
+
+        // The hunt ends with its time
+        game.Level.MiniGameTreasureTime = 0.5f;
+        for (int i = 0; i < 10 && game.Level.MiniGameTreasureTime > 0; i++)
+            game.Step(1 / 12f);
+        Assert.True(game.Level.FreeToLeaveLevel());
+    }
     [Fact]
     public void TheSurferRidesTheCourseJumpsAndHitsZombiesAndItsEndShowsTheResultsAndPays()
     {
@@ -47,7 +141,7 @@ public class MiniGameTests
 
             // The course's end: the results, and the air time and zombies paid
             int money = game.Player.Money;
-            game.Camera.MoveX(level.CourseLength - 1200 + game.Camera.X);
+                game.Camera.MoveX(level.CourseLength - 1200 + game.Camera.X);
             rupert.X = level.CourseLength - 200;
             for (int i = 0; i < 60 && !level.Ended; i++)
                 game.Step(1 / 60f);

@@ -12,8 +12,9 @@ namespace TALBETRA.Entities.Characters
         /// Drives the character each frame after the base movement. The machine that owns it (or
         /// its AI) reads the aim, starts the evade queued by the evade key, runs the melee combo
         /// while attack is held and fires the weapon in hand while shoot is held (once a press for
-        /// a weapon that is not automatic, on release for a charged one). Every copy then settles
-        /// the recoil, points the arms and head along the aim and shows the walk or idle pose.
+        /// a weapon that is not automatic, on release for a charged one), or digs with the shovel
+        /// on a shot. A surfer rides (UpdateSurfing). Every copy then settles the recoil, points
+        /// the arms and head along the aim and shows the walk or idle pose.
         /// </summary>
         public override void Update(float dt)
         {
@@ -63,6 +64,12 @@ namespace TALBETRA.Entities.Characters
                     UpcomingAttack = true;
                     OnAttack();
                 }
+
+                // --- Shovel: a shot digs the hole in front, stepping over to its side ---
+                if (UsingShovel && Shoot && CanMove && !busy)
+                    DigHole();
+                if (Model.CurrentFrame == ANIM_DIG)
+                    Position = new Vector2f(Utils.StepTo(X, DigTargetPos.X, 300 * dt), Utils.StepTo(Y, DigTargetPos.Y, 300 * dt));
 
                 // --- Weapon ---
                 if (!busy && CanAimWeapon && !InBuildMode && !UsingShovel)
@@ -271,6 +278,13 @@ namespace TALBETRA.Entities.Characters
             if (owner && Attacking && (Model.CurrentFrame == ANIM_MELEE1 || Model.CurrentFrame == ANIM_MELEE2 || Model.CurrentFrame == ANIM_MELEE3) && Weapon_Melee != null)
                 Weapon_Melee.Attack((int)ScaleX, true, -1, 1, false, true);
 
+            // The shovel goes in half-way through the dig, once
+            if (owner && Model.CurrentFrame == ANIM_DIG && !Dug && ClosestHole != null && Model.Anim.CurrentFrame >= Model.Anim.TotalFrames / 2)
+            {
+                Dug = true;
+                ClosestHole.Dig(ScaleX, 1);
+            }
+
             if (!Model.Anim.OnLastFrame())
                 return;
 
@@ -295,11 +309,11 @@ namespace TALBETRA.Entities.Characters
                         NetworkObjectEvent(NET_LEAP_GETUP);
                 }
             }
-            // Up on the board (Surf): the surf pose, and control back
-            else if (Model.CurrentFrame == ANIM_SURF_START)
+            // Up on the board (Surf), or done digging: the pose, and control back
+            else if (Model.CurrentFrame == ANIM_SURF_START || Model.CurrentFrame == ANIM_DIG)
             {
                 CanMove = true;
-                Model.SetFrame(ANIM_SURF);
+                Model.SetFrame(Surfing ? ANIM_SURF : ANIM_IDLE);
                 UpdateNodes();
             }
             // A character animation (PlayCharacterAnimation) gives control back when it ends.
