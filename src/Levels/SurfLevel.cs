@@ -297,6 +297,9 @@ namespace TALBETRA.Levels
         {
             base.OnPlayersSpawned();
 
+            // The round's collected coins are counted from here
+            CoinsStart = Game.Player.Money;
+
             // The sign runs 0, 1, -1, 2, 3 and so on. Players therefore start at X 1200, 1140,
             // 1260, 1080, with Y offsets 0, +80, -80, +160, so they do not stack.
             int sign = 0;
