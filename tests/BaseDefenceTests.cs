@@ -1,7 +1,12 @@
 using System.Linq;
+using System.Reflection;
+using SFML.System;
+using SFML.Window;
 using TALBETRA;
 using TALBETRA.Entities.AI;
 using TALBETRA.Entities.Characters;
+using TALBETRA.Entities.Objects;
+using TALBETRA.Entities.Objects.Base;
 using TALBETRA.Levels;
 using TALBETRA.UI;
 using Xunit;
@@ -59,6 +64,98 @@ public class BaseDefenceTests
         var zombies = game.Level.UpdateList.OfType<Zombie>().ToList();
         Assert.NotEmpty(zombies);
         Assert.All(zombies, z => Assert.NotNull(z.AI));
+    }
+
+    [Fact]
+    public void TheWorkbenchSellsAnUpgradeForItsPriceOnceItsRequirementIsOwned()
+    {
+        var game = Enter(Game.LEVEL.BASE_DEFENCE_FOREST, GameMode.BaseDefence);
+        var workbench = Assert.IsType<Workbench>(((BaseDefenceLevel)game.Level).Grid[14][0]);
+        var use = (Interactable)typeof(BaseObject).GetField("Interactable", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(workbench);
+        use.Activate(game.Player.Character);
+        var menu = Assert.IsType<BuildUpgradeMenu>(game.BuildUpgradeMenu);
+        game.Player.Money = 1500;
+        var upgrades = game.Player.SaveData.BuildUpgrades;
+
+        // Cheap blocks (1) need blocks (0) first; blocks cost 250, cheap blocks 1000, once each
+        menu.OnFunction(1, -1, new object[] { 1 });
+        Assert.Equal(1500, game.Player.Money);
+        Assert.False(upgrades.bu02);
+        menu.OnFunction(1, -1, new object[] { 0 });
+        menu.OnFunction(1, -1, new object[] { 0 });
+        Assert.Equal(1250, game.Player.Money);
+        Assert.True(upgrades.bu01);
+        menu.OnFunction(1, -1, new object[] { 1 });
+        Assert.Equal(250, game.Player.Money);
+        Assert.True(upgrades.bu02);
+        // Too little money for auto repair (1500)
+        menu.OnFunction(1, -1, new object[] { 2 });
+        Assert.False(upgrades.bu03);
+        menu.Close();
+    }
+
+    [Fact]
+    public void BuildModePutsTheBlockWhereThePointerIsAndSpendsItsPrice()
+    {
+        var game = Enter(Game.LEVEL.BASE_DEFENCE_FOREST, GameMode.BaseDefence);
+        var level = (BaseDefenceLevel)game.Level;
+        var rupert = (Rupert)game.Player.Character;
+        // A keyboard player's (the build cursor follows the mouse)
+        rupert.UseKeyboard = true;
+        game.Player.SaveData.BuildUpgrades.bu01 = true;
+        game.Player.Materials = 8;
+        rupert.SetBuildMode(true);
+        var build = game.HUD.BuildMode[0];
+
+        // Points at the middle of a free cell, clicks and lets the place swing run
+        void Place(int x, int y)
+        {
+            var point = level.GridPosToPos(x + 0.5f, y - 0.5f) + game.Camera.Position;
+            game.MousePos = new Vector2i((int)point.X, (int)point.Y);
+            game.Step(1 / 30f);
+            build.Controls(Mouse.Button.Left, false);
+            for (int i = 0; i < 10; i++)
+                game.Step(1 / 30f);
+        }
+
+        Place(5, 3);
+        Assert.Equal(build.SelectedItem, level.Grid[5][3].SpawnType);
+        Assert.Equal(3, game.Player.Materials);
+        // Too few materials: nothing is put down
+        Place(7, 3);
+        Assert.Null(level.Grid[7][3]);
+        // Cheap blocks: 2
+        game.Player.SaveData.BuildUpgrades.bu02 = true;
+        Place(7, 3);
+        Assert.NotNull(level.Grid[7][3]);
+        Assert.Equal(1, game.Player.Materials);
+        rupert.SetBuildMode(false);
+    }
+
+    [Fact]
+    public void AWaveEndsWhenItsZombiesAreDeadAndCountsAsCleared()
+    {
+        var game = Enter(Game.LEVEL.BASE_DEFENCE_FOREST, GameMode.BaseDefence);
+        var spawner = ((BaseDefenceLevel)game.Level).WaveSpawner;
+        // A short first wave
+        spawner.Waves[0].Encounter.SpawnInfo[0].Amount = 3;
+        spawner.Waves[0].Encounter.MinEnemies = 3;
+        spawner.RingBell();
+        for (int i = 0; i < 30 * 5 && !spawner.InBattle; i++)
+            game.Step(1 / 30f);
+        Assert.True(spawner.InBattle);
+
+        for (int i = 0; i < 30 * 20 && spawner.InBattle; i++)
+        {
+            foreach (var zombie in game.Level.UpdateList.OfType<Zombie>().Where(z => !z.IsDead()).ToList())
+                zombie.Damage(zombie.HealthMax, DamageType.BLUNT);
+            game.Step(1 / 30f);
+        }
+        Assert.False(spawner.InBattle);
+        Assert.Equal(1, spawner.LastWaveBeat);
+        Assert.Equal(1, game.Player.SaveData.Stats.WavesCleared);
+        // The next wave is still to come
+        Assert.True(spawner.Waves[0].Time > spawner.CurrentTime);
     }
 
     [Fact]
