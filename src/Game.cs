@@ -1005,6 +1005,8 @@ namespace TALBETRA
         {
             lock (LevelLock)
             {
+                // A base left (walked out of, or after a death) keeps its objects and waves in the save
+                (Level as BaseDefenceLevel)?.SaveLevel(true);
                 AIManager?.StopAll();
                 if (HubShop != null)
                 {

@@ -133,6 +133,21 @@ public class BaseDefenceTests
     }
 
     [Fact]
+    public void ABaseLeftIsKeptInTheSaveAndComesBackAsItWas()
+    {
+        var game = Enter(Game.LEVEL.BASE_DEFENCE_FOREST, GameMode.BaseDefence);
+        game.Player.SaveData.Progress.ClearedInitBase = true;
+        var level = (BaseDefenceLevel)game.Level;
+        level.PlaceObject(ObjectSpawnType.Base_Block1x1, new Vector2i(5, 3), 1, false, level.GridPosToPos(5, 3), 0);
+
+        game.ChangeLevel(Game.LEVEL.CHURCH);
+        Assert.Contains(game.Player.SaveData.Bases[0].Objects, o => o.Type == ObjectSpawnType.Base_Block1x1 && o.X == 5 && o.Y == 3);
+        game.ChangeLevel(Game.LEVEL.BASE_DEFENCE_FOREST, 1, GameMode.BaseDefence);
+        Assert.Equal(ObjectSpawnType.Base_Block1x1, ((BaseDefenceLevel)game.Level).Grid[5][3].SpawnType);
+        Assert.IsType<Workbench>(((BaseDefenceLevel)game.Level).Grid[14][0]);
+    }
+
+    [Fact]
     public void AWaveEndsWhenItsZombiesAreDeadAndCountsAsCleared()
     {
         var game = Enter(Game.LEVEL.BASE_DEFENCE_FOREST, GameMode.BaseDefence);
