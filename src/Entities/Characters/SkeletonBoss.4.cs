@@ -128,7 +128,7 @@ namespace TALBETRA.Entities.Characters
                 Game.AIManager.CoinDrops = true;
             }
             base.OnDeath(sourceObject, damageType);
-
+            Model.SetFrame(ANIM_FINISH_HIM);
 
             Audio.Music.Tracks["main"].VolumeTarget = 0f;
             Audio.PlaySound(Assets.Music_Surgeon_FinishHim);
