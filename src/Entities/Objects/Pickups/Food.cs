@@ -14,6 +14,9 @@ namespace TALBETRA.Entities.Objects.Pickups
         protected uint Health = 20000;
         protected bool Candy = false;
 
+        // Spawning builds pickups through their constructor of one Game
+        public Food(Game Game) : this(Game, null) { }
+
         public Food(Game Game, object model = null) : base(Game, model ?? Graphics.GetAnimatedSpriteData("object/pickup/food.xml"))
         {
             SpawnType = ObjectSpawnType.Pickup_Food;
