@@ -3,6 +3,7 @@ using System.Runtime.Serialization;
 using TALBETRA;
 using TALBETRA.Display;
 using TALBETRA.Misc;
+using TALBETRA.UI;
 
 // One OpenGL context, the game's static caches and the audio device: the tests run one at a time.
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -34,6 +35,16 @@ static class TestGame
         }
         game.SetLevel(level);
         return game;
+    }
+
+    // The HUD as Game.Start adds it for the local player (the hearts, the money, the death screen's
+    // prompt): the characters of players report their damage and healing to it.
+    public static void WithHUD(this Game game)
+    {
+        Language.Default();
+        Language.AutomateDuplicateLines();
+        game.ControlTutorials = game.ControlTutorials ?? new ControlTutorials(game);
+        game.HUD = new HeadsUpDisplay(game);
     }
 
     // One turn of the main loop's update (the world, and what the game updates itself).

@@ -93,6 +93,71 @@ public class WorldTests
     }
 
     [Fact]
+    public void AClearedEncountersExitLeadsBackOntoTheMapWithThePlayersHealth()
+    {
+        var game = InLevel(Game.LEVEL.OVERMAP);
+        var map = Assert.IsType<OverMap>(game.Level);
+        // A zone of fields and woods (the map counts the way walked from LastPlayerPos)
+        game.Player.Character.Position = map.LastPlayerPos = new Vector2f(1618, 934);
+        map.Encounter();
+        StepUntil(game, () => game.LoadingScreen != null, 600, 1 / 60f);
+        StepUntil(game, () => game.CurrentLevel != Game.LEVEL.OVERMAP && game.AIManager.CurrentEncounter != null);
+        game.WithHUD();
+        var rupert = game.Player.Character;
+        rupert.Health -= 25000;
+
+        // Every enemy down, the fight is won and the exits lead out
+        for (int i = 0; i < 20 && game.AIManager.CurrentEncounter != null; i++)
+        {
+            foreach (var enemy in game.Level.UpdateList.OfType<Character>().Where(c => c.Team != rupert.Team).ToList())
+                enemy.Damage(enemy.HealthMax * 10, DamageType.BLUNT);
+            StepUntil(game, () => false, 12);
+        }
+        Assert.Null(game.AIManager.CurrentEncounter);
+        Assert.True(game.Level.FreeToLeaveLevel());
+        var exit = game.Level.Triggers.First(t => t.Action == 1).Shape.GetGlobalBounds();
+        rupert.Position = new Vector2f(exit.Left + exit.Width / 2, exit.Top + exit.Height / 2);
+        StepUntil(game, () => game.CurrentLevel == Game.LEVEL.OVERMAP);
+
+        Assert.Equal(Game.LEVEL.OVERMAP, game.CurrentLevel);
+        var walker = game.Player.Character;
+        Assert.Same(game.Player.OverMapCharacter, walker);
+        Assert.Equal(rupert.Health, walker.Health);
+        Assert.True(walker.CanMove);
+    }
+
+    [Fact]
+    public void APlayerKilledLosesATenthOfTheMoneyAndWakesWholeInTheChurch()
+    {
+        if (System.Environment.GetEnvironmentVariable("STEAM_STANDIN_DIR") == null)
+            System.Environment.SetEnvironmentVariable("STEAM_STANDIN_DIR", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "steam-worldtests-" + System.Guid.NewGuid()));
+        Steamworks.SteamAPI.Init();
+        var game = InLevel(Game.LEVEL.GRASSY_HILLS);
+        game.Save = game.Save ?? new Save(game);
+        game.WithHUD();
+        game.Player.Money = 1000;
+        game.Player.MoneyThisRound = 0;
+        var rupert = game.Player.Character;
+        rupert.Damage(rupert.HealthMax, DamageType.BLUNT);
+        Assert.Equal(900, game.Player.Money);
+        Assert.Equal(1, game.Player.SaveData.LastLevel);
+        var screen = game.DeathScreen;
+        Assert.NotNull(screen);
+
+        // Once the screen is up, the accept key (released) wakes the party in the church
+        StepUntil(game, () => false, 30);
+        typeof(DeathScreen).GetMethod("OnControlUsed", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+            .Invoke(screen, new object[] { SFML.Window.Keyboard.Key.E, false, -1 });
+        StepUntil(game, () => game.CurrentLevel == Game.LEVEL.CHURCH);
+
+        Assert.Equal(Game.LEVEL.CHURCH, game.CurrentLevel);
+        Assert.Null(screen.Parent);
+        Assert.NotSame(rupert, game.Player.Character);
+        Assert.Equal(game.Player.Character.HealthMax, game.Player.Character.Health);
+        Assert.All(game.HUD.Health.Hearts, h => Assert.Equal(1, h.CurrentFrame));
+    }
+
+    [Fact]
     public void EncountersGrowWithTheZoneDifficultyAndPlayers()
     {
         var game = InLevel(Game.LEVEL.GRASSY_HILLS);
