@@ -1187,6 +1187,8 @@ namespace TALBETRA
                     Layer_Objects.AddChild(player.OverMapCharacter);
                 }
                 character = player.OverMapCharacter;
+                // Back from an encounter, which stopped the map character
+                character.CanMove = true;
             }
             else
             {

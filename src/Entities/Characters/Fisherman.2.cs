@@ -16,7 +16,25 @@ namespace TALBETRA.Entities.Characters
 
             if (CorpseFading && Barrow != null && CorpseFadeAlpha > 0) Barrow.SetAlpha((byte)CorpseFadeAlpha, true);
 
-            if (IsDead()) return;
+            if (IsDead())
+            {
+                // As the other bosses: on the finish-him frame the server lets the first living,
+                // visible player who touches him finish him, as event 20 does on clients.
+                if (Model.CurrentFrame == ANIM_FINISH_HIM && Game.IsServer)
+                    for (int i = 0; i < Game.Players.Count; i++)
+                        if (Game.Players[i]?.Character != null && !Game.Players[i].Character.IsDead() && Game.Players[i].Character.Visible && IsCollidingWithBody(Game.Players[i].Character))
+                        {
+                            if (Game.Multiplayer) NetworkObjectEvent(NET_DEATH, (byte)i);
+                            SetFinishingChar(Game.Players[i].Character);
+                            if (MainBoss) Game.HUD.RemoveBossHealth(true, true);
+                            if (Game.Level.Mode == Levels.GameMode.BaseDefence) RemoveOnDeathAnimationEnd = true;
+                            Model.SetFrame(ANIM_DEATH);
+                            if (SoundPuff != null && SoundPuff.CPointer != IntPtr.Zero && SoundPuff.Status == SFML.Audio.SoundStatus.Playing) SoundPuff.Stop();
+                            SoundPuff = null;
+                            break;
+                        }
+                return;
+            }
 
             if (Enraged)
             {

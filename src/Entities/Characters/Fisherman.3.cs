@@ -211,6 +211,48 @@ namespace TALBETRA.Entities.Characters
             FinishingChar.Position = new Vector2f(X + (188 * ScaleX), Y + 3);
         }
 
+        public override void AnimationUpdate(object sender, EventArgs e)
+        {
+            base.AnimationUpdate(sender, e);
+
+            // The finisher's end, as the other bosses': the finishing player is handed back and a
+            // main boss gives his rewards and the story progress.
+            if (!IsDead() || Model.CurrentFrame != ANIM_DEATH || Model.Anim.CurrentFrame != Model.Anim.TotalFrames || FinishingChar == null)
+                return;
+
+            Model.Anim.GotoAndStop(Model.Anim.TotalFrames);
+            FinishingChar.Visible = true;
+            FinishingChar.CanControl = true;
+            FinishingChar.CanTakeDamage = true;
+            FinishingChar.CanMove = true;
+            FinishingChar = null;
+
+            if (MainBoss && Game.Level.Mode == GameMode.BaseDefence)
+                Effects.Particles.Particle.SpawnParticle(new Vector2f(X, Y), Game.Layer_Objects, Game, (object)ObjectSpawnType.Object_TreasureChest, Y, new MinMax(0), new MinMax(-1200, -1000), Utils.RandomInt(0, 1) == 0 ? new MinMax(-700, -600) : new MinMax(600, 700), (float)500);
+            else if (MainBoss)
+            {
+                Audio.PlayMusic(Assets.Music_RoamRandom(), 0, true, true, 1f, 0.6f, true);
+                if (Game.OverworldLevel != null) (Game.OverworldLevel as OverMap).Fisherman.GotoAndStop(2);
+
+                for (int p = 0; p < Game.Players.Count; p++)
+                {
+                    if (Game.Players[p]?.SaveData == null) continue;
+
+                    Game.Players[p].Progress.KilledFisherman = true;
+                    Game.Players[p].Progress.KilledFishermanAtDiff = Game.DifficutlyLowestThisLevel;
+
+                    int bossKillCount = Game.Players[p].Progress.BossKillCount();
+                    Game.Players[p].Perks.p4_1 = true;
+                    if (bossKillCount >= 2) Game.Players[p].Perks.p4_2 = true;
+                    if (bossKillCount >= 3) Game.Players[p].Perks.p4_3 = true;
+                    if (bossKillCount >= 4) Game.Players[p].Perks.p4_4 = true;
+                }
+
+                Game.AIManager.KilledBoss(ObjectSpawnType.Character_Fisherman, Position);
+                DropHeart();
+            }
+        }
+
         public void SetAsDead()
         {
             Health = 0;
