@@ -1192,6 +1192,8 @@ namespace TALBETRA
                 else
                     player.OverMapCharacter.CanMove = true;
                 character = player.OverMapCharacter;
+                // Back from an encounter, which stopped the map character
+                character.CanMove = true;
             }
             else
             {
