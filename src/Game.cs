@@ -1188,9 +1188,6 @@ namespace TALBETRA
                     player.OverMapCharacter.BelongsToClient = Multiplayer ? playerNo : 0;
                     Layer_Objects.AddChild(player.OverMapCharacter);
                 }
-                // Back from a fight: the encounter stopped the map character (OverMap.Encounter)
-                else
-                    player.OverMapCharacter.CanMove = true;
                 character = player.OverMapCharacter;
                 // Back from an encounter, which stopped the map character
                 character.CanMove = true;

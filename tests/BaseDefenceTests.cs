@@ -25,13 +25,6 @@ public class BaseDefenceTests
         game.Player = game.SpawnPlayer(0, -1, "", game.Save.NewGame("Tester"));
         if (game.HUD == null)
         {
-            // What Game's constructor and Start make before the HUD
-            Language.Default();
-            game.Layer_GUI2 = new TALBETRA.Display.Layer();
-            game.Conn = new TALBETRA.Network.Connection(game);
-            game.ControlTutorials = new ControlTutorials(game);
-            game.Layer_GUI.AddChild(game.ControlTutorials);
-            game.SavingIndicator = new SavingIndicator(game);
             game.HUD = new HeadsUpDisplay(game);
             game.Layer_GUI.AddChild(game.HUD);
         }

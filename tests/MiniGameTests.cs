@@ -14,24 +14,12 @@ using Xunit;
 // results.
 public class MiniGameTests
 {
-    // A level as BaseDefenceTests.Enter makes it, with the loading screen's layer and the
-    // connection that Game.Start makes (a HUD left by an earlier test can leave them unmade)
-    static Game Enter(Game.LEVEL level, GameMode mode)
-    {
-        var game = BaseDefenceTests.Enter(level, mode);
-        if (game.Layer_GUI2 == null)
-            game.Layer_GUI2 = new TALBETRA.Display.Layer();
-        if (game.Conn == null)
-            game.Conn = new TALBETRA.Network.Connection(game);
-        return game;
-    }
-
     // The overworld map, its player on foot there, with a mini-game icon just ahead of them (as
     // one appears on the way); single-thread loading so the way in completes within the steps
     static Game WalkOntoMiniGame(int icon)
     {
         HubShop.SetupHatNames();
-        var game = Enter(Game.LEVEL.OVERMAP, GameMode.None);
+        var game = BaseDefenceTests.Enter(Game.LEVEL.OVERMAP, GameMode.None);
         game.Config.SingleThreadLoading = true;
         game.Player.ControlType = ControlType.Keyboard;
         var map = Assert.IsType<OverMap>(game.Level);
@@ -120,7 +108,7 @@ public class MiniGameTests
     [Fact]
     public void TheSurferRidesTheCourseJumpsAndHitsZombiesAndItsEndShowsTheResultsAndPays()
     {
-        var game = Enter(Game.LEVEL.BEACH_SURF, GameMode.Surfing);
+        var game = BaseDefenceTests.Enter(Game.LEVEL.BEACH_SURF, GameMode.Surfing);
         var level = Assert.IsType<BeachSurf>(game.Level);
         var rupert = Assert.IsType<Rupert>(game.Player.Character);
         Assert.True(rupert.Surfing);

@@ -23,8 +23,6 @@ public class ShopTests
         Language.Default();
         Language.AutomateDuplicateLines();
         game.Save = new Save(game);
-        if (game.ControlTutorials == null)
-            game.ControlTutorials = new ControlTutorials(game);
         var save = game.Save.NewGame("Barfly " + Guid.NewGuid().ToString("N").Substring(0, 8));
         save.Money = money;
         save.Progress.SpentMoney = true; // otherwise the bed is the hardcore run's free one

@@ -30,7 +30,15 @@ static class TestGame
             game.Controller = new Controller();
             game.Stage = new Layer();
             game.Layer_GUI = new Layer();
+            game.Layer_GUI2 = new Layer();
             game.Camera = new Camera(game, game.Stage);
+            // The constructor's helpers
+            Language.Default();
+            game.Save = new Save(game);
+            game.Conn = new TALBETRA.Network.Connection(game);
+            game.ControlTutorials = new ControlTutorials(game);
+            game.Layer_GUI.AddChild(game.ControlTutorials);
+            game.SavingIndicator = new SavingIndicator(game);
             game.Running = true;
         }
         game.SetLevel(level);
@@ -41,9 +49,7 @@ static class TestGame
     // prompt): the characters of players report their damage and healing to it.
     public static void WithHUD(this Game game)
     {
-        Language.Default();
         Language.AutomateDuplicateLines();
-        game.ControlTutorials = game.ControlTutorials ?? new ControlTutorials(game);
         game.HUD = new HeadsUpDisplay(game);
     }
 

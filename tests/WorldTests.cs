@@ -22,8 +22,6 @@ public class WorldTests
         // A fresh AI manager, as each Game.Start makes: enemies of earlier tests count no more
         game.AIManager?.StopAll();
         game.AIManager = new AIManager(game);
-        if (game.Layer_GUI2 == null)
-            game.Layer_GUI2 = new TALBETRA.Display.Layer();
         // As the main menu: the shop lists, and a new character's save
         HubShop.SetupHatNames();
         if (game.Player == null || game.Player.SaveData == null)
@@ -133,7 +131,6 @@ public class WorldTests
             System.Environment.SetEnvironmentVariable("STEAM_STANDIN_DIR", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "steam-worldtests-" + System.Guid.NewGuid()));
         Steamworks.SteamAPI.Init();
         var game = InLevel(Game.LEVEL.GRASSY_HILLS);
-        game.Save = game.Save ?? new Save(game);
         game.WithHUD();
         game.Player.Money = 1000;
         game.Player.MoneyThisRound = 0;
