@@ -79,31 +79,33 @@ public class CombatTests
         game.Players.Clear();
         var player = game.SpawnPlayer(0, -1, saveData: new Save(game).NewGame("Rupert"));
         game.Player = player;
-        game.WithHUD();
-        var rupert = player.Character;
-        System.Func<ObjectSpawnType, Entity> drop = type =>
+        game.WithHUD(() =>
         {
-            Entity pickup = Spawning.Spawn(type, game);
-            pickup.Position = rupert.Position;
-            game.Layer_Objects.AddChild(pickup);
+            var rupert = player.Character;
+            System.Func<ObjectSpawnType, Entity> drop = type =>
+            {
+                Entity pickup = Spawning.Spawn(type, game);
+                pickup.Position = rupert.Position;
+                game.Layer_Objects.AddChild(pickup);
+                game.Step(1 / 60f);
+                return pickup;
+            };
+
+            int money = player.Money;
+            Assert.Null(drop(ObjectSpawnType.Pickup_Coin).Parent);
+            Assert.Equal(money + 1, player.Money);
+
+            // A whole player leaves the food; a hurt one eats it (20000, up to full)
+            var food = drop(ObjectSpawnType.Pickup_Food);
+            Assert.NotNull(food.Parent);
+            rupert.Health -= 30000;
+            Assert.Equal(new[] { 1, 2, 3 }, game.HUD.Health.Hearts.Select(h => h.CurrentFrame));
             game.Step(1 / 60f);
-            return pickup;
-        };
-
-        int money = player.Money;
-        Assert.Null(drop(ObjectSpawnType.Pickup_Coin).Parent);
-        Assert.Equal(money + 1, player.Money);
-
-        // A whole player leaves the food; a hurt one eats it (20000, up to full)
-        var food = drop(ObjectSpawnType.Pickup_Food);
-        Assert.NotNull(food.Parent);
-        rupert.Health -= 30000;
-        Assert.Equal(new[] { 1, 2, 3 }, game.HUD.Health.Hearts.Select(h => h.CurrentFrame));
-        game.Step(1 / 60f);
-        Assert.Null(food.Parent);
-        Assert.Equal(rupert.HealthMax - 10000, rupert.Health);
-        // The hearts: full, full, half
-        Assert.Equal(new[] { 1, 1, 2 }, game.HUD.Health.Hearts.Select(h => h.CurrentFrame));
+            Assert.Null(food.Parent);
+            Assert.Equal(rupert.HealthMax - 10000, rupert.Health);
+            // The hearts: full, full, half
+            Assert.Equal(new[] { 1, 1, 2 }, game.HUD.Health.Hearts.Select(h => h.CurrentFrame));
+        });
     }
 
     [Fact]

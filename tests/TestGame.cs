@@ -37,14 +37,17 @@ static class TestGame
         return game;
     }
 
-    // The HUD as Game.Start adds it for the local player (the hearts, the money, the death screen's
-    // prompt): the characters of players report their damage and healing to it.
-    public static void WithHUD(this Game game)
+    // Runs a test with the HUD as Game.Start adds it for the local player (the hearts, the money,
+    // the death screen's prompt): players' characters report their damage and healing to it.
+    // The HUD goes again after, as other tests make their own.
+    public static void WithHUD(this Game game, System.Action test)
     {
         Language.Default();
         Language.AutomateDuplicateLines();
         game.ControlTutorials = game.ControlTutorials ?? new ControlTutorials(game);
         game.HUD = new HeadsUpDisplay(game);
+        try { test(); }
+        finally { game.HUD = null; }
     }
 
     // One turn of the main loop's update (the world, and what the game updates itself).

@@ -24,8 +24,10 @@ public class WorldTests
         game.AIManager = new AIManager(game);
         if (game.Layer_GUI2 == null)
             game.Layer_GUI2 = new TALBETRA.Display.Layer();
-        // As the main menu: the shop lists, and a new character's save
+        // As the main menu: the shop lists (a zombie's hat dropped shows its buff), and a new
+        // character's save
         HubShop.SetupHatNames();
+        HatBuffMenu.SetupHatBuffDescriptions();
         if (game.Player == null || game.Player.SaveData == null)
         {
             game.Players.Clear();
@@ -102,28 +104,30 @@ public class WorldTests
         map.Encounter();
         StepUntil(game, () => game.LoadingScreen != null, 600, 1 / 60f);
         StepUntil(game, () => game.CurrentLevel != Game.LEVEL.OVERMAP && game.AIManager.CurrentEncounter != null);
-        game.WithHUD();
-        var rupert = game.Player.Character;
-        rupert.Health -= 25000;
-
-        // Every enemy down, the fight is won and the exits lead out
-        for (int i = 0; i < 20 && game.AIManager.CurrentEncounter != null; i++)
+        game.WithHUD(() =>
         {
-            foreach (var enemy in game.Level.UpdateList.OfType<Character>().Where(c => c.Team != rupert.Team).ToList())
-                enemy.Damage(enemy.HealthMax * 10, DamageType.BLUNT);
-            StepUntil(game, () => false, 12);
-        }
-        Assert.Null(game.AIManager.CurrentEncounter);
-        Assert.True(game.Level.FreeToLeaveLevel());
-        var exit = game.Level.Triggers.First(t => t.Action == 1).Shape.GetGlobalBounds();
-        rupert.Position = new Vector2f(exit.Left + exit.Width / 2, exit.Top + exit.Height / 2);
-        StepUntil(game, () => game.CurrentLevel == Game.LEVEL.OVERMAP);
+            var rupert = game.Player.Character;
+            rupert.Health -= 25000;
 
-        Assert.Equal(Game.LEVEL.OVERMAP, game.CurrentLevel);
-        var walker = game.Player.Character;
-        Assert.Same(game.Player.OverMapCharacter, walker);
-        Assert.Equal(rupert.Health, walker.Health);
-        Assert.True(walker.CanMove);
+            // Every enemy down, the fight is won and the exits lead out
+            for (int i = 0; i < 20 && game.AIManager.CurrentEncounter != null; i++)
+            {
+                foreach (var enemy in game.Level.UpdateList.OfType<Character>().Where(c => c.Team != rupert.Team).ToList())
+                    enemy.Damage(enemy.HealthMax * 10, DamageType.BLUNT);
+                StepUntil(game, () => false, 12);
+            }
+            Assert.Null(game.AIManager.CurrentEncounter);
+            Assert.True(game.Level.FreeToLeaveLevel());
+            var exit = game.Level.Triggers.First(t => t.Action == 1).Shape.GetGlobalBounds();
+            rupert.Position = new Vector2f(exit.Left + exit.Width / 2, exit.Top + exit.Height / 2);
+            StepUntil(game, () => game.CurrentLevel == Game.LEVEL.OVERMAP);
+
+            Assert.Equal(Game.LEVEL.OVERMAP, game.CurrentLevel);
+            var walker = game.Player.Character;
+            Assert.Same(game.Player.OverMapCharacter, walker);
+            Assert.Equal(rupert.Health, walker.Health);
+            Assert.True(walker.CanMove);
+        });
     }
 
     [Fact]
@@ -134,27 +138,29 @@ public class WorldTests
         Steamworks.SteamAPI.Init();
         var game = InLevel(Game.LEVEL.GRASSY_HILLS);
         game.Save = game.Save ?? new Save(game);
-        game.WithHUD();
-        game.Player.Money = 1000;
-        game.Player.MoneyThisRound = 0;
-        var rupert = game.Player.Character;
-        rupert.Damage(rupert.HealthMax, DamageType.BLUNT);
-        Assert.Equal(900, game.Player.Money);
-        Assert.Equal(1, game.Player.SaveData.LastLevel);
-        var screen = game.DeathScreen;
-        Assert.NotNull(screen);
+        game.WithHUD(() =>
+        {
+            game.Player.Money = 1000;
+            game.Player.MoneyThisRound = 0;
+            var rupert = game.Player.Character;
+            rupert.Damage(rupert.HealthMax, DamageType.BLUNT);
+            Assert.Equal(900, game.Player.Money);
+            Assert.Equal(1, game.Player.SaveData.LastLevel);
+            var screen = game.DeathScreen;
+            Assert.NotNull(screen);
 
-        // Once the screen is up, the accept key (released) wakes the party in the church
-        StepUntil(game, () => false, 30);
-        typeof(DeathScreen).GetMethod("OnControlUsed", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-            .Invoke(screen, new object[] { SFML.Window.Keyboard.Key.E, false, -1 });
-        StepUntil(game, () => game.CurrentLevel == Game.LEVEL.CHURCH);
+            // Once the screen is up, the accept key (released) wakes the party in the church
+            StepUntil(game, () => false, 30);
+            typeof(DeathScreen).GetMethod("OnControlUsed", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Invoke(screen, new object[] { SFML.Window.Keyboard.Key.E, false, -1 });
+            StepUntil(game, () => game.CurrentLevel == Game.LEVEL.CHURCH);
 
-        Assert.Equal(Game.LEVEL.CHURCH, game.CurrentLevel);
-        Assert.Null(screen.Parent);
-        Assert.NotSame(rupert, game.Player.Character);
-        Assert.Equal(game.Player.Character.HealthMax, game.Player.Character.Health);
-        Assert.All(game.HUD.Health.Hearts, h => Assert.Equal(1, h.CurrentFrame));
+            Assert.Equal(Game.LEVEL.CHURCH, game.CurrentLevel);
+            Assert.Null(screen.Parent);
+            Assert.NotSame(rupert, game.Player.Character);
+            Assert.Equal(game.Player.Character.HealthMax, game.Player.Character.Health);
+            Assert.All(game.HUD.Health.Hearts, h => Assert.Equal(1, h.CurrentFrame));
+        });
     }
 
     [Fact]
