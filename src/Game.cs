@@ -999,7 +999,8 @@ namespace TALBETRA
 
         /// <summary>
         /// Goes to another level: the old one is cleared (the overworld map is kept to come back
-        /// to), the new one is built and the local players are spawned in it.
+        /// to), the new one is built and the local players are spawned in it, with the other
+        /// machines' players already marked as in it (a client marks the host's before it follows).
         /// </summary>
         public void ChangeLevel(LEVEL level, int id = -1, GameMode mode = GameMode.None, Vector2f position = default(Vector2f), int encounterType = -1)
         {
@@ -1013,12 +1014,19 @@ namespace TALBETRA
                 }
                 // Round results, speech bubbles, prompts and build modes belong to the old level
                 HUD?.ClearTempStuff();
+                // A respawn's level change ends the death screen (a client's too, whose host respawned)
+                if (DeathScreen != null)
+                {
+                    DeathScreen.Parent?.RemoveChild(DeathScreen);
+                    DeathScreen = null;
+                    GameSpeed = 1;
+                }
 
                 SetLevel(level, id, mode);
 
                 for (int i = 0; i < Players.Count; i++)
                 {
-                    if (Players[i] == null || (Multiplayer && i != ClientNo)) continue;
+                    if (Players[i] == null || (Multiplayer && i != ClientNo && Players[i].LevelID != Level.ID)) continue;
                     SpawnPlayer(i, -1);
                     if (position != default(Vector2f) && Players[i].Character != null)
                         Players[i].Character.Position = position + new Vector2f(0, 40 * i);
@@ -1185,6 +1193,9 @@ namespace TALBETRA
                     player.OverMapCharacter.Position = SpawnPosition(playerNo);
                     player.OverMapCharacter.BelongsToClient = Multiplayer ? playerNo : 0;
                     Layer_Objects.AddChild(player.OverMapCharacter);
+                    // Online, each follows the player before it, as Connection sets up for one joining here
+                    if (Multiplayer && PlayerInFront(playerNo) != null)
+                        (player.OverMapCharacter as MapRupert).Follow(PlayerInFront(playerNo).OverMapCharacter);
                 }
                 character = player.OverMapCharacter;
             }
@@ -1216,11 +1227,11 @@ namespace TALBETRA
         {
             if (Level.PlayerSpawnPositions.Count > playerNo)
                 return Level.PlayerSpawnPositions[playerNo];
-            Vector2f pos = Level.PlayerSpawnPos;
-            // X -1 is the default spawn: the middle of the level.
-            if (pos.X == -1)
-                pos.X = Level.Boundaries.Width > 0 ? Level.Boundaries.Width / 2 : Size.X / 2;
-            return pos + new Vector2f(100 * playerNo, 0);
+            // X -1 is the default spawn: the middle of the level (kept, so the host's spawn list
+            // for the others, OverMap.EnterEncounter, starts there and not at -1).
+            if (Level.PlayerSpawnPos.X == -1)
+                Level.PlayerSpawnPos = new Vector2f(Level.Boundaries.Width > 0 ? Level.Boundaries.Width / 2 : Size.X / 2, Level.PlayerSpawnPos.Y);
+            return Level.PlayerSpawnPos + new Vector2f(100 * playerNo, 0);
         }
 
         /// <summary>
@@ -1250,6 +1261,8 @@ namespace TALBETRA
                 Conn.SendMessageTo(buffer, Conn.Clients[i], EP2PSend.k_EP2PSendReliable, 0);
 
                 Players[i].LoadingIntoLevelID = Level.ID;
+                // Until they have loaded in (their ClientJoinedLevel ends the wait, for them too)
+                StartWaiting(true);
             }
         }
 
@@ -1262,8 +1275,16 @@ namespace TALBETRA
                 Player = Conn.Client.Player;
         }
 
+        /// <summary>
+        /// A client coming into the host's level while a fight goes on there: the hubs' outsides
+        /// are barricaded for it, as the host's are (the host's EncounterCleared message removes it).
+        /// </summary>
         public void OnJoinedServerInEncounter(bool fighting)
         {
+            if (fighting && Level is ChurchYard)
+                (Level as ChurchYard).SlideInBarricade(false);
+            else if (fighting && Level is PubOutside)
+                (Level as PubOutside).SlideInBarricade(false);
         }
 
         /// <summary>

@@ -126,4 +126,90 @@ public class NetworkTests
             game.Camera.Stop();
         }
     }
+
+    // A client follows the host into a level (Connection's ChangeLevel message marks the host's
+    // player as in it, OnChangeLevelFadeEnd changes level and tells Game whether a fight goes on):
+    // the host's character is there under its network id, the yard is barricaded for the fight,
+    // and the host's EncounterCleared message takes the barricade away.
+    [Fact]
+    public void OnlineAClientFollowingTheHostGetsItsCharacterAndTheFightsBarricadeUntilTheHostClearsIt()
+    {
+        Game game = TestGame.InLevel(Game.LEVEL.CHURCH);
+        if (game.Layer_GUI2 == null)
+            game.Layer_GUI2 = new TALBETRA.Display.Layer();
+        Connection oldConn = game.Conn;
+        Player oldPlayer = game.Player;
+        var oldPlayers = new System.Collections.Generic.List<Player>(game.Players);
+        var conn = Conn(game, out Client host);
+        conn.Client = new Client(new CSteamID(4242), 1);
+        conn.Clients.Add(conn.Client);
+        var alice = new Player(null, "Alice") { CharacterNetworkID = 40, LevelID = 21 };
+        game.Players.Clear();
+        game.Players.Add(alice);
+        game.Players.Add(game.Player = new Player(null, "Bob"));
+        game.Conn = conn;
+        game.Multiplayer = true;
+        game.IsServer = false;
+        try
+        {
+            game.ChangeLevel(Game.LEVEL.CHURCH_YARD, 21);
+            Assert.NotNull(alice.Character);
+            Assert.Same(alice.Character, game.GetEntityViaNetworkID(40));
+            Assert.NotNull(game.Player.Character);
+
+            game.OnJoinedServerInEncounter(true);
+            var yard = Assert.IsType<TALBETRA.Levels.ChurchYard>(game.Level);
+            Assert.False(yard.BarricadeRemoved);
+            Receive(conn, host, DataMessageType.EncounterCleared, m => m.Write((byte)EncounterClearReturn.ClearedEverything));
+            Assert.True(yard.BarricadeRemoved);
+        }
+        finally
+        {
+            game.Multiplayer = false;
+            game.IsServer = true;
+            game.Conn = oldConn;
+            game.Players.Clear();
+            game.Players.AddRange(oldPlayers);
+            game.Player = oldPlayer;
+            game.Camera.Stop();
+        }
+    }
+
+    // The host taking the others to its new level (a respawn's has no fade of its own) waits for
+    // them: the client's ClientJoinedLevel answer ends the wait only while the host waits.
+    [Fact]
+    public void OnlineTheHostTakingAClientToItsNewLevelWaitsForIt()
+    {
+        Game game = TestGame.InLevel(Game.LEVEL.CHURCH);
+        if (game.Layer_GUI2 == null)
+            game.Layer_GUI2 = new TALBETRA.Display.Layer();
+        Connection oldConn = game.Conn;
+        var oldPlayers = new System.Collections.Generic.List<Player>(game.Players);
+        var conn = Conn(game, out Client bobClient);
+        conn.Clients.Clear();
+        conn.Client = conn.AddClient(new CSteamID(4242));
+        conn.Clients.Add(bobClient = new Client(new CSteamID(4343), 1));
+        var bob = new Player(null, "Bob");
+        game.Players.Clear();
+        game.Players.Add(game.Player);
+        game.Players.Add(bob);
+        game.Conn = conn;
+        game.AIManager = new TALBETRA.Entities.AI.AIManager(game);
+        game.Multiplayer = true;
+        try
+        {
+            game.ChangeLevelNetworkEvent(-1);
+            Assert.Equal(game.Level.ID, bob.LoadingIntoLevelID);
+            Assert.True(game.IsWaiting());
+        }
+        finally
+        {
+            game.Multiplayer = false;
+            game.Conn = oldConn;
+            game.Players.Clear();
+            game.Players.AddRange(oldPlayers);
+            game.LoadingScreen?.Parent?.RemoveChild(game.LoadingScreen);
+            game.LoadingScreen = null;
+        }
+    }
 }
