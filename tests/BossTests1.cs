@@ -17,6 +17,7 @@ public class BossTests1
 
     [Theory]
     [InlineData(OverMap.PORT_FARMHOUSE, nameof(Progress.KilledMacheteSlinger))]
+    [InlineData(OverMap.PORT_SAWMILL, nameof(Progress.KilledFatBoss))]
     [InlineData(OverMap.PORT_FISHERMAN, nameof(Progress.KilledFisherman))]
     public void AStoryBossKilledAndFinishedIsKeptInTheStoryProgress(int port, string killedFlag)
     {
