@@ -806,6 +806,8 @@ namespace TALBETRA
             }
             else
             {
+                // Its FadeEnd fires again, for the new waiter only
+                loadingScreen.ClearEvents();
                 loadingScreen.Open(fadeIn, (byte)alpha);
                 loadingScreen.SetMessage(msg, fadeIn);
             }
