@@ -14,7 +14,7 @@ using Xunit;
 public class BaseDefenceTests
 {
     // A mode's level as the map enters it (OverMap.EnterEncounter's ChangeLevel), with a new
-    // character, the HUD and what the game makes before it
+    // character and the HUD
     internal static Game Enter(Game.LEVEL levelType, GameMode mode)
     {
         var game = TestGame.InLevel(Game.LEVEL.GRASSY_HILLS);
@@ -23,11 +23,10 @@ public class BaseDefenceTests
         // A player left by another test has no save
         game.Players.Clear();
         game.Player = game.SpawnPlayer(0, -1, "", game.Save.NewGame("Tester"));
-        if (game.HUD == null)
-        {
-            game.HUD = new HeadsUpDisplay(game);
-            game.Layer_GUI.AddChild(game.HUD);
-        }
+        // A fresh HUD, as Game.Start makes it
+        game.HUD?.Parent?.RemoveChild(game.HUD);
+        game.HUD = new HeadsUpDisplay(game);
+        game.Layer_GUI.AddChild(game.HUD);
         game.ChangeLevel(levelType, 1, mode);
         return game;
     }

@@ -25,7 +25,7 @@ public class BossTests1
         TALBETRA.UI.HubShop.SetupHatNames();
         var game = BaseDefenceTests.Enter(Game.LEVEL.OVERMAP, GameMode.None);
         game.Config.SingleThreadLoading = true;
-        StepUntil(game, () => game.CurrentLevel == Game.LEVEL.OVERMAP && game.Level is OverMap, 300, 1 / 12f);
+        StepUntil(game, () => game.CurrentLevel == Game.LEVEL.OVERMAP && game.Level is OverMap, 900);
         game.SpawnPlayer(0, -1);
         var progress = typeof(Progress).GetField(killedFlag);
         Assert.False((bool)progress.GetValue(game.Player.Progress));

@@ -86,6 +86,7 @@ public class MiniGameTests
 
         // Each shot digs the hole in front one step deeper; the third pays out
         var hole = game.Level.Holes.Where(h => h.Money > 0 && !h.Crate && !h.TreasureChest).OrderBy(h => Utils.Distance(h.Position, rupert.Position)).First();
+        int money = game.Player.Money;
         game.Step(1 / 60f);
         rupert.Position = hole.Position - new Vector2f(42 * rupert.ScaleX, 0);
         for (int dig = 1; dig <= 3; dig++)
@@ -97,7 +98,8 @@ public class MiniGameTests
             for (int i = 0; i < 120 && !rupert.CanMove; i++)
                 game.Step(1 / 60f);
         }
-        Assert.Contains(Enumerable.Range(0, game.Layer_Objects.NumChildren).Select(i => (object)game.Layer_Objects.GetChildAt(i)).OfType<Particle>(), p => p.Model is Coin);
+        // Coins flying, or already picked up
+        Assert.True(game.Player.Money > money || Enumerable.Range(0, game.Layer_Objects.NumChildren).Select(i => (object)game.Layer_Objects.GetChildAt(i)).OfType<Particle>().Any(p => p.Model is Coin));
 
         // The hunt ends with its time
         game.Level.MiniGameTreasureTime = 0.5f;
