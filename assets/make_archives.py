@@ -34,8 +34,9 @@ DEFAULT_SIZE = (64, 64)
 # ---- names.txt -------------------------------------------------------------------------------
 
 class Sprite:
-    def __init__(self, size=DEFAULT_SIZE, frames=1, nest=0, depth=1, plain=()):
+    def __init__(self, size=DEFAULT_SIZE, frames=1, nest=0, depth=1, plain=(), at=(0, 0)):
         self.size = size
+        self.at = at  # where it sits as a node on its parent's frame
         self.frames = frames
         self.nest = nest
         self.depth = depth
@@ -52,10 +53,12 @@ def parse_attrs(words, where):
             attrs["size"] = (int(w), int(h))
         elif "=" in word:
             key, value = word.split("=", 1)
-            if key not in ("frames", "nest", "depth", "plain"):
+            if key not in ("frames", "nest", "depth", "plain", "at"):
                 sys.exit("%s: unknown attribute %s" % (where, word))
             if key == "plain":
                 attrs[key] = tuple(int(frame) for frame in value.split(","))
+            elif key == "at":
+                attrs[key] = tuple(float(n) for n in value.split(","))
             else:
                 attrs[key] = int(value)
         else:
@@ -108,7 +111,7 @@ def read_names():
                 name = name[1:]
                 nodes = parent.outer_nodes
             if len(words) >= 3 and words[1] == "=":
-                nodes.append((name, "ref", words[2]))
+                nodes.append((name, "ref", (words[2], parse_attrs(words[3:], where).get("at", (0, 0)))))
             elif len(words) >= 2 and words[1] == "point":
                 x, y = (words[2].split(",") if len(words) > 2 else ("0", "0"))
                 nodes.append((name, "point", (float(x), float(y))))
@@ -181,11 +184,12 @@ def write_sprites(sprites, files):
                 node_lines.append('    <point name="%s" x="%s" y="%s"/>' % (node_name, num(value[0]), num(value[1])))
             else:
                 if kind == "ref":
-                    child, depth = value, 1
+                    (child, at), depth = value, 1
                 else:
-                    child, depth = base + "_" + node_name + ".xml", value.depth
+                    child, depth, at = base + "_" + node_name + ".xml", value.depth, value.at
                     emit(child, value, False)
-                node_lines.append('    <node name="%s" sprite="%s" depth="%d"/>' % (node_name, child, depth))
+                node_lines.append('    <node name="%s" sprite="%s" x="%s" y="%s" depth="%d"/>'
+                                  % (node_name, child, num(at[0]), num(at[1]), depth))
         return node_lines
 
     def frame_lines(size, origin, node_lines):

@@ -61,8 +61,8 @@ public class CombatTests
         var zombie = SpawnZombie(game, rupert.Position + new Vector2f(400, 0));
         var pistol = new Pistol1(game, rupert);
 
-        // The placeholder limbs hang from the zombie's position down
-        var from = new Vector2f(rupert.X, zombie.Y + 20);
+        // Aimed at the zombie's body, which stands above its feet (its position)
+        var from = new Vector2f(rupert.X, zombie.Y - 64);
         pistol.Fire(from, 0, from + new Vector2f(1000, 0));
         for (int i = 0; i < 30 && zombie.Health == zombie.HealthMax; i++)
             game.Step(1 / 60f);
@@ -70,6 +70,39 @@ public class CombatTests
         Assert.Equal(zombie.HealthMax - pistol.Damage, zombie.Health);
         Assert.Equal(teammate.HealthMax, teammate.Health);
         Assert.DoesNotContain(game.Level.UpdateList, e => e is Projectile);
+    }
+
+    [Fact]
+    public void APlayerAimingTheMouseAtAZombieAsDrawnShootsAndStrikesIt()
+    {
+        var game = TestGame.InLevel(Game.LEVEL.GRASSY_HILLS);
+        game.Players.Clear();
+        var player = game.SpawnPlayer(0, -1, saveData: new Save(game).NewGame("Rupert"));
+        game.Player = player;
+        game.WithHUD(() =>
+        {
+            var rupert = (Rupert)player.Character;
+            var zombie = SpawnZombie(game, rupert.Position + new Vector2f(300, 0));
+            var controls = typeof(Rupert).GetMethod("Controls", BindingFlags.NonPublic | BindingFlags.Instance);
+            void Press(object key)
+            {
+                // The pointer on the middle of the zombie's body, which stands on its feet
+                var point = zombie.Position + new Vector2f(0, -64) + game.Camera.Position;
+                game.MousePos = new Vector2i((int)point.X, (int)point.Y);
+                game.Step(1 / 60f);
+                controls.Invoke(rupert, new[] { key, true });
+                for (int i = 0; i < 40; i++)
+                    game.Step(1 / 60f);
+                controls.Invoke(rupert, new[] { key, false });
+            }
+
+            Press(SFML.Window.Mouse.Button.Left);
+            Assert.True(zombie.Health < zombie.HealthMax, "shot");
+            uint health = zombie.Health;
+            zombie.Position = rupert.Position + new Vector2f(60, 0);
+            Press(SFML.Window.Mouse.Button.Right);
+            Assert.True(zombie.Health < health, "melee");
+        });
     }
 
     [Fact]
