@@ -452,7 +452,8 @@ namespace TALBETRA.Levels
             Game.StartWaiting(false);
 
             if(!Game.Config.SingleThreadLoading) {
-                LoadingThread = new Thread(EnterEncounter);
+                // The encounter's enemies are spawned after ChangeLevel, still away from the loop
+                LoadingThread = new Thread(() => { lock(Game.LevelLock) EnterEncounter(); });
                 LoadingThread.Name = "EnteringEncounter";
                 LoadingThread.Start();
             }else
