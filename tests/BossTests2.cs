@@ -3,9 +3,11 @@ using TALBETRA;
 using TALBETRA.Entities;
 using TALBETRA.Entities.AI;
 using TALBETRA.Entities.Characters;
+using TALBETRA.Levels;
 using Xunit;
 
-// Issue 10's story bosses fought to their end: the Goliath and the graveyard's SkeletonBoss.
+// Issue 10's story bosses fought to their end: the Goliath, the graveyard's SkeletonBoss and the
+// Wizard's last round.
 public class BossTests2
 {
     // A dead boss shows its finish-him frame; the player who comes to it is taken into the
@@ -42,5 +44,65 @@ public class BossTests2
         Assert.True(rupert.Visible);
         Assert.True(rupert.CanControl);
         Assert.True(rupert.CanTakeDamage);
+    }
+
+    // The unmasked Wizard is the player: alone, he plays him against two AI survivors, and
+    // when the Wizard falls and is finished the exits open.
+    [Fact]
+    public void AfterTheUnmaskThePlayerIsTheWizardUntilTheSurvivorsFinishHim()
+    {
+        TALBETRA.UI.HubShop.SetupHatNames();
+        var game = BaseDefenceTests.Enter(Game.LEVEL.OVERMAP, GameMode.None);
+        game.Config.SingleThreadLoading = true;
+        for (int i = 0; i < 300 && !(game.Level is OverMap); i++)
+            game.Step(1 / 12f);
+        game.SpawnPlayer(0, -1);
+        ((OverMap)game.Level).Encounter(OverMap.PORT_PARLIAMENT);
+        Wizard wizard = null;
+        for (int i = 0; i < 3000 && (wizard = (game.Level as ParliamentBuilding)?.Wizard) == null; i++)
+            game.Step(1 / 30f);
+        var rupert = (Rupert)game.Player.Character;
+        rupert.CanTakeDamage = false;
+        // Killed once he has risen from his intro (on the floor he would not land)
+        for (int i = 0; i < 900 && !wizard.CanMove; i++)
+            game.Step(1 / 30f);
+        wizard.Phase = 2;
+        for (int i = 0; i < 900 && !wizard.IsDead(); i++)
+        {
+            wizard.Damage(wizard.HealthMax, DamageType.PISTOL, rupert);
+            game.Step(1 / 30f);
+        }
+        for (int i = 0; i < 1800 && !wizard.PlayerControlling; i++)
+        {
+            rupert.Position = wizard.Position;
+            game.Step(1 / 30f);
+        }
+        Assert.True(wizard.PlayerControlling && wizard.IsPlayer() && !wizard.IsDead());
+        Assert.True(rupert.ControllingSomething && !rupert.Visible);
+        Assert.True(wizard.SpawnedAIPlayers);
+        Assert.Equal(3, game.Players.Count);
+        Assert.IsType<SurvivorAI>(game.Players[2].Character.AI);
+        // His fire is the player's: holding it charges the Wizard's hand blast
+        typeof(Wizard).GetMethod("Controls", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+            .Invoke(wizard, new object[] { SFML.Window.Mouse.Button.Left, true });
+        game.Step(1 / 30f);
+        Assert.True(wizard.HandBlast.Charging);
+
+        // His death is the player's (the save goes through the Steam stand-in)
+        if (!Steamworks.SteamAPI.IsSteamRunning())
+        {
+            System.Environment.SetEnvironmentVariable("STEAM_STANDIN_DIR", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "steam-tests-" + System.Guid.NewGuid()));
+            Assert.True(Steamworks.SteamAPI.Init());
+        }
+        var level = (ParliamentBuilding)game.Level;
+        var survivor = game.Players[1].Character;
+        survivor.CanTakeDamage = false;
+        wizard.Damage(wizard.HealthMax, DamageType.PISTOL, survivor);
+        for (int i = 0; i < 1800 && !level.CanLeave; i++)
+        {
+            survivor.Position = wizard.Position;
+            game.Step(1 / 30f);
+        }
+        Assert.True(level.CanLeave);
     }
 }

@@ -5,6 +5,7 @@ using Steamworks;
 using TALBETRA.Display;
 using TALBETRA.Effects;
 using TALBETRA.Effects.Particles;
+using TALBETRA.Entities.AI;
 using TALBETRA.Entities.Objects;
 using TALBETRA.Levels;
 using TALBETRA.UI;
@@ -54,6 +55,11 @@ namespace TALBETRA.Entities.Characters
                     (FinishingChar as Rupert)?.ToggleAimline(true);
                     FinishingChar = null;
 
+                    // Unmasked, he is the player picked at his death (OnDeath): that player now
+                    // plays the Wizard, against the others.
+                    if (Model.CurrentFrame == ANIM_UNMASK && ControllingPlayerNo != -1)
+                        StartPlayerControl();
+
                     // After the final death coins rain on the survivors (Update drops them one by
                     // one), and in the story the exits open shortly after.
                     if (Model.CurrentFrame == ANIM_DEATH && MainBoss)
@@ -69,6 +75,75 @@ namespace TALBETRA.Entities.Characters
                 UpdatePlayerNodes("p_");
 
             UpdateNodes();
+        }
+
+        /// <summary>
+        /// The controlling player becomes the Wizard: his Rupert is hidden (Update keeps it on the
+        /// Wizard for the camera and HUD), the Wizard is whole again and rises under the player's
+        /// input. A player alone gets two AI survivors in slots 1 and 2 who walk in and fight him
+        /// (the death screen and pause menu take them out again). The round ends in OnDeath
+        /// (PlayerLost) or, when the last survivor falls, in OnWizardWon.
+        /// </summary>
+        void StartPlayerControl()
+        {
+            ControllingPlayer = Game.Players[ControllingPlayerNo].Character as Rupert;
+            ControllingPlayer.ControllingSomething = true;
+            ControllingPlayer.Visible = false;
+            ControllingPlayer.CanControl = false;
+            ControllingPlayer.CanMove = false;
+            ControllingPlayer.CanTakeDamage = false;
+            ControllingPlayer.StopMoving();
+            ControllingPlayer.ToggleAimline(false);
+
+            PlayerControlling = true;
+            Heal(HealthMax, false, false);
+            BelongsToClient = Game.Multiplayer ? ControllingPlayerNo : 0;
+            SetPlayer(true, ControllingPlayerNo, Game.Multiplayer && ControllingPlayerNo != Game.ClientNo);
+            CanControl = true;
+            CanMove = true;
+
+            // Back to hovering: he rises from the floor, his gas fading back in.
+            Model.GotoAndStop(ANIM_IDLE);
+            ZTarget = -300;
+            ZStart = Z;
+            ZTargetPerc = 0;
+            GasEmitterBack.Visible = true;
+            GasEmitterAlphaTarget = 255;
+            foreach (GreenGas gg in GreenGasBits)
+            {
+                gg.Loop = true;
+                gg.Visible = true;
+                gg.Model.Anim.Play();
+            }
+
+            if (Game.Players.Count == 1 && !Game.Multiplayer)
+            {
+                for (int i = 1; i <= 2; i++)
+                {
+                    // Placed outside the level, they walk into it (SurvivorAI) before they fight.
+                    Rupert survivor = new Rupert(Game, null);
+                    survivor.Position = new Vector2f(Game.Level.Boundaries.Left - 100 * i, Position.Y);
+                    Game.Players.Add(new Player(survivor, new SaveData()));
+                    survivor.SetPlayer(true, i, true);
+                    survivor.SetAI(new SurvivorAI(Game));
+                    Game.Layer_Objects.AddChild(survivor, true, true);
+                }
+                // Their panels (weapons and health show there)
+                Game.HUD?.UpdatePlayerHUD();
+                SpawnedAIPlayers = true;
+            }
+        }
+
+        /// <summary>
+        /// The player on the Wizard charges his hand blast while he holds fire and lets it go when
+        /// he lets go (Update).
+        /// </summary>
+        protected override void Controls(object key, bool value)
+        {
+            base.Controls(key, value);
+
+            if (PlayerControlling && CanControl && Config.IsControl(key, Game.Config.PlayerControls[Game.LocalMultiplayer ? PlayerNo : 0].Control_Shoot))
+                HoldingFire = value;
         }
 
         /// <summary>
