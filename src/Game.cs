@@ -907,13 +907,14 @@ namespace TALBETRA
             }
             else
             {
-                if (multiplayer)
-                    Conn.StartServer();
-
                 // A new game goes on in the hub the player last rested in: 2 the pub, 1 the church.
                 if (level == LEVEL.NONE)
                     level = Player.SaveData.LastLevel == 2 ? LEVEL.PUB : LEVEL.CHURCH;
                 ChangeLevel(level);
+
+                // The lobby's callback fills its data from the level, so the level comes first
+                if (multiplayer)
+                    Conn.StartServer();
             }
 
             HUD = new HeadsUpDisplay(this);

@@ -212,4 +212,112 @@ public class NetworkTests
             game.LoadingScreen = null;
         }
     }
+
+    // A downed player revived by the other: the host's revive event (36, the reviver's number)
+    // starts it on the revived one's machine, which has it up again and gives the reviver back
+    // when the revive's animation ends.
+    [Fact]
+    public void OnlineADownedPlayerRevivedByTheOtherIsUpWhenTheReviveEnds()
+    {
+        Game game = TestGame.InLevel(Game.LEVEL.CHURCH);
+        Connection oldConn = game.Conn;
+        Player oldPlayer = game.Player;
+        var oldPlayers = new System.Collections.Generic.List<Player>(game.Players);
+        var conn = Conn(game, out Client host);
+        conn.Client = new Client(new CSteamID(4242), 1);
+        conn.Clients.Add(conn.Client);
+        var alice = new Player(null, "Alice") { CharacterNetworkID = 40, LevelID = 21 };
+        game.Players.Clear();
+        game.Players.Add(alice);
+        game.Players.Add(game.Player = new Player(null, new Save(game).NewGame("Bob")));
+        game.Conn = conn;
+        game.Multiplayer = true;
+        try
+        {
+            game.ChangeLevel(Game.LEVEL.FOREST, 21);
+            var bob = game.Player.Character;
+            game.WithHUD(() =>
+            {
+                game.IsServer = true;
+                bob.Damage(bob.HealthMax);
+                game.IsServer = false;
+                Assert.True(bob.IsDead());
+
+                Receive(conn, host, DataMessageType.ObjectEvent, m => { m.Write((short)bob.NetworkID); m.Write((byte)36); m.Write((byte)0); });
+                conn.DispatchPendingObjectEvents();
+                Assert.False(alice.Character.Visible);
+                for (int i = 0; i < 200 && bob.IsDead(); i++)
+                    game.Step(1 / 30f);
+
+                Assert.False(bob.IsDead());
+                Assert.True(alice.Character.Visible);
+            });
+        }
+        finally
+        {
+            game.Multiplayer = false;
+            game.IsServer = true;
+            game.Conn = oldConn;
+            game.Players.Clear();
+            game.Players.AddRange(oldPlayers);
+            game.Player = oldPlayer;
+            game.Camera.Stop();
+        }
+    }
+
+    // A coin the other player's character takes on the host: the host's messages for it, read back
+    // here as the client reads them, reach the client's copy, which pays this machine's player too
+    // (the host's Update pays its own).
+    [Fact]
+    public void OnlineACoinTakenOnTheHostPaysTheClientsPlayerToo()
+    {
+        Game game = TestGame.InLevel(Game.LEVEL.CHURCH);
+        Connection oldConn = game.Conn;
+        Player oldPlayer = game.Player;
+        var oldPlayers = new System.Collections.Generic.List<Player>(game.Players);
+        var conn = Conn(game, out Client host);
+        conn.Clients.Clear();
+        conn.Client = conn.AddClient(new CSteamID(4242));
+        var me = new Client(new CSteamID(4242), 1);
+        conn.Clients.Add(me);
+        game.Players.Clear();
+        game.Players.Add(game.Player = new Player(null, new Save(game).NewGame("Bob")));
+        game.Conn = conn;
+        game.Multiplayer = true;
+        try
+        {
+            game.ChangeLevel(Game.LEVEL.CHURCH);
+            int money = game.Player.Money;
+            var taken = new TALBETRA.Entities.Objects.Pickups.Coin(game);
+            game.Layer_Objects.AddChild(taken);
+            taken.Activate(game.Player.Character);
+            Assert.Equal(money + 1, game.Player.Money);
+
+            // This machine's player (the host's money message for its own goes to the host's)
+            conn.Client = me;
+            game.IsServer = false;
+            game.Player = new Player(null, new Save(game).NewGame("Carol")) { Character = game.Player.Character };
+            money = game.Player.Money;
+            var copy = new TALBETRA.Entities.Objects.Pickups.Coin(game);
+            copy.SyncOverNetwork(taken.NetworkID);
+            game.Layer_Objects.AddChild(copy);
+            foreach (int channel in new[] { Connection.CHANNEL_MAIN, Connection.CHANNEL_EVENT })
+                typeof(Connection).GetMethod("CheckChannel", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(conn, new object[] { channel });
+            conn.DispatchPendingObjectDespawns();
+            conn.DispatchPendingObjectEvents();
+
+            Assert.Equal(money + 1, game.Player.Money);
+            Assert.Null(copy.Parent);
+        }
+        finally
+        {
+            game.Multiplayer = false;
+            game.IsServer = true;
+            game.Conn = oldConn;
+            game.Players.Clear();
+            game.Players.AddRange(oldPlayers);
+            game.Player = oldPlayer;
+            game.Camera.Stop();
+        }
+    }
 }

@@ -258,8 +258,8 @@ namespace TALBETRA.Entities.Characters
         /// <summary>
         /// Runs on each frame of the animation shown. A new animation (its first frame) gets the
         /// character's look on its nodes. A melee swing strikes what is in reach, each target once
-        /// a swing. The evade, and the knocked-back leap with its getting up, give control back
-        /// when their animation ends.
+        /// a swing. The evade, the knocked-back leap with its getting up, and a revive give control
+        /// back when their animation ends.
         /// </summary>
         public override void AnimationUpdate(object sender, EventArgs e)
         {
@@ -271,10 +271,14 @@ namespace TALBETRA.Entities.Characters
             if (Model.Anim.CurrentFrame == 1)
                 UpdateNodes();
 
+            bool owner = AI != null || !Game.Multiplayer || BelongsToClient == Game.ClientNo;
+
+            // A revive ends with its animation: the revived one's owner heals it and tells the others
+            if (owner && Model.CurrentFrame == ANIM_KNOCKOUT_REVIVE && Model.Anim.OnLastFrame())
+                ReviveEnd();
+
             if (IsDead())
                 return;
-
-            bool owner = AI != null || !Game.Multiplayer || BelongsToClient == Game.ClientNo;
 
             // Melee swing
             if (owner && Attacking && (Model.CurrentFrame == ANIM_MELEE1 || Model.CurrentFrame == ANIM_MELEE2 || Model.CurrentFrame == ANIM_MELEE3) && Weapon_Melee != null)

@@ -48,7 +48,9 @@ namespace TALBETRA.Entities.Objects.Pickups
 		{
 			base.Init();
 			
-			if (!ClientSide) SyncOverNetwork(-1);
+			// Each copy removes itself on the pickup's own events (use, fade), so no despawn is
+			// sent: it would reach the clients before the use and drop it.
+			if (!ClientSide) SyncOverNetwork(-1, true, false);
 		}
 		
 		public override void OnRemoved()
