@@ -234,7 +234,7 @@ public class NetworkTests
         game.Multiplayer = true;
         try
         {
-            game.ChangeLevel(Game.LEVEL.FOREST, 21);
+            game.ChangeLevel(Game.LEVEL.CHURCH_YARD, 21);
             var bob = game.Player.Character;
             game.WithHUD(() =>
             {
@@ -242,12 +242,13 @@ public class NetworkTests
                 bob.Damage(bob.HealthMax);
                 game.IsServer = false;
                 Assert.True(bob.IsDead());
+                Assert.Null(game.DeathScreen);
 
                 Receive(conn, host, DataMessageType.ObjectEvent, m => { m.Write((short)bob.NetworkID); m.Write((byte)36); m.Write((byte)0); });
                 conn.DispatchPendingObjectEvents();
                 Assert.False(alice.Character.Visible);
                 for (int i = 0; i < 200 && bob.IsDead(); i++)
-                    game.Step(1 / 30f);
+                    bob.Model.Update(1 / 30f);
 
                 Assert.False(bob.IsDead());
                 Assert.True(alice.Character.Visible);
@@ -258,6 +259,8 @@ public class NetworkTests
             game.Multiplayer = false;
             game.IsServer = true;
             game.Conn = oldConn;
+            foreach (Player p in game.Players)
+                p.Character?.Parent?.RemoveChild(p.Character);
             game.Players.Clear();
             game.Players.AddRange(oldPlayers);
             game.Player = oldPlayer;
@@ -277,8 +280,9 @@ public class NetworkTests
         var oldPlayers = new System.Collections.Generic.List<Player>(game.Players);
         var conn = Conn(game, out Client host);
         conn.Clients.Clear();
-        conn.Client = conn.AddClient(new CSteamID(4242));
-        var me = new Client(new CSteamID(4242), 1);
+        // Both ends are this user, so what the host sends comes back here
+        conn.Client = conn.AddClient(SteamUser.GetSteamID());
+        var me = new Client(SteamUser.GetSteamID(), 1);
         conn.Clients.Add(me);
         game.Players.Clear();
         game.Players.Add(game.Player = new Player(null, new Save(game).NewGame("Bob")));
@@ -314,6 +318,8 @@ public class NetworkTests
             game.Multiplayer = false;
             game.IsServer = true;
             game.Conn = oldConn;
+            foreach (Player p in game.Players)
+                p.Character?.Parent?.RemoveChild(p.Character);
             game.Players.Clear();
             game.Players.AddRange(oldPlayers);
             game.Player = oldPlayer;
