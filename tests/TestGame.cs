@@ -41,6 +41,12 @@ static class TestGame
             game.SavingIndicator = new SavingIndicator(game);
             game.Running = true;
         }
+        // A loading screen left over from an earlier test would never fade in again
+        if (game.LoadingScreen != null)
+        {
+            game.LoadingScreen.Parent?.RemoveChild(game.LoadingScreen);
+            game.LoadingScreen = null;
+        }
         game.SetLevel(level);
         return game;
     }

@@ -32,12 +32,6 @@ public class WorldTests
             game.Player = new Player(null, new Save(game).NewGame("Rupert"));
             game.Players.Add(game.Player);
         }
-        // A loading screen left over from an earlier test would never fade in again
-        if (game.LoadingScreen != null)
-        {
-            game.LoadingScreen.Parent?.RemoveChild(game.LoadingScreen);
-            game.LoadingScreen = null;
-        }
         if (level != Game.LEVEL.GRASSY_HILLS)
             game.SetLevel(level);
         game.SpawnPlayer(0, -1);
