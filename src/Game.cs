@@ -147,7 +147,7 @@ namespace TALBETRA
         /// Held while levels are changed (on loading threads); the loop skips the world until it
         /// is free.
         /// </summary>
-        public readonly object LevelLock = new object();
+        readonly object LevelLock = new object();
         #endregion
 
         #region Input
@@ -649,23 +649,8 @@ namespace TALBETRA
                         break;
                     entity = UpdateList[UpdateListIndex];
                 }
-                if (entity == null || entity.Parent == null)
-                    continue;
-                // What belongs to a level (its characters' models) waits, as the world does, while
-                // a loading thread changes the level
-                if (LevelOf(entity) == null)
+                if (entity != null && entity.Parent != null)
                     entity.Update(dt);
-                else if (Monitor.TryEnter(LevelLock))
-                {
-                    try
-                    {
-                        entity.Update(dt);
-                    }
-                    finally
-                    {
-                        Monitor.Exit(LevelLock);
-                    }
-                }
             }
 
             // World, unless paused or a loading thread is changing the level

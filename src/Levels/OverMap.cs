@@ -452,8 +452,7 @@ namespace TALBETRA.Levels
             Game.StartWaiting(false);
 
             if(!Game.Config.SingleThreadLoading) {
-                // The encounter's enemies are spawned after ChangeLevel, still away from the loop
-                LoadingThread = new Thread(() => { lock(Game.LevelLock) EnterEncounter(); });
+                LoadingThread = new Thread(EnterEncounter);
                 LoadingThread.Name = "EnteringEncounter";
                 LoadingThread.Start();
             }else
