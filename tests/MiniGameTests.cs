@@ -98,8 +98,8 @@ public class MiniGameTests
             for (int i = 0; i < 120 && !rupert.CanMove; i++)
                 game.Step(1 / 60f);
         }
-        // Coins flying, or already picked up
-        Assert.True(game.Player.Money > money || Enumerable.Range(0, game.Layer_Objects.NumChildren).Select(i => (object)game.Layer_Objects.GetChildAt(i)).OfType<Particle>().Any(p => p.Model is Coin));
+        // Coins flying, landed or already picked up
+        Assert.True(game.Player.Money > money || Enumerable.Range(0, game.Layer_Objects.NumChildren).Select(i => (object)game.Layer_Objects.GetChildAt(i)).Any(o => o is Coin || o is Particle p && p.Model is Coin));
 
         // The hunt ends with its time
         game.Level.MiniGameTreasureTime = 0.5f;

@@ -135,8 +135,6 @@ public class NetworkTests
     public void OnlineAClientFollowingTheHostGetsItsCharacterAndTheFightsBarricadeUntilTheHostClearsIt()
     {
         Game game = TestGame.InLevel(Game.LEVEL.CHURCH);
-        if (game.Layer_GUI2 == null)
-            game.Layer_GUI2 = new TALBETRA.Display.Layer();
         Connection oldConn = game.Conn;
         Player oldPlayer = game.Player;
         var oldPlayers = new System.Collections.Generic.List<Player>(game.Players);
@@ -181,8 +179,6 @@ public class NetworkTests
     public void OnlineTheHostTakingAClientToItsNewLevelWaitsForIt()
     {
         Game game = TestGame.InLevel(Game.LEVEL.CHURCH);
-        if (game.Layer_GUI2 == null)
-            game.Layer_GUI2 = new TALBETRA.Display.Layer();
         Connection oldConn = game.Conn;
         var oldPlayers = new System.Collections.Generic.List<Player>(game.Players);
         var conn = Conn(game, out Client bobClient);

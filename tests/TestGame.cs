@@ -47,6 +47,8 @@ static class TestGame
             game.LoadingScreen.Parent?.RemoveChild(game.LoadingScreen);
             game.LoadingScreen = null;
         }
+        // A player's death in an earlier test slows the world (Character.OnDeath), as Start resets
+        game.GameSpeed = 1;
         game.SetLevel(level);
         return game;
     }
