@@ -34,9 +34,11 @@ DEFAULT_SIZE = (64, 64)
 # ---- names.txt -------------------------------------------------------------------------------
 
 class Sprite:
-    def __init__(self, size=DEFAULT_SIZE, frames=1, nest=0, depth=1, plain=(), at=(0, 0)):
+    def __init__(self, size=DEFAULT_SIZE, frames=1, nest=0, depth=1, plain=(), at=(0, 0), origin=None, fill=None):
         self.size = size
         self.at = at  # where it sits as a node on its parent's frame
+        self.origin = origin  # registration point of its frames (None: origin_of decides)
+        self.fill = fill  # per frame, the part of its width shown in COLOUR (None: all of it)
         self.frames = frames
         self.nest = nest
         self.depth = depth
@@ -53,11 +55,11 @@ def parse_attrs(words, where):
             attrs["size"] = (int(w), int(h))
         elif "=" in word:
             key, value = word.split("=", 1)
-            if key not in ("frames", "nest", "depth", "plain", "at"):
+            if key not in ("frames", "nest", "depth", "plain", "at", "origin", "fill"):
                 sys.exit("%s: unknown attribute %s" % (where, word))
             if key == "plain":
                 attrs[key] = tuple(int(frame) for frame in value.split(","))
-            elif key == "at":
+            elif key in ("at", "origin", "fill"):
                 attrs[key] = tuple(float(n) for n in value.split(","))
             else:
                 attrs[key] = int(value)
@@ -127,13 +129,18 @@ def read_names():
 _png_cache = {}
 
 
-def png(width, height):
-    """A width x height PNG, every pixel COLOUR."""
-    key = (width, height)
+def png(width, height, fill=None):
+    """A width x height PNG, every pixel COLOUR; with fill, a strip of len(fill) frames side by side,
+    each COLOUR over that part of its width from the left and clear over the rest."""
+    key = (width, height, fill)
     if key not in _png_cache:
         def chunk(kind, data):
             return struct.pack(">I", len(data)) + kind + data + struct.pack(">I", zlib.crc32(kind + data))
         row = b"\0" + COLOUR * width
+        if fill:
+            row = b"\0" + b"".join(COLOUR * round(width * part) + bytes(4) * (width - round(width * part))
+                                   for part in fill)
+            width *= len(fill)
         raw = row * height
         _png_cache[key] = (b"\x89PNG\r\n\x1a\n"
                            + chunk(b"IHDR", struct.pack(">IIBBBBB", width, height, 8, 6, 0, 0, 0))
@@ -192,8 +199,9 @@ def write_sprites(sprites, files):
                                   % (node_name, child, num(at[0]), num(at[1]), depth))
         return node_lines
 
-    def frame_lines(size, origin, node_lines):
-        frame = '  <frame x="0" y="0" width="%d" height="%d" originX="%d" originY="%d"' % (size + origin)
+    def frame_lines(size, origin, node_lines, x=0):
+        frame = '  <frame x="%d" y="0" width="%d" height="%d" originX="%s" originY="%s"' % (
+            (x,) + size + tuple(num(n) for n in origin))
         if not node_lines:
             return [frame + "/>"]
         return [frame + ">"] + node_lines + ["  </frame>"]
@@ -203,7 +211,7 @@ def write_sprites(sprites, files):
         name = base.replace("/", "_")
         texture = base + ".png"
         w, h = sprite.size
-        ox, oy = origin_of(path, sprite.size, top_level)
+        ox, oy = sprite.origin or origin_of(path, sprite.size, top_level)
         if sprite.nest:
             # Frames listed in plain= are plain image frames holding the ^ nodes (which the code
             # looks up on the outer model); every other top-level frame plays path_anim.xml.
@@ -219,17 +227,19 @@ def write_sprites(sprites, files):
             files[path] = ("\n".join(lines) + "\n").encode()
             if sprite.plain:
                 files[texture] = png(w, h)
-            inner = Sprite(sprite.size, sprite.frames, 0, sprite.depth)
+            inner = Sprite(sprite.size, sprite.frames, 0, sprite.depth, origin=sprite.origin, fill=sprite.fill)
             inner.nodes = sprite.nodes
             emit(anim, inner, top_level)
             return
         node_lines = node_lines_of(base, sprite.nodes)
         lines = ['<sprite name="%s" texture="%s">' % (name, texture)]
-        for _ in range(sprite.frames):
-            lines += frame_lines((w, h), (ox, oy), node_lines)
+        if sprite.fill and len(sprite.fill) != sprite.frames:
+            sys.exit("%s: fill= needs one part per frame" % path)
+        for frame in range(sprite.frames):
+            lines += frame_lines((w, h), (ox, oy), node_lines, w * frame if sprite.fill else 0)
         lines.append("</sprite>")
         files[path] = ("\n".join(lines) + "\n").encode()
-        files[texture] = png(w, h)
+        files[texture] = png(w, h, sprite.fill)
 
     for path, sprite in sprites.items():
         emit(path, sprite, True)
