@@ -142,19 +142,26 @@ public class CombatTests
     }
 
     [Fact]
-    public void ABatOfAnEncounterComesForThePlayer()
+    public void ABatOfAnEncounterComesForThePlayerAndBitesHim()
     {
         var game = TestGame.InLevel(Game.LEVEL.GRASSY_HILLS);
         game.AIManager = new TALBETRA.Entities.AI.AIManager(game);
         var rupert = game.SpawnPlayer(0, -1).Character;
         // Bats look for targets themselves only in base defence
-        var bat = (Bat)game.AIManager.SpawnEnemy(ObjectSpawnType.Character_Bat, rupert.Position + new Vector2f(900, -200));
+        var bat = (Bat)game.AIManager.SpawnEnemy(ObjectSpawnType.Character_Bat, rupert.Position + new Vector2f(900, -100));
         Assert.False(bat.AI.SearchForTarget);
         Assert.Same(rupert, bat.AI.Target);
         float distance = TALBETRA.Utils.Distance(bat.Position, rupert.Position);
         for (int i = 0; i < 30; i++)
             game.Step(1 / 30f);
         Assert.True(TALBETRA.Utils.Distance(bat.Position, rupert.Position) < distance);
+        // Its lunge (attack frames 30 to 35) hurts him
+        game.WithHUD(() =>
+        {
+            for (int i = 0; i < 300 && rupert.Health == rupert.HealthMax; i++)
+                game.Step(1 / 30f);
+        });
+        Assert.True(rupert.Health < rupert.HealthMax);
     }
 
     [Fact]

@@ -48,7 +48,9 @@ namespace SFML.Graphics
             set
             {
                 font = value;
-                sfText_setFont(cPointer, value != null ? value.CPointer : IntPtr.Zero);
+                // CSFML takes no null font (it warns); a text without one draws nothing either way
+                if (value != null)
+                    sfText_setFont(cPointer, value.CPointer);
             }
         }
 
