@@ -147,7 +147,7 @@ namespace TALBETRA
         /// Held while levels are changed (on loading threads); the loop skips the world until it
         /// is free.
         /// </summary>
-        readonly object LevelLock = new object();
+        public readonly object LevelLock = new object();
         #endregion
 
         #region Input
@@ -649,7 +649,14 @@ namespace TALBETRA
                         break;
                     entity = UpdateList[UpdateListIndex];
                 }
-                if (entity != null && entity.Parent != null)
+                if (entity == null || entity.Parent == null)
+                    continue;
+                // A character's model joins this list as the character is built (on a loading
+                // thread, too): it waits until the character is put somewhere, and once that is in
+                // a level, the level updates it
+                if (LevelOf(entity) != null)
+                    AddToUpdateList(entity);
+                else if (!(entity.Parent is Entity) || entity.Parent.Parent != null)
                     entity.Update(dt);
             }
 

@@ -452,7 +452,8 @@ namespace TALBETRA.Levels
             Game.StartWaiting(false);
 
             if(!Game.Config.SingleThreadLoading) {
-                LoadingThread = new Thread(EnterEncounter);
+                // Its enemies are spawned and set up after ChangeLevel: the loop leaves the level till then
+                LoadingThread = new Thread(() => { lock(Game.LevelLock) EnterEncounter(); });
                 LoadingThread.Name = "EnteringEncounter";
                 LoadingThread.Start();
             }else
