@@ -123,6 +123,17 @@ public class WorldTests
     }
 
     [Fact]
+    public void AHatThrownOffIsPickedUpAsThatSameHat()
+    {
+        var game = InLevel(Game.LEVEL.GRASSY_HILLS);
+        var rupert = (Rupert)game.Player.Character;
+        rupert.DropHat(17);
+        var pickup = (TALBETRA.Entities.Objects.Pickups.HatPickup)game.Level.UpdateList.OfType<TALBETRA.Effects.Particles.Particle>().Last().Model;
+        game.WithHUD(() => pickup.Activate(rupert));
+        Assert.Equal(17, rupert.CurrentHat);
+    }
+
+    [Fact]
     public void APlayerKilledLosesATenthOfTheMoneyAndWakesWholeInTheChurch()
     {
         if (System.Environment.GetEnvironmentVariable("STEAM_STANDIN_DIR") == null)
