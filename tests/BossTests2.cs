@@ -6,8 +6,8 @@ using TALBETRA.Entities.Characters;
 using TALBETRA.Levels;
 using Xunit;
 
-// Issue 10's story bosses fought to their end: the Goliath, the graveyard's SkeletonBoss and the
-// Wizard's last round.
+// Issue 10's story bosses fought to their end: the Goliath, the graveyard's SkeletonBoss, the
+// Wizard's last round and the hospital's Surgeon.
 public class BossTests2
 {
     // A dead boss shows its finish-him frame; the player who comes to it is taken into the
@@ -104,5 +104,47 @@ public class BossTests2
             game.Step(1 / 30f);
         }
         Assert.True(level.CanLeave);
+    }
+
+    // The Surgeon waits at his table (no leap at the player who came in) until the player walks
+    // up to him; he flees from there, and killed and finished he is kept in the story progress.
+    [Fact]
+    public void TheSurgeonWaitsAtHisTableThenIsKilledFinishedAndKept()
+    {
+        TALBETRA.UI.HubShop.SetupHatNames();
+        var game = BaseDefenceTests.Enter(Game.LEVEL.OVERMAP, GameMode.None);
+        game.Config.SingleThreadLoading = true;
+        for (int i = 0; i < 900 && !(game.Level is OverMap); i++)
+            game.Step(1 / 30f);
+        game.SpawnPlayer(0, -1);
+        ((OverMap)game.Level).Encounter(OverMap.PORT_HOSPITAL);
+        Surgeon surgeon = null;
+        for (int i = 0; i < 3000 && (surgeon = (game.Level as Hospital)?.SurgeonBoss) == null; i++)
+            game.Step(1 / 30f);
+        var rupert = game.Player.Character;
+        for (int i = 0; i < 240; i++)
+            game.Step(1 / 30f);
+        Assert.Equal(new Vector2f(3000, 692), surgeon.Position);
+        Assert.Equal(7, surgeon.Model.CurrentFrame);
+
+        rupert.Position = new Vector2f(2200, 750);
+        for (int i = 0; i < 60 && surgeon.Model.CurrentFrame == 7; i++)
+            game.Step(1 / 30f);
+        Assert.Equal(8, surgeon.Model.CurrentFrame);
+
+        for (int i = 0; i < 900 && !surgeon.IsDead(); i++)
+        {
+            surgeon.Damage(surgeon.HealthMax / 2, DamageType.BLUNT, rupert);
+            game.Step(1 / 30f);
+        }
+        for (int i = 0; i < 1800 && !game.Player.Progress.KilledSurgeon; i++)
+        {
+            rupert.Position = surgeon.Position;
+            game.Step(1 / 30f);
+        }
+        Assert.True(game.Player.Progress.KilledSurgeon);
+        Assert.True(rupert.Visible && rupert.CanMove);
+        game.Players.Clear();
+        game.Player = null;
     }
 }

@@ -111,14 +111,19 @@ namespace TALBETRA.Entities.AI
         }
 
         // Called when the character is added to a layer. It comes for the closest player even
-        // when it does not search for targets itself (bats; callers clear this target to hold one)
+        // when it does not search for targets itself (bats; callers clear this target to hold one,
+        // so such a one keeps no look-at target: the Surgeon at his table leapt at it)
         public virtual void OnObjAdded()
         {
             if (Game.Level != null && !Obj.IgnoreLevelBoundaries &&
                 (Obj.X < Game.Level.Boundaries.Left || Obj.X > Game.Level.Boundaries.Left + Game.Level.Boundaries.Width))
                 WalkingIntoMap = true;
             else
+            {
                 TargetClosestPlayer();
+                if (!SearchForTarget)
+                    LookAtTarget = null;
+            }
         }
 
         public virtual void Update(float dt)

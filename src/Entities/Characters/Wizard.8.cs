@@ -60,6 +60,18 @@ namespace TALBETRA.Entities.Characters
                     if (Model.CurrentFrame == ANIM_UNMASK && ControllingPlayerNo != -1)
                         StartPlayerControl();
 
+                    // The player who lost as the Wizard gets back the Rupert StartPlayerControl
+                    // took from him, to walk out with the others.
+                    if (Model.CurrentFrame == ANIM_DEATH && ControllingPlayer != null)
+                    {
+                        ControllingPlayer.ControllingSomething = false;
+                        ControllingPlayer.Visible = true;
+                        ControllingPlayer.CanControl = true;
+                        ControllingPlayer.CanMove = true;
+                        ControllingPlayer.CanTakeDamage = true;
+                        ControllingPlayer.ToggleAimline(true);
+                    }
+
                     // After the final death coins rain on the survivors (Update drops them one by
                     // one), and in the story the exits open shortly after.
                     if (Model.CurrentFrame == ANIM_DEATH && MainBoss)
