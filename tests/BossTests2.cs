@@ -47,7 +47,7 @@ public class BossTests2
     }
 
     // The unmasked Wizard is the player: alone, he plays him against two AI survivors, and
-    // when the Wizard falls and is finished the exits open.
+    // when the Wizard falls and is finished the exits open and his Rupert is back.
     [Fact]
     public void AfterTheUnmaskThePlayerIsTheWizardUntilTheSurvivorsFinishHim()
     {
@@ -104,6 +104,8 @@ public class BossTests2
             game.Step(1 / 30f);
         }
         Assert.True(level.CanLeave);
+        // and his player walks out as himself again
+        Assert.True(rupert.Visible && rupert.CanControl && !rupert.ControllingSomething);
     }
 
     // The Surgeon waits at his table (no leap at the player who came in) until the player walks

@@ -133,9 +133,12 @@ namespace TALBETRA.Entities.Characters
                 for (int i = 1; i <= 2; i++)
                 {
                     // Placed outside the level, they walk into it (SurvivorAI) before they fight.
-                    Rupert survivor = new Rupert(Game, null);
+                    // They carry a new game's weapons (without save data a Rupert's primary is
+                    // his special, and an emptied one reloaded itself without end).
+                    SaveData save = new Save(Game).NewGame();
+                    Rupert survivor = new Rupert(Game, save);
                     survivor.Position = new Vector2f(Game.Level.Boundaries.Left - 100 * i, Position.Y);
-                    Game.Players.Add(new Player(survivor, new SaveData()));
+                    Game.Players.Add(new Player(survivor, save));
                     survivor.SetPlayer(true, i, true);
                     survivor.SetAI(new SurvivorAI(Game));
                     Game.Layer_Objects.AddChild(survivor, true, true);
