@@ -60,6 +60,18 @@ namespace TALBETRA.Entities.Characters
                     if (Model.CurrentFrame == ANIM_UNMASK && ControllingPlayerNo != -1)
                         StartPlayerControl();
 
+                    // The player who lost as the Wizard gets back the Rupert StartPlayerControl
+                    // took from him, to walk out with the others.
+                    if (Model.CurrentFrame == ANIM_DEATH && ControllingPlayer != null)
+                    {
+                        ControllingPlayer.ControllingSomething = false;
+                        ControllingPlayer.Visible = true;
+                        ControllingPlayer.CanControl = true;
+                        ControllingPlayer.CanMove = true;
+                        ControllingPlayer.CanTakeDamage = true;
+                        ControllingPlayer.ToggleAimline(true);
+                    }
+
                     // After the final death coins rain on the survivors (Update drops them one by
                     // one), and in the story the exits open shortly after.
                     if (Model.CurrentFrame == ANIM_DEATH && MainBoss)
@@ -121,9 +133,12 @@ namespace TALBETRA.Entities.Characters
                 for (int i = 1; i <= 2; i++)
                 {
                     // Placed outside the level, they walk into it (SurvivorAI) before they fight.
-                    Rupert survivor = new Rupert(Game, null);
+                    // They carry a new game's weapons (without save data a Rupert's primary is
+                    // his special, and an emptied one reloaded itself without end).
+                    SaveData save = new Save(Game).NewGame();
+                    Rupert survivor = new Rupert(Game, save);
                     survivor.Position = new Vector2f(Game.Level.Boundaries.Left - 100 * i, Position.Y);
-                    Game.Players.Add(new Player(survivor, new SaveData()));
+                    Game.Players.Add(new Player(survivor, save));
                     survivor.SetPlayer(true, i, true);
                     survivor.SetAI(new SurvivorAI(Game));
                     Game.Layer_Objects.AddChild(survivor, true, true);
