@@ -15,11 +15,19 @@ public class BossTests1
             game.Step(dt);
     }
 
-    [Theory]
-    [InlineData(OverMap.PORT_FARMHOUSE, nameof(Progress.KilledMacheteSlinger))]
-    [InlineData(OverMap.PORT_SAWMILL, nameof(Progress.KilledFatBoss))]
-    [InlineData(OverMap.PORT_FISHERMAN, nameof(Progress.KilledFisherman))]
-    public void AStoryBossKilledAndFinishedIsKeptInTheStoryProgress(int port, string killedFlag)
+    // From the map into a port's encounter, with a player; returns the port's main boss
+    static Boss EnterPort(Game game, int port)
+    {
+        ((OverMap)game.Level).Encounter(port);
+        StepUntil(game, () => game.LoadingScreen != null, 600, 1 / 60f);
+        StepUntil(game, () => game.CurrentLevel != Game.LEVEL.OVERMAP, 300, 1 / 12f);
+        Boss boss = null;
+        StepUntil(game, () => (boss = Enumerable.Range(0, game.Layer_Objects.NumChildren).Select(i => game.Layer_Objects.GetChildAt(i)).OfType<Boss>().FirstOrDefault(b => b.MainBoss)) != null, 1200);
+        Assert.NotNull(boss);
+        return boss;
+    }
+
+    static Game OnTheMap()
     {
         // As the main menu: the shop lists the map's carriage draws on
         TALBETRA.UI.HubShop.SetupHatNames();
@@ -27,15 +35,20 @@ public class BossTests1
         game.Config.SingleThreadLoading = true;
         StepUntil(game, () => game.CurrentLevel == Game.LEVEL.OVERMAP && game.Level is OverMap, 900);
         game.SpawnPlayer(0, -1);
+        return game;
+    }
+
+    [Theory]
+    [InlineData(OverMap.PORT_FARMHOUSE, nameof(Progress.KilledMacheteSlinger))]
+    [InlineData(OverMap.PORT_SAWMILL, nameof(Progress.KilledFatBoss))]
+    [InlineData(OverMap.PORT_FISHERMAN, nameof(Progress.KilledFisherman))]
+    public void AStoryBossKilledAndFinishedIsKeptInTheStoryProgress(int port, string killedFlag)
+    {
+        var game = OnTheMap();
         var progress = typeof(Progress).GetField(killedFlag);
         Assert.False((bool)progress.GetValue(game.Player.Progress));
 
-        ((OverMap)game.Level).Encounter(port);
-        StepUntil(game, () => game.LoadingScreen != null, 600, 1 / 60f);
-        StepUntil(game, () => game.CurrentLevel != Game.LEVEL.OVERMAP, 300, 1 / 12f);
-        Boss boss = null;
-        StepUntil(game, () => (boss = Enumerable.Range(0, game.Layer_Objects.NumChildren).Select(i => game.Layer_Objects.GetChildAt(i)).OfType<Boss>().FirstOrDefault(b => b.MainBoss)) != null, 1200);
-        Assert.NotNull(boss);
+        var boss = EnterPort(game, port);
 
         // Blows until it dies (some cap a blow to go through a phase first)
         StepUntil(game, () =>
@@ -58,6 +71,35 @@ public class BossTests1
         Assert.True(rupert.Visible && rupert.CanMove);
         Assert.True(game.Player.Perks.p4_1);
         // The next test's port finds its boss alive with a new character
+        game.Players.Clear();
+        game.Player = null;
+    }
+
+    [Fact]
+    public void TheFishermanThrowsFishAtThePlayerAndOnceEnragedChasesHim()
+    {
+        var game = OnTheMap();
+        var boss = EnterPort(game, OverMap.PORT_FISHERMAN);
+        var rupert = game.Player.Character;
+        rupert.CanTakeDamage = false;
+
+        // Out of his blow's reach (500) but within his throws' (1200), the host throws a fish at him
+        Func<bool> fishThrown = () => game.Level.UpdateList.OfType<TALBETRA.Weapons.Projectile>().Any(p => p.SourceObject == boss);
+        StepUntil(game, () =>
+        {
+            rupert.Position = boss.Position + new SFML.System.Vector2f(-800, 0);
+            return fishThrown();
+        }, 600);
+        Assert.True(fishThrown());
+
+        // At half health he is enraged; the enrage ends and he comes for the player
+        boss.Damage(boss.HealthMax / 2, DamageType.BLUNT, rupert);
+        Assert.False(boss.CanMove);
+        StepUntil(game, () => boss.CanMove, 300);
+        Assert.True(boss.CanMove);
+        float x = boss.X;
+        StepUntil(game, () => boss.X < x - 100, 300);
+        Assert.True(boss.X < x - 100);
         game.Players.Clear();
         game.Player = null;
     }

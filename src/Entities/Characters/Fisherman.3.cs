@@ -215,6 +215,72 @@ namespace TALBETRA.Entities.Characters
         {
             base.AnimationUpdate(sender, e);
 
+            if (!IsDead())
+            {
+                if (Model.CurrentFrame == ANIM_THROW)
+                {
+                    // The host throws the fish at his target, once a throw; clients get it from
+                    // event 21.
+                    if (Model.Anim.CurrentFrame == THROW_FISH_FRAME && !ThrewFish && Game.IsServer && AI != null && AI.Target != null)
+                    {
+                        Vector2f startPos = Position + new Vector2f(FishSpawnPos.X * ScaleX, FishSpawnPos.Y);
+                        ThrowFish(FishThrower.CalculateAngle(startPos, AI.Target.Position, false), startPos, AI.Target.Position);
+                    }
+                    else if (Model.Anim.CurrentFrame == Model.Anim.TotalFrames)
+                        EndAttack(ANIM_WALK);
+                }
+                else if (Model.CurrentFrame == ANIM_BLOW)
+                {
+                    // The blow pushes each player within its reach away once; one blown back
+                    // makes him laugh after it.
+                    for (int p = 0; HitEntities != null && p < Game.Players.Count; p++)
+                    {
+                        Character c = Game.Players[p]?.Character;
+                        if (c == null || c.IsDead() || HitEntities.Contains(c) || Math.Abs(c.X - X) > 500 || Math.Abs(c.Y - Y) > 800) continue;
+
+                        HitEntities.Add(c);
+                        c.KnockBack(new Vector2f(1000 * (c.X < X ? -1 : 1), 0), true);
+                        BlewBackPlayer = true;
+                    }
+
+                    if (Model.Anim.CurrentFrame == Model.Anim.TotalFrames)
+                    {
+                        if (!BlewBackPlayer)
+                            EndAttack(ANIM_WALK);
+                        else
+                        {
+                            Model.SetFrame(ANIM_LAUGH);
+                            SoundLaugh = Audio.PlaySound("voice/fisherman/laugh.ogg", 3, 1, Audio.VolumeScaleBasedOnPos(X, Game.Camera));
+                        }
+                    }
+                }
+                else if (Model.CurrentFrame == ANIM_LAUGH && Model.Anim.CurrentFrame == Model.Anim.TotalFrames)
+                    EndAttack(ANIM_WALK);
+                // The enrage ends in his enraged walk, the chase
+                else if (Model.CurrentFrame == ANIM_ENRAGE && Model.Anim.CurrentFrame == Model.Anim.TotalFrames)
+                    EndAttack(ANIM_WALK_ENRAGED);
+                else if (Model.CurrentFrame == ANIM_MELEE)
+                {
+                    // The swing hits the players in front of him within about his enraged attack
+                    // reach (275 past both bodies)
+                    if (Model.Anim.CurrentFrame == MELEE_HIT_FRAME)
+                    {
+                        for (int p = 0; p < Game.Players.Count; p++)
+                        {
+                            Character c = Game.Players[p]?.Character;
+                            if (c == null || !c.CanTakeDamage || c.IsDead() || ScaleX == 1 && c.X < X || ScaleX == -1 && c.X > X ||
+                                Math.Abs(c.X - X) > 400 || Math.Abs(c.Y - Y) > 100) continue;
+
+                            c.KnockBack(new Vector2f(1000 * ScaleX, 0), true);
+                            c.Damage(AttackDamage, 0, this);
+                        }
+                    }
+                    else if (Model.Anim.CurrentFrame == Model.Anim.TotalFrames)
+                        EndAttack(ANIM_WALK_ENRAGED);
+                }
+                return;
+            }
+
             // The finisher's end, as the other bosses': the finishing player is handed back and a
             // main boss gives his rewards and the story progress.
             if (!IsDead() || Model.CurrentFrame != ANIM_DEATH || Model.Anim.CurrentFrame != Model.Anim.TotalFrames || FinishingChar == null)
@@ -251,6 +317,15 @@ namespace TALBETRA.Entities.Characters
                 Game.AIManager.KilledBoss(ObjectSpawnType.Character_Fisherman, Position);
                 DropHeart();
             }
+        }
+
+        // An attack, laugh or enrage has played: movement and facing go back to the AI.
+        private void EndAttack(int frame)
+        {
+            Attacking = false;
+            CanMove = true;
+            InterpolateNetworkPos = true;
+            Model.SetFrame(frame);
         }
 
         public void SetAsDead()

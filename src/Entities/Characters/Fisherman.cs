@@ -69,6 +69,10 @@ namespace TALBETRA.Entities.Characters
         private const int ANIM_FINISH_HIM = 8;
         private const int ANIM_DEATH = 9;
 
+        // The anim frames on which the fish leaves his hand and the enraged swing lands
+        private const int THROW_FISH_FRAME = 5;
+        private const int MELEE_HIT_FRAME = 5;
+
         private const int NET_DEATH = 20;
         private const int NET_THROW_FISH = 21;
         private const int NET_ENRAGE = 22;
