@@ -134,6 +134,22 @@ public class BossTests2
             game.Step(1 / 30f);
         Assert.Equal(8, surgeon.Model.CurrentFrame);
 
+        // Back at his table for phase 3 he leaps at the player; below a third of his health he
+        // turns angry (no leap at the player keeping his distance cuts the turn short) and takes
+        // up the chainsaw (the angry frames)
+        for (int i = 0; i < 900 && surgeon.Visible; i++)
+            game.Step(1 / 30f);
+        ((SurgeonAI)surgeon.AI).SetPhase(3);
+        for (int i = 0; i < 90; i++)
+            game.Step(1 / 30f);
+        surgeon.Damage(surgeon.Health - surgeon.HealthMax / 4, DamageType.BLUNT, rupert);
+        for (int i = 0; i < 900 && surgeon.Model.CurrentFrame < 10; i++)
+        {
+            rupert.Position = new Vector2f(surgeon.X + (surgeon.X > 2600 ? -600 : 600), 750);
+            game.Step(1 / 30f);
+        }
+        Assert.InRange(surgeon.Model.CurrentFrame, 10, 15);
+
         for (int i = 0; i < 900 && !surgeon.IsDead(); i++)
         {
             surgeon.Damage(surgeon.HealthMax / 2, DamageType.BLUNT, rupert);

@@ -111,19 +111,14 @@ namespace TALBETRA.Entities.AI
         }
 
         // Called when the character is added to a layer. It comes for the closest player even
-        // when it does not search for targets itself (bats; callers clear this target to hold one,
-        // so such a one keeps no look-at target: the Surgeon at his table leapt at it)
+        // when it does not search for targets itself (bats; callers clear this target to hold one)
         public virtual void OnObjAdded()
         {
             if (Game.Level != null && !Obj.IgnoreLevelBoundaries &&
                 (Obj.X < Game.Level.Boundaries.Left || Obj.X > Game.Level.Boundaries.Left + Game.Level.Boundaries.Width))
                 WalkingIntoMap = true;
             else
-            {
                 TargetClosestPlayer();
-                if (!SearchForTarget)
-                    LookAtTarget = null;
-            }
         }
 
         public virtual void Update(float dt)
@@ -206,7 +201,10 @@ namespace TALBETRA.Entities.AI
             if (Target != null && target == null)
                 PrevTarget = Target;
             Target = target;
-            if (target != null)
+            // Only an AI that searches keeps a look-at target: one that does not is held by its
+            // callers clearing the target (the Surgeon leapt at it from his table, while fleeing
+            // and while turning angry)
+            if (target != null && SearchForTarget)
                 LookAtTarget = target;
         }
 
