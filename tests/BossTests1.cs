@@ -16,7 +16,7 @@ public class BossTests1
     }
 
     // From the map into a port's encounter, with a player; returns the port's main boss
-    static Boss EnterPort(Game game, int port)
+    internal static Boss EnterPort(Game game, int port)
     {
         ((OverMap)game.Level).Encounter(port);
         StepUntil(game, () => game.LoadingScreen != null, 600, 1 / 60f);
@@ -27,7 +27,7 @@ public class BossTests1
         return boss;
     }
 
-    static Game OnTheMap()
+    internal static Game OnTheMap()
     {
         // As the main menu: the shop lists the map's carriage draws on
         TALBETRA.UI.HubShop.SetupHatNames();

@@ -51,16 +51,8 @@ public class BossTests2
     [Fact]
     public void AfterTheUnmaskThePlayerIsTheWizardUntilTheSurvivorsFinishHim()
     {
-        TALBETRA.UI.HubShop.SetupHatNames();
-        var game = BaseDefenceTests.Enter(Game.LEVEL.OVERMAP, GameMode.None);
-        game.Config.SingleThreadLoading = true;
-        for (int i = 0; i < 300 && !(game.Level is OverMap); i++)
-            game.Step(1 / 12f);
-        game.SpawnPlayer(0, -1);
-        ((OverMap)game.Level).Encounter(OverMap.PORT_PARLIAMENT);
-        Wizard wizard = null;
-        for (int i = 0; i < 3000 && (wizard = (game.Level as ParliamentBuilding)?.Wizard) == null; i++)
-            game.Step(1 / 30f);
+        var game = BossTests1.OnTheMap();
+        var wizard = (Wizard)BossTests1.EnterPort(game, OverMap.PORT_PARLIAMENT);
         var rupert = (Rupert)game.Player.Character;
         rupert.CanTakeDamage = false;
         // Killed once he has risen from his intro (on the floor he would not land)
@@ -113,16 +105,8 @@ public class BossTests2
     [Fact]
     public void TheSurgeonWaitsAtHisTableThenIsKilledFinishedAndKept()
     {
-        TALBETRA.UI.HubShop.SetupHatNames();
-        var game = BaseDefenceTests.Enter(Game.LEVEL.OVERMAP, GameMode.None);
-        game.Config.SingleThreadLoading = true;
-        for (int i = 0; i < 900 && !(game.Level is OverMap); i++)
-            game.Step(1 / 30f);
-        game.SpawnPlayer(0, -1);
-        ((OverMap)game.Level).Encounter(OverMap.PORT_HOSPITAL);
-        Surgeon surgeon = null;
-        for (int i = 0; i < 3000 && (surgeon = (game.Level as Hospital)?.SurgeonBoss) == null; i++)
-            game.Step(1 / 30f);
+        var game = BossTests1.OnTheMap();
+        var surgeon = (Surgeon)BossTests1.EnterPort(game, OverMap.PORT_HOSPITAL);
         var rupert = game.Player.Character;
         for (int i = 0; i < 240; i++)
             game.Step(1 / 30f);
