@@ -22,13 +22,14 @@ namespace TALBETRA.Display
 
 		/// <summary>
 		/// The point in global space through its sprite's transforms. With textureScaled the point is
-		/// first scaled by the sprite's TextureScale, as the sprite's Model is.
+		/// first scaled by the sprite's TextureScale, as the sprite's Model is. Callers' GlobalPosition() on a
+		/// node (GetNode is dynamic) lands here too, so a flipped or turned sprite moves its points with it.
 		/// </summary>
-		public Vector2f GlobalPosition(bool textureScaled)
+		public Vector2f GlobalPosition(bool textureScaled = false)
 		{
 			AnimatedSprite sprite = Parent as AnimatedSprite;
 
-			if (sprite == null) return GlobalPosition();
+			if (sprite == null) return base.GlobalPosition();
 
 			return sprite.LocalToGlobal(textureScaled ? Position * sprite.Data.TextureScale : Position);
 		}
