@@ -63,6 +63,20 @@ public class NetworkTests
         Assert.False(string.IsNullOrEmpty(Status(conn)));
     }
 
+    // Back to the shared test game's own connection and players, offline
+    static void BackOffline(Game game, Connection oldConn, System.Collections.Generic.List<Player> oldPlayers, Player oldPlayer)
+    {
+        game.Multiplayer = false;
+        game.IsServer = true;
+        game.Conn = oldConn;
+        foreach (Player p in game.Players)
+            p.Character?.Parent?.RemoveChild(p.Character);
+        game.Players.Clear();
+        game.Players.AddRange(oldPlayers);
+        game.Player = oldPlayer;
+        game.Camera.Stop();
+    }
+
     [Fact]
     public void AnObjectEventReachesItsObjectOnlyFromAPeerInTheSessionAndOnDispatch()
     {
@@ -163,13 +177,7 @@ public class NetworkTests
         }
         finally
         {
-            game.Multiplayer = false;
-            game.IsServer = true;
-            game.Conn = oldConn;
-            game.Players.Clear();
-            game.Players.AddRange(oldPlayers);
-            game.Player = oldPlayer;
-            game.Camera.Stop();
+            BackOffline(game, oldConn, oldPlayers, oldPlayer);
         }
     }
 
@@ -252,15 +260,7 @@ public class NetworkTests
         }
         finally
         {
-            game.Multiplayer = false;
-            game.IsServer = true;
-            game.Conn = oldConn;
-            foreach (Player p in game.Players)
-                p.Character?.Parent?.RemoveChild(p.Character);
-            game.Players.Clear();
-            game.Players.AddRange(oldPlayers);
-            game.Player = oldPlayer;
-            game.Camera.Stop();
+            BackOffline(game, oldConn, oldPlayers, oldPlayer);
         }
     }
 
@@ -311,15 +311,7 @@ public class NetworkTests
         }
         finally
         {
-            game.Multiplayer = false;
-            game.IsServer = true;
-            game.Conn = oldConn;
-            foreach (Player p in game.Players)
-                p.Character?.Parent?.RemoveChild(p.Character);
-            game.Players.Clear();
-            game.Players.AddRange(oldPlayers);
-            game.Player = oldPlayer;
-            game.Camera.Stop();
+            BackOffline(game, oldConn, oldPlayers, oldPlayer);
         }
     }
 }
