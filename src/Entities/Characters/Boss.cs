@@ -21,6 +21,18 @@ namespace TALBETRA.Entities.Characters
 
         }
 
+        // The finishing move has played: the finisher is shown and given back control
+        protected void LetFinisherGo()
+        {
+            FinishingChar.Model.Anim.GotoAndPlay(1);
+            FinishingChar.Visible = true;
+            FinishingChar.CanControl = true;
+            FinishingChar.CanTakeDamage = true;
+            FinishingChar.CanMove = true;
+            (FinishingChar as Rupert)?.ToggleAimline(true);
+            FinishingChar = null;
+        }
+
         public override void OnAdded()
         {
             base.OnAdded();

@@ -15,13 +15,7 @@ namespace TALBETRA.Entities.Characters
             if (IsDead() && Model.CurrentFrame == ANIM_DEATH && Model.Anim.CurrentFrame == Model.Anim.TotalFrames && FinishingChar != null)
             {
                 Model.Anim.GotoAndStop(Model.Anim.TotalFrames);
-                FinishingChar.Model.Anim.GotoAndPlay(1);
-                FinishingChar.Visible = true;
-                FinishingChar.CanControl = true;
-                FinishingChar.CanTakeDamage = true;
-                FinishingChar.CanMove = true;
-                (FinishingChar as Rupert)?.ToggleAimline(true);
-                FinishingChar = null;
+                LetFinisherGo();
 
                 if (MainBoss && Game.Level.Mode == Levels.GameMode.BaseDefence)
                     Particle.SpawnParticle(new Vector2f(X, Y), Game.Layer_Objects, Game, (object)ObjectSpawnType.Object_TreasureChest, Y, new MinMax(0), new MinMax(-1200, -1000), Utils.RandomInt(0, 1) == 0 ? new MinMax(-700, -600) : new MinMax(600, 700), 500f);

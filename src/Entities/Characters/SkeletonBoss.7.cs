@@ -13,13 +13,7 @@ namespace TALBETRA.Entities.Characters
             if (IsDead() && Model.CurrentFrame == ANIM_DEATH && Model.Anim.CurrentFrame == Model.Anim.TotalFrames && FinishingChar != null)
             {
                 Model.Anim.GotoAndStop(Model.Anim.TotalFrames);
-                FinishingChar.Model.Anim.GotoAndPlay(1);
-                FinishingChar.Visible = true;
-                FinishingChar.CanControl = true;
-                FinishingChar.CanTakeDamage = true;
-                FinishingChar.CanMove = true;
-                (FinishingChar as Rupert)?.ToggleAimline(true);
-                FinishingChar = null;
+                LetFinisherGo();
 
                 if (MainBoss && Game.Level.Mode != Levels.GameMode.BaseDefence)
                 {

@@ -47,13 +47,7 @@ namespace TALBETRA.Entities.Characters
                 if (Model.CurrentFrame >= ANIM_UNMASK && FinishingChar != null)
                 {
                     // The finisher is let go, as the other bosses do.
-                    FinishingChar.Model.Anim.GotoAndPlay(1);
-                    FinishingChar.Visible = true;
-                    FinishingChar.CanControl = true;
-                    FinishingChar.CanTakeDamage = true;
-                    FinishingChar.CanMove = true;
-                    (FinishingChar as Rupert)?.ToggleAimline(true);
-                    FinishingChar = null;
+                    LetFinisherGo();
 
                     // Unmasked, he is the player picked at his death (OnDeath): that player now
                     // plays the Wizard, against the others.
