@@ -32,8 +32,11 @@ static class TestGame
             game.Layer_GUI = new Layer();
             game.Layer_GUI2 = new Layer();
             game.Camera = new Camera(game, game.Stage);
-            // The constructor's helpers
+            // The constructor's helpers, and the main menu's shop lists (a dropped hat shows its
+            // name and buff)
             Language.Default();
+            TALBETRA.UI.HubShop.SetupHatNames();
+            TALBETRA.UI.HatBuffMenu.SetupHatBuffDescriptions();
             game.Save = new Save(game);
             game.Conn = new TALBETRA.Network.Connection(game);
             game.ControlTutorials = new ControlTutorials(game);
