@@ -1,11 +1,14 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Threading;
 using SFML.System;
 using Steamworks;
 using TALBETRA;
+using TALBETRA.UI;
+using TALBETRA.UI.Components;
 using Xunit;
 
 // The start, the settings file and the saves share the settings file beside the tests, the Steam
@@ -50,6 +53,19 @@ public class ConfigTests
             Config.FileName = fileName;
             File.Delete(path);
         }
+    }
+
+    [Fact]
+    public void AfterResetTheControlsScreenShowsEachBindingOnce()
+    {
+        var game = TestGame.InLevel(Game.LEVEL.PUB);
+        var menu = new OptionsMenu(game);
+        var controls = (ControlBindings)typeof(OptionsMenu).GetField("Tab_Controls", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(menu);
+        menu.OnFunction(30); // the Reset button, which builds every row again
+
+        var moveUp = controls.ControlGraphics[0];
+        int shown = Enumerable.Range(0, moveUp.NumChildren).Count(i => moveUp.GetChildAt(i) is ControlGraphic);
+        Assert.Equal(game.Config.PlayerControls[0].Control_MoveUp.Count, shown);
     }
 }
 

@@ -41,18 +41,18 @@ namespace TALBETRA.UI.Components
             Setup(Game, controls, false, slashes);
         }
 
-        public void Setup(Game Game, List<int> controls, bool deleteGraphics, bool slashes = false)
+        public void Setup(Game Game, List<int> controls, bool clear = true, bool slashes = false, bool deleteGraphics = true)
         {
             ControlGraphics = new List<ControlGraphic>();
 
-            if (deleteGraphics)
+            if (clear)
             {
                 for (int i = 0; i < NumChildren; i++)
                 {
                     // The plus button is the one child kept across a rebuild.
                     if (GetChildAt(i) is Button && (GetChildAt(i) as Button) == Plus)
                         continue;
-                    RemoveChildAt(i, false, true);
+                    RemoveChildAt(i, !deleteGraphics, true);
                     // The index steps back because RemoveChildAt shifts later children down one
                     // place.
                     i--;
