@@ -15,13 +15,17 @@ namespace SFML
         }
 
         // Objects the garbage collector finalizes are freed later on the window's thread (Display):
-        // freeing GL objects and contexts on the finalizer thread crashed Mesa mid-frame.
+        // freeing GL objects and contexts on the finalizer thread crashed Mesa mid-frame. At exit no
+        // frame comes, so they are freed here: sounds left open kept OpenAL's device and its mixer
+        // thread running while the libraries were unloaded, and the process ended in a segfault.
         private static readonly ConcurrentQueue<ObjectBase> finalized = new ConcurrentQueue<ObjectBase>();
 
         ~ObjectBase()
         {
             if (CPointer != IntPtr.Zero)
                 finalized.Enqueue(this);
+            if (Environment.HasShutdownStarted)
+                DestroyFinalized();
         }
 
         /// <summary>Frees the objects finalized since the last call; the window calls it once a frame.</summary>
