@@ -283,15 +283,11 @@ namespace TALBETRA.Entities.Characters
 
             // The finisher's end, as the other bosses': the finishing player is handed back and a
             // main boss gives his rewards and the story progress.
-            if (!IsDead() || Model.CurrentFrame != ANIM_DEATH || Model.Anim.CurrentFrame != Model.Anim.TotalFrames || FinishingChar == null)
+            if (Model.CurrentFrame != ANIM_DEATH || Model.Anim.CurrentFrame != Model.Anim.TotalFrames || FinishingChar == null)
                 return;
 
             Model.Anim.GotoAndStop(Model.Anim.TotalFrames);
-            FinishingChar.Visible = true;
-            FinishingChar.CanControl = true;
-            FinishingChar.CanTakeDamage = true;
-            FinishingChar.CanMove = true;
-            FinishingChar = null;
+            LetFinisherGo();
 
             if (MainBoss && Game.Level.Mode == GameMode.BaseDefence)
                 Effects.Particles.Particle.SpawnParticle(new Vector2f(X, Y), Game.Layer_Objects, Game, (object)ObjectSpawnType.Object_TreasureChest, Y, new MinMax(0), new MinMax(-1200, -1000), Utils.RandomInt(0, 1) == 0 ? new MinMax(-700, -600) : new MinMax(600, 700), (float)500);
