@@ -14,8 +14,6 @@ namespace TALBETRA.Entities.Characters
 {
     partial class Wizard : Boss
     {
-        // Teleporting: -1 present, 0 vanishing (Teleport), 1 coming back (Appear), 2 away (Hide).
-
         public override void AnimationUpdate(object sender, EventArgs e)
         {
             base.AnimationUpdate(sender, e);
