@@ -54,11 +54,6 @@ namespace SFML.Graphics
             return sfImage_getPixel(CPointer, x, y);
         }
 
-        public void SetPixel(uint x, uint y, Color color)
-        {
-            sfImage_setPixel(CPointer, x, y, color);
-        }
-
         /// <summary>A copy of the RGBA bytes, row by row.</summary>
         public byte[] Pixels
         {
@@ -70,11 +65,6 @@ namespace SFML.Graphics
                     Marshal.Copy(sfImage_getPixelsPtr(CPointer), pixels, 0, pixels.Length);
                 return pixels;
             }
-        }
-
-        public bool SaveToFile(string filename)
-        {
-            return sfImage_saveToFile(CPointer, filename);
         }
 
         protected override void Destroy(bool disposing)
@@ -89,13 +79,7 @@ namespace SFML.Graphics
         static extern void sfImage_destroy(IntPtr image);
 
         [DllImport("csfml-graphics", CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity]
-        static extern bool sfImage_saveToFile(IntPtr image, string filename);
-
-        [DllImport("csfml-graphics", CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity]
         static extern Vector2u sfImage_getSize(IntPtr image);
-
-        [DllImport("csfml-graphics", CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity]
-        static extern void sfImage_setPixel(IntPtr image, uint x, uint y, Color color);
 
         [DllImport("csfml-graphics", CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity]
         static extern Color sfImage_getPixel(IntPtr image, uint x, uint y);

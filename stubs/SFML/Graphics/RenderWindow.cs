@@ -69,16 +69,6 @@ namespace SFML.Graphics
             sfRenderWindow_setMouseCursorVisible(CPointer, visible);
         }
 
-        public void SetKeyRepeatEnabled(bool enable)
-        {
-            sfRenderWindow_setKeyRepeatEnabled(CPointer, enable);
-        }
-
-        public void SetFramerateLimit(uint limit)
-        {
-            sfRenderWindow_setFramerateLimit(CPointer, limit);
-        }
-
         protected override bool PollEvent(out Event eventToFill)
         {
             return sfRenderWindow_pollEvent(CPointer, out eventToFill);
@@ -189,12 +179,6 @@ namespace SFML.Graphics
 
         [DllImport("csfml-graphics", CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity]
         static extern void sfRenderWindow_setMouseCursorVisible(IntPtr window, bool show);
-
-        [DllImport("csfml-graphics", CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity]
-        static extern void sfRenderWindow_setKeyRepeatEnabled(IntPtr window, bool enabled);
-
-        [DllImport("csfml-graphics", CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity]
-        static extern void sfRenderWindow_setFramerateLimit(IntPtr window, uint limit);
 
         [DllImport("csfml-graphics", CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity]
         static extern void sfRenderWindow_display(IntPtr window);
