@@ -1049,46 +1049,46 @@ namespace TALBETRA.Levels
 			}
 		}
 
-        public void AddFences()
-        {
-            FenceLayer = new Layer();
-            Layer_Other.AddChild(FenceLayer, true, true);
+		public void AddFences()
+		{
+			FenceLayer = new Layer();
+			Layer_Other.AddChild(FenceLayer, true, true);
 
-            float X = 0f;
-            if (FenceSections != null)
-            {
-                for(int i = 0; i < FenceSections.Count - 1; i += 2)
-                {
-                    X = FenceSections[i];
-                    // The extra 30 adds one more piece beyond the section end so each run overlaps
-                    // the gap. For example, section 0 to 50 places pieces at 0, 30 and 60.
-                    while (X < FenceSections[i + 1] + 30f)
-                    {
-                        AddFencePiece(X);
-                        X += 30f;
-                    }
-                }
-            }
-            else
-            {
-                while (X < Boundaries.Width)
-                {
-                    AddFencePiece(X);
-                    X += 30f;
-                }
-            }
-        }
+			float X = 0f;
+			if (FenceSections != null)
+			{
+				for(int i = 0; i < FenceSections.Count - 1; i += 2)
+				{
+					X = FenceSections[i];
+					// The extra 30 adds one more piece beyond the section end so each run overlaps
+					// the gap. For example, section 0 to 50 places pieces at 0, 30 and 60.
+					while (X < FenceSections[i + 1] + 30f)
+					{
+						AddFencePiece(X);
+						X += 30f;
+					}
+				}
+			}
+			else
+			{
+				while (X < Boundaries.Width)
+				{
+					AddFencePiece(X);
+					X += 30f;
+				}
+			}
+		}
 
-        private void AddFencePiece(float x)
-        {
-            AnimatedSprite FSpr = Graphics.GetAnimatedSprite(Game, "object/level/FencePiece.xml");
-            FSpr.GotoAndStop(Utils.RandomInt(1, FSpr.TotalFrames));
-            FSpr.Position = new Vector2f(x, Boundaries.Top);
-            // The random horizontal flip and random frame keep neighbouring fence pieces from
-            // looking alike.
-            if (Utils.RandomInt(0, 1) == 0)
-                FSpr.ScaleX = -1f;
-            FenceLayer.AddChild(FSpr, true, true);
-        }
+		private void AddFencePiece(float x)
+		{
+			AnimatedSprite FSpr = Graphics.GetAnimatedSprite(Game, "object/level/FencePiece.xml");
+			FSpr.GotoAndStop(Utils.RandomInt(1, FSpr.TotalFrames));
+			FSpr.Position = new Vector2f(x, Boundaries.Top);
+			// The random horizontal flip and random frame keep neighbouring fence pieces from
+			// looking alike.
+			if (Utils.RandomInt(0, 1) == 0)
+				FSpr.ScaleX = -1f;
+			FenceLayer.AddChild(FSpr, true, true);
+		}
 	}
 }
