@@ -16,7 +16,7 @@ namespace TALBETRA
     /// </summary>
     class Config
     {
-        public static string FileName = "config.txt";
+        const string FileName = "config.txt";
 
         // Controls, one set per player (keyboard and first pad for player 1, pads only for the rest)
         public List<PlayerControlSettings> PlayerControls = new List<PlayerControlSettings>()

@@ -19,9 +19,8 @@ public class ConfigTests
     [Fact]
     public void SettingsSavedAreLoadedBack()
     {
-        string fileName = Config.FileName;
-        Config.FileName = "config-test-" + Guid.NewGuid().ToString("N") + ".txt";
-        string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Config.FileName);
+        // The settings file beside the game: here, the tests' own folder
+        string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "config.txt");
         try
         {
             var config = new Config();
@@ -47,7 +46,6 @@ public class ConfigTests
         }
         finally
         {
-            Config.FileName = fileName;
             File.Delete(path);
         }
     }
