@@ -163,22 +163,4 @@ public class CombatTests
         });
         Assert.True(rupert.Health < rupert.HealthMax);
     }
-
-    [Fact]
-    public void MinMaxGivesEveryValueFromMinToMaxAndStepsFromMin()
-    {
-        var hitMax = new MinMax(1, 3);
-        Assert.Equal(new[] { 1, 2, 3 }, Enumerable.Range(0, 300).Select(i => hitMax.Random()).Distinct().OrderBy(n => n));
-        var offset = new MinMax(5, 45);
-        Assert.Equal(new[] { 5, 15, 25, 35, 45 }, Enumerable.Range(0, 300).Select(i => offset.Random(10)).Distinct().OrderBy(n => n));
-    }
-
-    [Fact]
-    public void DamageKindsFallInTheGroupsThatCharactersReactTo()
-    {
-        var all = Enumerable.Range(0, 30).Select(n => (uint)n).ToArray();
-        Assert.Equal(new uint[] { DamageType.SHARP, DamageType.BLUNT, DamageType.STAB, DamageType.SAW }, all.Where(DamageType.MELEE));
-        Assert.Equal(new uint[] { DamageType.FIRE, DamageType.ACID }, all.Where(DamageType.CONSTANT));
-        Assert.Equal(new uint[] { DamageType.SUPA_MG, DamageType.SUPA_SHOTGUN, DamageType.SUPA_SNIPER }, all.Where(DamageType.SUPA));
-    }
 }

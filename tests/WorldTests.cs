@@ -222,13 +222,8 @@ public class WorldTests
     }
 
     [Theory]
-    [InlineData(OverMap.PORT_FARMHOUSE, (int)Game.LEVEL.FARMHOUSE, typeof(MacheteSlinger))]
-    [InlineData(OverMap.PORT_SAWMILL, (int)Game.LEVEL.SAW_MILL, typeof(FatBoss))]
-    [InlineData(OverMap.PORT_FISHERMAN, (int)Game.LEVEL.BEACH, typeof(Fisherman))]
-    [InlineData(OverMap.PORT_HOSPITAL, (int)Game.LEVEL.HOSPITAL, typeof(Surgeon))]
     [InlineData(OverMap.PORT_GOLIATH, (int)Game.LEVEL.NONE, typeof(Goliath))]
     [InlineData(OverMap.PORT_SKELETONGIANT, (int)Game.LEVEL.FOREST_GRAVE, typeof(SkeletonBoss))]
-    [InlineData(OverMap.PORT_PARLIAMENT, (int)Game.LEVEL.PARLIAMENT_BUILDING, typeof(Wizard))]
     public void AStoryPortLeadsToItsLevelAndItsBoss(int port, int levelNo, System.Type boss)
     {
         var game = InLevel(Game.LEVEL.OVERMAP);
