@@ -205,20 +205,24 @@ public class WorldTests
         encounter.SpawnChances = new List<int>() { 1 };
         bool cleared = false;
         encounter.Cleared += (s, e) => cleared = true;
-        game.AIManager.StartEncounter(encounter);
+        // The chickens may reach the player or blow up by him: his damage goes to the HUD
+        game.WithHUD(() =>
+        {
+            game.AIManager.StartEncounter(encounter);
 
-        StepUntil(game, () => encounter.SpawnInfo[1].Spawned == 2, 300);
-        for (int i = 0; i < 30; i++)
-            game.Step(1 / 60f);
-        Assert.Equal(2, encounter.SpawnInfo[1].Spawned);
-        Assert.Equal(0, encounter.SpawnInfo[0].Spawned);
-        Assert.False(cleared);
+            StepUntil(game, () => encounter.SpawnInfo[1].Spawned == 2, 300);
+            for (int i = 0; i < 30; i++)
+                game.Step(1 / 60f);
+            Assert.Equal(2, encounter.SpawnInfo[1].Spawned);
+            Assert.Equal(0, encounter.SpawnInfo[0].Spawned);
+            Assert.False(cleared);
 
-        foreach (var chicken in game.Level.UpdateList.OfType<Character>().Where(c => c.Team != game.Player.Character.Team).ToList())
-            chicken.Damage(chicken.HealthMax * 10, DamageType.BLUNT);
-        StepUntil(game, () => cleared, 60);
-        Assert.True(cleared);
-        Assert.Null(game.AIManager.CurrentEncounter);
+            foreach (var chicken in game.Level.UpdateList.OfType<Character>().Where(c => c.Team != game.Player.Character.Team).ToList())
+                chicken.Damage(chicken.HealthMax * 10, DamageType.BLUNT);
+            StepUntil(game, () => cleared, 60);
+            Assert.True(cleared);
+            Assert.Null(game.AIManager.CurrentEncounter);
+        });
     }
 
     [Theory]
