@@ -26,7 +26,6 @@ public class MiniGameTests
         map.AddMiniGameIcon(game.Player.Character.Position + new Vector2f(10, 0), icon);
         for (int i = 0; i < 600 && game.LoadingScreen == null; i++)
             game.Step(1 / 60f);
-        // The loading screen's fade counts in whole alpha steps: 1/12 s steps reach its end
         for (int i = 0; i < 300 && game.CurrentLevel == Game.LEVEL.OVERMAP; i++)
             game.Step(1 / 12f);
         Assert.NotEqual(Game.LEVEL.OVERMAP, game.CurrentLevel);

@@ -38,8 +38,6 @@ public class WorldTests
         return game;
     }
 
-    // Steps of 1/12 s: the loading screen eases its alpha by 12 * dt a step and truncates it to
-    // a byte, so with shorter steps it stops a few short of opaque and never ends its fade.
     static void StepUntil(Game game, System.Func<bool> done, int maxSteps = 300, float dt = 1 / 12f)
     {
         for (int i = 0; i < maxSteps && !done(); i++)
