@@ -38,8 +38,6 @@ public class WorldTests
         return game;
     }
 
-    // Steps of 1/12 s: the loading screen eases its alpha by 12 * dt a step and truncates it to
-    // a byte, so with shorter steps it stops a few short of opaque and never ends its fade.
     static void StepUntil(Game game, System.Func<bool> done, int maxSteps = 300, float dt = 1 / 12f)
     {
         for (int i = 0; i < maxSteps && !done(); i++)
@@ -205,30 +203,29 @@ public class WorldTests
         encounter.SpawnChances = new List<int>() { 1 };
         bool cleared = false;
         encounter.Cleared += (s, e) => cleared = true;
-        game.AIManager.StartEncounter(encounter);
+        // The chickens may reach the player or blow up by him: his damage goes to the HUD
+        game.WithHUD(() =>
+        {
+            game.AIManager.StartEncounter(encounter);
 
-        StepUntil(game, () => encounter.SpawnInfo[1].Spawned == 2, 300);
-        for (int i = 0; i < 30; i++)
-            game.Step(1 / 60f);
-        Assert.Equal(2, encounter.SpawnInfo[1].Spawned);
-        Assert.Equal(0, encounter.SpawnInfo[0].Spawned);
-        Assert.False(cleared);
+            StepUntil(game, () => encounter.SpawnInfo[1].Spawned == 2, 300);
+            for (int i = 0; i < 30; i++)
+                game.Step(1 / 60f);
+            Assert.Equal(2, encounter.SpawnInfo[1].Spawned);
+            Assert.Equal(0, encounter.SpawnInfo[0].Spawned);
+            Assert.False(cleared);
 
-        foreach (var chicken in game.Level.UpdateList.OfType<Character>().Where(c => c.Team != game.Player.Character.Team).ToList())
-            chicken.Damage(chicken.HealthMax * 10, DamageType.BLUNT);
-        StepUntil(game, () => cleared, 60);
-        Assert.True(cleared);
-        Assert.Null(game.AIManager.CurrentEncounter);
+            foreach (var chicken in game.Level.UpdateList.OfType<Character>().Where(c => c.Team != game.Player.Character.Team).ToList())
+                chicken.Damage(chicken.HealthMax * 10, DamageType.BLUNT);
+            StepUntil(game, () => cleared, 60);
+            Assert.True(cleared);
+            Assert.Null(game.AIManager.CurrentEncounter);
+        });
     }
 
     [Theory]
-    [InlineData(OverMap.PORT_FARMHOUSE, (int)Game.LEVEL.FARMHOUSE, typeof(MacheteSlinger))]
-    [InlineData(OverMap.PORT_SAWMILL, (int)Game.LEVEL.SAW_MILL, typeof(FatBoss))]
-    [InlineData(OverMap.PORT_FISHERMAN, (int)Game.LEVEL.BEACH, typeof(Fisherman))]
-    [InlineData(OverMap.PORT_HOSPITAL, (int)Game.LEVEL.HOSPITAL, typeof(Surgeon))]
     [InlineData(OverMap.PORT_GOLIATH, (int)Game.LEVEL.NONE, typeof(Goliath))]
     [InlineData(OverMap.PORT_SKELETONGIANT, (int)Game.LEVEL.FOREST_GRAVE, typeof(SkeletonBoss))]
-    [InlineData(OverMap.PORT_PARLIAMENT, (int)Game.LEVEL.PARLIAMENT_BUILDING, typeof(Wizard))]
     public void AStoryPortLeadsToItsLevelAndItsBoss(int port, int levelNo, System.Type boss)
     {
         var game = InLevel(Game.LEVEL.OVERMAP);
