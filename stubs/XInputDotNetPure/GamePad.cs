@@ -1,8 +1,20 @@
 // Stand-in for XInputDotNetPure's GamePad and GamePadState types, written from the game's callers
-// (src/Controller.cs and its callers). There is no XInput device here, so every pad reads as not
-// connected: all buttons Released, sticks and triggers 0, and vibration has nothing to drive. Keyboard
-// and mouse drive the game. ButtonState, GamePadDeadZone and PlayerIndex are the game's own files in
-// src/XInputDotNetPure/, compiled into this library.
+// (src/Controller.cs and its callers). There is no XInput device here. Setting (environment variable,
+// read at each GetState):
+//   XINPUT_STANDIN_FILE  a text file of the pads a player holds, read again whenever it changes, so
+//                        pressing and releasing is rewriting it. Each line is a pad index 0-3 and what is
+//                        held on it: names of GamePadButtons and GamePadDPad (Start, A, RightShoulder,
+//                        Up, ...) and values LeftX, LeftY, RightX, RightY (-1..1), LeftTrigger and
+//                        RightTrigger (0..1). A pad on a line reads as connected with those inputs held,
+//                        the others as not connected. For example "1 A LeftX=-1" holds A on pad 1 and
+//                        pushes its left stick to the left.
+// Without the setting every pad reads as not connected and keyboard and mouse drive the game.
+// Vibration has nothing to drive. ButtonState, GamePadDeadZone and PlayerIndex are the game's own files
+// in src/XInputDotNetPure/, compiled into this library.
+using System;
+using System.Collections.Generic;
+using System.IO;
+
 namespace XInputDotNetPure
 {
     public struct GamePadButtons
@@ -138,16 +150,67 @@ namespace XInputDotNetPure
             return GetState(playerIndex, GamePadDeadZone.IndependentAxes);
         }
 
+        private static string file;
+        private static DateTime fileTime;
+        private static long fileLength;
+        private static readonly GamePadState[] pads = new GamePadState[4];
+
         /// <summary>
-        /// No pad is ever connected; any index, even one outside One..Four, reads as not connected.
+        /// The pad's line of XINPUT_STANDIN_FILE; without one, and for any index outside One..Four,
+        /// not connected. The dead zone is the file's to choose. The file counts as changed when its
+        /// last-write time or its length does (a rewrite read half-way has the same time as its end).
         /// </summary>
         public static GamePadState GetState(PlayerIndex playerIndex, GamePadDeadZone deadZone)
         {
-            return Disconnected;
+            string path = Environment.GetEnvironmentVariable("XINPUT_STANDIN_FILE");
+            FileInfo info = string.IsNullOrEmpty(path) ? null : new FileInfo(path);
+            if (info == null || !info.Exists || (int)playerIndex < 0 || (int)playerIndex > 3)
+                return Disconnected;
+            if (path != file || info.LastWriteTimeUtc != fileTime || info.Length != fileLength)
+            {
+                file = path;
+                fileTime = info.LastWriteTimeUtc;
+                fileLength = info.Length;
+                for (int i = 0; i < 4; i++)
+                    pads[i] = Disconnected;
+                foreach (string line in File.ReadAllLines(path))
+                {
+                    string[] words = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+                    int pad;
+                    if (words.Length > 0 && int.TryParse(words[0], out pad) && pad >= 0 && pad < 4)
+                        pads[pad] = Held(words);
+                }
+            }
+            return pads[(int)playerIndex];
         }
 
         /// <summary>
-        /// No pad is connected, so there is no motor to drive.
+        /// A connected pad with the named inputs of a line held (words after the index).
+        /// </summary>
+        private static GamePadState Held(string[] words)
+        {
+            var held = new Dictionary<string, float>(StringComparer.OrdinalIgnoreCase);
+            for (int i = 1; i < words.Length; i++)
+            {
+                string[] pair = words[i].Split('=');
+                float value = 1;
+                if (pair.Length == 2)
+                    float.TryParse(pair[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out value);
+                held[pair[0]] = value;
+            }
+            Func<string, ButtonState> b = name => held.ContainsKey(name) ? ButtonState.Pressed : ButtonState.Released;
+            Func<string, float> v = name => held.ContainsKey(name) ? held[name] : 0;
+            return new GamePadState(
+                true,
+                new GamePadButtons(b("Start"), b("Back"), b("LeftStick"), b("RightStick"), b("LeftShoulder"),
+                    b("RightShoulder"), b("A"), b("B"), b("X"), b("Y")),
+                new GamePadDPad(b("Up"), b("Down"), b("Left"), b("Right")),
+                new GamePadThumbSticks(new GamePadThumbSticks.StickValue(v("LeftX"), v("LeftY")), new GamePadThumbSticks.StickValue(v("RightX"), v("RightY"))),
+                new GamePadTriggers(v("LeftTrigger"), v("RightTrigger")));
+        }
+
+        /// <summary>
+        /// There is no motor to drive.
         /// </summary>
         public static void SetVibration(PlayerIndex playerIndex, float leftMotor, float rightMotor)
         {
