@@ -1,11 +1,14 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Threading;
 using SFML.System;
 using Steamworks;
 using TALBETRA;
+using TALBETRA.Entities;
+using TALBETRA.UI;
 using Xunit;
 
 // The start, the settings file and the saves share the settings file beside the tests, the Steam
@@ -169,6 +172,50 @@ public class GameStartTests
             Environment.SetEnvironmentVariable("STEAM_STANDIN_DIR", null);
             if (Directory.Exists(folder))
                 Directory.Delete(folder, true);
+        }
+    }
+}
+
+// Issue 16: local co-op on the character screen.
+public class CharacterScreenTests
+{
+    // A player with a character picks it with the keyboard; a pad's START, as the main loop polls
+    // the pads through the Controller, adds a second player on that pad, and the keyboard stays
+    // player 1's. The pad is the stand-in's, held through its file.
+    [Fact]
+    public void APadsStartOnTheCharacterScreenAddsASecondPlayer()
+    {
+        var game = TestGame.InLevel(Game.LEVEL.CHURCH);
+        var (player, players) = (game.Player, game.Players.ToList());
+        string pads = Path.Combine(Path.GetTempPath(), "pads-" + Guid.NewGuid().ToString("N") + ".txt");
+        Environment.SetEnvironmentVariable("XINPUT_STANDIN_FILE", pads);
+        game.Players.Clear();
+        game.Player = new Player(null, new Save(game).NewGame("Rupert")) { ControlType = ControlType.Joypad1_Keyboard, JoystickId = -1 };
+        game.Players.Add(game.Player);
+        var menu = game.MainMenu = new MainMenu(game);
+        try
+        {
+            menu.SetSection(1);
+            File.WriteAllText(pads, "1 Start");
+            game.Controller.DispatchEvents();
+
+            Assert.Equal(2, game.Players.Count);
+            Assert.Equal(1, game.Players[1].JoystickId);
+            Assert.Equal(ControlType.Joypad1_Keyboard, game.Players[0].ControlType);
+        }
+        finally
+        {
+            File.WriteAllText(pads, "1");
+            game.Controller.DispatchEvents();
+            // The menu goes as MainMenu.Init drops its options menu
+            menu.Deinit();
+            menu.Clear();
+            game.MainMenu = null;
+            Environment.SetEnvironmentVariable("XINPUT_STANDIN_FILE", null);
+            File.Delete(pads);
+            game.Players.Clear();
+            game.Players.AddRange(players);
+            game.Player = player;
         }
     }
 }

@@ -1588,8 +1588,8 @@ namespace TALBETRA.UI
 				Game.Player = player;
 			}
 
-			// When the newcomer uses player 1's current device, player 1 moves to the lowest free
-			// pad, or to keyboard only if all four are taken.
+			// When the newcomer uses player 1's current device, player 1 keeps the keyboard and moves
+			// to the lowest free pad, or to keyboard only if all four are taken.
 			if (Game.Player.ControlType == ControlType.Joypad1_Keyboard && Game.Player.JoystickId == joystickID) // New player joined using the keyboard, reassign joystick/keyboard to an appropriate player.
 			{
 				List<int> nextJoystickID = new List<int> { 0, 1, 2, 3 };
@@ -1601,7 +1601,7 @@ namespace TALBETRA.UI
 
 				Game.Player.JoystickId = nextJoystickID.Count == 0 ? -1 : nextJoystickID[0];
 				MainPlayerJoystickID = GetJoystickID(MainPlayerNo);
-				Game.Players[0].ControlType = Game.Player.JoystickId == -1 ? ControlType.Keyboard : ControlType.Joypad1;
+				Game.Players[0].ControlType = Game.Player.JoystickId == -1 ? ControlType.Keyboard : ControlType.Joypad1_Keyboard;
 				if (LocalCoopMode)
 					CharacterCards[0].UpdatePlayerController();
 			}
