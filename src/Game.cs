@@ -959,7 +959,6 @@ namespace TALBETRA
 
                 foreach (UserInterface ui in new UserInterface[] { HUD, HubShop, PerkShop, BuildUpgradeMenu, DeathScreen, PauseMenu, LevelCollisionEditor })
                     ui?.Parent?.RemoveChild(ui);
-                HUD = null;
                 HubShop = null;
                 PerkShop = null;
                 BuildUpgradeMenu = null;
@@ -973,6 +972,8 @@ namespace TALBETRA
                     Stage.RemoveChild(Level);
                 if (OverworldLevel != null)
                     OverworldLevel.Clear();
+                // After the level: a main boss removed takes its health bar off the HUD
+                HUD = null;
                 Level = null;
                 OverworldLevel = null;
                 Layer_Background = Layer_Other = Layer_Objects = Layer_OtherAbove = Layer_Foreground = null;

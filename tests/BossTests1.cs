@@ -76,6 +76,28 @@ public class BossTests1
     }
 
     [Fact]
+    public void QuittingFromThePauseMenuDuringABossFightGoesBackToTheMainMenu()
+    {
+        var game = OnTheMap();
+        EnterPort(game, OverMap.PORT_FARMHOUSE);
+        // The menu key (released) pauses; quit, and yes to the prompt
+        typeof(Character).GetMethod("Controls", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+            .Invoke(game.Player.Character, new object[] { SFML.Window.Keyboard.Key.Escape, false });
+        game.PauseMenu.OnFunction(2);
+        game.PauseMenu.OnFunction(3);
+        game.Step(1 / 30f);
+
+        Assert.Same(game.Layer_GUI, game.MainMenu.Parent);
+        // The shared game plays on in the next tests (as Start sets it going again), without the
+        // menu and the title music it loaded
+        game.Layer_GUI.RemoveChild(game.MainMenu);
+        game.MainMenu = null;
+        game.Running = true;
+        Audio.StopMusic(false);
+        Audio.RemoveSoundFromMemory(Assets.Music_Title);
+    }
+
+    [Fact]
     public void TheFishermanThrowsFishAtThePlayerAndOnceEnragedChasesHim()
     {
         var game = OnTheMap();
