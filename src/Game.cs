@@ -1039,6 +1039,8 @@ namespace TALBETRA
                 for (int i = 0; i < Players.Count; i++)
                 {
                     if (Players[i] == null || (Multiplayer && i != ClientNo && Players[i].LevelID != Level.ID)) continue;
+                    // A level entered is a new round: a death in it takes what it paid (Character.OnDeath)
+                    Players[i].MoneyThisRound = 0;
                     SpawnPlayer(i, -1);
                     if (position != default(Vector2f) && Players[i].Character != null)
                         Players[i].Character.Position = position + new Vector2f(0, 40 * i);

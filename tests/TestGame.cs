@@ -67,6 +67,14 @@ static class TestGame
         finally { game.HUD = null; }
     }
 
+    // The Steam stand-in, in a folder of the tests' own, for what a player's death saves
+    public static void WithSteam()
+    {
+        if (System.Environment.GetEnvironmentVariable("STEAM_STANDIN_DIR") == null)
+            System.Environment.SetEnvironmentVariable("STEAM_STANDIN_DIR", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "steam-tests-" + System.Guid.NewGuid()));
+        Steamworks.SteamAPI.Init();
+    }
+
     // One turn of the main loop's update (the world, and what the game updates itself).
     public static void Step(this Game game, float dt) =>
         typeof(Game).GetMethod("Update", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(game, new object[] { dt });

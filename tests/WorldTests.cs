@@ -136,9 +136,7 @@ public class WorldTests
     [Fact]
     public void APlayerKilledLosesATenthOfTheMoneyAndWakesWholeInTheChurch()
     {
-        if (System.Environment.GetEnvironmentVariable("STEAM_STANDIN_DIR") == null)
-            System.Environment.SetEnvironmentVariable("STEAM_STANDIN_DIR", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "steam-worldtests-" + System.Guid.NewGuid()));
-        Steamworks.SteamAPI.Init();
+        TestGame.WithSteam();
         var game = InLevel(Game.LEVEL.GRASSY_HILLS);
         game.WithHUD(() =>
         {
@@ -162,6 +160,28 @@ public class WorldTests
             Assert.NotSame(rupert, game.Player.Character);
             Assert.Equal(game.Player.Character.HealthMax, game.Player.Character.Health);
             Assert.All(game.HUD.Health.Hearts, h => Assert.Equal(1, h.CurrentFrame));
+        });
+    }
+
+    [Fact]
+    public void ADeathInAFightTakesWhatTheFightPaidAndATenthOfTheRest()
+    {
+        TestGame.WithSteam();
+        var game = InLevel(Game.LEVEL.OVERMAP);
+        var map = Assert.IsType<OverMap>(game.Level);
+        game.Player.Money = 1000;
+        // Earned in an earlier round
+        game.Player.MoneyInc(200);
+        map.Encounter();
+        StepUntil(game, () => game.LoadingScreen != null, 600, 1 / 60f);
+        StepUntil(game, () => game.CurrentLevel != Game.LEVEL.OVERMAP && game.AIManager.CurrentEncounter != null);
+        game.WithHUD(() =>
+        {
+            // The fight pays 30, then the player dies: 30 and a tenth of the 1200 go
+            game.Player.MoneyInc(30);
+            game.Player.Character.Damage(game.Player.Character.HealthMax, DamageType.BLUNT);
+            Assert.NotNull(game.DeathScreen);
+            Assert.Equal(1080, game.Player.Money);
         });
     }
 
