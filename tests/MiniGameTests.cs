@@ -71,6 +71,30 @@ public class MiniGameTests
     }
 
     [Fact]
+    public void AfterAMayhemRoundADeathInAnEncounterShowsTheDeathScreen()
+    {
+        TestGame.WithSteam();
+        var game = WalkOntoMiniGame(4);
+        Assert.Equal(GameMode.Mayhem, game.Level.Mode);
+        // A death ends the round: its results, then back to the map
+        game.Player.Character.Damage(game.Player.Character.HealthMax, DamageType.BLUNT);
+        for (int i = 0; i < 300 && (game.CurrentLevel != Game.LEVEL.OVERMAP || game.LoadingScreen != null); i++)
+            game.Step(1 / 12f);
+        var map = Assert.IsType<OverMap>(game.Level);
+
+        // The next fight on the map: a death there is the death screen's
+        map.Encounter();
+        for (int i = 0; i < 600 && game.LoadingScreen == null; i++)
+            game.Step(1 / 60f);
+        for (int i = 0; i < 300 && game.AIManager.CurrentEncounter == null; i++)
+            game.Step(1 / 12f);
+        Assert.NotEqual(Game.LEVEL.OVERMAP, game.CurrentLevel);
+        Assert.Equal(GameMode.None, game.Level.Mode);
+        game.Player.Character.Damage(game.Player.Character.HealthMax, DamageType.BLUNT);
+        Assert.NotNull(game.DeathScreen);
+    }
+
+    [Fact]
     public void TheTreasureHuntsShovelDigsHolesForCoinsAndTheHuntEndsWithItsTime()
     {
         var game = WalkOntoMiniGame(3);

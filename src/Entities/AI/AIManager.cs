@@ -1130,7 +1130,13 @@ namespace TALBETRA.Entities.AI
             {
                 MayhemResultsTimer -= dt;
                 if (MayhemResultsTimer <= 0)
+                {
+                    // The round is over: the next fight has the manager's own rules again
+                    MaxEnemies = 30;
+                    CoinDrops = ZombiesCanHaveHats = true;
+                    SurvivalMode = false;
                     Game.Level.TransitionToLevel(Game.LEVEL.OVERMAP);
+                }
             }
 
             if (TrackKills && Game.HUD != null && Game.HUD.PlayerScoresLayer == null)
