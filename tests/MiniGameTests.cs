@@ -73,7 +73,7 @@ public class MiniGameTests
     [Fact]
     public void AfterAMayhemRoundADeathInAnEncounterShowsTheDeathScreen()
     {
-        TestGame.WithSteam();
+        TestGame.StartSteamStandIn();
         var game = WalkOntoMiniGame(4);
         Assert.Equal(GameMode.Mayhem, game.Level.Mode);
         // A death ends the round: its results, then back to the map

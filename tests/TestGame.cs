@@ -68,7 +68,7 @@ static class TestGame
     }
 
     // The Steam stand-in, in a folder of the tests' own, for what a player's death saves
-    public static void WithSteam()
+    public static void StartSteamStandIn()
     {
         if (System.Environment.GetEnvironmentVariable("STEAM_STANDIN_DIR") == null)
             System.Environment.SetEnvironmentVariable("STEAM_STANDIN_DIR", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "steam-tests-" + System.Guid.NewGuid()));

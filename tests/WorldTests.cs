@@ -136,7 +136,7 @@ public class WorldTests
     [Fact]
     public void APlayerKilledLosesATenthOfTheMoneyAndWakesWholeInTheChurch()
     {
-        TestGame.WithSteam();
+        TestGame.StartSteamStandIn();
         var game = InLevel(Game.LEVEL.GRASSY_HILLS);
         game.WithHUD(() =>
         {
@@ -166,7 +166,7 @@ public class WorldTests
     [Fact]
     public void ADeathInAFightTakesWhatTheFightPaidAndATenthOfTheRest()
     {
-        TestGame.WithSteam();
+        TestGame.StartSteamStandIn();
         var game = InLevel(Game.LEVEL.OVERMAP);
         var map = Assert.IsType<OverMap>(game.Level);
         game.Player.Money = 1000;
