@@ -959,7 +959,6 @@ namespace TALBETRA
 
                 foreach (UserInterface ui in new UserInterface[] { HUD, HubShop, PerkShop, BuildUpgradeMenu, DeathScreen, PauseMenu, LevelCollisionEditor })
                     ui?.Parent?.RemoveChild(ui);
-                HUD = null;
                 HubShop = null;
                 PerkShop = null;
                 BuildUpgradeMenu = null;
@@ -973,6 +972,8 @@ namespace TALBETRA
                     Stage.RemoveChild(Level);
                 if (OverworldLevel != null)
                     OverworldLevel.Clear();
+                // After the level: a main boss removed takes its health bar off the HUD
+                HUD = null;
                 Level = null;
                 OverworldLevel = null;
                 Layer_Background = Layer_Other = Layer_Objects = Layer_OtherAbove = Layer_Foreground = null;
@@ -1038,6 +1039,8 @@ namespace TALBETRA
                 for (int i = 0; i < Players.Count; i++)
                 {
                     if (Players[i] == null || (Multiplayer && i != ClientNo && Players[i].LevelID != Level.ID)) continue;
+                    // A level entered is a new round: a death in it takes what it paid (Character.OnDeath)
+                    Players[i].MoneyThisRound = 0;
                     SpawnPlayer(i, -1);
                     if (position != default(Vector2f) && Players[i].Character != null)
                         Players[i].Character.Position = position + new Vector2f(0, 40 * i);
