@@ -221,6 +221,30 @@ public class WorldTests
         Assert.Null(game.AIManager.CurrentEncounter);
     }
 
+    // With the tower bridge cleared the map's bridge stands open: its port leads on to the
+    // bridge, not to the sign that all five bosses must be dead
+    [Fact]
+    public void AClearedTowerBridgesPortLeadsOntoTheBridge()
+    {
+        var game = InLevel(Game.LEVEL.OVERMAP);
+        var map = Assert.IsType<OverMap>(game.Level);
+        // cleared, the Wizard not yet beaten (beaten, the port takes the party across the river)
+        game.Player.Progress.ClearedTowerBridge = true;
+        game.Player.Progress.DefeatedWizardAtDiff = -5;
+        map.UpdateTowerBridgeState();
+
+        game.WithHUD(() =>
+        {
+            game.Player.Character.Position = new Vector2f(4300, 800);
+            StepUntil(game, () => game.LoadingScreen != null, 600, 1 / 60f);
+            StepUntil(game, () => game.CurrentLevel == Game.LEVEL.TOWER_BRIDGE);
+        });
+        Assert.Equal(Game.LEVEL.TOWER_BRIDGE, game.CurrentLevel);
+        // The next test's player has a new save
+        game.Players.Clear();
+        game.Player = null;
+    }
+
     [Theory]
     [InlineData(OverMap.PORT_FARMHOUSE, (int)Game.LEVEL.FARMHOUSE, typeof(MacheteSlinger))]
     [InlineData(OverMap.PORT_SAWMILL, (int)Game.LEVEL.SAW_MILL, typeof(FatBoss))]
