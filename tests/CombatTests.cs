@@ -91,8 +91,12 @@ public class CombatTests
                 game.MousePos = new Vector2i((int)point.X, (int)point.Y);
                 game.Step(1 / 60f);
                 controls.Invoke(rupert, new[] { key, true });
-                for (int i = 0; i < 40; i++)
+                // The gap between shots is kept by a timer in real time
+                for (int i = 0; i < 40 || !rupert.Weapon.CanShoot; i++)
+                {
                     game.Step(1 / 60f);
+                    System.Threading.Thread.Sleep(5);
+                }
                 controls.Invoke(rupert, new[] { key, false });
             }
 
@@ -102,6 +106,36 @@ public class CombatTests
             zombie.Position = rupert.Position + new Vector2f(60, 0);
             Press(SFML.Window.Mouse.Button.Right);
             Assert.True(zombie.Health < health, "melee");
+        });
+    }
+
+    [Fact]
+    public void APlayerFacingLeftShootsFromHisGunsMuzzleMirroredFromFacingRight()
+    {
+        var game = TestGame.InLevel(Game.LEVEL.GRASSY_HILLS);
+        game.Players.Clear();
+        var player = game.Player = game.SpawnPlayer(0, -1, saveData: new Save(game).NewGame("Rupert"));
+        game.WithHUD(() =>
+        {
+            var rupert = (Rupert)player.Character;
+            var controls = typeof(Rupert).GetMethod("Controls", BindingFlags.NonPublic | BindingFlags.Instance);
+            // The pointer to one side at his body's height (he turns to it); the click once the
+            // gun may fire again (its gap is a timer in real time). The shot's start from his feet
+            float ShotStartX(float dx)
+            {
+                var point = rupert.Position + new Vector2f(dx, -64) + game.Camera.Position;
+                game.MousePos = new Vector2i((int)point.X, (int)point.Y);
+                for (int i = 0; i < 40 || !rupert.Weapon.CanShoot; i++, System.Threading.Thread.Sleep(5))
+                    game.Step(1 / 60f);
+                controls.Invoke(rupert, new object[] { SFML.Window.Mouse.Button.Left, true });
+                for (int i = 0; i < 10 && !game.Level.UpdateList.OfType<Projectile>().Any(); i++)
+                    game.Step(1 / 60f);
+                controls.Invoke(rupert, new object[] { SFML.Window.Mouse.Button.Left, false });
+                return game.Level.UpdateList.OfType<Projectile>().Single().StartPosition.X - rupert.X;
+            }
+
+            // From the gun's muzzle as drawn: facing left, where it is facing right, mirrored
+            Assert.Equal(-ShotStartX(400), ShotStartX(-400), 0);
         });
     }
 
