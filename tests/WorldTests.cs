@@ -181,6 +181,9 @@ public class WorldTests
             Assert.NotNull(game.DeathScreen);
             Assert.Equal(1080, game.Player.Money);
         });
+        // The next test's player is alive, with a new save
+        game.Players.Clear();
+        game.Player = null;
     }
 
     [Fact]
