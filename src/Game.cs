@@ -1210,8 +1210,10 @@ namespace TALBETRA
                         (player.OverMapCharacter as MapRupert).Follow(PlayerInFront(playerNo).OverMapCharacter);
                 }
                 character = player.OverMapCharacter;
-                // Back from an encounter, which stopped the map character
+                // Back from an encounter, which stopped the map character; a move key let go
+                // there went to that level's character
                 character.CanMove = true;
+                character.StopMoving();
             }
             else
             {

@@ -123,6 +123,30 @@ public class WorldTests
     }
 
     [Fact]
+    public void AMoveKeyHeldAsAnEncounterStopsTheMapCharacterAndLetGoInItsLevelLeavesItStandingAfter()
+    {
+        var game = InLevel(Game.LEVEL.OVERMAP);
+        var map = Assert.IsType<OverMap>(game.Level);
+        var walker = game.Player.Character;
+        var controls = typeof(MapRupert).GetMethod("Controls", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        map.Encounter();
+        // The key's repeats while the map holds the party; its release goes to the level's character
+        controls.Invoke(walker, new object[] { SFML.Window.Keyboard.Key.D, true });
+        StepUntil(game, () => game.LoadingScreen != null, 600, 1 / 60f);
+        StepUntil(game, () => game.CurrentLevel != Game.LEVEL.OVERMAP && game.AIManager.CurrentEncounter != null);
+        typeof(Rupert).GetMethod("Controls", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+            .Invoke(game.Player.Character, new object[] { SFML.Window.Keyboard.Key.D, false });
+        game.AIManager.StopAll();
+        StepUntil(game, () => game.LoadingScreen == null);
+        game.Level.TransitionToLevel(Game.LEVEL.OVERMAP);
+        StepUntil(game, () => game.CurrentLevel == Game.LEVEL.OVERMAP);
+
+        Assert.Same(walker, game.Player.Character);
+        Assert.True(walker.CanMove);
+        Assert.False(walker.IsTryingToMove());
+    }
+
+    [Fact]
     public void AHatThrownOffIsPickedUpAsThatSameHat()
     {
         var game = InLevel(Game.LEVEL.GRASSY_HILLS);
