@@ -147,6 +147,25 @@ public class WorldTests
     }
 
     [Fact]
+    public void NoEncounterStartsOnTheMapWhileTheZombieRepellentIsInUse()
+    {
+        var game = InLevel(Game.LEVEL.OVERMAP);
+        var map = Assert.IsType<OverMap>(game.Level);
+        game.WithHUD(() =>
+        {
+            game.Player.Inventory.Zombie_Repellent = 1000;
+            game.HUD.UpdateInventory();
+            game.HUD.Items[0].Toggle();
+            // Put on with a few pixels left to the next encounter
+            game.Player.DistanceTillNextEncounter = 3;
+            map.LastPlayerPos = game.Player.Character.Position;
+            game.Player.Character.MoveRight = true;
+            StepUntil(game, () => map.EnteringEncounter, 120, 1 / 60f);
+            Assert.False(map.EnteringEncounter);
+        });
+    }
+
+    [Fact]
     public void AHatThrownOffIsPickedUpAsThatSameHat()
     {
         var game = InLevel(Game.LEVEL.GRASSY_HILLS);

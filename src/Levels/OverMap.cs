@@ -372,7 +372,7 @@ namespace TALBETRA.Levels
                         // updated until the player has moved a whole pixel.
                         if(dist >= 1f) {
                             int rDist = (int)dist;
-                            if(rDist >= Game.Player.DistanceTillNextEncounter) {
+                            if(rDist >= Game.Player.DistanceTillNextEncounter && SomeoneUsingZombieRepel() == -1) {
                                 // The first two encounters are tutorial ones. The second comes
                                 // after 250 px. After that the normal random range applies.
                                 if(Game.Player.Progress.Tutorial_Encounters < 2) {
