@@ -164,6 +164,32 @@ public class WorldTests
     }
 
     [Fact]
+    public void TheRepellentSpentToEnterTheChurchStaysSpentOnTheMapAfter()
+    {
+        var game = InLevel(Game.LEVEL.OVERMAP);
+        var map = Assert.IsType<OverMap>(game.Level);
+        game.WithHUD(() =>
+        {
+            game.Player.Progress.FightOutOfChurch = true;
+            game.Player.Inventory.Zombie_Repellent = 2000;
+            game.HUD.UpdateInventory();
+            game.HUD.Items[0].SetInUse(true);
+            // Up into the church's port: 500 of the repellent keeps the fight out
+            var walker = game.Player.Character;
+            walker.Position = map.LastPlayerPos = new Vector2f(797, 700);
+            walker.MoveUp = true;
+            StepUntil(game, () => game.CurrentLevel == Game.LEVEL.CHURCH_YARD && game.LoadingScreen == null, 900, 1 / 60f);
+            // Back on the map, a few steps walked
+            game.Level.TransitionToLevel(Game.LEVEL.OVERMAP, new Vector2f(700, 798));
+            StepUntil(game, () => game.CurrentLevel == Game.LEVEL.OVERMAP && game.LoadingScreen == null);
+            walker.MoveRight = true;
+            StepUntil(game, () => false, 30, 1 / 60f);
+            walker.MoveRight = false;
+            Assert.InRange(game.Player.Inventory.GetItemAmount(0), 1, 1500);
+        });
+    }
+
+    [Fact]
     public void AHatThrownOffIsPickedUpAsThatSameHat()
     {
         var game = InLevel(Game.LEVEL.GRASSY_HILLS);

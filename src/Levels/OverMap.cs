@@ -1522,6 +1522,7 @@ namespace TALBETRA.Levels
                                     int a = Math.Max(Game.Players[pl].Inventory.GetItemAmount(0) - 500, 0);
                                     Game.Players[pl].UpdateInventory(0, a);
                                     if(a <= 0) Game.HUD.UpdatePlayersItemInUse(pl, 0, false);
+                                    Game.HUD.UpdatePlayersInventory(pl);
                                     Game.Player.Progress.FightOutOfChurch = false;
                                 }
                             }
@@ -1545,6 +1546,7 @@ namespace TALBETRA.Levels
                                     int a = Math.Max(Game.Players[pl].Inventory.GetItemAmount(0) - 500, 0);
                                     Game.Players[pl].UpdateInventory(0, a);
                                     if(a <= 0) Game.HUD.UpdatePlayersItemInUse(pl, 0, false);
+                                    Game.HUD.UpdatePlayersInventory(pl);
                                     Game.Player.Progress.FightOutOfPub = false;
                                 }
                             }
