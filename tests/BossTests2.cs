@@ -108,6 +108,8 @@ public class BossTests2
         var game = BossTests1.OnTheMap();
         var surgeon = (Surgeon)BossTests1.EnterPort(game, OverMap.PORT_HOSPITAL);
         var rupert = game.Player.Character;
+        // The waves' zombies come for him while he waits on the Surgeon: dead, he could not finish him
+        rupert.CanTakeDamage = false;
         for (int i = 0; i < 240; i++)
             game.Step(1 / 30f);
         Assert.Equal(new Vector2f(3000, 692), surgeon.Position);
