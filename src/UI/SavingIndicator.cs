@@ -14,6 +14,7 @@ namespace TALBETRA.UI {
             // Hide starts this timer and Show stops it, so the fade-out begins 1200 ms after
             // saving ends. A Show within that window cancels the pending fade.
             SavingIndicatorShowTimer = new System.Timers.Timer(1200);
+            SavingIndicatorShowTimer.AutoReset = false;
             SavingIndicatorShowTimer.Elapsed += SavingIndicatorShowTimerHandler;
         }
 
