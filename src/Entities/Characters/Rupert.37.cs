@@ -29,7 +29,9 @@ namespace TALBETRA.Entities.Characters
             BuildModeAnim?.Update(dt);
 
             bool owner = AI != null || (Player && (!Game.Multiplayer || BelongsToClient == Game.ClientNo));
-            bool busy = Leaping || Attacking || Model.CurrentFrame == ANIM_EVADE || EnemyOnTop != null || Surfing || UsingMountedGun;
+            // A hugged character may still fire the weapon in hand (at the hugger over him)
+            bool handBusy = Leaping || Attacking || Model.CurrentFrame == ANIM_EVADE || Surfing || UsingMountedGun;
+            bool busy = handBusy || EnemyOnTop != null;
 
             if (Surfing)
                 UpdateSurfing(dt, owner);
@@ -74,7 +76,7 @@ namespace TALBETRA.Entities.Characters
                     Position = new Vector2f(Utils.StepTo(X, DigTargetPos.X, 300 * dt), Utils.StepTo(Y, DigTargetPos.Y, 300 * dt));
 
                 // --- Weapon ---
-                if (!busy && CanAimWeapon && !InBuildMode && !UsingShovel)
+                if (!handBusy && CanAimWeapon && !InBuildMode && !UsingShovel)
                 {
                     if (ThrowDynamite)
                     {
@@ -259,7 +261,8 @@ namespace TALBETRA.Entities.Characters
         /// Runs on each frame of the animation shown. A new animation (its first frame) gets the
         /// character's look on its nodes. A melee swing strikes what is in reach, each target once
         /// a swing. The evade, the knocked-back leap with its getting up, and a revive give control
-        /// back when their animation ends.
+        /// back when their animation ends. A hugger on him bites each time its hug comes round,
+        /// and its push-off (it gave up or died) ends the hug.
         /// </summary>
         public override void AnimationUpdate(object sender, EventArgs e)
         {
@@ -338,6 +341,19 @@ namespace TALBETRA.Entities.Characters
                 IgnoreEntityCollision = false;
                 CanEvade = true;
                 CanMove = true;
+                Model.SetFrame(ANIM_IDLE);
+                UpdateNodes();
+            }
+            // Hugged: the hugger bites the owner once each time round
+            else if (owner && Model.CurrentFrame == ANIM_HUGGER_ATTACK)
+                Damage((EnemyOnTop as Hugger).Melee.Damage, (EnemyOnTop as Hugger).Melee.DamageType, EnemyOnTop);
+            // Pushed off (it gave up, or died on him): the hug ends and control comes back
+            else if (Model.CurrentFrame == ANIM_HUGGER_PUSHOFF || Model.CurrentFrame == ANIM_HUGGER_PUSHOFF_DEATH)
+            {
+                (EnemyOnTop as Hugger).OnPushedOff(Model.CurrentFrame == ANIM_HUGGER_PUSHOFF_DEATH);
+                EnemyOnTop = null;
+                CanMove = true;
+                CanBeKnockedBack = true;
                 Model.SetFrame(ANIM_IDLE);
                 UpdateNodes();
             }
