@@ -75,6 +75,23 @@ public class BossTests1
         game.Player = null;
     }
 
+    // A boss level's zombies come at its own pace, also after a fight on the map (whose least
+    // number of zombies stayed the manager's, and the boss level's stream filled up to it at once)
+    [Fact]
+    public void ABossLevelsZombiesComeAtItsOwnPaceAfterAFightOnTheMap()
+    {
+        var game = OnTheMap();
+        game.Player.Progress.Tutorial_Encounters = 2;
+        // A fight near the Parliament (at least 12 zombies), won
+        game.AIManager.StartEncounter(game.AIManager.GenerateEncounter(7));
+        game.AIManager.StopAll();
+        EnterPort(game, OverMap.PORT_PARLIAMENT);
+        StepUntil(game, () => false, 30);
+        Assert.InRange(game.AIManager.EnemyCount, 1, 3);
+        game.Players.Clear();
+        game.Player = null;
+    }
+
     [Fact]
     public void QuittingFromThePauseMenuDuringABossFightGoesBackToTheMainMenu()
     {
