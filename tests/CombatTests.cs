@@ -140,7 +140,7 @@ public class CombatTests
     }
 
     [Fact]
-    public void AHuggerOnThePlayerBitesHimWhileHeShootsAndLetsGoOnceHitEnough()
+    public void AHuggerOnThePlayerBitesHimAndLetsGoOnceHitEnough()
     {
         var game = TestGame.InLevel(Game.LEVEL.GRASSY_HILLS);
         game.Players.Clear();
@@ -150,29 +150,20 @@ public class CombatTests
             var rupert = (Rupert)player.Character;
             game.AIManager = new TALBETRA.Entities.AI.AIManager(game);
             var hugger = (Hugger)game.AIManager.SpawnEnemy(ObjectSpawnType.Character_Hugger, rupert.Position + new Vector2f(400, 0));
-            // Angered, it roars, runs at him and grabs him at its leap (hugger.3.cs); the gun's gap
-            // between shots is a timer in real time
+            // Angered, it roars, runs at him and grabs him at its leap (hugger.3.cs)
             hugger.Angry = true;
-            for (int i = 0; i < 600 && rupert.EnemyOnTop == null; i++, System.Threading.Thread.Sleep(5))
+            for (int i = 0; i < 600 && rupert.EnemyOnTop == null; i++)
                 game.Step(1 / 60f);
             Assert.Same(hugger, rupert.EnemyOnTop);
 
-            // Held, he still fires the gun in hand (the pointer ahead of him); the hugger bites him
-            // each time its hug comes round
-            var point = rupert.Position + new Vector2f(400 * rupert.ScaleX, -64) + game.Camera.Position;
-            game.MousePos = new Vector2i((int)point.X, (int)point.Y);
-            var controls = typeof(Rupert).GetMethod("Controls", BindingFlags.NonPublic | BindingFlags.Instance);
-            controls.Invoke(rupert, new object[] { SFML.Window.Mouse.Button.Left, true });
-            for (int i = 0; i < 10 && !game.Level.UpdateList.OfType<Projectile>().Any(); i++)
-                game.Step(1 / 60f);
-            controls.Invoke(rupert, new object[] { SFML.Window.Mouse.Button.Left, false });
-            Assert.Contains(game.Level.UpdateList, e => e is Projectile);
+            // Held, he is bitten each time its hug comes round
             uint health = rupert.Health;
             for (int i = 0; i < 300 && rupert.Health == health; i++)
                 game.Step(1 / 60f);
             Assert.Equal(health - hugger.Melee.Damage, rupert.Health);
 
-            // Hit for more than a fifth of its health it gives up; its push-off ends the hug
+            // Hit (by a friend) for more than a fifth of its health it gives up; its push-off ends
+            // the hug
             hugger.Damage(hugger.HealthMax / 2, DamageType.BLUNT, rupert);
             for (int i = 0; i < 300 && rupert.EnemyOnTop != null; i++)
                 game.Step(1 / 60f);

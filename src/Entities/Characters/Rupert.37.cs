@@ -29,9 +29,7 @@ namespace TALBETRA.Entities.Characters
             BuildModeAnim?.Update(dt);
 
             bool owner = AI != null || (Player && (!Game.Multiplayer || BelongsToClient == Game.ClientNo));
-            // A hugged character may still fire the weapon in hand (at the hugger over him)
-            bool handBusy = Leaping || Attacking || Model.CurrentFrame == ANIM_EVADE || Surfing || UsingMountedGun;
-            bool busy = handBusy || EnemyOnTop != null;
+            bool busy = Leaping || Attacking || Model.CurrentFrame == ANIM_EVADE || EnemyOnTop != null || Surfing || UsingMountedGun;
 
             if (Surfing)
                 UpdateSurfing(dt, owner);
@@ -76,7 +74,7 @@ namespace TALBETRA.Entities.Characters
                     Position = new Vector2f(Utils.StepTo(X, DigTargetPos.X, 300 * dt), Utils.StepTo(Y, DigTargetPos.Y, 300 * dt));
 
                 // --- Weapon ---
-                if (!handBusy && CanAimWeapon && !InBuildMode && !UsingShovel)
+                if (!busy && CanAimWeapon && !InBuildMode && !UsingShovel)
                 {
                     if (ThrowDynamite)
                     {
