@@ -169,6 +169,8 @@ public class CombatTests
                 game.Step(1 / 60f);
             Assert.Null(rupert.EnemyOnTop);
             Assert.True(rupert.CanMove && hugger.Visible && hugger.CanMove);
+            // Still angry, it would leap at the next test's player
+            hugger.Parent.RemoveChild(hugger);
         });
     }
 

@@ -166,6 +166,8 @@ public class WorldTests
     [Fact]
     public void TheRepellentSpentToEnterTheChurchStaysSpentOnTheMapAfter()
     {
+        // A new character (one an earlier test played on may be in a fight's state)
+        TestGame.InLevel(Game.LEVEL.GRASSY_HILLS).Player = null;
         var game = InLevel(Game.LEVEL.OVERMAP);
         var map = Assert.IsType<OverMap>(game.Level);
         game.WithHUD(() =>
