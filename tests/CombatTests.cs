@@ -174,6 +174,29 @@ public class CombatTests
         });
     }
 
+    // Bitten to death in the hug, he lies in the hug's death pose
+    [Fact]
+    public void APlayerBittenToDeathInAHugShowsTheHugDeath()
+    {
+        TestGame.StartSteamStandIn();
+        var game = TestGame.InLevel(Game.LEVEL.GRASSY_HILLS);
+        game.Players.Clear();
+        var player = game.Player = game.SpawnPlayer(0, -1, saveData: new Save(game).NewGame("Rupert"));
+        game.WithHUD(() =>
+        {
+            var rupert = (Rupert)player.Character;
+            game.AIManager = new TALBETRA.Entities.AI.AIManager(game);
+            var hugger = (Hugger)game.AIManager.SpawnEnemy(ObjectSpawnType.Character_Hugger, rupert.Position + new Vector2f(400, 0));
+            hugger.Angry = true;
+            rupert.Health = 100;
+            for (int i = 0; i < 900 && !rupert.IsDead(); i++)
+                game.Step(1 / 60f);
+            Assert.True(rupert.IsDead());
+            Assert.Equal(18, rupert.Model.CurrentFrame);
+            hugger.Parent.RemoveChild(hugger);
+        });
+    }
+
     [Fact]
     public void ACoinTouchedIsMoneyAndFoodHealsOnlyAHurtPlayer()
     {
