@@ -140,7 +140,7 @@ public class CombatTests
     }
 
     [Fact]
-    public void AHuggerOnThePlayerBitesHimLetsGoOnceHitEnoughAndKillsHimAlone()
+    public void AHuggerOnThePlayerBitesHimAndLetsGoOnceHitEnough()
     {
         var game = TestGame.InLevel(Game.LEVEL.GRASSY_HILLS);
         game.Players.Clear();
@@ -169,9 +169,25 @@ public class CombatTests
                 game.Step(1 / 60f);
             Assert.Null(rupert.EnemyOnTop);
             Assert.True(rupert.CanMove && hugger.Visible && hugger.CanMove);
+            // Still angry, it would leap at the next test's player
+            hugger.Parent.RemoveChild(hugger);
+        });
+    }
 
-            // Still angry it leaps again, and bitten to death he lies in the hug's death pose
-            TestGame.StartSteamStandIn();
+    // Bitten to death in the hug, he lies in the hug's death pose
+    [Fact]
+    public void APlayerBittenToDeathInAHugShowsTheHugDeath()
+    {
+        TestGame.StartSteamStandIn();
+        var game = TestGame.InLevel(Game.LEVEL.GRASSY_HILLS);
+        game.Players.Clear();
+        var player = game.Player = game.SpawnPlayer(0, -1, saveData: new Save(game).NewGame("Rupert"));
+        game.WithHUD(() =>
+        {
+            var rupert = (Rupert)player.Character;
+            game.AIManager = new TALBETRA.Entities.AI.AIManager(game);
+            var hugger = (Hugger)game.AIManager.SpawnEnemy(ObjectSpawnType.Character_Hugger, rupert.Position + new Vector2f(400, 0));
+            hugger.Angry = true;
             rupert.Health = 100;
             for (int i = 0; i < 900 && !rupert.IsDead(); i++)
                 game.Step(1 / 60f);
