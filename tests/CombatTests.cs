@@ -139,8 +139,9 @@ public class CombatTests
         });
     }
 
-    [Fact]
-    public void AHuggerOnThePlayerBitesHimAndLetsGoOnceHitEnough()
+    // A new player in the fields, an angered hugger 400 px from him (it roars, runs at him and
+    // grabs him at its leap, hugger.3.cs); still angry afterwards, it is taken away
+    static void WithAnAngryHugger(System.Action<Game, Rupert, Hugger> play)
     {
         var game = TestGame.InLevel(Game.LEVEL.GRASSY_HILLS);
         game.Players.Clear();
@@ -150,8 +151,17 @@ public class CombatTests
             var rupert = (Rupert)player.Character;
             game.AIManager = new TALBETRA.Entities.AI.AIManager(game);
             var hugger = (Hugger)game.AIManager.SpawnEnemy(ObjectSpawnType.Character_Hugger, rupert.Position + new Vector2f(400, 0));
-            // Angered, it roars, runs at him and grabs him at its leap (hugger.3.cs)
             hugger.Angry = true;
+            play(game, rupert, hugger);
+            hugger.Parent.RemoveChild(hugger);
+        });
+    }
+
+    [Fact]
+    public void AHuggerOnThePlayerBitesHimAndLetsGoOnceHitEnough()
+    {
+        WithAnAngryHugger((game, rupert, hugger) =>
+        {
             for (int i = 0; i < 600 && rupert.EnemyOnTop == null; i++)
                 game.Step(1 / 60f);
             Assert.Same(hugger, rupert.EnemyOnTop);
@@ -169,8 +179,6 @@ public class CombatTests
                 game.Step(1 / 60f);
             Assert.Null(rupert.EnemyOnTop);
             Assert.True(rupert.CanMove && hugger.Visible && hugger.CanMove);
-            // Still angry, it would leap at the next test's player
-            hugger.Parent.RemoveChild(hugger);
         });
     }
 
@@ -179,21 +187,13 @@ public class CombatTests
     public void APlayerBittenToDeathInAHugShowsTheHugDeath()
     {
         TestGame.StartSteamStandIn();
-        var game = TestGame.InLevel(Game.LEVEL.GRASSY_HILLS);
-        game.Players.Clear();
-        var player = game.Player = game.SpawnPlayer(0, -1, saveData: new Save(game).NewGame("Rupert"));
-        game.WithHUD(() =>
+        WithAnAngryHugger((game, rupert, hugger) =>
         {
-            var rupert = (Rupert)player.Character;
-            game.AIManager = new TALBETRA.Entities.AI.AIManager(game);
-            var hugger = (Hugger)game.AIManager.SpawnEnemy(ObjectSpawnType.Character_Hugger, rupert.Position + new Vector2f(400, 0));
-            hugger.Angry = true;
             rupert.Health = 100;
             for (int i = 0; i < 900 && !rupert.IsDead(); i++)
                 game.Step(1 / 60f);
             Assert.True(rupert.IsDead());
             Assert.Equal(18, rupert.Model.CurrentFrame);
-            hugger.Parent.RemoveChild(hugger);
         });
     }
 
