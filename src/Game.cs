@@ -635,9 +635,16 @@ namespace TALBETRA
                         break;
                     ui = UIUpdateList[UIUpdateListIndex];
                 }
+                // The HUD waits while a loading thread changes the level: it reads the players'
+                // characters, which that thread swaps.
+                bool hud = ui != null && ui == HUD;
+                if (hud && !Monitor.TryEnter(LevelLock))
+                    continue;
                 // A screen still being built (on a loading thread) is not on the display yet.
                 if (ui != null && ui.Parent != null)
                     ui.Update(dt);
+                if (hud)
+                    Monitor.Exit(LevelLock);
             }
 
             for (UpdateListIndex = 0; UpdateListIndex < UpdateList.Count; UpdateListIndex++)
