@@ -1,8 +1,10 @@
+using System.Linq;
 using SFML.System;
 using TALBETRA;
 using TALBETRA.Entities;
 using TALBETRA.Entities.AI;
 using TALBETRA.Entities.Characters;
+using TALBETRA.Entities.Objects;
 using TALBETRA.Levels;
 using Xunit;
 
@@ -98,6 +100,33 @@ public class BossTests2
         Assert.True(level.CanLeave);
         // and his player walks out as himself again
         Assert.True(rupert.Visible && rupert.CanControl && !rupert.ControllingSomething);
+    }
+
+    // Below two fifths of his health the Wizard shields himself and raises his pedestal; risen,
+    // the pedestal falls to the players' blows and takes his shield with it.
+    [Fact]
+    public void TheWizardsRisenPedestalFallsToThePlayersAndTakesHisShieldDown()
+    {
+        var game = BossTests1.OnTheMap();
+        var wizard = (Wizard)BossTests1.EnterPort(game, OverMap.PORT_PARLIAMENT);
+        var rupert = game.Player.Character;
+        rupert.CanTakeDamage = false;
+        for (int i = 0; i < 900 && wizard.Phase < 2; i++)
+        {
+            wizard.Damage(200000, DamageType.PISTOL, rupert);
+            game.Step(1 / 30f);
+        }
+        var pedestal = game.Level.UpdateList.OfType<Pedestal>().Single();
+        for (int i = 0; i < 900 && !pedestal.Model.Visible; i++)
+            game.Step(1 / 30f);
+        uint health = wizard.Health;
+        wizard.Damage(1000, DamageType.PISTOL, rupert);
+        Assert.Equal(health, wizard.Health);
+
+        pedestal.Damage(pedestal.HealthMax, DamageType.PISTOL, rupert);
+        Assert.True(pedestal.IsDead());
+        wizard.Damage(1000, DamageType.PISTOL, rupert);
+        Assert.True(wizard.Health < health);
     }
 
     // The Surgeon waits at his table (no leap at the player who came in) until the player walks

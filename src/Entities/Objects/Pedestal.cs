@@ -102,12 +102,14 @@ namespace TALBETRA.Entities.Objects
 			if (RiseAnim != null)
 			{
 				// When the non-looping rise animation reaches its last frame, the static model
-				// takes its place and the boss is told the pedestal is up.
+				// takes its place, the pedestal can be hit from then on, and the boss is told the
+				// pedestal is up.
 				if (RiseAnim.CurrentFrame == RiseAnim.TotalFrames)
 				{
 					RemoveChild(RiseAnim, false, true);
 					RiseAnim = null;
 					Model.Visible = true;
+					CanTakeDamage = true;
 
 
 					if (Game.Level is ParliamentBuilding)
