@@ -48,10 +48,9 @@ public class BossTests2
         Assert.True(rupert.CanTakeDamage);
     }
 
-    // The unmasked Wizard is the player: alone, he plays him against two AI survivors, and
-    // when the Wizard falls and is finished the exits open and his Rupert is back.
-    [Fact]
-    public void AfterTheUnmaskThePlayerIsTheWizardUntilTheSurvivorsFinishHim()
+    // The Wizard killed and finished by the player alone, who is the Wizard after the unmask:
+    // his Rupert is hidden and two AI survivors fight him
+    static (Game, Wizard, Rupert) Unmasked()
     {
         var game = BossTests1.OnTheMap();
         var wizard = (Wizard)BossTests1.EnterPort(game, OverMap.PORT_PARLIAMENT);
@@ -71,6 +70,21 @@ public class BossTests2
             rupert.Position = wizard.Position;
             game.Step(1 / 30f);
         }
+        // The round's end is the player's (the save goes through the Steam stand-in)
+        if (!Steamworks.SteamAPI.IsSteamRunning())
+        {
+            System.Environment.SetEnvironmentVariable("STEAM_STANDIN_DIR", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "steam-tests-" + System.Guid.NewGuid()));
+            Assert.True(Steamworks.SteamAPI.Init());
+        }
+        return (game, wizard, rupert);
+    }
+
+    // The unmasked Wizard is the player: alone, he plays him against two AI survivors, and
+    // when the Wizard falls and is finished the exits open and his Rupert is back.
+    [Fact]
+    public void AfterTheUnmaskThePlayerIsTheWizardUntilTheSurvivorsFinishHim()
+    {
+        var (game, wizard, rupert) = Unmasked();
         Assert.True(wizard.PlayerControlling && wizard.IsPlayer() && !wizard.IsDead());
         Assert.True(rupert.ControllingSomething && !rupert.Visible);
         Assert.True(wizard.SpawnedAIPlayers);
@@ -82,12 +96,7 @@ public class BossTests2
         game.Step(1 / 30f);
         Assert.True(wizard.HandBlast.Charging);
 
-        // His death is the player's (the save goes through the Steam stand-in)
-        if (!Steamworks.SteamAPI.IsSteamRunning())
-        {
-            System.Environment.SetEnvironmentVariable("STEAM_STANDIN_DIR", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "steam-tests-" + System.Guid.NewGuid()));
-            Assert.True(Steamworks.SteamAPI.Init());
-        }
+        // His death is the player's
         var level = (ParliamentBuilding)game.Level;
         var survivor = game.Players[1].Character;
         survivor.CanTakeDamage = false;
@@ -100,6 +109,29 @@ public class BossTests2
         Assert.True(level.CanLeave);
         // and his player walks out as himself again
         Assert.True(rupert.Visible && rupert.CanControl && !rupert.ControllingSomething);
+    }
+
+    // A survivor falls to a killing hit (an AI player, he has no number of his own on the HUD),
+    // and when both have fallen the Wizard has won and the exits open.
+    [Fact]
+    public void AfterTheUnmaskTheWizardWinsWhenBothSurvivorsFall()
+    {
+        var (game, wizard, rupert) = Unmasked();
+        var level = (ParliamentBuilding)game.Level;
+        game.WithHUD(() =>
+        {
+            foreach (var survivor in new[] { game.Players[1].Character, game.Players[2].Character })
+            {
+                survivor.Damage(survivor.HealthMax, DamageType.PISTOL, wizard);
+                Assert.True(survivor.IsDead());
+            }
+            Assert.True(game.Player.Progress.WonFinalBattleAsBoss);
+            for (int i = 0; i < 300 && !level.CanLeave; i++)
+                game.Step(1 / 30f);
+            Assert.True(level.CanLeave);
+            // His boss bar goes with him while there is a HUD (the next test's level has none)
+            wizard.Parent.RemoveChild(wizard);
+        });
     }
 
     // Below two fifths of his health the Wizard shields himself and raises his pedestal; risen,

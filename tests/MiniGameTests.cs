@@ -107,22 +107,33 @@ public class MiniGameTests
         shovel.Activate(rupert);
         Assert.True(rupert.UsingShovel);
 
-        // Each shot digs the hole in front one step deeper; the third pays out
+        // Each shot digs the hole in front one step deeper; the third pays out, and a crate
+        // hole's third throws its crate
         var hole = game.Level.Holes.Where(h => h.Money > 0 && !h.Crate && !h.TreasureChest).OrderBy(h => Utils.Distance(h.Position, rupert.Position)).First();
+        var crateHole = game.Level.Holes.Where(h => h.Crate).OrderBy(h => Utils.Distance(h.Position, hole.Position)).First();
         int money = game.Player.Money;
         game.Step(1 / 60f);
-        rupert.Position = hole.Position - new Vector2f(42 * rupert.ScaleX, 0);
-        for (int dig = 1; dig <= 3; dig++)
+        foreach (var dug in new[] { hole, crateHole })
         {
-            rupert.Shoot = true;
-            for (int i = 0; i < 120 && hole.Step < dig; i++)
-                game.Step(1 / 60f);
-            Assert.Equal(dig, hole.Step);
-            for (int i = 0; i < 120 && !rupert.CanMove; i++)
-                game.Step(1 / 60f);
+            rupert.Position = dug.Position - new Vector2f(42 * rupert.ScaleX, 0);
+            for (int dig = 1; dig <= 3; dig++)
+            {
+                rupert.Shoot = true;
+                for (int i = 0; i < 120 && dug.Step < dig; i++)
+                    game.Step(1 / 60f);
+                Assert.Equal(dig, dug.Step);
+                for (int i = 0; i < 120 && !rupert.CanMove; i++)
+                    game.Step(1 / 60f);
+            }
         }
         // Coins flying, landed or already picked up
         Assert.True(game.Player.Money > money || Enumerable.Range(0, game.Layer_Objects.NumChildren).Select(i => (object)game.Layer_Objects.GetChildAt(i)).Any(o => o is Coin || o is Particle p && p.Model is Coin));
+        // The crate lands in the level
+        System.Func<bool> landed = () => Enumerable.Range(0, game.Layer_Objects.NumChildren).Any(i => game.Layer_Objects.GetChildAt(i) is ThrowableCrate);
+        Assert.False(landed());
+        for (int i = 0; i < 300 && !landed(); i++)
+            game.Step(1 / 60f);
+        Assert.True(landed());
 
         // The hunt ends with its time
         game.Level.MiniGameTreasureTime = 0.5f;

@@ -87,8 +87,8 @@ namespace TALBETRA.UI
             // re-add the same instances later, because it checks for a null Parent.
             if (recreated)
             {
-                if (Player != null) RemoveChild(Player);
-                if (PlayerController != null) RemoveChild(PlayerController);
+                if (Player != null) RemoveChild(Player, true);
+                if (PlayerController != null) RemoveChild(PlayerController, true);
 
                 Clear();
             }

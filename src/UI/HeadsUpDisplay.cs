@@ -1679,6 +1679,8 @@ namespace TALBETRA.UI
 					Players[i] = new PlayerHUD(Game, Game.Players[i].Name, 10, true, i, Game.Players[i].NameFont);
 					Players[i].SetPosition(PLAYERS_START + new Vector2i(0, c * PLAYERS_GAP));
 					Game.Players[i].PlayerHUD = Players[i];
+					Players[i].SetMoney(Game.Players[i].Money);
+					Players[i].SetMaterials(Game.Players[i].Materials);
 
 					if (Game.Players[i].Character != null)
 					{

@@ -203,7 +203,7 @@ namespace TALBETRA.Entities.Characters
                     GamePad.SetVibration((PlayerIndex)JoystickId(), 0.2f, 0);
             }
 
-            if (IsPlayer())
+            if (IsPlayer() && PlayerNo != -1)
                 Game.HUD.OnDamage(PlayerNo);
 
             // This is set even when damage was reduced to nothing by base.Damage, but not when one
