@@ -161,6 +161,46 @@ public class BossTests2
         Assert.True(wizard.Health < health);
     }
 
+    // The graveyard entered from the map: the skeletons risen in the SkeletonBoss's fight fall
+    // with him, and once he is finished the player walks out onto the map with his kill kept.
+    [Fact]
+    public void TheGraveyardIsLeftOntoTheMapOnceTheSkeletonBossIsFinished()
+    {
+        var game = BossTests1.OnTheMap();
+        var boss = (SkeletonBoss)BossTests1.EnterPort(game, OverMap.PORT_SKELETONGIANT);
+        var rupert = game.Player.Character;
+        rupert.CanTakeDamage = false;
+        game.WithHUD(() =>
+        {
+            // Woken by the player near him, he raises skeletons
+            for (int i = 0; i < 1800 && game.AIManager.EnemyCount < 3; i++)
+            {
+                rupert.Position = new Vector2f(2000, 800);
+                game.Step(1 / 30f);
+            }
+            for (int i = 0; i < 900 && !boss.IsDead(); i++)
+            {
+                boss.Damage(boss.HealthMax / 2, DamageType.BLUNT, rupert);
+                game.Step(1 / 30f);
+            }
+            Assert.Equal(0, game.AIManager.EnemyCount);
+
+            for (int i = 0; i < 1800 && !game.Player.Progress.KilledSkeleton; i++)
+            {
+                rupert.Position = boss.Position + new Vector2f(-300, 0);
+                game.Step(1 / 30f);
+            }
+            Assert.True(game.Player.SaveData.Progress.KilledSkeleton);
+            for (int i = 0; i < 600 && game.CurrentLevel != Game.LEVEL.OVERMAP; i++)
+            {
+                if (rupert.CanMove)
+                    rupert.Position = new Vector2f(12, 750);
+                game.Step(1 / 30f);
+            }
+            Assert.Equal(Game.LEVEL.OVERMAP, game.CurrentLevel);
+        });
+    }
+
     // The Surgeon waits at his table (no leap at the player who came in) until the player walks
     // up to him; he flees from there, and killed and finished he is kept in the story progress.
     [Fact]

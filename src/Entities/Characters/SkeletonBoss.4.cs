@@ -122,7 +122,7 @@ namespace TALBETRA.Entities.Characters
                     skele.DamageBodyPart(2, 12000, null, true, DamageType.EXPLOSIVE);
                     skele.DamageBodyPart(3, 12000, null, true, DamageType.EXPLOSIVE);
                     skele.DamageBodyPart(4, 12000, null, true, DamageType.EXPLOSIVE);
-                    skele.DamageBodyPart(0, 12000, null, true, DamageType.EXPLOSIVE);
+                    skele.DamageBodyPart(0, 12500, null, true, DamageType.EXPLOSIVE);
                     skele.Damage(skele.HealthMax, DamageType.EXPLODE);
                 }
                 Game.AIManager.CoinDrops = true;
