@@ -198,6 +198,8 @@ public class BossTests2
                 game.Step(1 / 30f);
             }
             Assert.Equal(Game.LEVEL.OVERMAP, game.CurrentLevel);
+            // His retreats paused the spawning; the map's fights have theirs again
+            Assert.False((bool)typeof(AIManager).GetField("Paused", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(game.AIManager));
         });
     }
 

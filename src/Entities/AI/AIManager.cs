@@ -810,12 +810,14 @@ namespace TALBETRA.Entities.AI
 
         /// <summary>
         /// Stops the spawning over time and every encounter, without clearing them. The least
-        /// number of enemies they kept goes back to none, for the next round to set.
+        /// number of enemies they kept goes back to none, and a pause they were in ends, for the
+        /// next round to set.
         /// </summary>
         public void StopAll()
         {
             StopSpawnEnemiesOverTime();
             MinEnemies = 0;
+            Paused = false;
             lock (Encounters)
             {
                 for (int i = 0; i < Encounters.Count; i++)
