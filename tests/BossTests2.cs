@@ -126,6 +126,7 @@ public class BossTests2
                 Assert.True(survivor.IsDead());
             }
             Assert.True(game.Player.Progress.WonFinalBattleAsBoss);
+            Assert.Same(game.Player, Assert.Single(game.Players));
             for (int i = 0; i < 300 && !level.CanLeave; i++)
                 game.Step(1 / 30f);
             Assert.True(level.CanLeave);

@@ -364,6 +364,16 @@ namespace TALBETRA.Entities.Characters
 
             Game.Save.SaveGames();
 
+            // The fallen survivors leave the players, as the death screen takes them out when the
+            // Wizard falls (else they would come along into the next levels)
+            if (SpawnedAIPlayers)
+            {
+                SpawnedAIPlayers = false;
+                Game.Players.RemoveAt(2);
+                Game.Players.RemoveAt(1);
+                Game.HUD?.BackToSinglePlayerHUD();
+            }
+
             ExitLevelDelay = 3;
         }
     }
