@@ -85,7 +85,7 @@ namespace TALBETRA.Entities.Characters
         /// The controlling player becomes the Wizard: his Rupert is hidden (Update keeps it on the
         /// Wizard for the camera and HUD), the Wizard is whole again and rises under the player's
         /// input. A player alone gets two AI survivors in slots 1 and 2 who walk in and fight him
-        /// (the death screen and pause menu take them out again). The round ends in OnDeath
+        /// (the death screen, the pause menu and his win take them out again). The round ends in OnDeath
         /// (PlayerLost) or, when the last survivor falls, in OnWizardWon.
         /// </summary>
         void StartPlayerControl()
