@@ -139,6 +139,112 @@ public class CombatTests
         });
     }
 
+    // A new player in the fields (his save changed first), facing a zombie just in front of him; keys are
+    // pressed and let go through his controls as the game hands them on
+    static void WithAZombieInFront(System.Action<SaveData> save, System.Action<Game, Rupert, Zombie, System.Action<object, bool>> play)
+    {
+        var game = TestGame.InLevel(Game.LEVEL.GRASSY_HILLS);
+        game.Players.Clear();
+        var saveData = new Save(game).NewGame("Rupert");
+        save(saveData);
+        var player = game.Player = game.SpawnPlayer(0, -1, saveData: saveData);
+        game.WithHUD(() =>
+        {
+            var rupert = (Rupert)player.Character;
+            var zombie = SpawnZombie(game, rupert.Position + new Vector2f(120, 0));
+            // The pointer on its body: he faces it
+            var point = zombie.Position + new Vector2f(0, -64) + game.Camera.Position;
+            game.MousePos = new Vector2i((int)point.X, (int)point.Y);
+            var controls = typeof(Rupert).GetMethod("Controls", BindingFlags.NonPublic | BindingFlags.Instance);
+            play(game, rupert, zombie, (key, down) => controls.Invoke(rupert, new[] { key, down }));
+        });
+    }
+
+    [Fact]
+    public void ATapOfEvadeLeapsTheWayHeldAndASecondTapRolls()
+    {
+        WithAZombieInFront(save => { }, (game, rupert, zombie, key) =>
+        {
+            zombie.Parent.RemoveChild(zombie);
+            float x = rupert.X;
+            rupert.MoveLeft = true;
+            key(SFML.Window.Keyboard.Key.Space, true);
+            key(SFML.Window.Keyboard.Key.Space, false);
+            game.Step(1 / 60f);
+            // Facing right, held left: the leap back
+            Assert.Equal(Rupert.ANIM_LEAP_BACK, rupert.Model.CurrentFrame);
+            Assert.True(rupert.Leaping);
+            for (int i = 0; i < 10; i++)
+                game.Step(1 / 60f);
+            Assert.True(rupert.X < x - 100);
+            key(SFML.Window.Keyboard.Key.Space, true);
+            key(SFML.Window.Keyboard.Key.Space, false);
+            game.Step(1 / 60f);
+            Assert.Equal(Rupert.ANIM_EVADE, rupert.Model.CurrentFrame);
+            Assert.False(rupert.Leaping);
+        });
+    }
+
+    [Fact]
+    public void AttackDuringALeapStabsTheZombieInFront()
+    {
+        WithAZombieInFront(save => { }, (game, rupert, zombie, key) =>
+        {
+            rupert.MoveRight = true;
+            key(SFML.Window.Keyboard.Key.Space, true);
+            key(SFML.Window.Keyboard.Key.Space, false);
+            game.Step(1 / 60f);
+            key(SFML.Window.Mouse.Button.Right, true);
+            for (int i = 0; i < 20 && zombie.Health == zombie.HealthMax; i++)
+                game.Step(1 / 60f);
+            // The machete stabs, forward
+            Assert.Equal(24, rupert.Model.CurrentFrame);
+            Assert.True(zombie.Health < zombie.HealthMax);
+        });
+    }
+
+    [Fact]
+    public void TheWerewolfMasksClawsStrikeAndTheGunComesBackAfter()
+    {
+        WithAZombieInFront(save => save.Facewear = save.FacewearBuff = 29, (game, rupert, zombie, key) =>
+        {
+            key(SFML.Window.Mouse.Button.Right, true);
+            for (int i = 0; i < 20 && zombie.Health == zombie.HealthMax; i++)
+                game.Step(1 / 60f);
+            Assert.Equal(32, rupert.Model.CurrentFrame);
+            Assert.True(zombie.Health < zombie.HealthMax);
+            key(SFML.Window.Mouse.Button.Right, false);
+            for (int i = 0; i < 120 && !rupert.WeaponVisible(); i++)
+                game.Step(1 / 60f);
+            Assert.Equal(1, rupert.Model.CurrentFrame);
+            Assert.True(rupert.WeaponVisible());
+        });
+    }
+
+    [Fact]
+    public void TheChainSawHeldUpCutsAZombieOverTime()
+    {
+        WithAZombieInFront(save => save.Weapon_MeleeID = WeaponMeleeTypes.ChainSaw, (game, rupert, zombie, key) =>
+        {
+            // Its head stays on (a cut may take it off, which ends a zombie at once)
+            rupert.Weapon_Melee.HeadRemoveChance = 0;
+            int gun = rupert.CurrentWeapon;
+            key(SFML.Window.Mouse.Button.Right, true);
+            var healths = new List<uint>();
+            for (int i = 0; i < 12; i++)
+            {
+                game.Step(1 / 60f);
+                healths.Add(zombie.Health);
+            }
+            // Held in the arm, its cuts come one after another
+            Assert.Equal(13, rupert.CurrentWeapon);
+            Assert.True(healths.Distinct().Count() >= 4, string.Join(",", healths));
+            key(SFML.Window.Mouse.Button.Right, false);
+            game.Step(1 / 60f);
+            Assert.Equal(gun, rupert.CurrentWeapon);
+        });
+    }
+
     // A new player in the fields, an angered hugger 400 px from him (it roars, runs at him and
     // grabs him at its leap, hugger.3.cs); still angry afterwards, it is taken away
     static void WithAnAngryHugger(System.Action<Game, Rupert, Hugger> play)

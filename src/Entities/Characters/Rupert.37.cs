@@ -10,8 +10,9 @@ namespace TALBETRA.Entities.Characters
     {
         /// <summary>
         /// Drives the character each frame after the base movement. The machine that owns it (or
-        /// its AI) reads the aim, starts the evade queued by the evade key, runs the melee combo
-        /// while attack is held and fires the weapon in hand while shoot is held (once a press for
+        /// its AI) reads the aim, leaps or rolls on the evade key, runs the melee combo (or a leap
+        /// attack) or raises a held weapon while attack is held and fires the weapon in hand, or
+        /// stabs with the held one, while shoot is held (once a press for
         /// a weapon that is not automatic, on release for a charged one), or digs with the shovel
         /// on a shot. A surfer rides (UpdateSurfing). Every copy then settles the recoil, points
         /// the arms and head along the aim and shows the walk or idle pose.
@@ -47,12 +48,31 @@ namespace TALBETRA.Entities.Characters
             if (owner && CanControl)
             {
                 // --- Evade ---
-                if (Leap)
+                // A tap leaps the way that is held (up and down too), and a tap while leaping
+                // rolls. Attack at a leap's start or under way makes it a leap attack: a stab
+                // with a weapon that can stab, else a smash, or the claws' swipe. A weapon held
+                // in the arm (AnimType 2) is no swung weapon and leaps plainly.
+                bool swings = Weapon_WerewolfClaws != null || Weapon_Melee?.AnimType == 1;
+                bool leapAttack = Attack && swings && (Model.CurrentFrame == ANIM_LEAP_FORWARD || Model.CurrentFrame == ANIM_LEAP_BACK);
+                if ((Leap || leapAttack) && CanEvade && !Attacking && EnemyOnTop == null && !Surfing && !UsingMountedGun)
                 {
-                    Leap = false;
-                    if (CanEvade && !Attacking && EnemyOnTop == null && !Surfing && !UsingMountedGun)
+                    if (Leap && Leaping)
                         DoEvade(0, true);
+                    else
+                    {
+                        int dir = MoveRight && !MoveLeft ? 1 : MoveLeft && !MoveRight ? -1 : 0;
+                        bool back = dir == 0 ? Model.CurrentFrame == ANIM_LEAP_BACK : dir == -ScaleX;
+                        int frame = back ? ANIM_LEAP_BACK : ANIM_LEAP_FORWARD;
+                        if (Attack && Weapon_WerewolfClaws != null)
+                            frame = back ? ANIM_CLAW_LEAP_BACK : ANIM_CLAW_LEAP_FORWARD;
+                        else if (Attack && swings)
+                            frame = (back ? ANIM_LEAP_BACK_STAB : ANIM_LEAP_FORWARD_STAB) + (Weapon_Melee.CanStab ? 0 : 1);
+                        (Weapon_WerewolfClaws ?? Weapon_Melee)?.ClearHitEntities();
+                        DoLeap(dir, frame, MoveUp, MoveDown);
+                        NetworkObjectEvent(NET_LEAP, (byte)(dir + 1), (byte)frame, MoveUp, MoveDown);
+                    }
                 }
+                Leap = false;
 
                 // --- Melee ---
                 if (Attacking)
@@ -60,11 +80,30 @@ namespace TALBETRA.Entities.Characters
                     if (AttackAnimCheck())
                         OnAttack();
                 }
-                else if (Attack && CanAttack && !Leaping && Model.CurrentFrame != ANIM_EVADE && EnemyOnTop == null && !Surfing && !UsingMountedGun && Weapon_Melee != null)
+                else if (Attack && CanAttack && !Leaping && Model.CurrentFrame != ANIM_EVADE && EnemyOnTop == null && !Surfing && !UsingMountedGun && swings)
                 {
                     ReleaseWeapon();
                     UpcomingAttack = true;
                     OnAttack();
+                }
+
+                // --- Held weapon (AnimType 2, the chain saw) ---
+                // Attack raises it into the front arm (its frame 13) in place of the gun in hand,
+                // letting go lowers it again; a shot stabs with it (ShootWeapon).
+                bool held = CurrentWeapon == ANIM_LEAP_FORWARD || CurrentWeapon == ANIM_LEAP_FORWARD_STAND;
+                if (Attack && !held && CanAttack && !busy && Weapon_WerewolfClaws == null && Weapon_Melee?.AnimType == 2)
+                {
+                    ReleaseWeapon();
+                    LastWeapon = CurrentWeapon;
+                    CurrentWeapon = ANIM_LEAP_FORWARD;
+                    ToggleAimline(false);
+                    UpdateNodes();
+                }
+                else if (!Attack && held)
+                {
+                    CurrentWeapon = LastWeapon;
+                    ToggleAimline(true);
+                    UpdateNodes();
                 }
 
                 // --- Shovel: a shot digs the hole in front, stepping over to its side ---
@@ -74,7 +113,7 @@ namespace TALBETRA.Entities.Characters
                     Position = new Vector2f(Utils.StepTo(X, DigTargetPos.X, 300 * dt), Utils.StepTo(Y, DigTargetPos.Y, 300 * dt));
 
                 // --- Weapon ---
-                if (!busy && CanAimWeapon && !InBuildMode && !UsingShovel)
+                if (!busy && CanAimWeapon && !InBuildMode && !UsingShovel && !WeaponStab)
                 {
                     if (ThrowDynamite)
                     {
@@ -122,10 +161,35 @@ namespace TALBETRA.Entities.Characters
                 }
             }
 
+            // A stab ends with the arm's stab animation, where the owner's strikes what is in reach.
+            if (WeaponStab && (Model.Anim.GetNode("armfront")?.GetNode("wepAnim")?.OnLastFrame() ?? true))
+            {
+                if (owner)
+                    Weapon_Melee.Attack((int)ScaleX);
+                WeaponStab = false;
+                WeaponStabAnimFrame = 1;
+            }
+
+            // The chain saw runs while held. The owner's cuts what is in reach, and again 0.03 s
+            // after each cut (as the Surgeon's); its sound follows the aim, the stab and the cutting.
+            if (Weapon_Melee is Weapons.Melee.ChainBoneSaw saw)
+            {
+                if (CurrentWeapon == ANIM_LEAP_FORWARD || CurrentWeapon == ANIM_LEAP_FORWARD_STAND)
+                {
+                    saw.DamageTimer -= dt;
+                    if (owner && !busy && saw.DamageTimer <= 0 && saw.Attack((int)ScaleX))
+                        saw.DamageTimer = 0.03f;
+                    saw.UpdateLoopSound(dt, AimAngleTotal, WeaponStabAnimFrame, saw.DamageTimer > 0);
+                }
+                else
+                    saw.StopLoopSound();
+            }
+
             // --- Pose ---
-            // Walking and standing switch between themselves; a finished swing goes back to them.
+            // Walking and standing switch between themselves; a finished swing or claw swipe goes
+            // back to them.
             bool walkPose = Model.CurrentFrame == ANIM_IDLE || Model.CurrentFrame == ANIM_FORWARD || Model.CurrentFrame == ANIM_BACKWARD;
-            bool swingOver = !Attacking && CanMove && (Model.CurrentFrame == ANIM_MELEE1 || Model.CurrentFrame == ANIM_MELEE2 || Model.CurrentFrame == ANIM_MELEE3);
+            bool swingOver = !Attacking && CanMove && MeleeAttacking();
             if (walkPose || swingOver)
             {
                 int anim = ANIM_IDLE;
@@ -258,8 +322,8 @@ namespace TALBETRA.Entities.Characters
         /// <summary>
         /// Runs on each frame of the animation shown. A new animation (its first frame) gets the
         /// character's look on its nodes. A melee swing strikes what is in reach, each target once
-        /// a swing. The evade, the knocked-back leap with its getting up, and a revive give control
-        /// back when their animation ends. A hugger on him bites each time its hug comes round,
+        /// a swing. The evade, the leap with its getting up, and a revive give control back when
+        /// their animation ends. A hugger on him bites each time its hug comes round,
         /// and its push-off (it gave up or died) ends the hug.
         /// </summary>
         public override void AnimationUpdate(object sender, EventArgs e)
@@ -281,9 +345,9 @@ namespace TALBETRA.Entities.Characters
             if (IsDead())
                 return;
 
-            // Melee swing
-            if (owner && Attacking && (Model.CurrentFrame == ANIM_MELEE1 || Model.CurrentFrame == ANIM_MELEE2 || Model.CurrentFrame == ANIM_MELEE3) && Weapon_Melee != null)
-                Weapon_Melee.Attack((int)ScaleX, true, -1, 1, false, true);
+            // Melee swing or leap attack, with the claws in theirs
+            if (owner && Attacking && (MeleeAttacking() || (Model.CurrentFrame >= ANIM_LEAP_FORWARD_STAB && Model.CurrentFrame <= ANIM_LEAP_BACK_SMASH) || Model.CurrentFrame == ANIM_CLAW_LEAP_FORWARD || Model.CurrentFrame == ANIM_CLAW_LEAP_BACK))
+                (Model.CurrentFrame >= ANIM_CLAW_IDLE ? Weapon_WerewolfClaws : Weapon_Melee)?.Attack((int)ScaleX, true, -1, 1, false, true);
 
             // The shovel goes in half-way through the dig, once
             if (owner && Model.CurrentFrame == ANIM_DIG && !Dug && ClosestHole != null && Model.Anim.CurrentFrame >= Model.Anim.TotalFrames / 2)
@@ -303,13 +367,15 @@ namespace TALBETRA.Entities.Characters
                 CanMove = true;
                 Model.SetFrame(ANIM_IDLE);
                 UpdateNodes();
+                (AI as TALBETRA.Entities.AI.BaseSurvivorAI)?.OnEvadeEnd();
             }
-            // Knocked back: get up, then stand
-            else if (Model.CurrentFrame == ANIM_LEAP_BACK || Model.CurrentFrame == ANIM_LEAP_FORWARD)
+            // A leap (a leap attack, or knocked back): get up, then stand
+            else if (Model.CurrentFrame == ANIM_LEAP_BACK || Model.CurrentFrame == ANIM_LEAP_FORWARD || (Model.CurrentFrame >= ANIM_LEAP_FORWARD_STAB && Model.CurrentFrame <= ANIM_LEAP_BACK_SMASH) || Model.CurrentFrame == ANIM_CLAW_LEAP_FORWARD || Model.CurrentFrame == ANIM_CLAW_LEAP_BACK)
             {
                 if (owner)
                 {
-                    Model.SetFrame(Model.CurrentFrame == ANIM_LEAP_BACK ? ANIM_LEAP_BACK_STAND : ANIM_LEAP_FORWARD_STAND);
+                    bool back = Model.CurrentFrame == ANIM_LEAP_BACK || Model.CurrentFrame == ANIM_LEAP_BACK_STAB || Model.CurrentFrame == ANIM_LEAP_BACK_SMASH || Model.CurrentFrame == ANIM_CLAW_LEAP_BACK;
+                    Model.SetFrame(back ? ANIM_LEAP_BACK_STAND : ANIM_LEAP_FORWARD_STAND);
                     IgnoreEntityCollision = false;
                     UpdateNodes();
                     if (Game.Multiplayer)
@@ -335,6 +401,7 @@ namespace TALBETRA.Entities.Characters
             else if (Model.CurrentFrame == ANIM_LEAP_BACK_STAND || Model.CurrentFrame == ANIM_LEAP_FORWARD_STAND)
             {
                 Leaping = false;
+                Attacking = false;
                 IgnoreProjectileCollision = false;
                 IgnoreEntityCollision = false;
                 CanEvade = true;
