@@ -204,6 +204,65 @@ public class BossTests2
         });
     }
 
+    // The graveyard's SkeletonBoss fights with his arms, which are in the level with him: they
+    // swing at the player in their reach and a shot at one hits him. In his retreat he sinks and
+    // hides, then comes back (and the spawning with him) to swing again; with his arms gone he
+    // smashes his head down on the player.
+    [Fact]
+    public void TheSkeletonBossSwingsHidesInHisRetreatComesBackAndSmashesWithHisHead()
+    {
+        var game = BossTests1.OnTheMap();
+        var boss = (SkeletonBoss)BossTests1.EnterPort(game, OverMap.PORT_SKELETONGIANT);
+        var rupert = game.Player.Character;
+        game.WithHUD(() =>
+        {
+            // The player stands in front of him, in reach of his arms
+            var at = new Vector2f(-300, 0);
+            bool Step(System.Func<bool> done, int steps = 300)
+            {
+                for (int i = 0; i < steps && !done(); i++)
+                {
+                    rupert.Position = boss.Position + at;
+                    game.Step(1 / 30f);
+                }
+                return done();
+            }
+            // Woken, he swings his arms at the player and hits him
+            uint health = rupert.Health;
+            Assert.True(Step(() => rupert.Health < health && boss.ArmFront.CurrentFrame == 2));
+            rupert.CanTakeDamage = false;
+            Assert.Same(boss.Parent, boss.ArmBack.Parent);
+            // A shot down onto his back arm (beside his body's box) hits him
+            health = boss.Health;
+            var arm = boss.GetBodyPart(4).FullTransform().TransformPoint(0, 0);
+            new TALBETRA.Weapons.Sidearms.Pistol1(game, rupert).Fire(arm - new Vector2f(0, 200), 90, arm + new Vector2f(0, 200));
+            Assert.True(Step(() => boss.Health < health, 10));
+
+            // Down to three quarters he retreats: he sinks and hides with his arms
+            boss.Damage(boss.Health - 600000, DamageType.BLUNT, rupert);
+            Assert.True(Step(() => !boss.Visible));
+            Assert.False(boss.ArmFront.Visible || boss.ArmBack.Visible);
+            // After his rounds of bone spikes he rises again, the spawning goes on, and he swings
+            Assert.True(Step(() => boss.Retrating == 0, 1500));
+            Assert.True(boss.Visible && boss.ArmFront.Visible && boss.ArmBack.Visible);
+            Assert.False((bool)typeof(AIManager).GetField("Paused", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(game.AIManager));
+            Assert.True(Step(() => boss.ArmFront.CurrentFrame == 2));
+
+            // Below a quarter his arms fall off; back from his last retreat he smashes his head
+            // (model frame 6) down on the player under it, away from the skeletons risen meanwhile
+            boss.Damage(boss.Health - 150000, DamageType.BLUNT, rupert);
+            Assert.True(Step(() => boss.Model.CurrentFrame == 6 && boss.Model.Anim.CurrentFrame < 20, 600));
+            Assert.True(boss.ArmFront.Dead && boss.ArmBack.Dead);
+            at = new Vector2f(0, 0);
+            rupert.CanTakeDamage = true;
+            health = rupert.Health;
+            Assert.True(Step(() => boss.Model.Anim.CurrentFrame >= 20, 20));
+            Assert.True(rupert.Health < health);
+            // His boss bar goes with him while there is a HUD (the next test's level has none)
+            boss.Parent.RemoveChild(boss);
+        });
+    }
+
     // The Surgeon waits at his table (no leap at the player who came in) until the player walks
     // up to him; he flees from there, and killed and finished he is kept in the story progress.
     [Fact]

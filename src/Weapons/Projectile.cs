@@ -265,10 +265,16 @@ namespace TALBETRA.Weapons
                 if (!FriendlyFire && source != null && target.Team == source.Team)
                     continue;
 
-                // Zombies are hit limb by limb (the limb takes the damage); everything else on its body
+                // Zombies are hit limb by limb (the limb takes the damage), the SkeletonBoss on his
+                // head, body and arms; everything else on its body
                 if (Weapon.DamageBodyParts && target is Zombie)
                 {
                     if ((target as Zombie).HitBodyPart(lastPos, Position, Damage, SourceObject, Weapon.DamageType) == null)
+                        continue;
+                }
+                else if (Weapon.DamageBodyParts && target is SkeletonBoss)
+                {
+                    if ((target as SkeletonBoss).HitBodyPart(lastPos, Position, Damage, SourceObject, Weapon.DamageType) == null)
                         continue;
                 }
                 else if (target.RaycastAgainstBody(lastPos, Position) == null)
