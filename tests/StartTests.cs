@@ -8,6 +8,7 @@ using SFML.System;
 using Steamworks;
 using TALBETRA;
 using TALBETRA.Entities;
+using TALBETRA.Entities.Characters;
 using TALBETRA.UI;
 using TALBETRA.UI.Components;
 using Xunit;
@@ -225,6 +226,54 @@ public class CharacterScreenTests
             game.MainMenu = null;
             Environment.SetEnvironmentVariable("XINPUT_STANDIN_FILE", null);
             File.Delete(pads);
+            game.Players.Clear();
+            game.Players.AddRange(players);
+            game.Player = player;
+        }
+    }
+}
+
+// Issue 34: a new character's first steps in the church
+public class StartTutorialTests
+{
+    // A new character in the church is shown how to shoot, melee and evade; doing the three
+    // completes the start tutorial, and the church then shows the perk shop button.
+    [Fact]
+    public void ANewCharacterInTheChurchIsShownTheStartAndDoingItShowsThePerkShop()
+    {
+        var game = TestGame.InLevel(Game.LEVEL.GRASSY_HILLS);
+        var (player, players) = (game.Player, game.Players.ToList());
+        game.Players.Clear();
+        game.Player = new Player(null, new Save(game).NewGame("Rupert"));
+        game.Players.Add(game.Player);
+        try
+        {
+            game.ChangeLevel(Game.LEVEL.CHURCH);
+            var prompts = Enumerable.Range(0, game.ControlTutorials.NumChildren).Select(i => game.ControlTutorials.GetChildAt(i))
+                .OfType<ControlTutorial>().Where(t => t.Instruction != null).Select(t => t.Instruction.DisplayedString);
+            Assert.Equal(new[] { Language.UI_TUT_SHOOT, Language.UI_TUT_MELEE, Language.UI_TUT_EVADE }, prompts);
+
+            game.WithHUD(() =>
+            {
+                Assert.False(game.HUD.PerkShop.Visible);
+                var rupert = game.Player.Character;
+                var controls = typeof(Rupert).GetMethod("Controls", BindingFlags.NonPublic | BindingFlags.Instance);
+                foreach (object key in new object[] { SFML.Window.Mouse.Button.Left, SFML.Window.Mouse.Button.Right, SFML.Window.Keyboard.Key.Space })
+                {
+                    Assert.False(game.Player.Progress.Tutorial_Start);
+                    for (int i = 0; i < 120 && !rupert.CanMove; i++)
+                        game.Step(1 / 60f);
+                    controls.Invoke(rupert, new[] { key, true });
+                    game.Step(1 / 60f);
+                    controls.Invoke(rupert, new[] { key, false });
+                    game.Step(1 / 60f);
+                }
+                Assert.True(game.Player.Progress.Tutorial_Start);
+                Assert.True(game.HUD.PerkShop.Visible);
+            });
+        }
+        finally
+        {
             game.Players.Clear();
             game.Players.AddRange(players);
             game.Player = player;

@@ -176,6 +176,7 @@ namespace TALBETRA.Levels
         public override void OnPlayersSpawned()
         {
             base.OnPlayersSpawned();
+            ShowStartTutorials();
             // The perk is read from player 0 only. The racks spawn once for the whole session, not
             // once per player.
             if (this.Game.Players[0] != null && this.Game.Players[0].SaveData != null && this.Game.Players[0].Perks.p1)

@@ -5,6 +5,7 @@ using System.Threading;
 using SFML.System;
 using TALBETRA;
 using TALBETRA.UI;
+using TALBETRA.UI.Components;
 using TALBETRA.Display;
 using SFML.Graphics;
 using TALBETRA.Entities;
@@ -147,6 +148,25 @@ namespace TALBETRA.Levels
 		private Thread LoadingThread;
 		public virtual void OnPlayersSpawned() { }
 
+		// The start tutorial's shoot, melee and evade prompts, while a new character has not done them
+		private ControlTutorial[] StartTutorials;
+
+		/// <summary>
+		/// The hubs show a character that has not done the start tutorial how to shoot, melee and
+		/// evade. Update shrinks each prompt away once it is done, and when all three are done
+		/// Tutorial_Start is set: the hubs then show the perk shop button.
+		/// </summary>
+		protected void ShowStartTutorials()
+		{
+			if(Game.Player?.SaveData == null || Game.Player.Progress.Tutorial_Start) return;
+
+			PlayerControlSettings controls = Game.Config.PlayerControls[0];
+			StartTutorials = new ControlTutorial[] {
+				Game.ControlTutorials.AddTutorial(controls.Control_Shoot, Language.UI_TUT_SHOOT, new Vector2f(Game.Size.X / 2f - 300, Game.Size.Y - 100)),
+				Game.ControlTutorials.AddTutorial(controls.Control_Attack, Language.UI_TUT_MELEE, new Vector2f(Game.Size.X / 2f, Game.Size.Y - 100)),
+				Game.ControlTutorials.AddTutorial(controls.Control_Evade, Language.UI_TUT_EVADE, new Vector2f(Game.Size.X / 2f + 300, Game.Size.Y - 100)) };
+		}
+
 		// Lit up exits
 		private VertexArray LitUpExitLeft;
 		private VertexArray LitUpExitRight;
@@ -243,6 +263,25 @@ namespace TALBETRA.Levels
 					// one trigger changes state per player per frame. The rest are picked up on
 					// later frames.
 					break;
+				}
+			}
+			if(StartTutorials != null && Game.Player?.Character is Rupert rupert)
+			{
+				if(rupert.ShootHold) StartTutorials[0].ToggleShow(false);
+				if(rupert.Attack) StartTutorials[1].ToggleShow(false);
+				if(rupert.Model.CurrentFrame == Rupert.ANIM_EVADE) StartTutorials[2].ToggleShow(false);
+				if(StartTutorials.All(t => t.ScaleTarget == 0))
+				{
+					StartTutorials = null;
+					// In local multiplayer it is done for every player, as the other tutorials are
+					if(Game.LocalMultiplayer)
+					{
+						for(int i = 0; i < Game.Players.Count; i++)
+							Game.Players[i].SaveData.Progress.Tutorial_Start = true;
+					}
+					else
+						Game.Player.SaveData.Progress.Tutorial_Start = true;
+					Game.HUD?.UpdateUI();
 				}
 			}
 			if(LitUpExitLeft != null && LitUpExitAlpha != LitUpExitAlphaTarget)

@@ -180,6 +180,7 @@ namespace TALBETRA.Levels
 		public override void OnPlayersSpawned()
 		{
 			base.OnPlayersSpawned();
+			ShowStartTutorials();
 
 			// Racks and unlocks appear only if at least one loaded player has perk p1.
 			bool anyoneHasEntered = false;
