@@ -202,6 +202,28 @@ public class WorldTests
         Assert.Equal(17, rupert.CurrentHat);
     }
 
+    // Issue 34: the first zombie repellent a new character picks up shows how to select and use
+    // items; the next one shows it no more.
+    [Fact]
+    public void TheFirstRepellentPickedUpShowsHowToSelectAndUseItemsOnce()
+    {
+        TestGame.InLevel(Game.LEVEL.GRASSY_HILLS).Player = null;
+        var game = InLevel(Game.LEVEL.GRASSY_HILLS);
+        int Prompts() => Enumerable.Range(0, game.ControlTutorials.NumChildren).Select(i => game.ControlTutorials.GetChildAt(i))
+            .OfType<TALBETRA.UI.Components.ControlTutorial>().Count(t => t.Instruction != null && (t.Instruction.DisplayedString == Language.UI_TUT_ITEM_SELECT || t.Instruction.DisplayedString == Language.UI_TUT_ITEM_USE));
+        game.WithHUD(() =>
+        {
+            for (int n = 1; n <= 2; n++)
+            {
+                var repellent = new TALBETRA.Entities.Objects.Pickups.ZombieRepellentPickup(game) { Position = game.Player.Character.Position };
+                game.Layer_Objects.AddChild(repellent, true, true);
+                StepUntil(game, () => game.Player.Inventory.Zombie_Repellent > 0 && repellent.Parent == null, 120, 1 / 60f);
+                Assert.True(game.Player.Inventory.Zombie_Repellent > 0);
+                Assert.Equal(2, Prompts());
+            }
+        });
+    }
+
     [Fact]
     public void APlayerKilledLosesATenthOfTheMoneyAndWakesWholeInTheChurch()
     {

@@ -938,6 +938,30 @@ namespace TALBETRA.UI
 			return width;
 		}
 
+		/// <summary>
+		/// The first item a player gets shows how to select and use items, once.
+		/// </summary>
+		public void ShowItemTutorial()
+		{
+			if (Game.Player.Progress.Tutorial_Items)
+				return;
+
+			PlayerControlSettings controls = Game.Config.PlayerControls[0];
+			List<int> select = new List<int>(controls.Control_ItemLeft);
+			select.AddRange(controls.Control_ItemRight);
+			Game.ControlTutorials.AddTutorial(select, Language.UI_TUT_ITEM_SELECT, new Vector2f(Game.Size.X / 2f - 150, Game.Size.Y - 100));
+			Game.ControlTutorials.AddTutorial(controls.Control_ItemUse, Language.UI_TUT_ITEM_USE, new Vector2f(Game.Size.X / 2f + 150, Game.Size.Y - 100));
+			Game.ControlTutorials.RemoveTutorialMessagesIn(12);
+
+			if (Game.LocalMultiplayer)
+			{
+				for (int i = 0; i < Game.Players.Count; i++)
+					Game.Players[i].SaveData.Progress.Tutorial_Items = true;
+			}
+			else
+				Game.Player.SaveData.Progress.Tutorial_Items = true;
+		}
+
 		public void UnselectInventory()
 		{
 			Selection?.Unselect();

@@ -461,6 +461,9 @@ namespace TALBETRA.UI
 				// Inventory slots are indexed from the item ID minus one.
 				Game.Players[PlayerNo].UpdateInventory(((int)ItemID) - 1, true);
 				Game.HUD.UpdateInventory();
+				// The items come first in the list: repellent and the four finders
+				if (ItemID <= HubShop.Item.Mayhem_Finder)
+					Game.HUD.ShowItemTutorial();
 				// Reselecting refreshes the colours, because the price or affordability may have
 				// just changed.
 				Select();

@@ -78,6 +78,7 @@ namespace TALBETRA.Entities.Objects.Pickups
                 Game.Players[obj.PlayerNo].UpdateInventory(0);
 
                 Game.HUD.UpdateInventory(true);
+                Game.HUD.ShowItemTutorial();
             }
         }
     }
