@@ -111,6 +111,20 @@ public class BossTests2
         Assert.True(rupert.Visible && rupert.CanControl && !rupert.ControllingSomething);
     }
 
+    // Issue 34: "And the one behind the hood is..." is answered at the unmask with the name of
+    // the player behind it, whose head shows with the hood down.
+    [Fact]
+    public void TheUnmaskShowsTheNameAndTheHeadOfThePlayerBehindTheHood()
+    {
+        var (game, wizard, rupert) = Unmasked();
+        var messages = Enumerable.Range(0, game.Layer_GUI.NumChildren).Select(i => game.Layer_GUI.GetChildAt(i))
+            .OfType<TALBETRA.UI.MessageFade>().Select(m => m.Text.DisplayedString);
+        Assert.Contains("Tester!?", messages);
+        Assert.Equal(2, wizard.Model.Anim.GetNode("head").CurrentFrame);
+        // His boss bar goes with him while there is a HUD (the next test's level has none)
+        wizard.Parent.RemoveChild(wizard);
+    }
+
     // A survivor falls to a killing hit (an AI player, he has no number of his own on the HUD),
     // and when both have fallen the Wizard has won and the exits open.
     [Fact]

@@ -146,6 +146,7 @@ namespace TALBETRA.Entities.Characters
                                                 Model.SetFrame(5);
                                                 Model.Anim.FrameLength = 0.02f;
                                                 UpdatePlayerNodes("p_");
+                                                ShowWhoIsBehindTheHood();
 
                                                 //Network
                                                 if (Game.Multiplayer) NetworkObjectEvent(NET_UNMASK, new object[] { (byte)i });

@@ -376,6 +376,19 @@ namespace TALBETRA.Entities.Characters
             }
         }
 
+        /// <summary>
+        /// At the unmask the player picked at his first defeat is the one behind the hood: the hood
+        /// comes down on his head, and his name answers MessageWho.
+        /// </summary>
+        void ShowWhoIsBehindTheHood()
+        {
+            CurrentHeadS = 2;
+
+            Player behind = Game.Players[ControllingPlayerNo];
+            MessageName = new MessageFade(Game, Language.DIALOG_FINALBOSS_NAME.Replace("^", behind.Name), 30, new Vector2f(Game.Size.X / 2, 340), null, 8000, true, 2, Fonts.GetFont(behind.NameFont));
+            Game.Layer_GUI.AddChild(MessageName, true, true);
+        }
+
         protected override void SetFinishingChar(Character obj)
         {
             base.SetFinishingChar(obj);

@@ -96,6 +96,7 @@ namespace TALBETRA.Entities.Characters
                     Model.SetFrame(5);
                     Model.Anim.FrameLength = 0.02f;
                     UpdatePlayerNodes("p_");
+                    ShowWhoIsBehindTheHood();
                     break;
                 case 23:
                     Appear(new SFML.System.Vector2f(args.ReadInt16(), args.ReadInt16()), false);
