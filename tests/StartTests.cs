@@ -248,6 +248,8 @@ public class StartTutorialTests
         game.Players.Add(game.Player);
         try
         {
+            // Prompts other tests' levels left (with a HUD a level change clears them)
+            game.ControlTutorials.ClearAll();
             game.ChangeLevel(Game.LEVEL.CHURCH);
             var prompts = Enumerable.Range(0, game.ControlTutorials.NumChildren).Select(i => game.ControlTutorials.GetChildAt(i))
                 .OfType<ControlTutorial>().Where(t => t.Instruction != null).Select(t => t.Instruction.DisplayedString);

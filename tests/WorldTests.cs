@@ -211,6 +211,8 @@ public class WorldTests
         var game = InLevel(Game.LEVEL.GRASSY_HILLS);
         int Prompts() => Enumerable.Range(0, game.ControlTutorials.NumChildren).Select(i => game.ControlTutorials.GetChildAt(i))
             .OfType<TALBETRA.UI.Components.ControlTutorial>().Count(t => t.Instruction != null && (t.Instruction.DisplayedString == Language.UI_TUT_ITEM_SELECT || t.Instruction.DisplayedString == Language.UI_TUT_ITEM_USE));
+        // Prompts other tests' levels left (with a HUD a level change clears them)
+        game.ControlTutorials.ClearAll();
         game.WithHUD(() =>
         {
             for (int n = 1; n <= 2; n++)
