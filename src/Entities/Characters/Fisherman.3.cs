@@ -52,6 +52,7 @@ namespace TALBETRA.Entities.Characters
             Attack = false;
 
             ((dynamic)Model).SetFrame(5);
+            Audio.PlaySound("voice/fisherman/roar.ogg", 3, 1, 1.5F);
 
             // Increase speed & acceleration
 
@@ -217,6 +218,13 @@ namespace TALBETRA.Entities.Characters
 
             if (!IsDead())
             {
+                // He grunts as the fish leaves his hand and as the enraged swing lands, once on
+                // each (PlaySFXThisFrame keeps a held frame from grunting again)
+                bool grunt = (Model.CurrentFrame == ANIM_THROW && Model.Anim.CurrentFrame == THROW_FISH_FRAME) || (Model.CurrentFrame == ANIM_MELEE && Model.Anim.CurrentFrame == MELEE_HIT_FRAME);
+                if (grunt && !PlaySFXThisFrame)
+                    Audio.PlaySound("voice/fisherman/grunt" + Utils.RandomInt(1, 3) + ".ogg", 3, -1, Audio.VolumeScaleBasedOnPos(X, Game.Camera), Utils.RandomInt(90, 110) / 100f);
+                PlaySFXThisFrame = grunt;
+
                 if (Model.CurrentFrame == ANIM_THROW)
                 {
                     // The host throws the fish at his target, once a throw; clients get it from
@@ -281,9 +289,39 @@ namespace TALBETRA.Entities.Characters
                 return;
             }
 
+            // Beaten, he kneels out of breath until a player finishes him: a puff each round of
+            // his panting, on its first frame (the finisher stops it)
+            if (Model.CurrentFrame == ANIM_FINISH_HIM)
+            {
+                if (Model.Anim.CurrentFrame == 1 && !PlaySFXThisFrame)
+                    SoundPuff = Audio.PlaySound(Utils.RandomInt(0, 1) == 1 ? "voice/fisherman/outOfBreath1.ogg" : "voice/fisherman/outOfBreath2.ogg", 3, 1, Audio.VolumeScaleBasedOnPos(X, Game.Camera) * SoundPuffVolume);
+                PlaySFXThisFrame = Model.Anim.CurrentFrame == 1;
+                return;
+            }
+
+            if (Model.CurrentFrame != ANIM_DEATH || FinishingChar == null)
+                return;
+
+            // The finisher plays inside his animation, with the player's head, hat and weapons
+            if (Model.Anim.CurrentFrame < Model.Anim.TotalFrames)
+                UpdatePlayerNodes();
+
+            // The blow tears his arm off: the finish-him sting, a heavy hit and the arm flying
+            // back from his shoulder
+            if (!PlaySFXThisFrame && Model.Anim.CurrentFrame == ARM_OFF_FRAME)
+            {
+                Vector2f shoulder = Position + new Vector2f(ArmGibPos.X * ScaleX, ArmGibPos.Y);
+                Audio.PlaySound(Assets.Music_Boss_FinishHimHit, 1, -1, 1f, 1f);
+                Audio.PlaySound("weapons/melee/sfx_melee_hit_big_1.ogg", 0, -1, 1.2f, 1.2f);
+                Audio.PlaySound("splat/sfx_splat_3.ogg", volume: 1.3f, pitch: 1.2f);
+                Bleed(DamageType.INSTANT_DEATH, shoulder);
+                Effects.Particles.Particle.SpawnParticle(shoulder, Game.Layer_Objects, Game, ObjectSpawnType.Character_Fisherman_Arm, Y, new MinMax(-40, 40), new MinMax(-1500, -1000), ScaleX == 1 ? new MinMax(-900, -600) : new MinMax(600, 900), 500, true, Game.Level.Mode == GameMode.BaseDefence, -1, true, false, ObjectSpawnType.Invalid, Game.Config.GibShadows, 0, -1, -1, 100, 255, 1, true, ScaleX == -1);
+            }
+            PlaySFXThisFrame = Model.Anim.CurrentFrame == ARM_OFF_FRAME;
+
             // The finisher's end, as the other bosses': the finishing player is handed back and a
             // main boss gives his rewards and the story progress.
-            if (Model.CurrentFrame != ANIM_DEATH || Model.Anim.CurrentFrame != Model.Anim.TotalFrames || FinishingChar == null)
+            if (Model.Anim.CurrentFrame != Model.Anim.TotalFrames)
                 return;
 
             Model.Anim.GotoAndStop(Model.Anim.TotalFrames);

@@ -72,6 +72,8 @@ namespace TALBETRA.Entities.Characters
         // The anim frames on which the fish leaves his hand and the enraged swing lands
         private const int THROW_FISH_FRAME = 5;
         private const int MELEE_HIT_FRAME = 5;
+        // The finisher's frame on which the blow tears his arm off
+        private const int ARM_OFF_FRAME = 20;
 
         private const int NET_DEATH = 20;
         private const int NET_THROW_FISH = 21;
