@@ -269,7 +269,7 @@ namespace TALBETRA.Levels
 			{
 				if(rupert.ShootHold) StartTutorials[0].ToggleShow(false);
 				if(rupert.Attack) StartTutorials[1].ToggleShow(false);
-				if(rupert.Model.CurrentFrame == Rupert.ANIM_EVADE) StartTutorials[2].ToggleShow(false);
+				if(rupert.Leaping || rupert.Model.CurrentFrame == Rupert.ANIM_EVADE) StartTutorials[2].ToggleShow(false);
 				if(StartTutorials.All(t => t.ScaleTarget == 0))
 				{
 					StartTutorials = null;
