@@ -496,16 +496,17 @@ namespace TALBETRA.Entities.Characters
             DamageResistanceMultiplier = 1;
 
             float speedMultiplier = 1;
-            // The two movement perks never stack; if p2_3_1 is set, p2_3_3 and the MoveSpeed stat
-            // are ignored. Example: p2_3_3 with MoveSpeed 10 gives 1.25 + 0.05 = 1.30.
-            if (Perks.p2_3_1)
-            {
-                speedMultiplier = 1.1f;
-            }
-            else if (Perks.p2_3_3)
+            // The two movement perks never stack: p2_3_3 (bought after p2_3_1) replaces p2_3_1's
+            // 1.1, and only it adds the MoveSpeed stat. Example: p2_3_3 with MoveSpeed 10 gives
+            // 1.25 + 0.05 = 1.30.
+            if (Perks.p2_3_3)
             {
                 speedMultiplier = 1.25f;
                 if (Perks.Stat_MoveSpeed != 0) speedMultiplier += 0.005f * Perks.Stat_MoveSpeed;
+            }
+            else if (Perks.p2_3_1)
+            {
+                speedMultiplier = 1.1f;
             }
 
             LeapForce = 1000;
