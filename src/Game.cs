@@ -1239,7 +1239,6 @@ namespace TALBETRA
             }
 
             player.SetCharacter(character);
-            character.SetPlayer(true, playerNo, !local);
             // Health goes with the player from level to level (at the start it is the save's); the
             // dead come back whole, and a mayhem round's health does not go back to the map.
             bool keepMapHealth = character == player.OverMapCharacter && AIManager != null && AIManager.SkipHealthTransferToOvermap;
@@ -1251,6 +1250,8 @@ namespace TALBETRA
             character.Health = Math.Min(health, character.HealthMax);
             if (keepMapHealth)
                 AIManager.SkipHealthTransferToOvermap = false;
+            // With the health it comes in with (a hurt one with Heal Dance is shown the dance)
+            character.SetPlayer(true, playerNo, !local);
             // A joining player's camera: the host's messages spawn it outside ChangeLevel.
             if (local && Multiplayer && !IsServer)
             {

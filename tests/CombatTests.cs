@@ -255,4 +255,43 @@ public class CombatTests
         });
         Assert.True(rupert.Health < rupert.HealthMax);
     }
+
+    // A new player in the fields with a save made ready first
+    static Rupert NewPlayer(Game game, System.Action<SaveData> ready = null)
+    {
+        game.Players.Clear();
+        var save = new Save(game).NewGame("Rupert");
+        ready?.Invoke(save);
+        game.Player = game.SpawnPlayer(0, -1, saveData: save);
+        return (Rupert)game.Player.Character;
+    }
+
+    [Fact]
+    public void HealDanceHealsAHurtPlayerChangingWayInTheFirstSecondsOfAFight()
+    {
+        var game = TestGame.InLevel(Game.LEVEL.GRASSY_HILLS);
+        var rupert = NewPlayer(game, save => save.Perks.p2_1_1 = true);
+        game.WithHUD(() =>
+        {
+            rupert.Health = rupert.HealthMax / 4;
+            // Back and forth, a change of way each tenth of a second; or standing still
+            uint Dance(float seconds, bool dancing = true)
+            {
+                uint health = rupert.Health;
+                for (int i = 0; i < seconds * 60; i++)
+                {
+                    rupert.MoveRight = dancing && i / 6 % 2 == 0;
+                    rupert.MoveLeft = dancing && !rupert.MoveRight;
+                    game.Step(1 / 60f);
+                }
+                return rupert.Health - health;
+            }
+
+            Assert.True(Dance(2) > 0);
+            Assert.Equal(0u, Dance(8.5f, false));
+            // 10 seconds in, the dance is over
+            Assert.Equal(0u, Dance(2));
+            Assert.True(rupert.Health < rupert.HealthMax);
+        });
+    }
 }

@@ -156,6 +156,10 @@ namespace TALBETRA.Entities.Characters
                     head.Rotation = Math.Max(-LookDownLimitHead, Math.Min(LookDownLimitHead, localAngle));
                 UpdateArmBackRotation();
             }
+
+            if (HealOnMoveDirChange)
+                UpdateHealDance(dt, owner);
+
         }
 
         /// <summary>
@@ -253,6 +257,46 @@ namespace TALBETRA.Entities.Characters
 
             if (canTurn)
                 ScaleX = AimAngle > 90 || AimAngle < -90 ? -1 : 1;
+        }
+
+        /// <summary>
+        /// Heal Dance (perk 12), on from the start of a fight (the constructor) until full health
+        /// (Heal) or death, glowing on his hearts. Each change of the way the owner moves that
+        /// comes within half a second of the last heals him (at most every HeadBopHealDelay);
+        /// 10 seconds in, the dance is over.
+        /// </summary>
+        private void UpdateHealDance(float dt, bool owner)
+        {
+            if (HealOnMoveDirChangeTimer == 0)
+            {
+                if (Game.Player.Character == this)
+                    Game.HUD?.ShowHealPerkEffect();
+                Game.HUD?.UpdatePlayerHUD();
+            }
+            HealOnMoveDirChangeTimer += dt;
+            LastMoveTime += dt;
+            HeadBopHealDelay -= dt;
+
+            Vector2i moveDir = new Vector2i(MoveRight ? 1 : MoveLeft ? -1 : 0, MoveDown ? 1 : MoveUp ? -1 : 0);
+            if (owner && moveDir != LastMoveDir && moveDir != new Vector2i())
+            {
+                // (-1,-1): no way moved yet this fight
+                if (LastMoveDir != new Vector2i(-1, -1) && LastMoveTime < 0.5f && HeadBopHealDelay <= 0)
+                {
+                    Heal(HealthMax / 50);
+                    HeadBopHealDelay = 0.2f;
+                }
+                LastMoveDir = moveDir;
+                LastMoveTime = 0;
+            }
+
+            if (HealOnMoveDirChangeTimer >= 10 && HealOnMoveDirChange)
+            {
+                HealOnMoveDirChange = false;
+                if (Game.Player.Character == this)
+                    Game.HUD?.HideHealPerkEffect();
+                Game.HUD?.UpdatePlayerHUD();
+            }
         }
 
         /// <summary>

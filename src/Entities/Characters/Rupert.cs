@@ -330,6 +330,8 @@ namespace TALBETRA.Entities.Characters
             // so its sidearm swap check finds Weapon_Sidearm still null and skips. The werewolf
             // and hat-based sidearm changes only happen on later calls.
             LoadSaveData(saveData);
+            // Heal Dance (perk 12) for the first seconds of a fight (Update); the hubs have none.
+            HealOnMoveDirChange = Perks.p2_1_1 && Game.CurrentLevel != Game.LEVEL.CHURCH && Game.CurrentLevel != Game.LEVEL.PUB;
 
             // Only true when there was no save data; the default IDs (sidearm 1, special 3, melee
             // 1) are used then.
