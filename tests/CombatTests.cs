@@ -6,6 +6,7 @@ using TALBETRA;
 using TALBETRA.Effects.Particles;
 using TALBETRA.Entities;
 using TALBETRA.Entities.Characters;
+using TALBETRA.Levels;
 using TALBETRA.Weapons;
 using TALBETRA.Weapons.Sidearms;
 using Xunit;
@@ -293,5 +294,56 @@ public class CombatTests
             Assert.Equal(0u, Dance(2));
             Assert.True(rupert.Health < rupert.HealthMax);
         });
+    }
+
+    [Fact]
+    public void MaggotsOnThePlayerHurtHim()
+    {
+        var game = TestGame.InLevel(Game.LEVEL.GRASSY_HILLS);
+        var rupert = NewPlayer(game);
+        game.WithHUD(() =>
+        {
+            for (int i = 0; i < 3; i++)
+                rupert.AddMaggot();
+            for (int i = 0; i < 90; i++)
+                game.Step(1 / 60f);
+            Assert.True(rupert.Health < rupert.HealthMax);
+        });
+    }
+
+    [Fact]
+    public void AKillOfTheStreakRunsOutAfterFiveSeconds()
+    {
+        var game = TestGame.InLevel(Game.LEVEL.GRASSY_HILLS);
+        // Perk 4's streak counts with picked-up weapon 8
+        var rupert = NewPlayer(game, save => { save.Perks.p1_1_3 = true; save.Weapon_SpecialID = 8; });
+        game.WithHUD(() =>
+        {
+            var zombie = SpawnZombie(game, rupert.Position + new Vector2f(300, 0));
+            zombie.Damage(zombie.HealthMax, DamageType.PISTOL, rupert);
+            Assert.Single(rupert.KillStreakTracker);
+            Assert.Equal(1, game.HUD.KillStreakCount);
+            for (int i = 0; i < 60 * 5.5; i++)
+                game.Step(1 / 60f);
+            Assert.Empty(rupert.KillStreakTracker);
+            Assert.Equal(0, game.HUD.KillStreakCount);
+        });
+    }
+
+    [Fact]
+    public void TheFoodCratesAuraHealsAHurtPlayerAgainAndAgain()
+    {
+        var game = BaseDefenceTests.Enter(Game.LEVEL.BASE_DEFENCE_FOREST, GameMode.BaseDefence);
+        var level = (BaseDefenceLevel)game.Level;
+        // The aura is a Base Defence upgrade (bu14)
+        game.Player.SaveData.BuildUpgrades.bu14 = true;
+        level.PlaceObject(ObjectSpawnType.Base_FoodCrate, new Vector2i(5, 5), 1, false, level.GridPosToPos(5, 5), 0);
+        var rupert = game.Player.Character;
+        rupert.Position = level.Grid[5][5].Position + new Vector2f(100, 50);
+        rupert.Health = rupert.HealthMax / 4;
+        // One heal each 5 seconds
+        for (int i = 0; i < 30 * 11; i++)
+            game.Step(1 / 30f);
+        Assert.Equal(rupert.HealthMax / 4 + 20000, rupert.Health);
     }
 }

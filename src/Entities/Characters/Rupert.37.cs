@@ -23,6 +23,9 @@ namespace TALBETRA.Entities.Characters
             if (IsDead() || Model.Anim == null)
                 return;
 
+            // The food crate's aura heals him again 2 seconds after its last heal (FoodCrate)
+            JustHealed += dt;
+
             Weapon_Melee?.Update(dt);
             Weapon.UpdateAnimation(dt);
             // Build mode's place swing (it places the object three quarters of the way through).
@@ -159,6 +162,23 @@ namespace TALBETRA.Entities.Characters
 
             if (HealOnMoveDirChange)
                 UpdateHealDance(dt, owner);
+
+            // Maggots on him bite, each for 200 a second, until a roll sheds them. The server
+            // hurts, as fire does.
+            if (MaggotCount > 0 && Game.IsServer && (MaggotDamageTimer += dt) >= 1)
+            {
+                MaggotDamageTimer -= 1;
+                Damage((uint)(200 * MaggotCount), DamageType.MAGGOT);
+            }
+
+            // Each kill of the streak counts for 5 seconds; the HUD shrinks its skull as it runs
+            // out.
+            int streak = KillStreakTracker.Count;
+            for (int i = 0; i < KillStreakTracker.Count; i++)
+                KillStreakTracker[i] -= dt;
+            KillStreakTracker.RemoveAll(time => time <= 0);
+            if (KillStreakTracker.Count != streak)
+                Game.HUD.UpdateKillStreakTracker(PlayerNo, KillStreakTracker.Count);
 
         }
 
