@@ -193,7 +193,6 @@ namespace TALBETRA.Entities.Characters
 					AimCurve.FadeSpeed = 0;
 					AimCurve.Thickness = 2;
 
-					UpdateAimLineColor();
 					// In WhenUsingController mode the line is built but only attached when the
 					// player last used a joystick, so ToggleAimline can attach it later.
 					if (Game.Config.AimLine != AimLineType.WhenUsingController ||
@@ -206,6 +205,7 @@ namespace TALBETRA.Entities.Characters
 						Game.Layer_OtherAbove.AddChild(AimCurve);
 
 						AimLineVisible = true;
+						UpdateAimLineColor();
 					}
 				}
 

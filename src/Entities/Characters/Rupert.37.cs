@@ -3,6 +3,8 @@ using SFML.System;
 using XInputDotNetPure;
 using TALBETRA.Display;
 using TALBETRA.Levels;
+using TALBETRA.Weapons.Sidearms;
+using TALBETRA.Weapons.Special;
 
 namespace TALBETRA.Entities.Characters
 {
@@ -180,6 +182,8 @@ namespace TALBETRA.Entities.Characters
             if (KillStreakTracker.Count != streak)
                 Game.HUD.UpdateKillStreakTracker(PlayerNo, KillStreakTracker.Count);
 
+            if (AimLineVisible)
+                UpdateAimLine();
         }
 
         /// <summary>
@@ -316,6 +320,45 @@ namespace TALBETRA.Entities.Characters
                 if (Game.Player.Character == this)
                     Game.HUD?.HideHealPerkEffect();
                 Game.HUD?.UpdatePlayerHUD();
+            }
+        }
+
+        /// <summary>
+        /// Lays the aim line (the Aim Line option, ToggleAimline) from the muzzle of the weapon in
+        /// hand along the aim, as far as ShootWeapon aims: 2200, or 400 for what is thrown or
+        /// sprayed. What falls shows instead the curve it flies to that point (AimCurve), laid
+        /// again when the muzzle or the aim moves. Hidden with the weapon.
+        /// </summary>
+        private void UpdateAimLine()
+        {
+            dynamic muzzle = Model.Anim.GetNode("armfront")?.GetNode(CurrentWeaponNodeName)?.GetNode(CurrentWeapon == 3 ? "throwable" : "projSpawnPos");
+            bool shown = muzzle != null && WeaponVisible() && !UsingMountedGun;
+            AimLine.Visible = shown && Weapon.IgnoreGravity;
+            AimCurve.Visible = shown && !Weapon.IgnoreGravity;
+            if (!shown)
+                return;
+
+            Vector2f tip = muzzle.GlobalPosition() - Game.Camera.Position;
+            Vector2f target = Utils.GetPointInDirection(tip, AimAngleTotal, CurrentWeapon == 3 || Weapon is Flamethrower || Weapon is AcidSpit ? 400 : 2200);
+            if (Weapon.IgnoreGravity)
+            {
+                AimLine.Position = tip;
+                AimLine.EndPoint = target;
+                return;
+            }
+            if (tip == TipLastPos && AimAngle == AimAngleLast)
+                return;
+            TipLastPos = tip;
+
+            // The projectile's flight (Projectile.Update) at the angle the weapon fires it at
+            double angle = Utils.ToRadians(Weapon.CalculateAngle(tip, target));
+            Vector2f velocity = new Vector2f((float)Math.Cos(angle), (float)Math.Sin(angle)) * Weapon.ProjectileSpeed.Max;
+            AimCurve.Clear(false);
+            AimCurve.ShiftTrail(tip);
+            for (Vector2f pos = tip; velocity.Y <= 0 || pos.Y < target.Y; AimCurve.AddTrail(pos))
+            {
+                velocity.Y += Game.Gravity * Weapon.ProjectileMass / 60;
+                pos += velocity / 60;
             }
         }
 
