@@ -302,7 +302,8 @@ namespace TALBETRA.Weapons
                     continue;
                 }
 
-                target.Damage(Damage, Weapon.DamageType, SourceObject, this);
+                // A teammate (hit with FriendlyFire) takes the weapon's FriendlyFireDamageMod of it
+                target.Damage(source != null && target.Team == source.Team ? (uint)(Damage * Weapon.FriendlyFireDamageMod) : Damage, Weapon.DamageType, SourceObject, this);
 
                 if (KnockBack != 0 && target is Character)
                     (target as Character).KnockBack(new Vector2f(Velocity.X < 0 ? -KnockBack : KnockBack, 0), KnockBackAnim);

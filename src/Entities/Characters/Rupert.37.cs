@@ -16,12 +16,16 @@ namespace TALBETRA.Entities.Characters
         /// while attack is held and fires the weapon in hand while shoot is held (once a press for
         /// a weapon that is not automatic, on release for a charged one), or digs with the shovel
         /// on a shot. A surfer rides (UpdateSurfing). Every copy then settles the recoil, points
-        /// the arms and head along the aim and shows the walk or idle pose.
+        /// the arms and head along the aim and shows the walk or idle pose. Then the timed parts:
+        /// Heal Dance, maggots biting, the kill streak running out, the idle think, the spitter
+        /// mask shutting, and the aim line laid. A downed one shows who can revive him.
         /// </summary>
         public override void Update(float dt)
         {
             base.Update(dt);
 
+            if (IsDead())
+                UpdateRevivePrompt();
             if (IsDead() || Model.Anim == null)
                 return;
 
@@ -182,6 +186,32 @@ namespace TALBETRA.Entities.Characters
             if (KillStreakTracker.Count != streak)
                 Game.HUD.UpdateKillStreakTracker(PlayerNo, KillStreakTracker.Count);
 
+            // Standing idle for 10 seconds he thinks, until he moves or acts; the owner tells the
+            // others.
+            if (owner)
+            {
+                ThinkTimer = (Model.CurrentFrame == ANIM_IDLE || Model.CurrentFrame == ANIM_THINK) && !IsTryingToMove() && !Shoot && !Attack ? ThinkTimer + dt : 0;
+                if (StartThinking != ThinkTimer >= 10)
+                {
+                    StartThinking = !StartThinking;
+                    if (Game.Multiplayer)
+                        NetworkObjectEvent(NET_THINK, StartThinking);
+                }
+            }
+            if ((Model.CurrentFrame == ANIM_IDLE && StartThinking) || (Model.CurrentFrame == ANIM_THINK && !StartThinking))
+            {
+                Model.SetFrame(StartThinking ? ANIM_THINK : ANIM_IDLE);
+                UpdateNodes();
+            }
+
+            // The spitter mask (AcidSpit opens it to charge and spit) shuts half a second after.
+            if (CurrentFacewearAnimFrame != 1 && !Weapon.Charging && (FacewearAnimResetCounter += dt) >= 0.5f)
+            {
+                FacewearAnimResetCounter = 0;
+                CurrentFacewearAnimFrame = 1;
+                UpdateNodes();
+            }
+
             if (AimLineVisible)
                 UpdateAimLine();
         }
@@ -321,6 +351,31 @@ namespace TALBETRA.Entities.Characters
                     Game.HUD?.HideHealPerkEffect();
                 Game.HUD?.UpdatePlayerHUD();
             }
+        }
+
+        /// <summary>
+        /// Over a downed player (or, with the Base Defence upgrade bu20, a downed survivor) the
+        /// Use buttons of the first two living players here within reach, who revive him with it
+        /// (Controls).
+        /// </summary>
+        private void UpdateRevivePrompt()
+        {
+            int found1 = -1, found2 = -1;
+            for (int i = 0; i < Game.Players.Count; i++)
+            {
+                // As Controls revives: a player of this machine, alive and free to move, within
+                // 100 of him lying knocked out
+                Rupert reviver = Game.Players[i]?.Character as Rupert;
+                if (reviver == null || reviver == this || reviver.AI != null || reviver.IsDead() || !reviver.CanMove || !reviver.Visible || (Game.Multiplayer && i != Game.ClientNo) ||
+                    Model.CurrentFrame != ANIM_KNOCKOUT || !Visible || Game.Level.Mode == GameMode.Surfing || Utils.Distance(Position, reviver.Position) > 100 ||
+                    (Game.AISurvivors.Contains(this) && !(Game.Level.Mode == GameMode.BaseDefence && (reviver.GetPlayer()?.SaveData?.BuildUpgrades?.bu20 ?? false))))
+                    continue;
+                if (found1 == -1)
+                    found1 = i;
+                else if (found2 == -1)
+                    found2 = i;
+            }
+            SetControlPrompt(found1, found2);
         }
 
         /// <summary>
