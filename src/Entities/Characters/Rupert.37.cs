@@ -3,6 +3,8 @@ using SFML.System;
 using XInputDotNetPure;
 using TALBETRA.Display;
 using TALBETRA.Levels;
+using TALBETRA.Weapons.Sidearms;
+using TALBETRA.Weapons.Special;
 
 namespace TALBETRA.Entities.Characters
 {
@@ -15,14 +17,21 @@ namespace TALBETRA.Entities.Characters
         /// stabs with the held one, while shoot is held (once a press for
         /// a weapon that is not automatic, on release for a charged one), or digs with the shovel
         /// on a shot. A surfer rides (UpdateSurfing). Every copy then settles the recoil, points
-        /// the arms and head along the aim and shows the walk or idle pose.
+        /// the arms and head along the aim and shows the walk or idle pose. Then the timed parts:
+        /// Heal Dance, maggots biting, the kill streak running out, the idle think, the spitter
+        /// mask shutting, and the aim line laid. A downed one shows who can revive him.
         /// </summary>
         public override void Update(float dt)
         {
             base.Update(dt);
 
+            if (IsDead())
+                UpdateRevivePrompt();
             if (IsDead() || Model.Anim == null)
                 return;
+
+            // The food crate's aura heals him again 2 seconds after its last heal (FoodCrate)
+            JustHealed += dt;
 
             Weapon_Melee?.Update(dt);
             Weapon.UpdateAnimation(dt);
@@ -220,6 +229,55 @@ namespace TALBETRA.Entities.Characters
                     head.Rotation = Math.Max(-LookDownLimitHead, Math.Min(LookDownLimitHead, localAngle));
                 UpdateArmBackRotation();
             }
+
+            if (HealOnMoveDirChange)
+                UpdateHealDance(dt, owner);
+
+            // Maggots on him bite, each for 200 a second, until a roll sheds them. The server
+            // hurts, as fire does.
+            if (MaggotCount > 0 && Game.IsServer && (MaggotDamageTimer += dt) >= 1)
+            {
+                MaggotDamageTimer -= 1;
+                Damage((uint)(200 * MaggotCount), DamageType.MAGGOT);
+            }
+
+            // Each kill of the streak counts for 5 seconds; the HUD shrinks its skull as it runs
+            // out.
+            int streak = KillStreakTracker.Count;
+            for (int i = 0; i < KillStreakTracker.Count; i++)
+                KillStreakTracker[i] -= dt;
+            KillStreakTracker.RemoveAll(time => time <= 0);
+            if (KillStreakTracker.Count != streak)
+                Game.HUD.UpdateKillStreakTracker(PlayerNo, KillStreakTracker.Count);
+
+            // Standing idle for 10 seconds he thinks, until he moves or acts; the owner tells the
+            // others.
+            if (owner)
+            {
+                ThinkTimer = (Model.CurrentFrame == ANIM_IDLE || Model.CurrentFrame == ANIM_THINK) && !IsTryingToMove() && !Shoot && !Attack ? ThinkTimer + dt : 0;
+                if (StartThinking != ThinkTimer >= 10)
+                {
+                    StartThinking = !StartThinking;
+                    if (Game.Multiplayer)
+                        NetworkObjectEvent(NET_THINK, StartThinking);
+                }
+            }
+            if ((Model.CurrentFrame == ANIM_IDLE && StartThinking) || (Model.CurrentFrame == ANIM_THINK && !StartThinking))
+            {
+                Model.SetFrame(StartThinking ? ANIM_THINK : ANIM_IDLE);
+                UpdateNodes();
+            }
+
+            // The spitter mask (AcidSpit opens it to charge and spit) shuts half a second after.
+            if (CurrentFacewearAnimFrame != 1 && !Weapon.Charging && (FacewearAnimResetCounter += dt) >= 0.5f)
+            {
+                FacewearAnimResetCounter = 0;
+                CurrentFacewearAnimFrame = 1;
+                UpdateNodes();
+            }
+
+            if (AimLineVisible)
+                UpdateAimLine();
         }
 
         /// <summary>
@@ -317,6 +375,110 @@ namespace TALBETRA.Entities.Characters
 
             if (canTurn)
                 ScaleX = AimAngle > 90 || AimAngle < -90 ? -1 : 1;
+        }
+
+        /// <summary>
+        /// Heal Dance (perk 12), on from the start of a fight (the constructor) until full health
+        /// (Heal) or death, glowing on his hearts. Each change of the way the owner moves that
+        /// comes within half a second of the last heals him (at most every HeadBopHealDelay);
+        /// 10 seconds in, the dance is over.
+        /// </summary>
+        private void UpdateHealDance(float dt, bool owner)
+        {
+            if (HealOnMoveDirChangeTimer == 0)
+            {
+                if (Game.Player.Character == this)
+                    Game.HUD?.ShowHealPerkEffect();
+                Game.HUD?.UpdatePlayerHUD();
+            }
+            HealOnMoveDirChangeTimer += dt;
+            LastMoveTime += dt;
+            HeadBopHealDelay -= dt;
+
+            Vector2i moveDir = new Vector2i(MoveRight ? 1 : MoveLeft ? -1 : 0, MoveDown ? 1 : MoveUp ? -1 : 0);
+            if (owner && moveDir != LastMoveDir && moveDir != new Vector2i())
+            {
+                // (-1,-1): no way moved yet this fight
+                if (LastMoveDir != new Vector2i(-1, -1) && LastMoveTime < 0.5f && HeadBopHealDelay <= 0)
+                {
+                    Heal(HealthMax / 50);
+                    HeadBopHealDelay = 0.2f;
+                }
+                LastMoveDir = moveDir;
+                LastMoveTime = 0;
+            }
+
+            if (HealOnMoveDirChangeTimer >= 10 && HealOnMoveDirChange)
+            {
+                HealOnMoveDirChange = false;
+                if (Game.Player.Character == this)
+                    Game.HUD?.HideHealPerkEffect();
+                Game.HUD?.UpdatePlayerHUD();
+            }
+        }
+
+        /// <summary>
+        /// Over a downed player (or, with the Base Defence upgrade bu20, a downed survivor) the
+        /// Use buttons of the first two living players here within reach, who revive him with it
+        /// (Controls).
+        /// </summary>
+        private void UpdateRevivePrompt()
+        {
+            int found1 = -1, found2 = -1;
+            for (int i = 0; i < Game.Players.Count; i++)
+            {
+                // As Controls revives: a player of this machine, alive and free to move, within
+                // 100 of him lying knocked out
+                Rupert reviver = Game.Players[i]?.Character as Rupert;
+                if (reviver == null || reviver == this || reviver.AI != null || reviver.IsDead() || !reviver.CanMove || !reviver.Visible || (Game.Multiplayer && i != Game.ClientNo) ||
+                    Model.CurrentFrame != ANIM_KNOCKOUT || !Visible || Game.Level.Mode == GameMode.Surfing || Utils.Distance(Position, reviver.Position) > 100 ||
+                    (Game.AISurvivors.Contains(this) && !(Game.Level.Mode == GameMode.BaseDefence && (reviver.GetPlayer()?.SaveData?.BuildUpgrades?.bu20 ?? false))))
+                    continue;
+                if (found1 == -1)
+                    found1 = i;
+                else if (found2 == -1)
+                    found2 = i;
+            }
+            SetControlPrompt(found1, found2);
+        }
+
+        /// <summary>
+        /// Lays the aim line (the Aim Line option, ToggleAimline) from the muzzle of the weapon in
+        /// hand along the aim, as far as ShootWeapon aims: 2200, or 400 for what is thrown or
+        /// sprayed. What falls shows instead the curve it flies to that point (AimCurve), laid
+        /// again when the muzzle or the aim moves. Hidden with the weapon.
+        /// </summary>
+        private void UpdateAimLine()
+        {
+            dynamic muzzle = Model.Anim.GetNode("armfront")?.GetNode(CurrentWeaponNodeName)?.GetNode(CurrentWeapon == 3 ? "throwable" : "projSpawnPos");
+            bool shown = muzzle != null && WeaponVisible() && !UsingMountedGun;
+            AimLine.Visible = shown && Weapon.IgnoreGravity;
+            AimCurve.Visible = shown && !Weapon.IgnoreGravity;
+            if (!shown)
+                return;
+
+            Vector2f tip = muzzle.GlobalPosition() - Game.Camera.Position;
+            Vector2f target = Utils.GetPointInDirection(tip, AimAngleTotal, CurrentWeapon == 3 || Weapon is Flamethrower || Weapon is AcidSpit ? 400 : 2200);
+            if (Weapon.IgnoreGravity)
+            {
+                AimLine.Position = tip;
+                AimLine.EndPoint = target;
+                return;
+            }
+            if (tip == TipLastPos && AimAngle == AimAngleLast)
+                return;
+            TipLastPos = tip;
+
+            // The projectile's flight (Projectile.Update) at the angle the weapon fires it at
+            double angle = Utils.ToRadians(Weapon.CalculateAngle(tip, target));
+            Vector2f velocity = new Vector2f((float)Math.Cos(angle), (float)Math.Sin(angle)) * Weapon.ProjectileSpeed.Max;
+            AimCurve.Clear(false);
+            AimCurve.ShiftTrail(tip);
+            for (Vector2f pos = tip; velocity.Y <= 0 || pos.Y < target.Y; AimCurve.AddTrail(pos))
+            {
+                velocity.Y += Game.Gravity * Weapon.ProjectileMass / 60;
+                pos += velocity / 60;
+            }
         }
 
         /// <summary>
