@@ -12,12 +12,8 @@ using Xunit;
 // Wizard's last round and the hospital's Surgeon.
 public class BossTests2
 {
-    // A dead boss shows its finish-him frame; the player who comes to it is taken into the
-    // finishing move (hidden, without control) and let go when the move has played.
-    [Theory]
-    [InlineData(ObjectSpawnType.Character_Goliath, 6, 7, 0f)]
-    [InlineData(ObjectSpawnType.Character_SkeletonBoss, 7, 8, -300f)]
-    public void AFinishedOffBossTakesItsFinisherThroughTheFinishingMoveAndLetsHimGo(ObjectSpawnType type, int finishHim, int death, float finisherX)
+    // A new player alone on the hills, with no enemies but those a test spawns
+    static (Game, Character) AloneOnTheHills()
     {
         var game = TestGame.InLevel(Game.LEVEL.GRASSY_HILLS);
         game.AIManager?.StopAll();
@@ -26,7 +22,17 @@ public class BossTests2
         game.Player = new Player(null, new Save(game).NewGame("Rupert"));
         game.Players.Add(game.Player);
         game.SpawnPlayer(0, -1);
-        var rupert = game.Player.Character;
+        return (game, game.Player.Character);
+    }
+
+    // A dead boss shows its finish-him frame; the player who comes to it is taken into the
+    // finishing move (hidden, without control) and let go when the move has played.
+    [Theory]
+    [InlineData(ObjectSpawnType.Character_Goliath, 6, 7, 0f)]
+    [InlineData(ObjectSpawnType.Character_SkeletonBoss, 7, 8, -300f)]
+    public void AFinishedOffBossTakesItsFinisherThroughTheFinishingMoveAndLetsHimGo(ObjectSpawnType type, int finishHim, int death, float finisherX)
+    {
+        var (game, rupert) = AloneOnTheHills();
         Audio.PlayMusic(Assets.Music_Boss);
 
         var boss = (Boss)game.AIManager.SpawnEnemy(type, new Vector2f(1500, 800), true);
@@ -46,6 +52,42 @@ public class BossTests2
         Assert.True(rupert.Visible);
         Assert.True(rupert.CanControl);
         Assert.True(rupert.CanTakeDamage);
+    }
+
+    // Goliath punches the player in front of him and walks on; hurt, he eats a zombie in front of
+    // him, spits it out at the player and walks on again.
+    [Fact]
+    public void GoliathPunchesThePlayerInFrontOfHimAndSpitsAnEatenZombieAtHim()
+    {
+        var (game, rupert) = AloneOnTheHills();
+        var goliath = (Goliath)game.AIManager.SpawnEnemy(ObjectSpawnType.Character_Goliath, new Vector2f(1500, 800), true);
+
+        game.WithHUD(() =>
+        {
+            rupert.Position = goliath.Position + new Vector2f(250, 0);
+            uint health = rupert.Health;
+            for (int i = 0; i < 300 && rupert.Health == health; i++)
+                game.Step(1 / 60f);
+            Assert.True(rupert.Health < health);
+            for (int i = 0; i < 120 && goliath.Attacking; i++)
+                game.Step(1 / 60f);
+            Assert.Equal(1, goliath.Model.CurrentFrame);
+
+            rupert.Position = goliath.Position + new Vector2f(1200 * goliath.ScaleX, 0);
+            goliath.Damage(30000, DamageType.BLUNT, rupert);
+            var zombie = game.AIManager.SpawnEnemy(ObjectSpawnType.Character_Zombie, goliath.Position + new Vector2f(150 * goliath.ScaleX, 0), true);
+            for (int i = 0; i < 300 && goliath.Model.CurrentFrame != 8; i++)
+                game.Step(1 / 60f);
+            Assert.Equal(8, goliath.Model.CurrentFrame);
+            Assert.True(zombie.IsDead());
+            // (the spitter's fire gap is a timer on the clock, so the steps take their time)
+            health = rupert.Health;
+            for (int i = 0; i < 600 && goliath.Model.CurrentFrame != 1; i++, System.Threading.Thread.Sleep(5))
+                game.Step(1 / 60f);
+            Assert.True(rupert.Health < health);
+            Assert.Equal(1, goliath.Model.CurrentFrame);
+            Assert.True(goliath.CanMove);
+        });
     }
 
     // The Wizard killed and finished by the player alone, who is the Wizard after the unmask:
