@@ -69,11 +69,11 @@ public class BossTests2
             for (int i = 0; i < 300 && rupert.Health == health; i++)
                 game.Step(1 / 60f);
             Assert.True(rupert.Health < health);
+            rupert.Position = goliath.Position + new Vector2f(1200, 0);
             for (int i = 0; i < 120 && goliath.Attacking; i++)
                 game.Step(1 / 60f);
             Assert.Equal(1, goliath.Model.CurrentFrame);
 
-            rupert.Position = goliath.Position + new Vector2f(1200 * goliath.ScaleX, 0);
             goliath.Damage(30000, DamageType.BLUNT, rupert);
             var zombie = game.AIManager.SpawnEnemy(ObjectSpawnType.Character_Zombie, goliath.Position + new Vector2f(150 * goliath.ScaleX, 0), true);
             for (int i = 0; i < 300 && goliath.Model.CurrentFrame != 8; i++)

@@ -51,8 +51,6 @@ namespace TALBETRA.Entities.Characters
                     {
                         PhysicalEntity t = i < Game.Players.Count ? Game.Players[i]?.Character : Game.AISurvivors[i - Game.Players.Count];
                         if (t == null || !t.CanTakeDamage || t.IsDead() || (t.X - X) * ScaleX < 0 || Math.Abs(t.X - X) > 320f || Math.Abs(t.Y - Y) > 142f) continue;
-
-                        (t as Character)?.KnockBack(new Vector2f(1000f * ScaleX, GetActualVelocity(0.5f).Y), true);
                         t.Damage(PunchDamage, 0, this);
                         if (PlayedPunchSound == 0) Audio.PlaySound(Utils.RandomInt(0, 1) == 1 ? "weapons/melee/sfx_melee_hit_big_2.ogg" : "weapons/melee/sfx_melee_hit_big_3.ogg", 0, -1, Audio.VolumeScaleBasedOnPos(X, Game.Camera) * 1.2f, 0.9f);
                         PlayedPunchSound = 1;
