@@ -86,7 +86,7 @@ namespace TALBETRA.Entities.Characters
 
         public bool IsEating()
         {
-            return EatingCharStart || Model.Anim.CurrentFrame == 3;
+            return EatingCharStart || Model.CurrentFrame == ANIM_EAT;
         }
 
         private void CancelEating()
