@@ -105,13 +105,18 @@ namespace TALBETRA
 		Base_Shop,
 		Base_Dummy,
 		Base_Rock,
-		Base_Wall,
-		Base_Cannon,
-		Base_Block,
-		Base_Button,
-		Base_None,
 		Blood,
 		Character_Armored,
-		Character_Manhack
+		Character_Manhack,
+		/// <summary>
+		/// Markers over the base kinds above, not kinds of their own: Base_Wall to Base_Cannon are
+		/// the kinds counted for their price (BaseDefenceLevel.SpawnAmounts), Base_Block to
+		/// Base_Button the kinds build mode places and removes, and Base_None is no choice.
+		/// </summary>
+		Base_Wall = Base_SurvivorSpawn,
+		Base_Cannon = Base_Shop,
+		Base_Block = Base_Block1x1,
+		Base_Button = Base_Dummy,
+		Base_None = Invalid
 	}
 }

@@ -124,6 +124,62 @@ public class BaseDefenceTests
         rupert.SetBuildMode(false);
     }
 
+    // Points the build cursor at the middle of a cell, presses a control and lets its swing run
+    static void PressAt(Game game, BuildMode build, int x, int y, Mouse.Button control)
+    {
+        var level = (BaseDefenceLevel)game.Level;
+        var point = level.GridPosToPos(x + 0.5f, y - 0.5f) + game.Camera.Position;
+        game.MousePos = new Vector2i((int)point.X, (int)point.Y);
+        game.Step(1 / 30f);
+        build.Controls(control, false);
+        for (int i = 0; i < 10; i++)
+            game.Step(1 / 30f);
+    }
+
+    [Fact]
+    public void BuildModeRemovesAPlacedBlockButNotTheWorkbench()
+    {
+        var game = Enter(Game.LEVEL.BASE_DEFENCE_FOREST, GameMode.BaseDefence);
+        var level = (BaseDefenceLevel)game.Level;
+        var rupert = (Rupert)game.Player.Character;
+        rupert.UseKeyboard = true;
+        game.Player.SaveData.BuildUpgrades.bu01 = true;
+        level.PlaceObject(ObjectSpawnType.Base_Block1x1, new Vector2i(5, 3), 1, false, level.GridPosToPos(5, 3), 0);
+        rupert.SetBuildMode(true);
+        var build = game.HUD.BuildMode[0];
+
+        PressAt(game, build, 5, 3, Mouse.Button.Right);
+        Assert.Null(level.Grid[5][3]);
+        PressAt(game, build, 14, 0, Mouse.Button.Right);
+        Assert.IsType<Workbench>(level.Grid[14][0]);
+        rupert.SetBuildMode(false);
+    }
+
+    [Fact]
+    public void ASecondWeaponRackCostsMoreThanTheFirst()
+    {
+        var game = Enter(Game.LEVEL.BASE_DEFENCE_FOREST, GameMode.BaseDefence);
+        var level = (BaseDefenceLevel)game.Level;
+        var rupert = (Rupert)game.Player.Character;
+        rupert.UseKeyboard = true;
+        // Survivor spots and racks, no blocks
+        game.Player.SaveData.BuildUpgrades.bu16 = true;
+        game.Player.SaveData.BuildUpgrades.bu05 = true;
+        game.Player.Materials = 1300;
+        rupert.SetBuildMode(true);
+        var build = game.HUD.BuildMode[0];
+        // Back from the blocks, round past the locked items, is the rack
+        build.Controls(Keyboard.Key.Comma, false);
+        Assert.Equal(ObjectSpawnType.Base_WeaponRack, build.SelectedItem);
+
+        PressAt(game, build, 5, 3, Mouse.Button.Left);
+        Assert.Equal(800, game.Player.Materials);
+        PressAt(game, build, 8, 3, Mouse.Button.Left);
+        Assert.IsType<BaseWeaponRack>(level.Grid[8][3]);
+        Assert.Equal(50, game.Player.Materials);
+        rupert.SetBuildMode(false);
+    }
+
     [Fact]
     public void ABaseLeftIsKeptInTheSaveAndComesBackAsItWas()
     {
