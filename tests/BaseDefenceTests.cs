@@ -196,29 +196,50 @@ public class BaseDefenceTests
     }
 
     [Fact]
-    public void AWaveEndsWhenItsZombiesAreDeadAndCountsAsCleared()
+    public void AWaveEndsWhenItsZombiesAreDeadCountsAsClearedAndSavesTheBase()
     {
+        TestGame.StartSteamStandIn();
         var game = Enter(Game.LEVEL.BASE_DEFENCE_FOREST, GameMode.BaseDefence);
-        var spawner = ((BaseDefenceLevel)game.Level).WaveSpawner;
-        // A short first wave
-        spawner.Waves[0].Encounter.SpawnInfo[0].Amount = 3;
-        spawner.Waves[0].Encounter.MinEnemies = 3;
-        spawner.RingBell();
-        for (int i = 0; i < 30 * 5 && !spawner.InBattle; i++)
-            game.Step(1 / 30f);
-        Assert.True(spawner.InBattle);
-
-        for (int i = 0; i < 30 * 20 && spawner.InBattle; i++)
+        var level = (BaseDefenceLevel)game.Level;
+        var spawner = level.WaveSpawner;
+        // The character picked on the character screen, one wave short of BD_WAVES20
+        game.Player.SaveID = 0;
+        Game.SteamworksEnabled = true;
+        Steamworks.SteamUserStats.SetStat("waves_cleared", 19);
+        try
         {
-            foreach (var zombie in game.Level.UpdateList.OfType<Zombie>().Where(z => !z.IsDead()).ToList())
-                zombie.Damage(zombie.HealthMax, DamageType.BLUNT);
-            game.Step(1 / 30f);
+            level.PlaceObject(ObjectSpawnType.Base_Block1x1, new Vector2i(5, 3), 1, false, level.GridPosToPos(5, 3), 0);
+            // A short first wave
+            spawner.Waves[0].Encounter.SpawnInfo[0].Amount = 3;
+            spawner.Waves[0].Encounter.MinEnemies = 3;
+            spawner.RingBell();
+            for (int i = 0; i < 30 * 5 && !spawner.InBattle; i++)
+                game.Step(1 / 30f);
+            Assert.True(spawner.InBattle);
+
+            for (int i = 0; i < 30 * 20 && spawner.InBattle; i++)
+            {
+                foreach (var zombie in game.Level.UpdateList.OfType<Zombie>().Where(z => !z.IsDead()).ToList())
+                    zombie.Damage(zombie.HealthMax, DamageType.BLUNT);
+                game.Step(1 / 30f);
+            }
+            Assert.False(spawner.InBattle);
+            Assert.Equal(1, spawner.LastWaveBeat);
+            Assert.Equal(1, game.Player.SaveData.Stats.WavesCleared);
+            // The next wave is still to come
+            Assert.True(spawner.Waves[0].Time > spawner.CurrentTime);
+
+            Assert.True(Steamworks.SteamUserStats.GetAchievement("BD_WAVES20", out bool achieved) && achieved);
+            // As the next start reads the save
+            string file = game.Player.SaveData.FileName;
+            var saved = new Save(game).LoadGame(file, Steamworks.SteamRemoteStorage.GetFileSize(file), false);
+            Assert.Equal(1u, saved.Bases[0].Wave);
+            Assert.Contains(saved.Bases[0].Objects, o => o.Type == ObjectSpawnType.Base_Block1x1 && o.X == 5 && o.Y == 3);
         }
-        Assert.False(spawner.InBattle);
-        Assert.Equal(1, spawner.LastWaveBeat);
-        Assert.Equal(1, game.Player.SaveData.Stats.WavesCleared);
-        // The next wave is still to come
-        Assert.True(spawner.Waves[0].Time > spawner.CurrentTime);
+        finally
+        {
+            Game.SteamworksEnabled = false;
+        }
     }
 
     [Fact]

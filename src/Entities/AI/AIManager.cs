@@ -916,7 +916,12 @@ namespace TALBETRA.Entities.AI
             int music = MusicOnClear != "" ? Assets.Music.IndexOf(MusicOnClear) : -1;
             MusicOnClear = "";
             if (music >= 0 && !Game.DISABLE_ENCOUNTER_MUSIC && (Audio.Music == null || Audio.Music.Name != Assets.Music[music]))
+            {
+                // A next wave that keeps this wave's track goes on from where it is left
+                if (Audio.Music != null && Audio.Music.Tracks.Count != 0)
+                    spawner.PrevMusicPos = Audio.Music.Tracks["main"].Track.PlayingOffset.AsMilliseconds();
                 Audio.PlayMusic(Assets.Music[music]);
+            }
             Game.Level.LightUpExits();
             (Game.Level as BaseDefenceLevel).CleanUpDecals();
 
@@ -929,11 +934,36 @@ namespace TALBETRA.Entities.AI
                     waves += wavesCleared;
                     SteamUserStats.SetStat("waves_cleared", waves);
                     SteamUserStats.UploadLeaderboardScore(Game.SteamLeaderboard_WavesCleared, ELeaderboardUploadScoreMethod.k_ELeaderboardUploadScoreMethodKeepBest, waves, new int[0], 0);
+                    if (waves >= 20 && SteamUserStats.GetAchievement("BD_WAVES200", out bool achieved) && !achieved)
+                    {
+                        SteamUserStats.SetAchievement("BD_WAVES20");
+                        if (waves >= 100)
+                        {
+                            SteamUserStats.SetAchievement("BD_WAVES100");
+                            if (waves >= 200) SteamUserStats.SetAchievement("BD_WAVES200");
+                        }
+                        SteamUserStats.StoreStats();
+                    }
                 }
+            }
+
+            // A wave of chickens alone whose blasts hit no base object
+            if (spawner.AchievTrack_Eggcellent)
+            {
+                spawner.AchievTrack_Eggcellent = false;
+                if (Game.SteamworksEnabled)
+                {
+                    SteamUserStats.SetAchievement("BD_EGGCELLENT_DEFENCE");
+                    SteamUserStats.StoreStats();
+                }
+                if (Game.Multiplayer && Game.Conn != null)
+                    Game.Conn.SendNetworkMiscEvent(MiscEventType.Achievement, (byte)0);
             }
 
             if (Game.Multiplayer && Game.Conn != null)
                 Game.Conn.SendNetworkMiscEvent(MiscEventType.DefenceWaveBreak, (byte)(music + 1), (byte)wavesCleared);
+
+            Game.Save.SaveGames(true, true);
         }
 
         // The tower bridge: the bosses are down
