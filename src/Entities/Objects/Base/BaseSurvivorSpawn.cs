@@ -393,6 +393,7 @@ namespace TALBETRA.Entities.Objects.Base
                 Survivor.Model.Anim.PlayInReverse = true;
                 Survivor.Model.Anim.GotoAndPlay(Survivor.Model.Anim.TotalFrames);
                 Audio.PlaySound("misc/PoofReverse.ogg", volume: 0.5f * Audio.VolumeScaleBasedOnPos(Survivor.X, Game.Camera), pitch: 1.0f);
+                Survivor.NetworkObjectEvent(BaseSurvivor.NET_TELEPORT_IN);
             }
 
             // Sent after the health and facing are set, so clients get the final look.
