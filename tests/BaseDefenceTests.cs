@@ -86,6 +86,18 @@ public class BaseDefenceTests
         menu.Close();
     }
 
+    // Points the build cursor at the middle of a cell, presses a control and lets its swing run
+    static void PressAt(Game game, BuildMode build, int x, int y, Mouse.Button control)
+    {
+        var level = (BaseDefenceLevel)game.Level;
+        var point = level.GridPosToPos(x + 0.5f, y - 0.5f) + game.Camera.Position;
+        game.MousePos = new Vector2i((int)point.X, (int)point.Y);
+        game.Step(1 / 30f);
+        build.Controls(control, false);
+        for (int i = 0; i < 10; i++)
+            game.Step(1 / 30f);
+    }
+
     [Fact]
     public void BuildModePutsTheBlockWhereThePointerIsAndSpendsItsPrice()
     {
@@ -99,41 +111,18 @@ public class BaseDefenceTests
         rupert.SetBuildMode(true);
         var build = game.HUD.BuildMode[0];
 
-        // Points at the middle of a free cell, clicks and lets the place swing run
-        void Place(int x, int y)
-        {
-            var point = level.GridPosToPos(x + 0.5f, y - 0.5f) + game.Camera.Position;
-            game.MousePos = new Vector2i((int)point.X, (int)point.Y);
-            game.Step(1 / 30f);
-            build.Controls(Mouse.Button.Left, false);
-            for (int i = 0; i < 10; i++)
-                game.Step(1 / 30f);
-        }
-
-        Place(5, 3);
+        PressAt(game, build, 5, 3, Mouse.Button.Left);
         Assert.Equal(build.SelectedItem, level.Grid[5][3].SpawnType);
         Assert.Equal(3, game.Player.Materials);
         // Too few materials: nothing is put down
-        Place(7, 3);
+        PressAt(game, build, 7, 3, Mouse.Button.Left);
         Assert.Null(level.Grid[7][3]);
         // Cheap blocks: 2
         game.Player.SaveData.BuildUpgrades.bu02 = true;
-        Place(7, 3);
+        PressAt(game, build, 7, 3, Mouse.Button.Left);
         Assert.NotNull(level.Grid[7][3]);
         Assert.Equal(1, game.Player.Materials);
         rupert.SetBuildMode(false);
-    }
-
-    // Points the build cursor at the middle of a cell, presses a control and lets its swing run
-    static void PressAt(Game game, BuildMode build, int x, int y, Mouse.Button control)
-    {
-        var level = (BaseDefenceLevel)game.Level;
-        var point = level.GridPosToPos(x + 0.5f, y - 0.5f) + game.Camera.Position;
-        game.MousePos = new Vector2i((int)point.X, (int)point.Y);
-        game.Step(1 / 30f);
-        build.Controls(control, false);
-        for (int i = 0; i < 10; i++)
-            game.Step(1 / 30f);
     }
 
     [Fact]
