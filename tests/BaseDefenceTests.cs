@@ -86,6 +86,18 @@ public class BaseDefenceTests
         menu.Close();
     }
 
+    // Points the build cursor at the middle of a cell, presses a control and lets its swing run
+    static void PressAt(Game game, BuildMode build, int x, int y, Mouse.Button control)
+    {
+        var level = (BaseDefenceLevel)game.Level;
+        var point = level.GridPosToPos(x + 0.5f, y - 0.5f) + game.Camera.Position;
+        game.MousePos = new Vector2i((int)point.X, (int)point.Y);
+        game.Step(1 / 30f);
+        build.Controls(control, false);
+        for (int i = 0; i < 10; i++)
+            game.Step(1 / 30f);
+    }
+
     [Fact]
     public void BuildModePutsTheBlockWhereThePointerIsAndSpendsItsPrice()
     {
@@ -99,28 +111,61 @@ public class BaseDefenceTests
         rupert.SetBuildMode(true);
         var build = game.HUD.BuildMode[0];
 
-        // Points at the middle of a free cell, clicks and lets the place swing run
-        void Place(int x, int y)
-        {
-            var point = level.GridPosToPos(x + 0.5f, y - 0.5f) + game.Camera.Position;
-            game.MousePos = new Vector2i((int)point.X, (int)point.Y);
-            game.Step(1 / 30f);
-            build.Controls(Mouse.Button.Left, false);
-            for (int i = 0; i < 10; i++)
-                game.Step(1 / 30f);
-        }
-
-        Place(5, 3);
+        PressAt(game, build, 5, 3, Mouse.Button.Left);
         Assert.Equal(build.SelectedItem, level.Grid[5][3].SpawnType);
         Assert.Equal(3, game.Player.Materials);
         // Too few materials: nothing is put down
-        Place(7, 3);
+        PressAt(game, build, 7, 3, Mouse.Button.Left);
         Assert.Null(level.Grid[7][3]);
         // Cheap blocks: 2
         game.Player.SaveData.BuildUpgrades.bu02 = true;
-        Place(7, 3);
+        PressAt(game, build, 7, 3, Mouse.Button.Left);
         Assert.NotNull(level.Grid[7][3]);
         Assert.Equal(1, game.Player.Materials);
+        rupert.SetBuildMode(false);
+    }
+
+    [Fact]
+    public void BuildModeRemovesAPlacedBlockButNotTheWorkbench()
+    {
+        var game = Enter(Game.LEVEL.BASE_DEFENCE_FOREST, GameMode.BaseDefence);
+        var level = (BaseDefenceLevel)game.Level;
+        var rupert = (Rupert)game.Player.Character;
+        rupert.UseKeyboard = true;
+        game.Player.SaveData.BuildUpgrades.bu01 = true;
+        level.PlaceObject(ObjectSpawnType.Base_Block1x1, new Vector2i(5, 3), 1, false, level.GridPosToPos(5, 3), 0);
+        rupert.SetBuildMode(true);
+        var build = game.HUD.BuildMode[0];
+
+        PressAt(game, build, 5, 3, Mouse.Button.Right);
+        Assert.Null(level.Grid[5][3]);
+        PressAt(game, build, 14, 0, Mouse.Button.Right);
+        Assert.IsType<Workbench>(level.Grid[14][0]);
+        rupert.SetBuildMode(false);
+    }
+
+    [Fact]
+    public void ASecondWeaponRackCostsMoreThanTheFirst()
+    {
+        var game = Enter(Game.LEVEL.BASE_DEFENCE_FOREST, GameMode.BaseDefence);
+        var level = (BaseDefenceLevel)game.Level;
+        var rupert = (Rupert)game.Player.Character;
+        rupert.UseKeyboard = true;
+        // Survivor spots and racks, no blocks
+        game.Player.SaveData.BuildUpgrades.bu16 = true;
+        game.Player.SaveData.BuildUpgrades.bu05 = true;
+        game.Player.Materials = 1300;
+        rupert.SetBuildMode(true);
+        var build = game.HUD.BuildMode[0];
+        // Back from the blocks, round past the locked items, is the rack
+        build.Controls(Keyboard.Key.Comma, false);
+        Assert.Equal(ObjectSpawnType.Base_WeaponRack, build.SelectedItem);
+
+        PressAt(game, build, 5, 3, Mouse.Button.Left);
+        Assert.Equal(800, game.Player.Materials);
+        PressAt(game, build, 8, 3, Mouse.Button.Left);
+        Assert.IsType<BaseWeaponRack>(level.Grid[8][3]);
+        Assert.Equal(50, game.Player.Materials);
         rupert.SetBuildMode(false);
     }
 
@@ -140,29 +185,50 @@ public class BaseDefenceTests
     }
 
     [Fact]
-    public void AWaveEndsWhenItsZombiesAreDeadAndCountsAsCleared()
+    public void AWaveEndsWhenItsZombiesAreDeadCountsAsClearedAndSavesTheBase()
     {
+        TestGame.StartSteamStandIn();
         var game = Enter(Game.LEVEL.BASE_DEFENCE_FOREST, GameMode.BaseDefence);
-        var spawner = ((BaseDefenceLevel)game.Level).WaveSpawner;
-        // A short first wave
-        spawner.Waves[0].Encounter.SpawnInfo[0].Amount = 3;
-        spawner.Waves[0].Encounter.MinEnemies = 3;
-        spawner.RingBell();
-        for (int i = 0; i < 30 * 5 && !spawner.InBattle; i++)
-            game.Step(1 / 30f);
-        Assert.True(spawner.InBattle);
-
-        for (int i = 0; i < 30 * 20 && spawner.InBattle; i++)
+        var level = (BaseDefenceLevel)game.Level;
+        var spawner = level.WaveSpawner;
+        // The character picked on the character screen, one wave short of BD_WAVES20
+        game.Player.SaveID = 0;
+        Game.SteamworksEnabled = true;
+        Steamworks.SteamUserStats.SetStat("waves_cleared", 19);
+        try
         {
-            foreach (var zombie in game.Level.UpdateList.OfType<Zombie>().Where(z => !z.IsDead()).ToList())
-                zombie.Damage(zombie.HealthMax, DamageType.BLUNT);
-            game.Step(1 / 30f);
+            level.PlaceObject(ObjectSpawnType.Base_Block1x1, new Vector2i(5, 3), 1, false, level.GridPosToPos(5, 3), 0);
+            // A short first wave
+            spawner.Waves[0].Encounter.SpawnInfo[0].Amount = 3;
+            spawner.Waves[0].Encounter.MinEnemies = 3;
+            spawner.RingBell();
+            for (int i = 0; i < 30 * 5 && !spawner.InBattle; i++)
+                game.Step(1 / 30f);
+            Assert.True(spawner.InBattle);
+
+            for (int i = 0; i < 30 * 20 && spawner.InBattle; i++)
+            {
+                foreach (var zombie in game.Level.UpdateList.OfType<Zombie>().Where(z => !z.IsDead()).ToList())
+                    zombie.Damage(zombie.HealthMax, DamageType.BLUNT);
+                game.Step(1 / 30f);
+            }
+            Assert.False(spawner.InBattle);
+            Assert.Equal(1, spawner.LastWaveBeat);
+            Assert.Equal(1, game.Player.SaveData.Stats.WavesCleared);
+            // The next wave is still to come
+            Assert.True(spawner.Waves[0].Time > spawner.CurrentTime);
+
+            Assert.True(Steamworks.SteamUserStats.GetAchievement("BD_WAVES20", out bool achieved) && achieved);
+            // As the next start reads the save
+            string file = game.Player.SaveData.FileName;
+            var saved = new Save(game).LoadGame(file, Steamworks.SteamRemoteStorage.GetFileSize(file), false);
+            Assert.Equal(1u, saved.Bases[0].Wave);
+            Assert.Contains(saved.Bases[0].Objects, o => o.Type == ObjectSpawnType.Base_Block1x1 && o.X == 5 && o.Y == 3);
         }
-        Assert.False(spawner.InBattle);
-        Assert.Equal(1, spawner.LastWaveBeat);
-        Assert.Equal(1, game.Player.SaveData.Stats.WavesCleared);
-        // The next wave is still to come
-        Assert.True(spawner.Waves[0].Time > spawner.CurrentTime);
+        finally
+        {
+            Game.SteamworksEnabled = false;
+        }
     }
 
     [Fact]
