@@ -111,6 +111,17 @@ public class BossTests2
         Assert.True(rupert.Visible && rupert.CanControl && !rupert.ControllingSomething);
     }
 
+    // The survivors walk in and shoot the player's Wizard: their shots go up to his hovering
+    // body and his health drops.
+    [Fact]
+    public void AfterTheUnmaskTheSurvivorsShootThePlayersWizard()
+    {
+        var (game, wizard, _) = Unmasked();
+        for (int i = 0; i < 1800 && wizard.Health == wizard.HealthMax; i++)
+            game.Step(1 / 30f);
+        Assert.True(wizard.Health < wizard.HealthMax);
+    }
+
     // A survivor falls to a killing hit (an AI player, he has no number of his own on the HUD),
     // and when both have fallen the Wizard has won and the exits open.
     [Fact]

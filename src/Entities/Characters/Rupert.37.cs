@@ -223,8 +223,8 @@ namespace TALBETRA.Entities.Characters
         /// <summary>
         /// The aim angle: from the front arm to the mouse for the keyboard player, the right stick
         /// for a pad player (the last aim is kept while the stick is at rest), turned towards the
-        /// target at AimAngleAISpeed for an AI. The character faces the side it aims at unless
-        /// an action holds its facing.
+        /// target at AimAngleAISpeed for an AI (a hovering Wizard's body is Z above his ground
+        /// point). The character faces the side it aims at unless an action holds its facing.
         /// </summary>
         private void UpdateAim(float dt, bool canTurn)
         {
@@ -233,7 +233,7 @@ namespace TALBETRA.Entities.Characters
             if (AI != null)
             {
                 if (AI.HasTarget())
-                    AimAngleAITarget = (float)Utils.GetAngle(Position, AI.Target.Position, true);
+                    AimAngleAITarget = (float)Utils.GetAngle(Position, AI.Target.Position + new Vector2f(0, (AI.Target as Wizard)?.Z ?? 0), true);
                 AimAngle = Utils.RotateTowards(AimAngle, AimAngleAITarget, AimAngleAISpeed * dt);
             }
             else if ((Game.LocalMultiplayer && PlayerNo != 0 || Game.TouchedJoystickLast) &&
