@@ -1052,6 +1052,8 @@ namespace TALBETRA
                     if (position != default(Vector2f) && Players[i].Character != null)
                         Players[i].Character.Position = position + new Vector2f(0, 40 * i);
                 }
+                // The HUD shows what this level has: the item bar, the perk shop, the kill streak...
+                HUD?.UpdateUI();
 
                 Camera.Stop();
                 if (LocalMultiplayer)

@@ -191,6 +191,23 @@ public class WorldTests
         });
     }
 
+    // A player alone has the item bar in the church, not in a fight, and again back in the church
+    [Fact]
+    public void TheItemBarGoesInAFightLevelAndComesBackInTheChurch()
+    {
+        var game = InLevel(Game.LEVEL.CHURCH);
+        game.WithHUD(() =>
+        {
+            Assert.True(game.HUD.Inventory.Visible);
+            game.Level.TransitionToLevel(Game.LEVEL.GRASSY_HILLS);
+            StepUntil(game, () => game.CurrentLevel == Game.LEVEL.GRASSY_HILLS && game.LoadingScreen == null);
+            Assert.False(game.HUD.Inventory.Visible);
+            game.Level.TransitionToLevel(Game.LEVEL.CHURCH);
+            StepUntil(game, () => game.CurrentLevel == Game.LEVEL.CHURCH && game.LoadingScreen == null);
+            Assert.True(game.HUD.Inventory.Visible);
+        });
+    }
+
     [Fact]
     public void AHatThrownOffIsPickedUpAsThatSameHat()
     {
