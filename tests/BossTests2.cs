@@ -153,7 +153,7 @@ public class BossTests2
         Assert.True(rupert.Visible && rupert.CanControl && !rupert.ControllingSomething);
     }
 
-    // Issue 34: "And the one behind the hood is..." is answered at the unmask with the name of
+    // "And the one behind the hood is..." is answered at the unmask with the name of
     // the player behind it, whose head shows with the hood down.
     [Fact]
     public void TheUnmaskShowsTheNameAndTheHeadOfThePlayerBehindTheHood()
@@ -165,6 +165,17 @@ public class BossTests2
         Assert.Equal(2, wizard.Model.Anim.GetNode("head").CurrentFrame);
         // His boss bar goes with him while there is a HUD (the next test's level has none)
         wizard.Parent.RemoveChild(wizard);
+    }
+
+    // The survivors walk in and shoot the player's Wizard: their shots go up to his hovering
+    // body and his health drops.
+    [Fact]
+    public void AfterTheUnmaskTheSurvivorsShootThePlayersWizard()
+    {
+        var (game, wizard, _) = Unmasked();
+        for (int i = 0; i < 1800 && wizard.Health == wizard.HealthMax; i++)
+            game.Step(1 / 30f);
+        Assert.True(wizard.Health < wizard.HealthMax);
     }
 
     // A survivor falls to a killing hit (an AI player, he has no number of his own on the HUD),
