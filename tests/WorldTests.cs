@@ -317,6 +317,23 @@ public class WorldTests
         });
     }
 
+    [Fact]
+    public void AnEncountersHuggerHasItsZonesHealth()
+    {
+        var game = InLevel(Game.LEVEL.GRASSY_HILLS);
+        var encounter = new Encounter(game, game.AIManager, 2);
+        encounter.SpawnInfo.Add(new EnemySpawnInfo() { Type = ObjectSpawnType.Character_Hugger, Amount = 1 });
+        game.WithHUD(() =>
+        {
+            game.AIManager.StartEncounter(encounter);
+            StepUntil(game, () => encounter.SpawnInfo[0].Spawned == 1, 60);
+            var hugger = game.Level.UpdateList.OfType<Hugger>().Single();
+            Assert.Equal(80000u, hugger.HealthMax);
+            Assert.Equal(hugger.HealthMax, hugger.Health);
+        });
+        game.AIManager.StopAll();
+    }
+
     // With the tower bridge cleared the map's bridge stands open: its port leads on to the
     // bridge, not to the sign that all five bosses must be dead
     [Fact]

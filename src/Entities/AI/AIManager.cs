@@ -321,6 +321,14 @@ namespace TALBETRA.Entities.AI
                 return null;
             enemy.SetDefaultAI();
 
+            // Special enemies have their encounter's zone's stats
+            if (enemy is Hugger && encounter != null)
+                (enemy as Hugger).SetDifficulty(encounter.ZoneID);
+            else if (enemy is Spitter && encounter != null)
+                (enemy as Spitter).SetDifficulty(encounter.ZoneID);
+            else if (enemy is Crusher && encounter != null)
+                (enemy as Crusher).SetDifficulty(encounter.ZoneID);
+
             // The group stands around the chosen point
             Vector2f pos = point.Position;
             if (groupIndex > 0)
