@@ -334,6 +334,39 @@ public class WorldTests
         game.AIManager.StopAll();
     }
 
+    [Fact]
+    public void AShroomOfAnEncounterGrowsOutOfTheGroundLiesDormantAndWalksOnceHit()
+    {
+        var game = InLevel(Game.LEVEL.GRASSY_HILLS);
+        var encounter = new Encounter(game, game.AIManager, 7);
+        // Rolled to come out of the ground by the players
+        encounter.SkeletonRiseChance = new MinMax(0);
+        encounter.SpawnInfo.Add(new EnemySpawnInfo() { Type = ObjectSpawnType.Character_Shroom, Amount = 1 });
+        game.WithHUD(() =>
+        {
+            game.AIManager.StartEncounter(encounter);
+            StepUntil(game, () => encounter.SpawnInfo[0].Spawned == 1, 60, 1 / 60f);
+            var shroom = game.Level.UpdateList.OfType<Shroom>().Single();
+            Assert.False(shroom.Visible);
+            Assert.False(shroom.CanMove);
+            // Out of reach of the player, by whom it would burst
+            var rupert = game.Player.Character;
+            shroom.Position = rupert.Position + new Vector2f(rupert.X > game.Level.Boundaries.Left + game.Level.Boundaries.Width / 2 ? -400 : 400, 0);
+
+            StepUntil(game, () => shroom.Model.CurrentFrame == 2, 600, 1 / 60f);
+            Assert.True(shroom.Visible);
+            Assert.Equal(2, shroom.Model.CurrentFrame);
+            StepUntil(game, () => false, 30, 1 / 60f);
+            Assert.False(shroom.CanMove);
+
+            shroom.Damage(1000, DamageType.BLUNT);
+            StepUntil(game, () => shroom.CanMove, 300, 1 / 60f);
+            Assert.True(shroom.CanMove);
+            Assert.Equal(1, shroom.Model.CurrentFrame);
+        });
+        game.AIManager.StopAll();
+    }
+
     // With the tower bridge cleared the map's bridge stands open: its port leads on to the
     // bridge, not to the sign that all five bosses must be dead
     [Fact]

@@ -341,9 +341,10 @@ namespace TALBETRA.Entities.AI
             if (dontMoveOnY != null && enemy.AI != null)
                 enemy.AI.DontMoveOnYAxisUntilDistance = dontMoveOnY.Random();
 
-            // Skeletons rise out of the ground when rolled, or when they would appear on the level
-            bool rise = false;
-            if (enemy is Skeleton && !(enemy is SpikeSkeleton))
+            // Skeletons rise out of the ground when rolled, or when they would appear on the level;
+            // a shroom grows out of it when rolled, and lies dormant where it would appear
+            bool rise = false, rolled = false;
+            if (enemy is Skeleton && !(enemy is SpikeSkeleton) || enemy is Shroom)
             {
                 if (encounter != null && encounter.SkeletonRiseChance != null && encounter.SkeletonRiseChance.Random() == 0)
                 {
@@ -352,7 +353,7 @@ namespace TALBETRA.Entities.AI
                     float left = Math.Max(view.Left, bounds.Left) + 60;
                     float right = Math.Min(view.Left + view.Width, bounds.Width > 0 ? bounds.Left + bounds.Width : view.Left + view.Width) - 60;
                     enemy.Position = new Vector2f(Utils.RandomInt(left, Math.Max(left, right)), Utils.RandomInt(bounds.Top + 30, bounds.Top + bounds.Height - 30));
-                    rise = true;
+                    rise = rolled = true;
                 }
                 else if (!point.OutsideLevel && !point.HasWalkTo)
                     rise = true;
@@ -380,8 +381,12 @@ namespace TALBETRA.Entities.AI
             if (encounter != null && enemy is Boss)
                 enemy.SetAsMainBoss(BossIcon(type), false);
 
-            if (rise)
+            if (rise && enemy is Skeleton)
                 (enemy as Skeleton).StartRising(Utils.RandomInt(10, 100) / 100f, false);
+            else if (rise && rolled)
+                (enemy as Shroom).SetInactiveAppear();
+            else if (rise)
+                (enemy as Shroom).SetInactive();
 
             Spawning.SendSpawnNetworkOutgoingMessage(Game, type, enemy);
 

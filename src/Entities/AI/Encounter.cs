@@ -69,7 +69,8 @@ namespace TALBETRA.Entities.AI
         public string CustomMusicOnClear = "";
 
         /// <summary>
-        /// Skeletons rise out of the ground near the players when a roll of this range gives 0.
+        /// Skeletons rise and shrooms grow out of the ground near the players when a roll of this
+        /// range gives 0.
         /// </summary>
         public MinMax SkeletonRiseChance;
         /// <summary>

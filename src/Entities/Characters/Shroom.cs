@@ -92,9 +92,9 @@ namespace TALBETRA.Entities.Characters
         {
             Visible = false;
 
-            // Utils.RandomInt(0, 400) / 100f gives a delay from 0 to 4 seconds in steps of 0.01;
+            // Utils.RandomInt(1, 400) / 100f gives a delay from 0.01 to 4 seconds in steps of 0.01;
             // e.g. 250 becomes 2.5.
-            AppearDelay = Utils.RandomInt(0, 400) / 100f;
+            AppearDelay = Utils.RandomInt(1, 400) / 100f;
 
             CanMove = false;
             IgnoreEntityCollision = true;
