@@ -367,6 +367,70 @@ public class WorldTests
         game.AIManager.StopAll();
     }
 
+    // An encounter from the map with a special event forced, and what of it is in the level
+    static T EventCharacterOfAnEncounter<T>(Game game, Game.SpecialEvent specialEvent) where T : Character
+    {
+        var map = Assert.IsType<OverMap>(game.Level);
+        var oldEvent = game.CurrentSpecialEvent;
+        game.CurrentSpecialEvent = specialEvent;
+        try
+        {
+            map.Encounter();
+            StepUntil(game, () => game.LoadingScreen != null, 600, 1 / 60f);
+            StepUntil(game, () => game.CurrentLevel != Game.LEVEL.OVERMAP && game.AIManager.CurrentEncounter != null);
+        }
+        finally { game.CurrentSpecialEvent = oldEvent; }
+        game.AIManager.StopAll();
+        return game.Level.UpdateList.OfType<T>().SingleOrDefault();
+    }
+
+    [Fact]
+    public void AtEasterAnEncountersLevelHasARabbitThatALeapCatchesForTheBunnyEars()
+    {
+        TestGame.InLevel(Game.LEVEL.GRASSY_HILLS).Player = null;
+        var game = InLevel(Game.LEVEL.OVERMAP);
+        var rabbit = EventCharacterOfAnEncounter<Rabbit>(game, Game.SpecialEvent.Easter);
+        Assert.NotNull(rabbit);
+        var rupert = (Rupert)game.Player.Character;
+        Assert.False(game.Player.SaveData.HatUnlocks[29]);
+        game.WithHUD(() =>
+        {
+            // The leap (Rupert.DoLeap); the rabbit is caught by it late in its flight
+            typeof(Rupert).GetMethod("DoLeap", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Invoke(rupert, new object[] { rupert.ScaleX, Rupert.ANIM_LEAP_FORWARD, false, false });
+            StepUntil(game, () => rupert.Model.Anim.CurrentFrame >= 18, 120, 1 / 60f);
+            Assert.True(rupert.Leaping);
+            rabbit.Position = rupert.Position;
+            StepUntil(game, () => rabbit.Parent == null, 3, 1 / 60f);
+        });
+        Assert.Null(rabbit.Parent);
+        Assert.True(game.Player.SaveData.HatUnlocks[29]);
+        Assert.Equal(1, game.Player.SaveData.Stats.RabbitsCaught);
+        // The next test's player has a new save
+        game.Players.Clear();
+        game.Player = null;
+    }
+
+    [Fact]
+    public void AtValentinesAnEncountersLevelHasACupidWhoseDeathGivesTheHalo()
+    {
+        TestGame.InLevel(Game.LEVEL.GRASSY_HILLS).Player = null;
+        var game = InLevel(Game.LEVEL.OVERMAP);
+        var cupid = EventCharacterOfAnEncounter<Cupid>(game, Game.SpecialEvent.Valentine);
+        Assert.NotNull(cupid);
+        // and another machine is sent a cupid to build
+        Assert.Equal(ObjectSpawnType.Character_Cupid, Spawning.GetObjectSpawnType(cupid));
+        Assert.False(game.Player.SaveData.HatUnlocks[34]);
+        game.WithHUD(() =>
+        {
+            cupid.Damage(cupid.HealthMax, DamageType.BLUNT);
+            StepUntil(game, () => game.Player.SaveData.HatUnlocks[34], 120, 1 / 60f);
+        });
+        Assert.True(game.Player.SaveData.HatUnlocks[34]);
+        game.Players.Clear();
+        game.Player = null;
+    }
+
     // With the tower bridge cleared the map's bridge stands open: its port leads on to the
     // bridge, not to the sign that all five bosses must be dead
     [Fact]

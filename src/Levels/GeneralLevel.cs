@@ -982,6 +982,22 @@ namespace TALBETRA.Levels
 			}
 		}
 
+		// Easter's rabbit or Valentine's cupid, somewhere on the level
+		public static void SpawnEventCharacter(Game Game)
+		{
+			ObjectSpawnType type;
+			if(Game.CurrentSpecialEvent == Game.SpecialEvent.Easter) type = ObjectSpawnType.Character_Rabbit;
+			else if(Game.CurrentSpecialEvent == Game.SpecialEvent.Valentine) type = ObjectSpawnType.Character_Cupid;
+			else return;
+
+			Character character = (Character)Spawning.Spawn(type, Game);
+			character.SetDefaultAI();
+			character.Position = new Vector2f(Utils.RandomInt(Game.Level.Boundaries.Left + 150, Game.Level.Boundaries.Left + Game.Level.Boundaries.Width - 150),
+				Utils.RandomInt(Game.Level.Boundaries.Top + 50, Game.Level.Boundaries.Top + Game.Level.Boundaries.Height - 50));
+			Game.Layer_Objects.AddChild(character);
+			Spawning.SendSpawnNetworkOutgoingMessage(Game, character);
+		}
+
 		// ------------------------------------------------ Zones -------------------------------------------------
 
 		protected void AddZone(params int[] points)

@@ -673,6 +673,7 @@ namespace TALBETRA.Levels
                     bool spawnPumpkins = pumpkinFacewear || (Game.CurrentSpecialEvent == Game.SpecialEvent.Halloween && Game.Player?.Progress != null && Game.Player.Progress.KilledMacheteSlingerAtDiff > -5);
                     if(spawnPumpkins)
                         GeneralLevel.SpawnRandomPumpkins(Game, zoneID, pumpkinFacewear && Game.CurrentSpecialEvent == Game.SpecialEvent.Halloween);
+                    GeneralLevel.SpawnEventCharacter(Game);
                     Game.AIManager.StartEncounter(Game.AIManager.GenerateEncounter(zoneID));
                     break;
                 }

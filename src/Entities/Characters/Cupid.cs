@@ -24,7 +24,7 @@ namespace TALBETRA.Entities.Characters
         public Cupid(Game game) : 
             base(game, Graphics.GetAnimatedSprite(game, @"character/cupid/cupid.xml", true))
         {
-            SpawnType = ObjectSpawnType.Character_Rabbit;
+            SpawnType = ObjectSpawnType.Character_Cupid;
 
             Collision_Body = new RectangleShape(new Vector2f(70, 130)) { Origin = new Vector2f(40, 210) }; 
             Collision_Base = new RectangleShape(new Vector2f(50, 15)) { Origin = new Vector2f(25, 10) };
@@ -69,9 +69,9 @@ namespace TALBETRA.Entities.Characters
         {
             base.AnimationUpdate(sender, e);
 
-            // Frame 2 of animation 14 plays once per death, so the sound, bleed, hat drop, unlock
-            // and coin release happen a single time.
-            if(Model.CurrentFrame == 2 && Model.Anim == 14)
+            // Frame 14 of the death animation (frame 2) plays once per death, so the sound, bleed,
+            // hat drop, unlock and coin release happen a single time.
+            if(Model.CurrentFrame == 2 && Model.Anim.CurrentFrame == 14)
             {
                 Audio.PlaySound("weapons/melee/sfx_melee_hit_1.ogg", 0, -1, 0.8f, 1.15f);
                 Bleed(DamageType.HEAVY_IMPACT, Position, 1);
