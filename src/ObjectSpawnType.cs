@@ -110,8 +110,6 @@ namespace TALBETRA
 		Base_Block,
 		Base_Button,
 		Base_None,
-		Blood,
-		Character_Armored,
-		Character_Manhack
+		Blood
 	}
 }

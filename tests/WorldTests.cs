@@ -431,6 +431,42 @@ public class WorldTests
         game.Player = null;
     }
 
+    [Fact]
+    public void ADoorAmbushOfLargeEnemiesBringsThem()
+    {
+        var game = InLevel(Game.LEVEL.GRASSY_HILLS);
+        var rupert = game.Player.Character;
+        var house = new TALBETRA.Entities.Objects.Building(game);
+        house.Setup(2);
+        house.Position = new Vector2f(game.Level.Boundaries.Left + game.Level.Boundaries.Width / 2, game.Level.Boundaries.Top);
+        game.Layer_Objects.AddChild(house);
+        game.WithHUD(() =>
+        {
+            // A knock is an ambush one time in four, and three ambushes in five are of large enemies
+            Encounter ambush = null;
+            for (int i = 0; i < 100 && ambush == null; i++)
+            {
+                var door = new TALBETRA.Entities.Objects.InteractDoor(game, house);
+                game.Layer_OtherAbove.AddChild(door, true);
+                door.Activate(rupert);
+                // It opens at 2 s, the ambush comes at 2.5 s
+                door.Update(2f);
+                door.Update(0.5f);
+                var encounter = game.AIManager.CurrentEncounter;
+                if (encounter != null && encounter.SpawnInfo[0].Type != ObjectSpawnType.Character_Hugger && encounter.SpawnInfo[0].Type != ObjectSpawnType.Character_Spitter)
+                    ambush = encounter;
+                else
+                    game.AIManager.StopAll();
+            }
+            Assert.NotNull(ambush);
+            StepUntil(game, () => game.AIManager.EnemyCount > 0, 12);
+            Assert.True(ambush.Running);
+            Assert.InRange(game.AIManager.EnemyCount, 1, (int)ambush.MaxEnemies);
+            Assert.All(game.Level.UpdateList.OfType<Character>().Where(c => c.Team != rupert.Team), c => Assert.IsAssignableFrom<ZombieModded>(c));
+        });
+        game.AIManager.StopAll();
+    }
+
     // With the tower bridge cleared the map's bridge stands open: its port leads on to the
     // bridge, not to the sign that all five bosses must be dead
     [Fact]

@@ -109,15 +109,16 @@ namespace TALBETRA.Entities.Objects
                             });
                             break;
                         default: // Large Enemies
-                            // Runners give a smaller wave of manhacks. Otherwise the wave is
-                            // armored enemies with larger caps.
+                            // Runners give a smaller wave of modded zombies (their arms spin
+                            // like blades). Otherwise the wave is armoured modded zombies with
+                            // larger caps.
                             bool runners = Utils.RandomInt(0, 2) == 0;
                             encounter.MaxEnemies = (uint)(runners ? 28 : 75);
                             encounter.MinEnemies = 15;
                             encounter.ForceSpawnAmount = 4;
                             encounter.SpawnInfo.Add(new EnemySpawnInfo()
                             {
-                                Type = runners ? ObjectSpawnType.Character_Manhack : ObjectSpawnType.Character_Armored,
+                                Type = runners ? ObjectSpawnType.Character_ZombieModded : ObjectSpawnType.Character_ZombieModdedPlusArmour,
                                 Amount = runners ? 45 : 120,
                                 Max = runners ? 28 : 75,
                                 GroupSize = new MinMax(1, 3),
