@@ -106,8 +106,6 @@ namespace TALBETRA
 		Base_Dummy,
 		Base_Rock,
 		Blood,
-		Character_Armored,
-		Character_Manhack,
 		/// <summary>
 		/// Markers over the base kinds above, not kinds of their own: Base_Wall to Base_Cannon are
 		/// the kinds counted for their price (BaseDefenceLevel.SpawnAmounts), Base_Block to

@@ -358,6 +358,156 @@ public class WorldTests
         });
     }
 
+    [Fact]
+    public void AnEncountersHuggerHasItsZonesHealth()
+    {
+        var game = InLevel(Game.LEVEL.GRASSY_HILLS);
+        var encounter = new Encounter(game, game.AIManager, 2);
+        encounter.SpawnInfo.Add(new EnemySpawnInfo() { Type = ObjectSpawnType.Character_Hugger, Amount = 1 });
+        game.WithHUD(() =>
+        {
+            game.AIManager.StartEncounter(encounter);
+            StepUntil(game, () => encounter.SpawnInfo[0].Spawned == 1, 60);
+            var hugger = game.Level.UpdateList.OfType<Hugger>().Single();
+            Assert.Equal(80000u, hugger.HealthMax);
+            Assert.Equal(hugger.HealthMax, hugger.Health);
+        });
+        game.AIManager.StopAll();
+    }
+
+    [Fact]
+    public void AShroomOfAnEncounterGrowsOutOfTheGroundLiesDormantAndWalksOnceHit()
+    {
+        var game = InLevel(Game.LEVEL.GRASSY_HILLS);
+        var encounter = new Encounter(game, game.AIManager, 7);
+        // Rolled to come out of the ground by the players
+        encounter.SkeletonRiseChance = new MinMax(0);
+        encounter.SpawnInfo.Add(new EnemySpawnInfo() { Type = ObjectSpawnType.Character_Shroom, Amount = 1 });
+        game.WithHUD(() =>
+        {
+            game.AIManager.StartEncounter(encounter);
+            StepUntil(game, () => encounter.SpawnInfo[0].Spawned == 1, 60, 1 / 60f);
+            var shroom = game.Level.UpdateList.OfType<Shroom>().Single();
+            Assert.False(shroom.Visible);
+            Assert.False(shroom.CanMove);
+            // Out of reach of the player, by whom it would burst
+            var rupert = game.Player.Character;
+            shroom.Position = rupert.Position + new Vector2f(rupert.X > game.Level.Boundaries.Left + game.Level.Boundaries.Width / 2 ? -400 : 400, 0);
+
+            StepUntil(game, () => shroom.Model.CurrentFrame == 2, 600, 1 / 60f);
+            Assert.True(shroom.Visible);
+            Assert.Equal(2, shroom.Model.CurrentFrame);
+            StepUntil(game, () => false, 30, 1 / 60f);
+            Assert.False(shroom.CanMove);
+
+            shroom.Damage(1000, DamageType.BLUNT);
+            StepUntil(game, () => shroom.CanMove, 300, 1 / 60f);
+            Assert.True(shroom.CanMove);
+            Assert.Equal(1, shroom.Model.CurrentFrame);
+        });
+        game.AIManager.StopAll();
+    }
+
+    // An encounter from the map with a special event forced, and what of it is in the level
+    static T EventCharacterOfAnEncounter<T>(Game game, Game.SpecialEvent specialEvent) where T : Character
+    {
+        var map = Assert.IsType<OverMap>(game.Level);
+        var oldEvent = game.CurrentSpecialEvent;
+        game.CurrentSpecialEvent = specialEvent;
+        try
+        {
+            map.Encounter();
+            StepUntil(game, () => game.LoadingScreen != null, 600, 1 / 60f);
+            StepUntil(game, () => game.CurrentLevel != Game.LEVEL.OVERMAP && game.AIManager.CurrentEncounter != null);
+        }
+        finally { game.CurrentSpecialEvent = oldEvent; }
+        game.AIManager.StopAll();
+        return game.Level.UpdateList.OfType<T>().SingleOrDefault();
+    }
+
+    [Fact]
+    public void AtEasterAnEncountersLevelHasARabbitThatALeapCatchesForTheBunnyEars()
+    {
+        TestGame.InLevel(Game.LEVEL.GRASSY_HILLS).Player = null;
+        var game = InLevel(Game.LEVEL.OVERMAP);
+        var rabbit = EventCharacterOfAnEncounter<Rabbit>(game, Game.SpecialEvent.Easter);
+        Assert.NotNull(rabbit);
+        var rupert = (Rupert)game.Player.Character;
+        Assert.False(game.Player.SaveData.HatUnlocks[29]);
+        game.WithHUD(() =>
+        {
+            // The leap (Rupert.DoLeap); the rabbit is caught by it late in its flight
+            typeof(Rupert).GetMethod("DoLeap", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Invoke(rupert, new object[] { rupert.ScaleX, Rupert.ANIM_LEAP_FORWARD, false, false });
+            StepUntil(game, () => rupert.Model.Anim.CurrentFrame >= 18, 120, 1 / 60f);
+            Assert.True(rupert.Leaping);
+            rabbit.Position = rupert.Position;
+            StepUntil(game, () => rabbit.Parent == null, 3, 1 / 60f);
+        });
+        Assert.Null(rabbit.Parent);
+        Assert.True(game.Player.SaveData.HatUnlocks[29]);
+        Assert.Equal(1, game.Player.SaveData.Stats.RabbitsCaught);
+        // The next test's player has a new save
+        game.Players.Clear();
+        game.Player = null;
+    }
+
+    [Fact]
+    public void AtValentinesAnEncountersLevelHasACupidWhoseDeathGivesTheHalo()
+    {
+        TestGame.InLevel(Game.LEVEL.GRASSY_HILLS).Player = null;
+        var game = InLevel(Game.LEVEL.OVERMAP);
+        var cupid = EventCharacterOfAnEncounter<Cupid>(game, Game.SpecialEvent.Valentine);
+        Assert.NotNull(cupid);
+        // and another machine is sent a cupid to build
+        Assert.Equal(ObjectSpawnType.Character_Cupid, Spawning.GetObjectSpawnType(cupid));
+        Assert.False(game.Player.SaveData.HatUnlocks[34]);
+        game.WithHUD(() =>
+        {
+            cupid.Damage(cupid.HealthMax, DamageType.BLUNT);
+            StepUntil(game, () => game.Player.SaveData.HatUnlocks[34], 120, 1 / 60f);
+        });
+        Assert.True(game.Player.SaveData.HatUnlocks[34]);
+        game.Players.Clear();
+        game.Player = null;
+    }
+
+    [Fact]
+    public void ADoorAmbushOfLargeEnemiesBringsThem()
+    {
+        var game = InLevel(Game.LEVEL.GRASSY_HILLS);
+        var rupert = game.Player.Character;
+        var house = new TALBETRA.Entities.Objects.Building(game);
+        house.Setup(2);
+        house.Position = new Vector2f(game.Level.Boundaries.Left + game.Level.Boundaries.Width / 2, game.Level.Boundaries.Top);
+        game.Layer_Objects.AddChild(house);
+        game.WithHUD(() =>
+        {
+            // A knock is an ambush one time in four, and three ambushes in five are of large enemies
+            Encounter ambush = null;
+            for (int i = 0; i < 100 && ambush == null; i++)
+            {
+                var door = new TALBETRA.Entities.Objects.InteractDoor(game, house);
+                game.Layer_OtherAbove.AddChild(door, true);
+                door.Activate(rupert);
+                // It opens at 2 s, the ambush comes at 2.5 s
+                door.Update(2f);
+                door.Update(0.5f);
+                var encounter = game.AIManager.CurrentEncounter;
+                if (encounter != null && encounter.SpawnInfo[0].Type != ObjectSpawnType.Character_Hugger && encounter.SpawnInfo[0].Type != ObjectSpawnType.Character_Spitter)
+                    ambush = encounter;
+                else
+                    game.AIManager.StopAll();
+            }
+            Assert.NotNull(ambush);
+            StepUntil(game, () => game.AIManager.EnemyCount > 0, 12);
+            Assert.True(ambush.Running);
+            Assert.InRange(game.AIManager.EnemyCount, 1, (int)ambush.MaxEnemies);
+            Assert.All(game.Level.UpdateList.OfType<Character>().Where(c => c.Team != rupert.Team), c => Assert.IsAssignableFrom<ZombieModded>(c));
+        });
+        game.AIManager.StopAll();
+    }
+
     // With the tower bridge cleared the map's bridge stands open: its port leads on to the
     // bridge, not to the sign that all five bosses must be dead
     [Fact]
