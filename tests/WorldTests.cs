@@ -436,9 +436,8 @@ public class WorldTests
         Assert.False(game.Player.SaveData.HatUnlocks[29]);
         game.WithHUD(() =>
         {
-            // The leap (Rupert.DoLeap); the rabbit is caught by it late in its flight
-            typeof(Rupert).GetMethod("DoLeap", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .Invoke(rupert, new object[] { rupert.ScaleX, Rupert.ANIM_LEAP_FORWARD, false, false });
+            // A tap of evade leaps; the rabbit is caught by it late in its flight
+            rupert.Leap = true;
             StepUntil(game, () => rupert.Model.Anim.CurrentFrame >= 18, 120, 1 / 60f);
             Assert.True(rupert.Leaping);
             rabbit.Position = rupert.Position;
