@@ -232,6 +232,25 @@ public class BaseDefenceTests
     }
 
     [Fact]
+    public void AWaveZombieThatWalksInWithNothingInSightComesForTheBase()
+    {
+        var game = Enter(Game.LEVEL.BASE_DEFENCE_FOREST, GameMode.BaseDefence);
+        var spawner = ((BaseDefenceLevel)game.Level).WaveSpawner;
+        // One zombie, walking in at an edge low down, where the base's walls hide the player
+        spawner.Waves[0].Encounter.SpawnInfo[0].Amount = 1;
+        spawner.Waves[0].Encounter.SpawnInfo[0].OverrideSpawnY = true;
+        spawner.Waves[0].Encounter.SpawnInfo[0].SpawnAtY = 900;
+        spawner.Waves[0].Encounter.MinEnemies = 1;
+        spawner.RingBell();
+
+        for (int i = 0; i < 30 * 20; i++)
+            game.Step(1 / 30f);
+        var zombie = game.Level.UpdateList.OfType<Zombie>().Single();
+        var walls = game.Level.CollisionList.OfType<BaseObject>().Where(b => b.CanTakeDamage);
+        Assert.True(walls.Min(w => Utils.Distance(w.Position, zombie.Position)) < 300);
+    }
+
+    [Fact]
     public void MayhemZombiesComeEndlesslyAndTargetThePlayerInTheirLevel()
     {
         // As OverMap's MINIGAME_MAYHEM encounter sets it up

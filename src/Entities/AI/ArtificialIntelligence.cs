@@ -233,7 +233,9 @@ namespace TALBETRA.Entities.AI
 
             foreach (Entity target in PossibleTargets(includeOthers))
             {
-                if (mustSee && !CanAlwaysSee && !CanSee(target.Position))
+                // A base object is part of the level's walls (BaseDefenceLevel.UpdateBaseCollision),
+                // so no line reaches it: it counts as seen
+                if (mustSee && !CanAlwaysSee && !(target is BaseObject) && !CanSee(target.Position))
                     continue;
                 float distance = Utils.Distance(Obj.Position, target.Position);
                 targets.Add(target);
