@@ -132,8 +132,8 @@ namespace TALBETRA.UI
                 if (Game.CurrentLevel == Game.LEVEL.PARLIAMENT_BUILDING && (Game.Level as ParliamentBuilding).Wizard.SpawnedAIPlayers)
                 {
                     (Game.Level as ParliamentBuilding).Wizard.SpawnedAIPlayers = false;
-                    Game.Players[1].Character.RemoveChild(Game.Players[1].Character);
-                    Game.Players[2].Character.RemoveChild(Game.Players[2].Character);
+                    Game.Players[1].Character.Parent?.RemoveChild(Game.Players[1].Character);
+                    Game.Players[2].Character.Parent?.RemoveChild(Game.Players[2].Character);
                     // Removes index 2 first so that index 1 still refers to the same player.
                     Game.Players.RemoveAt(2);
                     Game.Players.RemoveAt(1);
