@@ -197,8 +197,13 @@ public class BossTests2
             for (int i = 0; i < 300 && !level.CanLeave; i++)
                 game.Step(1 / 30f);
             Assert.True(level.CanLeave);
-            // His boss bar goes with him while there is a HUD (the next test's level has none)
-            wizard.Parent.RemoveChild(wizard);
+            // He walks out of a lit door (above its posts) onto the map as himself (his boss bar
+            // goes with the level while there is a HUD; the next test's level has none)
+            wizard.Position = new Vector2f(300, 700);
+            wizard.MoveLeft = true;
+            for (int i = 0; i < 600 && game.CurrentLevel != Game.LEVEL.OVERMAP; i++)
+                game.Step(1 / 30f);
+            Assert.Same(game.Player.OverMapCharacter, game.Player.Character);
         });
     }
 
