@@ -251,6 +251,31 @@ public class BaseDefenceTests
     }
 
     [Fact]
+    public void WaveZombiesAtTheBaseKickAWallDownAndLeaveItOnceBroken()
+    {
+        var game = Enter(Game.LEVEL.BASE_DEFENCE_FOREST, GameMode.BaseDefence);
+        var spawner = ((BaseDefenceLevel)game.Level).WaveSpawner;
+        // Worn down: 20 of a zombie's kicks (1000 each) break a wall
+        var walls = game.Level.CollisionList.OfType<BaseObject>().Where(b => b.CanTakeDamage).ToList();
+        foreach (var wall in walls)
+            wall.Health = 20000;
+        spawner.RingBell();
+
+        // The wave walks in and kicks the walls it runs into
+        BaseObject broken = null;
+        for (int i = 0; i < 30 * 20 && broken == null; i++)
+        {
+            game.Step(1 / 30f);
+            broken = walls.FirstOrDefault(w => w.IsDead());
+        }
+        Assert.NotNull(broken);
+        // Its kickers go for another
+        for (int i = 0; i < 30; i++)
+            game.Step(1 / 30f);
+        Assert.DoesNotContain(game.Level.UpdateList.OfType<Zombie>(), z => z.AI != null && z.AI.Target == broken);
+    }
+
+    [Fact]
     public void MayhemZombiesComeEndlesslyAndTargetThePlayerInTheirLevel()
     {
         // As OverMap's MINIGAME_MAYHEM encounter sets it up

@@ -39,7 +39,8 @@ namespace TALBETRA.Entities.AI
         public bool CanAlwaysSee = false;
         public bool FaceTarget = true;
         public bool LookAtTargetEnabled = true;
-        // Non-zero while kicking at a base wall: the target is kept until it changes
+        // Non-zero while kicking at a base wall (the character sets it on running into the wall):
+        // the target is kept until it changes or is destroyed, and is attacked unseen
         public int AttackingWall = 0;
 
         // --- Movement ---
@@ -170,11 +171,12 @@ namespace TALBETRA.Entities.AI
             if (Obj == null || Obj.IsDead() || WalkingIntoMap || Game.Level == null)
                 return;
 
-            if (SearchForTarget && !(AttackingWall != 0 && Target is BaseObject) && (!SearchForTargetOnlyWhenOnScreen || OnScreen()))
+            if (SearchForTarget && !(AttackingWall != 0 && Target is BaseObject && !(Target as BaseObject).IsDead()) && (!SearchForTargetOnlyWhenOnScreen || OnScreen()))
                 TargetClosestPlayer();
 
+            // The way to a base object leads up to the object itself, into its wall
             if (UseNavNodes && Target != null && !HasWaypoint && !OnlyMoveToWaypoints && Game.Level.NavNodes != null && Game.Level.NavNodes.Count != 0 && !CanSeeTarget())
-                CalculatePathTo(Target.Position, false);
+                CalculatePathTo(Target.Position, Target is BaseObject);
         }
 
         bool OnScreen()
@@ -605,11 +607,12 @@ namespace TALBETRA.Entities.AI
 
         // --- Attacking ---
 
-        // Sets the character's Attack flag while the target is within AttackRange and in sight;
-        // each attack is followed by AttackGap seconds in which the character cannot attack.
+        // Sets the character's Attack flag while the target is within AttackRange and in sight (or
+        // is the base wall being kicked); each attack is followed by AttackGap seconds in which the
+        // character cannot attack.
         protected virtual void CheckAttack()
         {
-            if (Target != null && Obj.CanAttack && InAttackRange() && CanSeeTarget())
+            if (Target != null && Obj.CanAttack && InAttackRange() && (AttackingWall != 0 || CanSeeTarget()))
             {
                 Obj.Attack = true;
                 if (!AttackGapTimerRunning && AttackGap != 0)
