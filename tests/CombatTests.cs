@@ -341,6 +341,22 @@ public class CombatTests
     }
 
     [Fact]
+    public void AZombieAloneComesForAStandingPlayerAndHurtsHim()
+    {
+        var game = TestGame.InLevel(Game.LEVEL.GRASSY_HILLS);
+        var rupert = NewPlayer(game);
+        game.AIManager = new TALBETRA.Entities.AI.AIManager(game);
+        game.AIManager.SpawnEnemy(ObjectSpawnType.Character_Zombie, rupert.Position + new Vector2f(600, 0));
+        // It walks up to him and swings till a blow (its 1000) lands
+        game.WithHUD(() =>
+        {
+            for (int i = 0; i < 30 * 10 && rupert.Health == rupert.HealthMax; i++)
+                game.Step(1 / 30f);
+        });
+        Assert.Equal(rupert.HealthMax - 1000, rupert.Health);
+    }
+
+    [Fact]
     public void ABatOfAnEncounterComesForThePlayerAndBitesHim()
     {
         var game = TestGame.InLevel(Game.LEVEL.GRASSY_HILLS);

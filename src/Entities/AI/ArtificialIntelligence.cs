@@ -78,7 +78,9 @@ namespace TALBETRA.Entities.AI
         public bool WalkingIntoMap = false;
 
         // --- Attacking ---
-        public Vector2f AttackRange = new Vector2f(150, 70);
+        // How close the target must be to attack; across no wider than Range, so a character that
+        // stops at Range (a zombie, 80 to 100 away) attacks from where its blow reaches
+        public Vector2f AttackRange = new Vector2f(100, 70);
         public bool AttackTargetWhenInRange = true;
         public bool AttackCheckOnUpdate = true;
         public bool ForceAttackNextFrame = false;
