@@ -265,7 +265,7 @@ public class CombatTests
     }
 
     [Fact]
-    public void AHuggerOnThePlayerBitesHimAndLetsGoOnceHitEnough()
+    public void AHuggerOnThePlayerBitesHimAndLetsGoOnceHeHasShotItEnough()
     {
         WithAnAngryHugger((game, rupert, hugger) =>
         {
@@ -279,11 +279,17 @@ public class CombatTests
                 game.Step(1 / 60f);
             Assert.Equal(health - hugger.Melee.Damage, rupert.Health);
 
-            // Hit (by a friend) for more than a fifth of its health it gives up; its push-off ends
-            // the hug
-            hugger.Damage(hugger.HealthMax / 2, DamageType.BLUNT, rupert);
-            for (int i = 0; i < 300 && rupert.EnemyOnTop != null; i++)
+            // He shoots it, pressing again and again (the pointer ahead of him; the gun's gap is a
+            // timer in real time): hit for more than a fifth of its health it gives up, and its
+            // push-off ends the hug
+            var point = rupert.Position + new Vector2f(400 * rupert.ScaleX, -64) + game.Camera.Position;
+            game.MousePos = new Vector2i((int)point.X, (int)point.Y);
+            var controls = typeof(Rupert).GetMethod("Controls", BindingFlags.NonPublic | BindingFlags.Instance);
+            for (int i = 0; i < 900 && rupert.EnemyOnTop != null; i++, System.Threading.Thread.Sleep(5))
+            {
+                controls.Invoke(rupert, new object[] { SFML.Window.Mouse.Button.Left, i % 2 == 0 });
                 game.Step(1 / 60f);
+            }
             Assert.Null(rupert.EnemyOnTop);
             Assert.True(rupert.CanMove && hugger.Visible && hugger.CanMove);
         });

@@ -255,7 +255,9 @@ namespace TALBETRA.Weapons
             {
                 PhysicalEntity target = level.CollisionList[i] as PhysicalEntity;
 
-                if (target == null || target == SourceObject || target.Collision_Body == null || !target.Visible ||
+                // What is hidden (the Wizard away, a skeleton yet to rise) is not hit; a
+                // hugger is hidden only while it holds a player, drawn on him, and is hit there
+                if (target == null || target == SourceObject || target.Collision_Body == null || (!target.Visible && !(target is Hugger)) ||
                     target.IgnoreProjectileCollision || target.IgnoreAllCollision || target.IsDead() || HitList.Contains(target))
                     continue;
 

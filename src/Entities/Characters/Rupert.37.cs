@@ -39,7 +39,9 @@ namespace TALBETRA.Entities.Characters
             BuildModeAnim?.Update(dt);
 
             bool owner = AI != null || (Player && (!Game.Multiplayer || BelongsToClient == Game.ClientNo));
-            bool busy = Leaping || Attacking || Model.CurrentFrame == ANIM_EVADE || EnemyOnTop != null || Surfing || UsingMountedGun;
+            // A hugged character still fires the weapon in hand (at the hugger over him, HuggerPounce)
+            bool handBusy = Leaping || Attacking || Model.CurrentFrame == ANIM_EVADE || Surfing || UsingMountedGun;
+            bool busy = handBusy || EnemyOnTop != null;
 
             if (Surfing)
                 UpdateSurfing(dt, owner);
@@ -122,7 +124,7 @@ namespace TALBETRA.Entities.Characters
                     Position = new Vector2f(Utils.StepTo(X, DigTargetPos.X, 300 * dt), Utils.StepTo(Y, DigTargetPos.Y, 300 * dt));
 
                 // --- Weapon ---
-                if (!busy && CanAimWeapon && !InBuildMode && !UsingShovel && !WeaponStab)
+                if (!handBusy && CanAimWeapon && !InBuildMode && !UsingShovel && !WeaponStab)
                 {
                     if (ThrowDynamite)
                     {
