@@ -379,6 +379,29 @@ public class CombatTests
         Assert.True(rupert.Health < rupert.HealthMax);
     }
 
+    [Fact]
+    public void ACrusherInRockRangeThrowsARockAndAngryChargesOnFrame8()
+    {
+        var game = TestGame.InLevel(Game.LEVEL.GRASSY_HILLS);
+        game.AIManager = new TALBETRA.Entities.AI.AIManager(game);
+        var rupert = NewPlayer(game);
+        var crusher = (Crusher)game.AIManager.SpawnEnemy(ObjectSpawnType.Character_Crusher, rupert.Position + new Vector2f(600, 0));
+        bool RockThrown() => game.Level.UpdateList.OfType<Projectile>().Any(p => p.SourceObject == crusher);
+        game.WithHUD(() =>
+        {
+            // 600 away, in his rocks' range (250 to 1000), he plays his throw and a rock flies
+            for (int i = 0; i < 30 * 10 && !RockThrown(); i++)
+                game.Step(1 / 30f);
+            Assert.Equal(4, crusher.Model.CurrentFrame);
+            Assert.True(RockThrown());
+            // At half health he enrages, runs at the player and charges on frame 8
+            crusher.Damage(crusher.HealthMax / 2, DamageType.BLUNT, rupert);
+            for (int i = 0; i < 30 * 20 && crusher.Model.CurrentFrame != 8; i++)
+                game.Step(1 / 30f);
+            Assert.Equal(8, crusher.Model.CurrentFrame);
+        });
+    }
+
     // A new player in the fields with a save made ready first
     static Rupert NewPlayer(Game game, System.Action<SaveData> ready = null)
     {

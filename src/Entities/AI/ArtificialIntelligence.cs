@@ -411,8 +411,13 @@ namespace TALBETRA.Entities.AI
             bool moveX = CanMoveLeftAndRight && Math.Abs(dx) > range.X;
             bool moveY = Math.Abs(dy) > range.Y && !(!HasWaypoint && DontMoveOnYAxisUntilDistance > 0 && Utils.Distance(Obj.Position, dest) > DontMoveOnYAxisUntilDistance);
 
-            Obj.MoveLeft = moveX && dx < 0;
-            Obj.MoveRight = moveX && dx > 0;
+            // Without left and right steering the character runs on the way it runs (the
+            // Crusher's charge, locked on his target, runs up to it or past it)
+            if (CanMoveLeftAndRight)
+            {
+                Obj.MoveLeft = moveX && dx < 0;
+                Obj.MoveRight = moveX && dx > 0;
+            }
             Obj.MoveUp = moveY && dy < 0;
             Obj.MoveDown = moveY && dy > 0;
 

@@ -37,7 +37,7 @@ namespace TALBETRA.Entities.Characters
                 if (Attack && !Attacking)
                 {
                     Attacking = true;
-                    Model.SetFrame(0, 8);
+                    Model.SetFrame(8, 0);
 
                     // Entity collision is ignored during the charge so other entities do not stop
                     // it. Hits are found by DoAttackDamage instead.
@@ -101,7 +101,7 @@ namespace TALBETRA.Entities.Characters
                     // requested.
                     if (!Attack)//Fire a Boulder
                     {
-                        Model.SetFrame(0, 4);
+                        Model.SetFrame(4, 0);
 
                         if (AI != null)
                         {
@@ -115,7 +115,7 @@ namespace TALBETRA.Entities.Characters
                     }
                     else//Charge
                     {
-                        Model.SetFrame(0, 3);
+                        Model.SetFrame(3, 0);
                     }
                 }
                 else
@@ -235,7 +235,7 @@ namespace TALBETRA.Entities.Characters
                     }
 
                     CanMove = false;
-                    Model.SetFrame(0, 5);
+                    Model.SetFrame(5, 0);
                 }
                 else
                 {
@@ -262,7 +262,7 @@ namespace TALBETRA.Entities.Characters
             // not stack.
             if (Model.Anim.CurrentFrame != 9)
             {
-                Model.SetFrame(0, 9);
+                Model.SetFrame(9, 0);
                 Audio.PlaySound("voice/crusher/roarQuick.ogg", 3, -1, Audio.VolumeScaleBasedOnPos(X, Game.Camera) * 1.5f, Utils.RandomInt(100, 115) / 100f);
             }
 
@@ -309,7 +309,7 @@ namespace TALBETRA.Entities.Characters
         {
             base.OnDeath(sourceObject, damageType);
 
-            Model.SetFrame(0, ANIM_RAGE_DEATH);
+            Model.SetFrame(ANIM_RAGE_DEATH, 0);
             Audio.PlaySound("voice/crusher/death.ogg", 3, -1, Audio.VolumeScaleBasedOnPos(X, Game.Camera) * 1.5f, Utils.RandomInt(95, 105) / 100f);
 
             // Each local player gets the unlock, and the achievement is set per player entry.
@@ -426,7 +426,7 @@ namespace TALBETRA.Entities.Characters
 
             // Frame 2 plays while calm and moving, driven by the synced movement.
             if (!Angry && IsMoving())
-                Model.SetFrame(0, 2);
+                Model.SetFrame(2, 0);
 
             return true;
         }
