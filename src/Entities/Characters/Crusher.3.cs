@@ -260,7 +260,7 @@ namespace TALBETRA.Entities.Characters
 
             // Frame 9 is the roar, so a roar already playing is not restarted and its sound does
             // not stack.
-            if (Model.Anim.CurrentFrame != 9)
+            if (Model.CurrentFrame != 9)
             {
                 Model.SetFrame(9, 0);
                 Audio.PlaySound("voice/crusher/roarQuick.ogg", 3, -1, Audio.VolumeScaleBasedOnPos(X, Game.Camera) * 1.5f, Utils.RandomInt(100, 115) / 100f);
