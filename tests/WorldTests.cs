@@ -464,9 +464,11 @@ public class WorldTests
         game.WithHUD(() =>
         {
             cupid.Damage(cupid.HealthMax, DamageType.BLUNT);
-            StepUntil(game, () => game.Player.SaveData.HatUnlocks[34], 120, 1 / 60f);
+            // Frames of 1/20 s, three of the clip's each; the body lies on until it goes
+            StepUntil(game, () => cupid.Parent == null, 300, 1 / 20f);
         });
         Assert.True(game.Player.SaveData.HatUnlocks[34]);
+        Assert.Single(game.Level.UpdateList.OfType<TALBETRA.Entities.Objects.Pickups.HatPickup>());
         game.Players.Clear();
         game.Player = null;
     }

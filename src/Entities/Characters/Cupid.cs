@@ -69,10 +69,11 @@ namespace TALBETRA.Entities.Characters
         {
             base.AnimationUpdate(sender, e);
 
-            // Frame 14 of the death animation (frame 2) plays once per death, so the sound, bleed,
-            // hat drop, unlock and coin release happen a single time.
+            // Frame 14 of the death animation (frame 2) plays once per death: the body lies on it,
+            // so the sound, bleed, hat drop, unlock and coin release happen a single time.
             if(Model.CurrentFrame == 2 && Model.Anim.CurrentFrame == 14)
             {
+                Model.Anim.Stop();
                 Audio.PlaySound("weapons/melee/sfx_melee_hit_1.ogg", 0, -1, 0.8f, 1.15f);
                 Bleed(DamageType.HEAVY_IMPACT, Position, 1);
                 // The hat is thrown toward the side the sprite faces, picked by the sign of
