@@ -453,6 +453,25 @@ public class CombatTests
     }
 
     [Fact]
+    public void APlayerInTheThinkPoseWhoPressesShootLeavesIt()
+    {
+        var game = TestGame.InLevel(Game.LEVEL.GRASSY_HILLS);
+        var rupert = NewPlayer(game);
+        game.WithHUD(() =>
+        {
+            // Ten seconds standing still
+            for (int i = 0; i < 30 * 11; i++)
+                game.Step(1 / 30f);
+            Assert.Equal(Rupert.ANIM_THINK, rupert.Model.CurrentFrame);
+            // The pistol fires once a press
+            typeof(Rupert).GetMethod("Controls", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(rupert, new object[] { SFML.Window.Mouse.Button.Left, true });
+            game.Step(1 / 30f);
+            game.Step(1 / 30f);
+            Assert.NotEqual(Rupert.ANIM_THINK, rupert.Model.CurrentFrame);
+        });
+    }
+
+    [Fact]
     public void TheFoodCratesAuraHealsAHurtPlayerAgainAndAgain()
     {
         var game = BaseDefenceTests.Enter(Game.LEVEL.BASE_DEFENCE_FOREST, GameMode.BaseDefence);

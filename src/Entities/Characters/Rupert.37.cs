@@ -254,7 +254,7 @@ namespace TALBETRA.Entities.Characters
             // others.
             if (owner)
             {
-                ThinkTimer = (Model.CurrentFrame == ANIM_IDLE || Model.CurrentFrame == ANIM_THINK) && !IsTryingToMove() && !Shoot && !Attack ? ThinkTimer + dt : 0;
+                ThinkTimer = (Model.CurrentFrame == ANIM_IDLE || Model.CurrentFrame == ANIM_THINK) && !IsTryingToMove() && !Shoot && !ShootHold && !Attack ? ThinkTimer + dt : 0;
                 if (StartThinking != ThinkTimer >= 10)
                 {
                     StartThinking = !StartThinking;
