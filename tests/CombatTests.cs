@@ -281,13 +281,15 @@ public class CombatTests
 
             // He shoots it, pressing again and again (the pointer ahead of him; the gun's gap is a
             // timer in real time): hit for more than a fifth of its health it gives up, and its
-            // push-off ends the hug
+            // push-off ends the hug; a blow during the push-off only hurts him
             var point = rupert.Position + new Vector2f(400 * rupert.ScaleX, -64) + game.Camera.Position;
             game.MousePos = new Vector2i((int)point.X, (int)point.Y);
             var controls = typeof(Rupert).GetMethod("Controls", BindingFlags.NonPublic | BindingFlags.Instance);
             for (int i = 0; i < 900 && rupert.EnemyOnTop != null; i++, System.Threading.Thread.Sleep(5))
             {
                 controls.Invoke(rupert, new object[] { SFML.Window.Mouse.Button.Left, i % 2 == 0 });
+                if (rupert.Model.CurrentFrame == 16)
+                    rupert.Damage(1, DamageType.BLUNT, hugger);
                 game.Step(1 / 60f);
             }
             Assert.Null(rupert.EnemyOnTop);
@@ -391,12 +393,14 @@ public class CombatTests
         var game = TestGame.InLevel(Game.LEVEL.GRASSY_HILLS);
         game.AIManager = new TALBETRA.Entities.AI.AIManager(game);
         var rupert = NewPlayer(game);
-        var crusher = (Crusher)game.AIManager.SpawnEnemy(ObjectSpawnType.Character_Crusher, rupert.Position + new Vector2f(600, 0));
+        var edge = game.Level.Boundaries.Left + game.Level.Boundaries.Width;
+        var crusher = (Crusher)game.AIManager.SpawnEnemy(ObjectSpawnType.Character_Crusher, new Vector2f(edge + 100, rupert.Y));
         bool RockThrown() => game.Level.UpdateList.OfType<Projectile>().Any(p => p.SourceObject == crusher);
         game.WithHUD(() =>
         {
-            // 600 away, in his rocks' range (250 to 1000), he plays his throw and a rock flies
-            for (int i = 0; i < 30 * 10 && !RockThrown(); i++)
+            // He walks in from outside the level's edge, and in his rocks' range (250 to 1000) he
+            // plays his throw and a rock flies
+            for (int i = 0; i < 30 * 20 && !RockThrown(); i++)
                 game.Step(1 / 30f);
             Assert.Equal(4, crusher.Model.CurrentFrame);
             Assert.True(RockThrown());

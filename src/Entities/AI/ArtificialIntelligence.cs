@@ -114,14 +114,14 @@ namespace TALBETRA.Entities.AI
         }
 
         // Called when the character is added to a layer. It comes for the closest player even
-        // when it does not search for targets itself (bats; callers clear this target to hold one)
+        // when it does not search for targets itself (bats; callers clear this target to hold one),
+        // also when it is added outside the level and walks in first (the Crusher)
         public virtual void OnObjAdded()
         {
             if (Game.Level != null && !Obj.IgnoreLevelBoundaries &&
                 (Obj.X < Game.Level.Boundaries.Left || Obj.X > Game.Level.Boundaries.Left + Game.Level.Boundaries.Width))
                 WalkingIntoMap = true;
-            else
-                TargetClosestPlayer();
+            TargetClosestPlayer();
         }
 
         public virtual void Update(float dt)

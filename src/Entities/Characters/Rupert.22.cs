@@ -16,14 +16,16 @@ namespace TALBETRA.Entities.Characters
         /// </summary>
         public void SetHuggerColor ( Color color ) {
 
+            // The outer model holds these parts only once a frame drawing them has been shown
+            // (the push-off frames, 16 and 17, are nested animations)
             if ( Model.CurrentFrame != ANIM_HUGGER_ATTACK ) {
 
-                Model.GetNode("hugger_body").Anim.SetColor(color);
-                Model.GetNode("hugger_head").Anim.SetColor(color);
-                Model.GetNode("hugger_armfront").Anim.SetColor(color);
-                Model.GetNode("hugger_armback").Anim.SetColor(color);
-                Model.GetNode("legsBack").Anim.SetColor(color);
-                Model.GetNode("legsFront").Anim.SetColor(color);
+                Model.GetNode("hugger_body")?.Anim.SetColor(color);
+                Model.GetNode("hugger_head")?.Anim.SetColor(color);
+                Model.GetNode("hugger_armfront")?.Anim.SetColor(color);
+                Model.GetNode("hugger_armback")?.Anim.SetColor(color);
+                Model.GetNode("legsBack")?.Anim.SetColor(color);
+                Model.GetNode("legsFront")?.Anim.SetColor(color);
 
             }
 
