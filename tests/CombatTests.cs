@@ -394,16 +394,17 @@ public class CombatTests
         game.AIManager = new TALBETRA.Entities.AI.AIManager(game);
         var rupert = NewPlayer(game);
         var edge = game.Level.Boundaries.Left + game.Level.Boundaries.Width;
+        rupert.Position = new Vector2f(edge - 600, rupert.Y);
         var crusher = (Crusher)game.AIManager.SpawnEnemy(ObjectSpawnType.Character_Crusher, new Vector2f(edge + 100, rupert.Y));
         bool RockThrown() => game.Level.UpdateList.OfType<Projectile>().Any(p => p.SourceObject == crusher);
         game.WithHUD(() =>
         {
-            // He walks in from outside the level's edge, and in his rocks' range (250 to 1000) he
-            // plays his throw and a rock flies
+            // He walks in from outside the level's edge, and then, in his rocks' range (250 to
+            // 1000), he plays his throw and a rock flies
             for (int i = 0; i < 30 * 20 && !RockThrown(); i++)
                 game.Step(1 / 30f);
             Assert.Equal(4, crusher.Model.CurrentFrame);
-            Assert.True(RockThrown());
+            Assert.True(RockThrown() && crusher.X < edge);
             // At half health he enrages, runs at the player and charges on frame 8
             crusher.Damage(crusher.HealthMax / 2, DamageType.BLUNT, rupert);
             for (int i = 0; i < 30 * 20 && crusher.Model.CurrentFrame != 8; i++)

@@ -76,6 +76,9 @@ namespace TALBETRA.Entities.AI
 
         // --- Walking in from outside the level ---
         public bool WalkingIntoMap = false;
+        // Walked in, it comes for the closest player as one added inside does, unless a caller
+        // has cleared its target meanwhile
+        bool TargetWhenWalkedIn = false;
 
         // --- Attacking ---
         // How close the target must be to attack; across no wider than Range, so a character that
@@ -114,14 +117,14 @@ namespace TALBETRA.Entities.AI
         }
 
         // Called when the character is added to a layer. It comes for the closest player even
-        // when it does not search for targets itself (bats; callers clear this target to hold one),
-        // also when it is added outside the level and walks in first (the Crusher)
+        // when it does not search for targets itself (bats; callers clear this target to hold one)
         public virtual void OnObjAdded()
         {
             if (Game.Level != null && !Obj.IgnoreLevelBoundaries &&
                 (Obj.X < Game.Level.Boundaries.Left || Obj.X > Game.Level.Boundaries.Left + Game.Level.Boundaries.Width))
-                WalkingIntoMap = true;
-            TargetClosestPlayer();
+                WalkingIntoMap = TargetWhenWalkedIn = true;
+            else
+                TargetClosestPlayer();
         }
 
         public virtual void Update(float dt)
@@ -192,6 +195,8 @@ namespace TALBETRA.Entities.AI
 
         public virtual void SetTarget(Entity target)
         {
+            if (target == null)
+                TargetWhenWalkedIn = false;
             if (target != Target)
             {
                 AttackingWall = 0;
@@ -446,7 +451,7 @@ namespace TALBETRA.Entities.AI
         // The character has walked in from outside the level
         protected virtual void WalkedIntoMap()
         {
-            if (SearchForTarget)
+            if (SearchForTarget || TargetWhenWalkedIn)
                 TargetClosestPlayer();
         }
 
