@@ -1229,6 +1229,8 @@ namespace TALBETRA
             }
             else
             {
+                // What was taken, bought or swapped in the last level goes into the save it is built from
+                player.UpdateSave(false);
                 character = new Rupert(this, player.SaveData);
                 // The players' side is team 1 (as their AI partners, survivors and base); the
                 // characters' default team is the enemies'.

@@ -413,6 +413,24 @@ public class CombatTests
         });
     }
 
+    [Fact]
+    public void ACrusherAddedBelowTheLevelWalksUpIntoItBeforeHeThrows()
+    {
+        var game = TestGame.InLevel(Game.LEVEL.GRASSY_HILLS);
+        game.AIManager = new TALBETRA.Entities.AI.AIManager(game);
+        var rupert = NewPlayer(game);
+        var bottom = game.Level.Boundaries.Top + game.Level.Boundaries.Height;
+        rupert.Position = new Vector2f(rupert.X, bottom - 20);
+        var crusher = (Crusher)game.AIManager.SpawnEnemy(ObjectSpawnType.Character_Crusher, new Vector2f(rupert.X + 500, bottom + 80));
+        game.WithHUD(() =>
+        {
+            for (int i = 0; i < 30 * 20 && !game.Level.UpdateList.OfType<Projectile>().Any(p => p.SourceObject == crusher); i++)
+                game.Step(1 / 30f);
+            Assert.Equal(4, crusher.Model.CurrentFrame);
+            Assert.True(crusher.Y <= bottom);
+        });
+    }
+
     // A new player in the fields with a save made ready first
     static Rupert NewPlayer(Game game, System.Action<SaveData> ready = null)
     {

@@ -44,6 +44,23 @@ public class WorldTests
             game.Step(dt);
     }
 
+    // What the player takes in a level (a rack's weapon, a halo) is his in the next, before any save
+    [Fact]
+    public void AWeaponAndAHatTakenInOneLevelAreHeldAndWornInTheNext()
+    {
+        var game = InLevel(Game.LEVEL.CHURCH);
+        var rupert = (Rupert)game.Player.Character;
+        game.WithHUD(() =>
+        {
+            rupert.ChangeSpecialWeapon(9, true, true);
+            rupert.ChangeHat(35);
+            game.ChangeLevel(Game.LEVEL.CHURCH_YARD);
+            var next = (Rupert)game.Player.Character;
+            Assert.NotSame(rupert, next);
+            Assert.Equal((9, 35), (next.Weapon_SpecialID, next.CurrentHat));
+        });
+    }
+
     [Fact]
     public void WalkingThroughTheChurchYardsGateLeadsOntoTheOverworldMap()
     {

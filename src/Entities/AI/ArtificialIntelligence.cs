@@ -121,7 +121,8 @@ namespace TALBETRA.Entities.AI
         public virtual void OnObjAdded()
         {
             if (Game.Level != null && !Obj.IgnoreLevelBoundaries &&
-                (Obj.X < Game.Level.Boundaries.Left || Obj.X > Game.Level.Boundaries.Left + Game.Level.Boundaries.Width))
+                (Obj.X < Game.Level.Boundaries.Left || Obj.X > Game.Level.Boundaries.Left + Game.Level.Boundaries.Width
+                || Obj.Y > Game.Level.Boundaries.Top + Game.Level.Boundaries.Height))
                 WalkingIntoMap = TargetWhenWalkedIn = true;
             else
                 TargetClosestPlayer();
@@ -434,7 +435,7 @@ namespace TALBETRA.Entities.AI
         {
             FloatRect bounds = Game.Level.Boundaries;
             // Inside once a little past the edge
-            if (Obj.X >= bounds.Left + 40 && Obj.X <= bounds.Left + bounds.Width - 40)
+            if (Obj.X >= bounds.Left + 40 && Obj.X <= bounds.Left + bounds.Width - 40 && Obj.Y <= bounds.Top + bounds.Height - 10)
             {
                 WalkingIntoMap = false;
                 Obj.StopMoving();
@@ -443,9 +444,10 @@ namespace TALBETRA.Entities.AI
             }
             Obj.MoveLeft = Obj.X > bounds.Left + bounds.Width - 40;
             Obj.MoveRight = Obj.X < bounds.Left + 40;
-            Obj.MoveUp = Obj.MoveDown = false;
+            Obj.MoveUp = Obj.Y > bounds.Top + bounds.Height - 10;
+            Obj.MoveDown = false;
             if (UpdateMoveAngle)
-                Obj.MoveAngle = Obj.MoveRight ? 0 : (float)Math.PI;
+                Obj.MoveAngle = (float)Math.Atan2(Obj.MoveUp ? -1 : 0, Obj.MoveRight ? 1 : Obj.MoveLeft ? -1 : 0);
         }
 
         // The character has walked in from outside the level
