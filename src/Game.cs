@@ -1207,6 +1207,8 @@ namespace TALBETRA
 
             Character previous = player.Character;
             Character character;
+            // What was taken, bought, swapped or thrown in the last level goes into the save the next character is built from
+            player.UpdateSave(false);
             if (CurrentLevel == LEVEL.OVERMAP)
             {
                 if (player.OverMapCharacter == null)
@@ -1229,8 +1231,6 @@ namespace TALBETRA
             }
             else
             {
-                // What was taken, bought or swapped in the last level goes into the save it is built from
-                player.UpdateSave(false);
                 character = new Rupert(this, player.SaveData);
                 // The players' side is team 1 (as their AI partners, survivors and base); the
                 // characters' default team is the enemies'.

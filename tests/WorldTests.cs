@@ -44,7 +44,8 @@ public class WorldTests
             game.Step(dt);
     }
 
-    // What the player takes in a level (a rack's weapon, a halo) is his in the next, before any save
+    // What the player takes in a level (a rack's weapon, a halo) is his in the next, before any
+    // save, and the dynamite he has goes with him through the map, whose character keeps its facing
     [Fact]
     public void AWeaponAndAHatTakenInOneLevelAreHeldAndWornInTheNext()
     {
@@ -58,6 +59,13 @@ public class WorldTests
             var next = (Rupert)game.Player.Character;
             Assert.NotSame(rupert, next);
             Assert.Equal((9, 35), (next.Weapon_SpecialID, next.CurrentHat));
+
+            int dynamite = next.Weapon_Dynamite.Ammo = 2;
+            game.ChangeLevel(Game.LEVEL.OVERMAP);
+            var map = (MapRupert)game.Player.OverMapCharacter;
+            map.SetOrientation(3);
+            game.ChangeLevel(Game.LEVEL.CHURCH_YARD);
+            Assert.Equal((dynamite, 3), (((Rupert)game.Player.Character).Weapon_Dynamite.Ammo, map.Orientation));
         });
     }
 

@@ -177,7 +177,11 @@ namespace TALBETRA.Entities
                 SaveData.CurrentHealth = (int)(Character.Health == 0 ? Character.HealthMax : Character.Health);
 
             if (OverMapCharacter != null)
+            {
+                // The map character keeps the way it faces; only its looks follow the save
+                SaveData.MapOrien = (OverMapCharacter as Characters.MapRupert).Orientation;
                 (OverMapCharacter as Characters.MapRupert).ReadSave(SaveData);
+            }
         }
 
         public void SetCharacter(Characters.Character character)
