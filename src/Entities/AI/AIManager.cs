@@ -363,7 +363,8 @@ namespace TALBETRA.Entities.AI
             {
                 WalkIns.Add(new WalkIn() { Character = enemy, IgnoreLevelCollision = enemy.IgnoreLevelCollision, IgnoreLevelBoundaries = enemy.IgnoreLevelBoundaries, IgnoreLevelBoundariesSide = enemy.IgnoreLevelBoundariesSide });
                 enemy.IgnoreLevelBoundariesSide = true;
-                if (EnemiesIgnoreLevelCollision || point.HasWalkTo)
+                // Those from below walk straight up: what stands at the bottom edge must not hold them
+                if (EnemiesIgnoreLevelCollision || point.HasWalkTo || enemy.Y > Game.Level.Boundaries.Top + Game.Level.Boundaries.Height)
                     enemy.IgnoreLevelCollision = true;
                 // Out of a building or an upper floor: the top edge must not hold them back
                 if (point.HasWalkTo && enemy.Y < Game.Level.Boundaries.Top)
