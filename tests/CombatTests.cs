@@ -421,9 +421,18 @@ public class CombatTests
         var rupert = NewPlayer(game);
         var bottom = game.Level.Boundaries.Top + game.Level.Boundaries.Height;
         rupert.Position = new Vector2f(rupert.X, bottom - 20);
-        var crusher = (Crusher)game.AIManager.SpawnEnemy(ObjectSpawnType.Character_Crusher, new Vector2f(rupert.X + 500, bottom + 80));
+        // A zombie added below the edge at a given place (a spell's, a spike's) comes for him at once
+        Assert.Same(rupert, game.AIManager.SpawnEnemy(ObjectSpawnType.Character_Zombie, new Vector2f(rupert.X, bottom + 80)).AI.Target);
+        // The encounter spawner's Crusher comes from below, in rock range
+        game.AIManager.SpawnLeft = game.AIManager.SpawnRight = false;
+        game.AIManager.SpawnInfrontOfX = rupert.X + 500;
+        game.AIManager.SpawnEnemiesOverTime(ObjectSpawnType.Character_Crusher, 1, 0);
+        Crusher crusher = null;
         game.WithHUD(() =>
         {
+            for (int i = 0; i < 30 && crusher == null; i++, crusher = game.Level.UpdateList.OfType<Crusher>().FirstOrDefault())
+                game.Step(1 / 30f);
+            Assert.True(crusher.Y > bottom && crusher.AI.Target == null);
             for (int i = 0; i < 30 * 20 && !game.Level.UpdateList.OfType<Projectile>().Any(p => p.SourceObject == crusher); i++)
                 game.Step(1 / 30f);
             Assert.Equal(4, crusher.Model.CurrentFrame);

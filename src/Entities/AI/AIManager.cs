@@ -366,6 +366,8 @@ namespace TALBETRA.Entities.AI
                 // Those from below walk straight up: what stands at the bottom edge must not hold them
                 if (EnemiesIgnoreLevelCollision || point.HasWalkTo || enemy.Y > Game.Level.Boundaries.Top + Game.Level.Boundaries.Height)
                     enemy.IgnoreLevelCollision = true;
+                if (enemy.Y > Game.Level.Boundaries.Top + Game.Level.Boundaries.Height && enemy.AI != null)
+                    enemy.AI.WalkingIntoMap = true;
                 // Out of a building or an upper floor: the top edge must not hold them back
                 if (point.HasWalkTo && enemy.Y < Game.Level.Boundaries.Top)
                     enemy.IgnoreLevelBoundaries = true;

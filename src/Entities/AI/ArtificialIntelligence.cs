@@ -120,9 +120,9 @@ namespace TALBETRA.Entities.AI
         // when it does not search for targets itself (bats; callers clear this target to hold one)
         public virtual void OnObjAdded()
         {
-            if (Game.Level != null && !Obj.IgnoreLevelBoundaries &&
-                (Obj.X < Game.Level.Boundaries.Left || Obj.X > Game.Level.Boundaries.Left + Game.Level.Boundaries.Width
-                || Obj.Y > Game.Level.Boundaries.Top + Game.Level.Boundaries.Height))
+            // (a spawn from below the level is marked walking in by its spawner)
+            if (WalkingIntoMap || Game.Level != null && !Obj.IgnoreLevelBoundaries &&
+                (Obj.X < Game.Level.Boundaries.Left || Obj.X > Game.Level.Boundaries.Left + Game.Level.Boundaries.Width))
                 WalkingIntoMap = TargetWhenWalkedIn = true;
             else
                 TargetClosestPlayer();
