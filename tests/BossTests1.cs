@@ -92,6 +92,24 @@ public class BossTests1
         game.Player = null;
     }
 
+    // A fight on the map after the Hospital comes from the fight level's own edges, not from the
+    // Hospital's spawn areas past them (their zombies stood out of reach, and the fight never ended)
+    [Fact]
+    public void AFightOnTheMapAfterTheHospitalComesFromItsOwnEdges()
+    {
+        var game = OnTheMap();
+        game.Player.Progress.Tutorial_Encounters = 2;
+        EnterPort(game, OverMap.PORT_HOSPITAL);
+        game.ChangeLevel(Game.LEVEL.OVERMAP);
+        game.Player.OverMapCharacter.Position = new SFML.System.Vector2f(3990, 1460);
+        ((OverMap)game.Level).Encounter();
+        StepUntil(game, () => game.CurrentLevel == Game.LEVEL.CITY && game.AIManager.EnemyCount >= 8, 1200);
+        var right = game.Level.Boundaries.Left + game.Level.Boundaries.Width;
+        Assert.All(game.Level.UpdateList.OfType<Character>(), c => Assert.True(c.X < right + 300));
+        game.Players.Clear();
+        game.Player = null;
+    }
+
     [Fact]
     public void QuittingFromThePauseMenuDuringABossFightGoesBackToTheMainMenu()
     {

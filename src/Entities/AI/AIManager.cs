@@ -833,6 +833,8 @@ namespace TALBETRA.Entities.AI
         {
             StopSpawnEnemiesOverTime();
             MinEnemies = 0;
+            // A level's own spawn areas end with its fight (encounters do not set them)
+            SpawnAreas = null;
             Paused = false;
             lock (Encounters)
             {
