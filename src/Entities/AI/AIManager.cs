@@ -363,10 +363,12 @@ namespace TALBETRA.Entities.AI
             {
                 WalkIns.Add(new WalkIn() { Character = enemy, IgnoreLevelCollision = enemy.IgnoreLevelCollision, IgnoreLevelBoundaries = enemy.IgnoreLevelBoundaries, IgnoreLevelBoundariesSide = enemy.IgnoreLevelBoundariesSide });
                 enemy.IgnoreLevelBoundariesSide = true;
-                // Those from below walk straight up: what stands at the bottom edge must not hold them
-                if (EnemiesIgnoreLevelCollision || point.HasWalkTo || enemy.Y > Game.Level.Boundaries.Top + Game.Level.Boundaries.Height)
+                // Those from below walk straight up, before they take a target: what stands at the
+                // bottom edge must not hold them
+                bool fromBelow = enemy.Y > Game.Level.Boundaries.Top + Game.Level.Boundaries.Height;
+                if (EnemiesIgnoreLevelCollision || point.HasWalkTo || fromBelow)
                     enemy.IgnoreLevelCollision = true;
-                if (enemy.Y > Game.Level.Boundaries.Top + Game.Level.Boundaries.Height && enemy.AI != null)
+                if (fromBelow && enemy.AI != null)
                     enemy.AI.WalkingIntoMap = true;
                 // Out of a building or an upper floor: the top edge must not hold them back
                 if (point.HasWalkTo && enemy.Y < Game.Level.Boundaries.Top)
