@@ -432,8 +432,8 @@ namespace TALBETRA
             testPoint = default(SFML.System.Vector2f);
             // The circle centre is rotated around the rectangle centre, so the axis-aligned clamp
             // below can stand in for the rotated rectangle.
-            testPoint.X = ((float)Math.Cos(rect.Rotation) * (circleCenter.X - center.X)) - ((float)Math.Sin(rect.Rotation) * (circleCenter.Y - center.Y)) + center.X;
-            testPoint.Y = ((float)Math.Sin(rect.Rotation) * (circleCenter.X - center.X)) + ((float)Math.Cos(rect.Rotation) * (circleCenter.Y - center.Y)) + center.Y;
+            testPoint.X = ((float)Math.Cos(rect.Rotation * Math.PI / 180.0) * (circleCenter.X - center.X)) - ((float)Math.Sin(rect.Rotation * Math.PI / 180.0) * (circleCenter.Y - center.Y)) + center.X;
+            testPoint.Y = ((float)Math.Sin(rect.Rotation * Math.PI / 180.0) * (circleCenter.X - center.X)) + ((float)Math.Cos(rect.Rotation * Math.PI / 180.0) * (circleCenter.Y - center.Y)) + center.Y;
 
             // Clamp the center of the circle to the rectangle
             SFML.System.Vector2f closest;
@@ -648,9 +648,6 @@ namespace TALBETRA
 
             float x = b1 * c2 - b2 * c1;
             float y = a2 * c1 - a1 * c2;
-
-            if (x == 0 || y == 0)
-                return null;
 
             SFML.System.Vector2f result;
             result = default(SFML.System.Vector2f);
