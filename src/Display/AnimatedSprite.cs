@@ -216,10 +216,11 @@ namespace TALBETRA.Display
 						}
 						else
 						{
+							bool finishRaised = Finished;
 							Finished = true;
 							Playing = false;
 
-							OnAnimationFinished();
+							if (!finishRaised) OnAnimationFinished();
 						}
 					}
 					else
@@ -232,10 +233,11 @@ namespace TALBETRA.Display
 						}
 						else
 						{
+							bool finishRaised = Finished;
 							Finished = true;
 							Playing = false;
 
-							OnAnimationFinished();
+							if (!finishRaised) OnAnimationFinished();
 						}
 					}
 
@@ -361,10 +363,10 @@ namespace TALBETRA.Display
 					}
 					else
 					{
-						// TextureOffset trims that many pixels off the top of the current rect and
+						// TextureOffset trims that many pixels off the top of the frame's rect and
 						// raises the origin to match. Example: rect height 64 with offset 10 gives
 						// top+10 and height 54.
-						if (TextureOffset != 0) Sprite.TextureRect = new IntRect(Sprite.TextureRect.Left, Sprite.TextureRect.Top + (int)TextureOffset, Sprite.TextureRect.Width, Sprite.TextureRect.Height - (int)TextureOffset);
+						if (TextureOffset != 0) { IntRect frameRect = GetIntRect(); Sprite.TextureRect = new IntRect(frameRect.Left, frameRect.Top + (int)TextureOffset, frameRect.Width, frameRect.Height - (int)TextureOffset); }
 						else Sprite.TextureRect = GetIntRect();
 					}
 
