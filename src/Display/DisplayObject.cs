@@ -67,6 +67,11 @@ namespace TALBETRA.Display
         public Shader AdditionalShader = null;
 
         /// <summary>
+        /// True while the AdditionalShader pass of Draw is running.
+        /// </summary>
+        private bool drawingAdditionalShader = false;
+
+        /// <summary>
         /// Forces to ignore shaders so any shader applied won't effect this display object.
         /// </summary>
         public bool IgnoreShaders = false;
@@ -381,15 +386,24 @@ namespace TALBETRA.Display
                 // a second time with Shader or with no shader. The recursive call receives a
                 // non-null shader, so it does not recurse again.
                 states.Shader = AdditionalShader;
-                Draw(Target, states);
+                drawingAdditionalShader = true;
+                try
+                {
+                    Draw(Target, states);
+                }
+                finally
+                {
+                    drawingAdditionalShader = false;
+                }
                 // Cleared so the second pass below does not reuse AdditionalShader when Shader is
                 // null.
                 states.Shader = null;
             }
 
-            // The object's own Shader replaces any inherited one. IgnoreShaders, checked next,
+            // The object's own Shader replaces any inherited one, except during the
+            // AdditionalShader pass. IgnoreShaders, checked next,
             // clears it for this object and everything it draws below.
-            if (Shader != null)
+            if (Shader != null && !drawingAdditionalShader)
                 states.Shader = Shader;
 
             //Ignore shaders altogether
