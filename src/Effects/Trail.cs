@@ -101,6 +101,22 @@ namespace TALBETRA.Effects
                         rect.FillColor = new Color(rect.FillColor.R, rect.FillColor.G, rect.FillColor.B, (byte)Math.Floor(rect.FillColor.A - f));
                     }
                 }
+                else if (Pieces[i] is Tuple<DisplayObject, RectangleShape[]>)
+                {
+                    Tuple<DisplayObject, RectangleShape[]> piece = (Tuple<DisplayObject, RectangleShape[]>)Pieces[i];
+                    bool faded = true;
+                    foreach (RectangleShape part in piece.Item2)
+                    {
+                        faded &= part.FillColor.A <= f;
+                        part.FillColor = new Color(part.FillColor.R, part.FillColor.G, part.FillColor.B, (byte)Math.Max(0.0, Math.Floor(part.FillColor.A - f)));
+                    }
+                    if (faded)
+                    {
+                        RemoveChild(piece.Item1);
+                        Pieces.Remove(piece);
+                        i--;
+                    }
+                }
                 else
                 {
                     Sprite sprite = (Sprite)Pieces[i];
@@ -159,7 +175,7 @@ namespace TALBETRA.Effects
                     AddChild(dispObj);
                     if(FadeSpeed != 0)
                     {
-                        Pieces.Add(dispObj);
+                        Pieces.Add(new Tuple<DisplayObject, RectangleShape[]>(dispObj, new RectangleShape[] { rect, t, b }));
                     }
                 }
                 else
