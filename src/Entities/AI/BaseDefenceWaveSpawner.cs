@@ -749,10 +749,9 @@ namespace TALBETRA.Entities.AI
                         for (int j = 0; j < wave.Encounter.SpawnInfo.Count; j++)
                         {
                             // For example, an Amount of 100 at a multiplier of 1.25 becomes 125.
-                            // Max is then computed from the scaled Amount and capped at 80, so
-                            // here it becomes 80.
+                            // Max is scaled from its own value in the same way and capped at 80.
                             wave.Encounter.SpawnInfo[j].Amount = (int)Math.Ceiling(wave.Encounter.SpawnInfo[j].Amount * linearScaling);
-                            wave.Encounter.SpawnInfo[j].Max = (int)Math.Min(Math.Ceiling(wave.Encounter.SpawnInfo[j].Amount * linearScaling), 80);
+                            wave.Encounter.SpawnInfo[j].Max = (int)Math.Min(Math.Ceiling(wave.Encounter.SpawnInfo[j].Max * linearScaling), 80);
                         }
 
                         // Werewolf and crusher waves keep their unscaled minimum and forced
