@@ -218,10 +218,10 @@ namespace TALBETRA.Entities.Characters
 
 					// Horizontal movement
 					if (MoveLeft && !MoveRight && Velocity.X > -realSpeedMax)
-						Velocity.X = Math.Max(Velocity.X - Acc * dt, -SpeedMax);
+						Velocity.X = Math.Max(Velocity.X - Acc * dt, -realSpeedMax);
 
-					if (MoveRight && !MoveLeft && Velocity.X < SpeedMax)
-						Velocity.X = Math.Min(Velocity.X + Acc * dt, SpeedMax);
+					if (MoveRight && !MoveLeft && Velocity.X < realSpeedMax)
+						Velocity.X = Math.Min(Velocity.X + Acc * dt, realSpeedMax);
 
 					// Vertical movement
 					if (CanMoveVertically)
@@ -1029,9 +1029,9 @@ namespace TALBETRA.Entities.Characters
 			// --- Other ---
 			else
 			{
-				// While paused or not running, movement keys are ignored, so releases during the
-				// menu are lost. StopMoving is used to avoid stuck flags.
-				if (!Game.Running || Game.PauseMenu != null)
+				// While paused or not running, movement presses are ignored, while releases still
+				// clear the flags. StopMoving is used to avoid stuck flags.
+				if ((!Game.Running || Game.PauseMenu != null) && value)
 					return;
 
 				// -- Movement --
