@@ -223,7 +223,7 @@ namespace TALBETRA.Entities.Characters
                                 Shockwave(new Vector2f(), 40000, 65);
                             }
                         }
-                        else if (Model.Anim.CurrentFrame > NET_DEATH && AI != null)
+                        else if (Model.Anim.CurrentFrame > NET_DEATH && Model.Anim.CurrentFrame < 59 && AI != null)
                         {
                             if (!Intro)
                             {
