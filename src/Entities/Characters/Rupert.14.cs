@@ -213,21 +213,21 @@ namespace TALBETRA.Entities.Characters
 
             // Only melee IDs below 10 are marked unlocked, at index ID minus 1. The count checks
             // skip empty or too-short unlock lists.
-            if (Weapon_MeleeID < 10)
+            if (type < 10)
             {
                 if (Game.LocalMultiplayer)
                 {
-                    // In local multiplayer, every player gets the current melee unlock, not just
-                    // this one.
+                    // In local multiplayer, every player gets the new backup melee unlock, not
+                    // just this one.
                     for (int i = 0; i < Game.Players.Count; i++)
                     {
-                        if (Game.Players[i].SaveData.WeaponUnlocks_Melee.Count != 0 && Weapon_MeleeID - 1 < Game.Players[i].SaveData.WeaponUnlocks_Melee.Count)
-                            Game.Players[i].SaveData.WeaponUnlocks_Melee[Weapon_MeleeID - 1] = true;
+                        if (Game.Players[i].SaveData.WeaponUnlocks_Melee.Count != 0 && type - 1 < Game.Players[i].SaveData.WeaponUnlocks_Melee.Count)
+                            Game.Players[i].SaveData.WeaponUnlocks_Melee[type - 1] = true;
                     }
                 }
                 else
-                    if (Game.Players[PlayerNo].SaveData.WeaponUnlocks_Melee.Count != 0 && Weapon_MeleeID - 1 < Game.Players[PlayerNo].SaveData.WeaponUnlocks_Melee.Count)
-                    Game.Players[PlayerNo].SaveData.WeaponUnlocks_Melee[Weapon_MeleeID - 1] = true;
+                    if (Game.Players[PlayerNo].SaveData.WeaponUnlocks_Melee.Count != 0 && type - 1 < Game.Players[PlayerNo].SaveData.WeaponUnlocks_Melee.Count)
+                    Game.Players[PlayerNo].SaveData.WeaponUnlocks_Melee[type - 1] = true;
             }
         }
 
