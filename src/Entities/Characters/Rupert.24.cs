@@ -4,9 +4,9 @@ namespace TALBETRA.Entities.Characters
     partial class Rupert : MeleeComboCharacter
     {
         /// <summary>
-        /// Shows the maggot frame on the body and one maggot animation per maggot carried. Does
-        /// nothing when MaggotCount is zero or below, so existing maggot nodes keep their
-        /// visibility.
+        /// Shows the maggot frame on the body and one maggot animation per maggot carried. When
+        /// MaggotCount is zero or below, a body on the maggot frame returns to its plain frame and
+        /// its maggot nodes are hidden.
         /// </summary>
         private void UpdateMaggots()
         {
@@ -34,6 +34,20 @@ namespace TALBETRA.Entities.Characters
                     {
                         // Slots above MaggotCount, up to ANIM_KNOCKBACK, are hidden.
                         Model.Anim.GetNode("body").GetNode($"maggot{i}").Hide();
+                    }
+                }
+            }
+            else
+            {
+                // Only a body on a maggot frame is moved back; an animation without a body, or a
+                // plain frame without maggot nodes, is left alone.
+                TALBETRA.Display.AnimatedSprite body = Model.Anim.GetNode("body");
+                if (body != null && body.CurrentFrame >= NET_UPDATE_INVENTORY)
+                {
+                    body.GotoAndStop(CurrentBody);
+                    for (int i = 1; i <= ANIM_KNOCKBACK; ++i)
+                    {
+                        body.GetNode($"maggot{i}")?.Hide();
                     }
                 }
             }
