@@ -58,6 +58,8 @@ namespace TALBETRA.Entities.Characters
 
             NearbyInteractables.Add(obj);
 
+            // A new entry needs a sort even when the character has not moved.
+            NearbyInteractablesLastSortPos = new Vector2f(float.NaN, float.NaN);
             SortInteractables();
 
             // True when the new object became the closest, for example so the caller can show its
