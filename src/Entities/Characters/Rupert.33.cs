@@ -33,7 +33,7 @@ namespace TALBETRA.Entities.Characters
 
                     Vector2f CheckDistance = new Vector2f(Math.Abs(Test.X - Hole.X), Math.Abs(Test.Y - Hole.Y));
 
-                    if ((ClosestHole == null || CheckDistance.Y < Distance.Y) || CheckDistance.X < Distance.X)
+                    if (ClosestHole == null || CheckDistance.X * CheckDistance.X + CheckDistance.Y * CheckDistance.Y < Distance.X * Distance.X + Distance.Y * Distance.Y)
                     {
                         ClosestHole = Hole;
                         Distance = CheckDistance;
