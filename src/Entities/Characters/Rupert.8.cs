@@ -43,7 +43,7 @@ namespace TALBETRA.Entities.Characters
                 Model.Anim.GetNode("zombie_head").GetNode("facewear").Hide();
             }
             Model.Anim.GetNode("zombie_armfront")?.GotoAndStop(ZombieBody + 1);
-            Model.Anim.GetNode("zombie_armfront").GetNode("arm")?.GotoAndStop(ZombieHand);
+            Model.Anim.GetNode("zombie_armfront")?.GetNode("arm")?.GotoAndStop(ZombieHand);
             Model.Anim.GetNode("zombie_body")?.GotoAndStop(ZombieBody);
             Model.Anim.GetNode("zombie_body")?.GetNode("armour")?.Hide();
             if (Model.Anim.NodeExists("zombie_legs"))
