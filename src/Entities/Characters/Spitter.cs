@@ -251,7 +251,7 @@ namespace TALBETRA.Entities.Characters
             if(!this.Game.IsServer)
                 return;
 
-            int count = Utils.RandomInt(5, 18);
+            int count = Utils.RandomInt(this.PuddleAmount.Min, this.PuddleAmount.Max);
 
             // Faces the first player that has a character, which can differ from the AI target
             // used in Spit.
