@@ -21,7 +21,7 @@ namespace TALBETRA.Entities.Characters
             // Every other state hides it.
             if (CurrentHeadS == 2)
             {
-                if (Model.Anim.CurrentFrame == 6 && Model.Anim.CurrentFrame >= 60)
+                if (Model.CurrentFrame == 6 && Model.Anim.CurrentFrame >= 60)
                 {
                     if (Model.Anim.CurrentFrame <= 68)
                     {
