@@ -82,7 +82,7 @@ namespace TALBETRA.Entities.Characters
                             }
                         }
                         // AI survivors can only be grabbed in base defence mode.
-                        if (Game.Level.Mode == GameMode.BaseDefence)
+                        if (Game.Level.Mode == GameMode.BaseDefence && OnPlayer == null)
                         {
                             for (int i = 0; i < Game.AISurvivors.Count; i++)
                             {
