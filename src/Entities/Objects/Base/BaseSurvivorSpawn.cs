@@ -444,6 +444,8 @@ namespace TALBETRA.Entities.Objects.Base
         {
             // Called on each load as well as on spawn; it makes a new hearts bar and name each
             // time.
+            HealthUI?.Parent?.RemoveChild(HealthUI);
+            Text?.Parent?.RemoveChild(Text);
             HealthUI = new HealthHearts(Game, SaveData.HeartColour);
             HealthUI.HeartXGap = 62;
             HealthUI.HeartYGap = 62;
