@@ -494,7 +494,7 @@ namespace TALBETRA.Entities.Objects.Base
 			if (amt > 1 && obj.Weapon_Dynamite.Ammo + amt > obj.Weapon_Dynamite.AmmoMax)
 				amt = 1;
 
-			obj.Weapon_Dynamite.IncAmmo(System.Math.Min(2, Amount), obj.CurrentWeapon == 3);
+			obj.Weapon_Dynamite.IncAmmo(amt, obj.CurrentWeapon == 3);
 
 			//Change players animation
 			obj.PlayCharacterAnimation(29);
