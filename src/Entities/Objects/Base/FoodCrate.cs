@@ -233,7 +233,7 @@ namespace TALBETRA.Entities.Objects.Base
                                     ((Rupert)this.Game.Players[index].Character).JustHealed = 0.0f;
                                     // Each aura heal costs two units per elapsed period, twice the
                                     // rate at which the stock refills.
-                                    this.FoodAmount -= (int)num1 * 2;
+                                    this.FoodAmount = Math.Max(0, this.FoodAmount - (int)num1 * 2);
                                 }
                             }
                             for (int index = 0; index < this.Game.AISurvivors.Count; ++index)
@@ -248,7 +248,7 @@ namespace TALBETRA.Entities.Objects.Base
                                     if (this.Game.IsServer)
                                         this.Game.AISurvivors[index].Heal(10000U * num1);
                                     ((Rupert)this.Game.AISurvivors[index]).JustHealed = 0.0f;
-                                    this.FoodAmount -= (int)num1 * 2;
+                                    this.FoodAmount = Math.Max(0, this.FoodAmount - (int)num1 * 2);
                                 }
                             }
                         }
