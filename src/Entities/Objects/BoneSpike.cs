@@ -268,7 +268,7 @@ namespace TALBETRA.Entities.Objects
             if (Visible)
             {
                 buffer.Write(Health);
-                buffer.Write((byte)Model.Anim.CurrentFrame);
+                buffer.Write((byte)Model.CurrentFrame);
                 buffer.Write((bool)Model.Anim.Playing);
                 buffer.Write((byte)Model.Anim.CurrentFrame);
                 //If Retracting
@@ -283,7 +283,7 @@ namespace TALBETRA.Entities.Objects
             }
             else
             {
-                buffer.Write((byte)Model.Anim.CurrentFrame);
+                buffer.Write((byte)Model.CurrentFrame);
             }
         }
         public override void UnpackUpdateSpawn(NetBuffer buffer)
