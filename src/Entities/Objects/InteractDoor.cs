@@ -206,10 +206,10 @@ namespace TALBETRA.Entities.Objects
                 int PlayerCount = 0;
                 for (int i = 0; i < Game.Players.Count; i++)
                 {
-                    // A player slot with no character ends the handler right away. The remaining
-                    // unlocks, the pickup drop and the door's removal are all skipped.
+                    // A player slot with no character is skipped. The remaining players still
+                    // get their unlocks, and the pickup drop and the door's removal still run.
                     if (Game.Players[i]?.Character == null)
-                        return;
+                        continue;
                     PlayerCount++;
                     if (Game.Players[i].Character.IsPlayer())
                     {
@@ -228,8 +228,7 @@ namespace TALBETRA.Entities.Objects
                 }
                 if (Game.IsServer)
                 {
-                    // One facewear pickup is dropped for each player counted before the loop
-                    // ended.
+                    // One facewear pickup is dropped for each player counted with a character.
                     Particle.Explosion(Building.Position + Building.DoorPosition + new Vector2f(0, 150), PlayerCount, Game.Layer_Objects, Game, ObjectSpawnType.Pickup_Facewear, Y,
                         new MinMax(0, 120), new MinMax(-1200, -400), new MinMax(-500, 500), 500f, false, false, (EncounterType == 1 ? 29 : 30));
                     Building.NetworkObjectEvent(22, (EncounterType == 1)); // Only additional parameter needed is the encounter type.
