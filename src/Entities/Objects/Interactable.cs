@@ -147,7 +147,7 @@ namespace TALBETRA.Entities.Objects
 				if (p != null && p.Character != null && !p.Character.IsDead() && p.Character.Visible && CanBeUsedAtAll(p))
 				{
 					// InRange is grown on demand because players may join after Init built it.
-					if (InRange.Count <= count)
+					while (InRange.Count <= count)
 						InRange.Add(false);
 
 					if (IsCollidingWithBase(p.Character, CollOffset))
