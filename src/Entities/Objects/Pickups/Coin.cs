@@ -80,10 +80,10 @@ namespace TALBETRA.Entities.Objects.Pickups
                         {
                             for (int i = 0; i < Game.Players.Count; i++)
                             {
-                                // A player whose build upgrades are unknown (null) is treated as
-                                // having the vacuum, not skipped. The first qualifying player
+                                // A player whose build upgrades are unknown (null) is skipped,
+                                // like one without the vacuum. The first qualifying player
                                 // becomes the collector when their character exists.
-                                if (Game.Players[i]?.SaveData?.BuildUpgrades != null && Game.Players[i].SaveData.BuildUpgrades.bu08 == false)
+                                if (Game.Players[i]?.SaveData?.BuildUpgrades == null || Game.Players[i].SaveData.BuildUpgrades.bu08 == false)
                                     continue;
 
                                 hasBuildVac = true;
