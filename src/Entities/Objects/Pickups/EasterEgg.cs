@@ -37,9 +37,9 @@ namespace TALBETRA.Entities.Objects.Pickups
             Character closest = null;
             for (int i = 0; i < Game.Players.Count; i++)
             {
-                // A null entry is skipped. Ties keep the earlier player, since the distance must
+                // A null entry or a null character is skipped. Ties keep the earlier player, since the distance must
                 // be strictly greater to switch.
-                if (Game.Players[i] != null &&
+                if (Game.Players[i] != null && Game.Players[i].Character != null &&
                     !Game.Players[i].Character.IsDead() && (closest == null ||
                     Utils.Distance(Position, closest.Position) > Utils.Distance(Position, Game.Players[i].Character.Position)))
                 {
