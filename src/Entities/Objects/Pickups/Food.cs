@@ -48,7 +48,7 @@ namespace TALBETRA.Entities.Objects.Pickups
             {
                 // Players at full health are skipped. The strict comparison keeps the earlier
                 // player when two are equally close.
-                if (Game.Players[i] != null && !Game.Players[i].Character.IsDead() && 
+                if (Game.Players[i] != null && Game.Players[i].Character != null && !Game.Players[i].Character.IsDead() && 
                     Game.Players[i].Character.Health != Game.Players[i].Character.HealthMax && 
                     (target == null || Utils.Distance(Position, target.Position) > Utils.Distance(Position, Game.Players[i].Character.Position)))
                 {
