@@ -35,8 +35,8 @@ namespace TALBETRA.Entities.Objects.Pickups
 		/// <param name="facewear"> Is facewear </param>
 		public HatPickup(Game Game, bool facewear = false) : base(Game, Graphics.GetAnimatedSpriteData(facewear ? "object/facewearObject.xml" : "object/hatsObject.xml"))
 		{
-			// This constructor always sets Pickup_Facewear, even when facewear is false.
-			SpawnType = ObjectSpawnType.Pickup_Facewear;
+			// The spawn type follows the facewear flag.
+			SpawnType = facewear ? ObjectSpawnType.Pickup_Facewear : ObjectSpawnType.Pickup_Hat;
 			Facewear = facewear;
 			Setup();
 		}
