@@ -176,7 +176,7 @@ namespace TALBETRA.Entities.Objects
 
             for (int j = 0; j < Game.Players.Count; j++)
             {
-                if (Game.Players[j] != null && Game.Players[j].Character != null && (Game.Players[j].Character as Rupert).Surfing)
+                if (Game.Players[j]?.Character is Rupert && (Game.Players[j].Character as Rupert).Surfing)
                 {
                     // This is read before OnRamp is updated, so the frame in which the player
                     // leaves the ramp can still be detected below.
@@ -208,9 +208,9 @@ namespace TALBETRA.Entities.Objects
                     // upward.
                     float xPower = (Game.Players[j].Character.GetActualVelocity(dt).X / 4);
 
-                    Game.Players[j].Character.X += (float)Math.Cos(-Angle) * xPower;
+                    Game.Players[j].Character.X += (float)Math.Cos(-Angle * Math.PI / 180) * xPower;
 
-                    float yPower = (float)Math.Sin(-Angle) * xPower;
+                    float yPower = (float)Math.Sin(Angle * Math.PI / 180) * xPower;
 
                     // The lift is applied to the model, not the character, so only the drawn
                     // position rises.
