@@ -305,7 +305,7 @@ namespace TALBETRA.Levels
             int sign = 0;
             for (int c = 0; c < Game.Players.Count; c++)
             {
-                if (Game.Players[c] == null || Game.Players[c].Character == null)
+                if (!(Game.Players[c]?.Character is Rupert))
                     continue;
 
                 (Game.Players[c].Character as Rupert).X = 1200 - 60 * sign;
@@ -911,12 +911,12 @@ namespace TALBETRA.Levels
 
             for (int c = 0; c < Game.Players.Count; c++)
             {
-                if (Game.Players[c] == null || Game.Players[c].Character == null)
+                if (!(Game.Players[c]?.Character is Rupert))
                     continue;
 
                 // A character replaces the current leader only if it is further right and alive,
-                // but the first non-null character is always taken even when dead. The result is
-                // null only if no player has a character.
+                // but the first Rupert is always taken even when dead. The result is null only if
+                // no player has a Rupert (an online guest is still a MapRupert while it loads in).
                 if (leading == null || Game.Players[c].Character.X > leading.X && !Game.Players[c].Character.IsDead())
                     leading = Game.Players[c].Character as Rupert;
             }

@@ -36,10 +36,10 @@ namespace TALBETRA.Entities.Objects
 
             for (int i = 0; i < Game.Players.Count; i++)
             {
-                if (Game.Players[i]?.Character == null) continue;
+                if (!(Game.Players[i]?.Character is Rupert)) continue;
                 // A Rupert triggers it when not jumping, or when jumping but with the model no
                 // higher than 50 above the ground; a jump clears the snowman otherwise. Any other
-                // character type makes the cast null.
+                // character type is skipped above.
                 if ((!(Game.Players[i].Character as Rupert).Jumping
                     || (Game.Players[i].Character.Model.Y >= -50))
                     && Game.Players[i].Character.IsCollidingWithBody(this)) {
