@@ -175,10 +175,11 @@ namespace TALBETRA
                             }
                         }
                     }
-                    // TracksToRemove is never cleared here, so keys stay in it and are removed
-                    // again on later frames, including a new track added under the same key.
+                    // TracksToRemove is cleared after the removal, so keys are not removed again
+                    // on later frames.
                     for (int i = 0; i < TracksToRemove.Count; i++)
                         Tracks.Remove(TracksToRemove[i]);
+                    TracksToRemove.Clear();
                 }
                 catch (Exception)
                 {
