@@ -108,8 +108,9 @@ namespace TALBETRA.Levels
 
             lock (UpdateList)
             {
+                int index = UpdateList.IndexOf(entity);
                 removed = UpdateList.Remove(entity);
-                if (removed)
+                if (removed && index <= UpdateListIndex)
                     UpdateListIndex = (UpdateListIndex <= 0 ? 0 : UpdateListIndex - 1);
             }
 
