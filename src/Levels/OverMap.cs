@@ -1676,8 +1676,8 @@ namespace TALBETRA.Levels
             // encounters or minigames.
             LastPlayerPos = Game.Player.Character.Position;
             for(int i = 0; i < Game.Players.Count; i++) {
-                if(Game.Players[i]?.Character != null)
-                    ((MapRupert)Game.Players[i].Character).SnapFollow();
+                if(Game.Players[i]?.OverMapCharacter is MapRupert follower)
+                    follower.SnapFollow();
             }
             ((ScreenFade)sender).End -= OnTowerBridgeFade;
         }
@@ -1716,14 +1716,15 @@ namespace TALBETRA.Levels
 
         /// <summary>
         /// A shape is removed by its stored index. This stays correct only while nothing before it
-        /// is removed first. Removing BridgeCol first can shift LumberJackCol if it was added
-        /// later. The bounds checks only stop an out-of-range RemoveAt.
+        /// is removed first. Removing BridgeCol first shifts LumberJackCol down when it was added
+        /// later, so that index is adjusted. The bounds checks only stop an out-of-range RemoveAt.
         /// </summary>
         public void OnBridgeRepairFadeOut(object sender, EventArgs e)
         {
             if(BridgeCol != -1) {
                 if(CollisionShapes.Count > BridgeCol) CollisionShapes.RemoveAt(BridgeCol);
                 if(CollisionShapesInfo.Count > BridgeCol) CollisionShapesInfo.RemoveAt(BridgeCol);
+                if(LumberJackCol > BridgeCol) LumberJackCol--;
                 BridgeCol = -1;
             }
             if(LumberJackCol != -1) {
