@@ -191,11 +191,12 @@ namespace TALBETRA.Levels
             BarricadeRemoved = true;
 
             // The stored ID is used as a list index, so this relies on no shape being removed
-            // ahead of it in the meantime. The ID is not reset to -1 afterwards.
+            // ahead of it in the meantime. The ID is reset to -1 afterwards.
             if (BarricadeCollisionID != -1)
             {
                 CollisionShapes.RemoveAt(BarricadeCollisionID);
                 CollisionShapesInfo.RemoveAt(BarricadeCollisionID);
+                BarricadeCollisionID = -1;
             }
 
             BarricadeTargetX = 2920;
