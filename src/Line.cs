@@ -224,6 +224,11 @@ namespace TALBETRA
                     CapB.Position = new Vector2f(Length, 0);
                     if (UseTexture) CapB.Texture = Utils.TextureColor(Color); else CapB.FillColor = Color;
                 }
+                else
+                {
+                    CapA.Radius = 0;
+                    CapB.Radius = 0;
+                }
 
             }
             /// <summary>
