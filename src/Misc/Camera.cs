@@ -268,7 +268,7 @@ namespace TALBETRA.Misc
         {
             if (Width < Boundaries.Width)
             {
-                if (pos.X <= -Boundaries.Left + Width / 2)
+                if (pos.X <= Boundaries.Left + Width / 2)
                     Stage.X = -Boundaries.Left;
                 else if (pos.X >= Boundaries.Width - Width / 2)
                     Stage.X = -Boundaries.Width + Width;
@@ -366,8 +366,8 @@ namespace TALBETRA.Misc
 
         public FloatRect View()
         {
-            // X and Y already apply ZoomScale once, and here it is applied again.
-            return new FloatRect(-X * ZoomScale(), -Y * ZoomScale(), Width, Height);
+            // X and Y already apply ZoomScale once.
+            return new FloatRect(-X, -Y, Width, Height);
         }
 
         public bool ShouldSplit(Vector2f pos, Vector2f pos2)
