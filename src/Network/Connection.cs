@@ -1219,7 +1219,7 @@ namespace TALBETRA.Network
                         {
                             CSteamID steamIdOther = new CSteamID(steamIdVl);
                             
-                            Client client = AddClient(steamIdOther);
+                            Client client = AddClientAtNo(steamIdOther, i);
 
                             // is me?
                             if (steamIdOther == SteamUser.GetSteamID()) Client = client;
