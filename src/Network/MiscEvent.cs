@@ -196,7 +196,7 @@ namespace TALBETRA.Network
                 Game.Players[0].OverMapCharacter.RemotePosition = Game.Players[0].OverMapCharacter.Position;
                 for (int i = 0; i < Game.Players.Count; i++)
                 {
-                    if (Game.Players[i]?.Character != null) ((MapRupert)(object)Game.Players[i].Character).SnapFollow();
+                    if (Game.Players[i]?.OverMapCharacter is MapRupert follower) follower.SnapFollow();
                 }
             }
             (sender as ScreenFade).End -= OnTowerBridgeFade;
