@@ -448,7 +448,7 @@ namespace TALBETRA.UI
                     MovingObject = null;
                     return; //cancel move
                 }
-                else if ((MovingObject == null || MovingObject.SpawnType != ObjectSpawnType.Base_SurvivorSpawn) && GhostObjectOverObject())
+                else if ((MovingObject == null || MovingObject.SpawnType != ObjectSpawnType.Base_SurvivorSpawn || GhostObject.GridPos != MovingObject.GridPos) && GhostObjectOverObject())
                 {
                     Audio.PlaySound("gui/SFX_MenuNegative.ogg", 0, 2, 0.08f, 0.6f);
                     return; //there's a obj in the way
