@@ -522,7 +522,7 @@ namespace TALBETRA.UI
             // NewCharacter, this one has no bounds check.
             Game.Players[ID - 20].LoadSave(SaveData, SaveData.ID);
 
-            if (ID == 0)
+            if (ID - 20 == 0)
                 (UI as MainMenu).DropDown_Difficulty.SelectItem(SaveData.Difficulty + 2);
 
             (UI as MainMenu).SetPlayButtonsEnable((UI as MainMenu).AllPlayersReady());
