@@ -139,6 +139,7 @@ namespace TALBETRA.UI {
 			SaveData.Head = Utils.RandomInt(1, 10) + (fem?20:0);
 			SaveData.Hair = Utils.RandomInt(1, 14);
 			SaveData.Body = body;
+			SetupBodiesList();
 			SaveData.BodyR = hair.R;
 			SaveData.BodyG = hair.G;
 			SaveData.BodyB = hair.B;
