@@ -449,10 +449,9 @@ namespace TALBETRA.UI
                     if (SaveData.Body == 31 || SaveData.Body == 11)
                         SetBodyColour(new Color(241, 114, 29), false);
 
-                    // Only name, head, hair, body and body colour count as a change. Gender is not
-                    // compared here, so a gender-only edit takes the else branch and Close(true)
-                    // rolls SaveData.Female back to its original value.
-                    if (InputCharName.DisplayedString != this.SaveData.CharacterName || this.SaveData.Head != OriginalHead || this.SaveData.Hair != OriginalHair || this.SaveData.Body != OriginalBody || this.BodyColour.R != this.OriginalBodyColour.R || this.BodyColour.G != this.OriginalBodyColour.G || this.BodyColour.B != OriginalBodyColour.B)
+                    // Name, head, hair, gender, body and body colour count as a change. If none
+                    // changed, the else branch calls Close(true), which restores the originals.
+                    if (InputCharName.DisplayedString != this.SaveData.CharacterName || this.SaveData.Head != OriginalHead || this.SaveData.Hair != OriginalHair || this.SaveData.Female != OriginalGender || this.SaveData.Body != OriginalBody || this.BodyColour.R != this.OriginalBodyColour.R || this.BodyColour.G != this.OriginalBodyColour.G || this.BodyColour.B != OriginalBodyColour.B)
                     {
                         if (Shop != null)
                         {
@@ -552,7 +551,7 @@ namespace TALBETRA.UI
                             Accepted?.Invoke(this, EventArgs.Empty);
                         }
                         // Close(false) keeps the new values. Close(true) in the else branch
-                        // restores the originals, which also clears any unsaved gender change.
+                        // restores the originals.
                         Close(false);
                     }
                     else
