@@ -99,6 +99,7 @@ namespace TALBETRA.UI
 				if (displayTime == 0)
 					displayTime = 2000 + (message.Length * 100);
 				DisplayTimer = new Timer(displayTime);
+				DisplayTimer.AutoReset = false;
 				DisplayTimer.Elapsed += OnDisplayEnd;
 				DisplayTimer.Start();
 			}
