@@ -263,7 +263,7 @@ namespace TALBETRA.UI.Components
             }
 
             // A preset rewrites Colour and every control. Sliders and text boxes change only their
-            // own channel and leave Colour untouched.
+            // own channel, and Colour is then rebuilt in OnColourChanged.
             if (argID >= 30) {
                 Colour = Presets[(int)args[0] - 30];
                 SliderRed.SetValue((float)Colour.R / 255, false);
@@ -276,16 +276,18 @@ namespace TALBETRA.UI.Components
         }
 
         private void OnColourChanged() {
-            ColourChanged?.Invoke(this, EventArgs.Empty);
-            // The colour sent to the parent is rebuilt from the text boxes, not from Colour. An
+            // Colour and the colour sent to the parent are rebuilt from the text boxes. An
             // empty box counts as 0, and values are clamped to 255.
+            Colour = new Color(
+                InputRed.DisplayedString == "" ? (byte)0 : (byte)Math.Min(int.Parse(InputRed.DisplayedString), 255),
+                InputGreen.DisplayedString == "" ? (byte)0 : (byte)Math.Min(int.Parse(InputGreen.DisplayedString), 255),
+                InputBlue.DisplayedString == "" ? (byte)0 : (byte)Math.Min(int.Parse(InputBlue.DisplayedString), 255),
+                Colour.A);
+            ColourChanged?.Invoke(this, EventArgs.Empty);
             if (ParentUI != null)
                 ParentUI.OnFunction(ID, ParentUI.MainPlayerJoystickID,
                     new object[] {
-                        new Color(
-                            InputRed.DisplayedString == "" ? (byte)0 : (byte)Math.Min(int.Parse(InputRed.DisplayedString), 255),
-                            InputGreen.DisplayedString == "" ? (byte)0 : (byte)Math.Min(int.Parse(InputGreen.DisplayedString), 255),
-                            InputBlue.DisplayedString == "" ? (byte)0 : (byte)Math.Min(int.Parse(InputBlue.DisplayedString), 255))
+                        new Color(Colour.R, Colour.G, Colour.B)
                     });
         }
 
