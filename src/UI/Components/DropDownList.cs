@@ -329,7 +329,7 @@ namespace TALBETRA.UI.Components
                 return;
             }
             // The codes 218 and 219 also move up and down the list. With no item hovered, either
-            // direction starts at the first item, which throws if the list is empty.
+            // direction starts at the first item, if there is one.
             if (Config.IsControl(key, Game.Config.PlayerControls[0].Control_MoveUp) || (int)key == 218) 
             {
                 if (this.OverText != null)
@@ -337,7 +337,7 @@ namespace TALBETRA.UI.Components
                     int index = this.ItemsText.IndexOf(this.OverText);
                     if (index > 0) SelectOverText(this.ItemsText[index - 1]);
                 }
-                else SelectOverText(this.ItemsText[0]);
+                else if (this.ItemsText.Count > 0) SelectOverText(this.ItemsText[0]);
                 UI.NavigatedWithMouseLast = false;
             }
             else if (Config.IsControl(key, Game.Config.PlayerControls[0].Control_MoveDown) || (int)key == 219) 
@@ -347,7 +347,7 @@ namespace TALBETRA.UI.Components
                     int index = this.ItemsText.IndexOf(this.OverText);
                     if (index < this.ItemsText.Count - 1) SelectOverText(this.ItemsText[index + 1]);
                 }
-                else SelectOverText(this.ItemsText[0]);
+                else if (this.ItemsText.Count > 0) SelectOverText(this.ItemsText[0]);
                 UI.NavigatedWithMouseLast = false;
             }
         }
