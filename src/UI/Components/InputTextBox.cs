@@ -512,6 +512,7 @@ namespace TALBETRA.UI.Components
             }
             else if (!Active || Over == false && LeftMouseDown)
             {
+                IgnoreNextReturn = false;
                 Unselect();
             }
 
@@ -717,6 +718,7 @@ namespace TALBETRA.UI.Components
                     break;
 
                 case Keyboard.Key.Escape:
+                    IgnoreNextReturn = false;
                     Unselect();
 
                     if (Deselected != null)
