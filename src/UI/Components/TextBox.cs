@@ -179,10 +179,10 @@ namespace TALBETRA.UI.Components
             {
                 for (int l = 0; l < Text.Count; l++)
                 {
-                    // Maps a shown row to its LineLife index on the assumption that the newest
-                    // lines are on screen. With 30 lines and MaxLines 10, row 0 reads
+                    // Maps a shown row to its LineLife index from the scroll position. With 30
+                    // lines, MaxLines 10 and StartIndex 0, row 0 reads
                     // LineLife[20].
-                    var l_temp = l + Math.Max(LineCount - MaxLines, 0);
+                    var l_temp = l + (MaxLines != 0 ? Math.Max(LineCount - StartIndex - MaxLines, 0) : 0);
                     outlineAlpha = 255;
                     if (FadeLinesAfter != 0 && l_temp > -1 && l_temp < LineLife.Count && LineLife[l_temp] < 1.0f)
                         outlineAlpha = (byte)(255 * LineLife[l_temp]);
@@ -492,17 +492,18 @@ namespace TALBETRA.UI.Components
                     float ypos = y_top + l * (LineHeight == -1 ? CharacterSize : LineHeight);
                     outlineAlpha = 255;
 
+                    Text.Add(new List<TextOutlined>());
+
                     if (FadeLinesAfter != 0 && !ShowFadedLines)
                     {
-                        // Here LineLife is indexed by the shown row. The alpha refresh above maps
-                        // rows with an offset instead.
-                        if (LineLife[l] == 0)
+                        // Here LineLife is indexed by the stored line of the shown row, with the
+                        // same offset as the alpha refresh above.
+                        var lifeIndex = l + (MaxLines != 0 ? Math.Max(LineCount - StartIndex - MaxLines, 0) : 0);
+                        if (LineLife[lifeIndex] == 0)
                             continue;
-                        else if (LineLife[l] < 1.0f)
-                            outlineAlpha = (byte)(255 * LineLife[l]);
+                        else if (LineLife[lifeIndex] < 1.0f)
+                            outlineAlpha = (byte)(255 * LineLife[lifeIndex]);
                     }
-
-                    Text.Add(new List<TextOutlined>());
 
                     var strCol = DefaultColour;
                     var chSize = CharacterSize;
@@ -522,7 +523,7 @@ namespace TALBETRA.UI.Components
                         else
                         {
                             var tempLine = lineText[l2];
-                            if (firstInLine)
+                            if (firstInLine || l2 > 0)
                             {
                                 if (Int32.TryParse(tempLine.Substring(0, 1), out var colourSwitch))
                                 {
