@@ -155,7 +155,7 @@ namespace TALBETRA.UI
 
         public void OnTutorialRemoved(object sender, EventArgs e)
         {
-            Tutorials.Add((sender as ControlTutorial));
+            Tutorials.Remove((sender as ControlTutorial));
         }
 
         /// <summary>
@@ -170,10 +170,11 @@ namespace TALBETRA.UI
                     if (levelChange && !Tutorials[i].RemoveOnLevelChange)
                         continue;
 
-                    if (Tutorials[i].Parent != null)
-                        Tutorials[i].Parent.RemoveChild(Tutorials[i]);
-                    if (Tutorials.Count > 0)
-                        Tutorials.RemoveAt(i--);
+                    // OnTutorialRemoved may already have taken it out of the list.
+                    ControlTutorial tutorial = Tutorials[i--];
+                    if (tutorial.Parent != null)
+                        tutorial.Parent.RemoveChild(tutorial);
+                    Tutorials.Remove(tutorial);
                 }
         }
 
