@@ -209,7 +209,7 @@ namespace TALBETRA.UI.Editor
                     while ((SelectedNode as EditorNavNode).Connections.Count > 0)
                         (SelectedNode as EditorNavNode).DisconnectFrom((SelectedNode as EditorNavNode).Connections[0]);
                     NavNodes.Remove((EditorNavNode)SelectedNode);
-                    Game.Layer_OtherAbove.RemoveChild(SelectedNode, false, true);
+                    NavNodeLayer.RemoveChild(SelectedNode, false, true);
                     SelectedNodeIndex = 0;
                     SelectedNode = null;
                     UpdateNavNodeLines();
