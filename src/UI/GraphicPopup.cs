@@ -88,7 +88,7 @@ namespace TALBETRA.UI
                 if (ShowTimer <= 0)
                 {
                     ShowTimer = 0;
-                    Fading = true;
+                    Fading = Fade;
                 }
             }
 
