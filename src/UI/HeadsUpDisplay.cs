@@ -1176,8 +1176,8 @@ namespace TALBETRA.UI
 			if (PlayerScoresLayer == null || Game.Players[playerNo] == null)
 				return;
 
-			if (PlayerScores.Count <= playerNo)
-				AddNewPlayerScore(playerNo);
+			while (PlayerScores.Count <= playerNo)
+				AddNewPlayerScore(PlayerScores.Count);
 
 			SetPlayerScore(playerNo, PlayerScores[playerNo].Score + 1, syncOverNetwork);
 		}
@@ -1187,8 +1187,8 @@ namespace TALBETRA.UI
 			if (PlayerScoresLayer == null || Game.Players[playerNo] == null)
 				return;
 
-			if (PlayerScores.Count <= playerNo)
-				AddNewPlayerScore(playerNo);
+			while (PlayerScores.Count <= playerNo)
+				AddNewPlayerScore(PlayerScores.Count);
 
 			SetPlayerScore(playerNo, PlayerScores[playerNo].Score + amount, syncOverNetwork);
 		}
@@ -1711,7 +1711,7 @@ namespace TALBETRA.UI
 						Players[i].Health.SetHealthMax(Game.Players[i].Character.HealthMax, false);
 						Players[i].Health.SetHealth(Game.Players[i].Character.Health);
 						// Only Rupert characters carry a weapon for the ammo panel.
-						if (Game.Players[i].Character is Rupert)
+						if (Game.Players[i].Character is Rupert && (Game.Players[i].Character as Rupert).Weapon != null)
 							Players[i].SetAmmoMax((Game.Players[i].Character as Rupert).Weapon.AmmoMax, (Game.Players[i].Character as Rupert).Weapon.Ammo, (Game.Players[i].Character as Rupert).Weapon.AmmoType, (Game.Players[i].Character as Rupert).Weapon.AmmoReserve);
 					}
 
