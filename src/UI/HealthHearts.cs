@@ -128,6 +128,7 @@ namespace TALBETRA.UI
             {
                 Hearts.Clear();
                 Clear();
+                AddChild(HealLayer);
             }
 
             // Hearts can only be appended below. Shrinking rebuilds from empty so that positions
@@ -136,14 +137,15 @@ namespace TALBETRA.UI
             {
                 Hearts.Clear();
                 Clear();
+                AddChild(HealLayer);
                 SetHealthMax(healthMax);
                 return;
             }
 
             // This counts from the existing hearts, so appended hearts continue the row.
-            // currentLine still restarts at 0, though.
-            int heartsPerLine = Hearts.Count;
-            int currentLine = 0;
+            // currentLine continues from the existing rows.
+            int heartsPerLine = HeartsPerLine > 0 ? Hearts.Count % HeartsPerLine : Hearts.Count;
+            int currentLine = HeartsPerLine > 0 ? Hearts.Count / HeartsPerLine : 0;
             for (int i = Hearts.Count; i < heartsMax; i++)
             {
                 String path = "gui/hud/heart.xml";
@@ -349,9 +351,10 @@ namespace TALBETRA.UI
         {
             HeartColour = heartColour;
             // Clear runs before SetHealthMax, so the new colour applies to every heart. This drops
-            // the HealLayer child added in the constructor.
+            // the HealLayer child added in the constructor, so it is added back.
             Hearts.Clear();
             Clear();
+            AddChild(HealLayer);
             SetHealthMax(healthMax);
             SetHealth(health);
         }
