@@ -261,12 +261,12 @@ namespace TALBETRA.UI
 
         void OnSteamPersonaStateChanged(PersonaStateChange_t callback)
         {
-            // Any change other than a lone game-server or game-played change, or exactly status
-            // plus gone offline, drops the friend's lobby; only a game-server change with no entry
+            // A lone game-server or game-played change, or status plus gone offline (with any
+            // other change), drops the friend's lobby; only a game-server change with no entry
             // listed triggers a rescan.
-            if (callback.m_nChangeFlags != EPersonaChange.k_EPersonaChangeGameServer &&
-                callback.m_nChangeFlags != EPersonaChange.k_EPersonaChangeGamePlayed ||
-                callback.m_nChangeFlags.Equals(EPersonaChange.k_EPersonaChangeStatus | EPersonaChange.k_EPersonaChangeGoneOffline))
+            if (callback.m_nChangeFlags == EPersonaChange.k_EPersonaChangeGameServer ||
+                callback.m_nChangeFlags == EPersonaChange.k_EPersonaChangeGamePlayed ||
+                callback.m_nChangeFlags.HasFlag(EPersonaChange.k_EPersonaChangeStatus | EPersonaChange.k_EPersonaChangeGoneOffline))
             {
                 LobbyItem lobbyItem = LobbyList.Find((l) => l.FriendID == (CSteamID)callback.m_ulSteamID);
                 if (lobbyItem != null)
