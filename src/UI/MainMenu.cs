@@ -658,7 +658,7 @@ namespace TALBETRA.UI
 			MenuLayer.MoveChildToTop(DropDown_Difficulty);
 
 			if (updateSelection && !Game.NavigatedUIWithMouseLast)
-				SelectionDefault.Select();
+				SelectionDefault?.Select();
 		}
 
 		public void UpdateLayoutForNewCharSelection()
