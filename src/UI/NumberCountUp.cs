@@ -24,9 +24,9 @@ namespace TALBETRA.UI
         public NumberCountUp(int number, Font font, uint characterSize, uint outline = 2, Vector2f outlineOffset = default, int xOffset = 0) : base("0", font, characterSize, outline, outlineOffset)
         {
             Number = number;
-            // Starting the current value at 999999, different from the target, makes Update
-            // animate. The count then runs from 999999 to the target rather than from 0.
-            NumberCurrent = 999999;
+            // Starting the current value at 0 makes Update animate whenever the target differs.
+            // The count then runs from 0 up to the target.
+            NumberCurrent = 0;
             XOffset = xOffset;
             UpdateX();
         }
@@ -44,7 +44,7 @@ namespace TALBETRA.UI
 
             //Update number
             Progress = Utils.LinearInterpolate(Progress, 1, 3.5f * dt, true, 0.0001f, true);
-            NumberCurrent = (int)Utils.CosineInterpolate(999999, Number, Progress, true, 1f, true);
+            NumberCurrent = (int)Utils.CosineInterpolate(0, Number, Progress, true, 1f, true);
             DisplayedString = NumberCurrent.ToString();
             UpdateX();
         }
