@@ -898,6 +898,7 @@ namespace TALBETRA.UI
                     if (Display_DisplayMode.SelectedItem == 2)
                     {
                         Game.Config.Resolution = new Vector2i((int)VideoMode.DesktopMode.Width, (int)VideoMode.DesktopMode.Height);
+                        Display_ResolutionCustom.DisplayedString = Game.Config.Resolution.X + " x " + Game.Config.Resolution.Y;
                         UpdateSettings();
                     }
                     else
