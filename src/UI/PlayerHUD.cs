@@ -195,16 +195,16 @@ namespace TALBETRA.UI
 					{
 						int id = KillStreakCount - 1 - i;
 						float scale = 1;
-						// This reads the local Game.Player's Rupert, whatever PlayerNo this HUD
-						// belongs to.
-						if (id >= 0 && id < (Game.Player.Character as Rupert).KillStreakTracker.Count)
+						// This reads the Rupert of the player this HUD belongs to, if there is one.
+						Rupert rupert = PlayerNo >= 0 && PlayerNo < Game.Players.Count ? Game.Players[PlayerNo]?.Character as Rupert : null;
+						if (rupert != null && id >= 0 && id < rupert.KillStreakTracker.Count)
 						{
 							// Tracker values of 2 or less shrink and fade the skull
 							// proportionally. With a value of 1, the scale is 0.5, the target size
 							// is 0.25 and the alpha is 127. The target size never drops below
 							// 0.05.
-							if ((Game.Player.Character as Rupert).KillStreakTracker[id] <= 2)
-								scale = (Game.Player.Character as Rupert).KillStreakTracker[id] / 2f;
+							if (rupert.KillStreakTracker[id] <= 2)
+								scale = rupert.KillStreakTracker[id] / 2f;
 						}
 						KillStreakSkulls[i].SetScale(Utils.LinearInterpolate(KillStreakSkulls[i].ScaleX, Math.Max(scale * 0.5f, 0.05f), 20f * dt, true, 0.005f, true));
 						KillStreakSkulls[i].SetAlpha((byte)(255 * scale));
