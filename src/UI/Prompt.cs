@@ -89,10 +89,9 @@ namespace TALBETRA.UI
             Button_No.Position = new Vector2f(1348, 227);
 
             //Add message to the prompt
-            if (message.Equals("")) return;
             // Each line of the message becomes its own text object. Two or more lines start higher
             // (45 instead of 70) so the block stays inside the menu.
-            List<string> messages = message.Split(new char[] { '\n' }).ToList();
+            List<string> messages = message.Equals("") ? new List<string>() : message.Split(new char[] { '\n' }).ToList();
             float offsetY = 70;
             if (messages.Count >= 2) offsetY = 45;
             for (int i = 0; i < messages.Count; i++)
