@@ -249,7 +249,7 @@ namespace TALBETRA
                 if (to > from)
                     return to - from;
                 else
-                    return 180 - from + (180 - System.Math.Abs(to));
+                    return 180 - from + (180 + to);
             } else
             {
                 if (to > from)
@@ -437,7 +437,7 @@ namespace TALBETRA
                 // own line.
                 if ((str3.Length - after) > lineLength)
                 {
-                    after = str3.Length;
+                    after = str2.Length + 1;
                     str2 = str2 + "\n" + split[i];
                 } else
                 {
