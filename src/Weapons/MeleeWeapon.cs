@@ -151,6 +151,7 @@ namespace TALBETRA.Weapons
 
                 // Only the closest candidate takes damage, and the list is cleared so the next
                 // swing starts fresh.
+                hitTarget = true;
                 HitEntity(HitEntities[0], damageMultiplier, forceKnockBackAnim, hitEntitiesOnce);
                 HitEntities.Clear();
             }
