@@ -102,7 +102,9 @@ namespace TALBETRA.Weapons.Primary
                     }
                     else
                     {
-                        SourceObject.Model.Anim.GetNode("armfront").GetNode("special").GetNode("wire").FrameLength = ReloadAnimFrameLength;
+                        dynamic special = SourceObject.Model.Anim.GetNode("armfront").GetNode("special");
+                        if (special != null && special.GetNode("wire") != null)
+                            special.GetNode("wire").FrameLength = ReloadAnimFrameLength;
                         // Rewinds the string one frame per update until it reaches frame 1, where
                         // the reload can complete.
                         WirePlaying = -1;
