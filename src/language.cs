@@ -1695,12 +1695,12 @@ namespace TALBETRA
 			string[] languageFiles = Directory.GetFiles(langFolder, "*.txt");
 			for (int i = 0; i < languageFiles.Length; i++)
 			{
-				// Each file starts from a fresh English set with derived lines filled. This keeps
-				// one language from carrying into the next, and any key the file lacks keeps its
-				// default.
+				// Each file starts from a fresh English set, and derived lines are filled after the
+				// file is read. This keeps one language from carrying into the next, and any key
+				// the file lacks keeps its default.
 				Default();
-				AutomateDuplicateLines();
-				Load(languageFiles[i], true);
+				if (!Load(languageFiles[i], true))
+					AutomateDuplicateLines();
 				Save(languageFiles[i]);
 			}
 		}
@@ -1871,6 +1871,8 @@ namespace TALBETRA
 
 				// Convert new lines to \n
 				string langString = langFields[i].GetValue(null).ToString().Replace("\n", "\\n");
+				if (langString != langString.Trim())
+					langString = "\"" + langString + "\"";
 				// Empty values are left out of the file. On the next load they keep the default ""
 				// and are filled again by AutomateDuplicateLines.
 				if (langString == "") // Skip empty ones
