@@ -5,7 +5,7 @@ using TALBETRA.Entities.Characters;
 using TALBETRA.Levels;
 using Xunit;
 
-// Issue 10's story bosses fought to their end: killed, finished by the player who walks into
+// The story bosses fought to their end: killed, finished by the player who walks into
 // them, the story progress kept and the level's exits lit.
 public class BossTests1
 {

@@ -8,7 +8,7 @@ using TALBETRA.Entities.Objects;
 using TALBETRA.Levels;
 using Xunit;
 
-// Issue 10's story bosses fought to their end: the Goliath, the graveyard's SkeletonBoss, the
+// The story bosses fought to their end: the Goliath, the graveyard's SkeletonBoss, the
 // Wizard's last round and the hospital's Surgeon.
 public class BossTests2
 {

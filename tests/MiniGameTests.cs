@@ -10,7 +10,7 @@ using TALBETRA.Levels;
 using TALBETRA.UI;
 using Xunit;
 
-// Issue 10's mini-games, each entered as the map's mini-game icon enters it, played to its round
+// The mini-games, each entered as the map's mini-game icon enters it, played to its round
 // results.
 public class MiniGameTests
 {

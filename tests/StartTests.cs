@@ -189,7 +189,7 @@ public class GameStartTests
     }
 }
 
-// Issue 16: local co-op on the character screen.
+// Local co-op on the character screen.
 public class CharacterScreenTests
 {
     // A player with a character picks it with the keyboard; a pad's START, as the main loop polls
@@ -233,7 +233,7 @@ public class CharacterScreenTests
     }
 }
 
-// Issue 34: a new character's first steps in the church
+// A new character's first steps in the church
 public class StartTutorialTests
 {
     // A new character in the church is shown how to shoot, melee and evade; doing the three

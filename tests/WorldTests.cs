@@ -9,7 +9,7 @@ using TALBETRA.Levels;
 using TALBETRA.UI;
 using Xunit;
 
-// Issue 10's world jobs: out of the hub onto the overworld map, and a random encounter there.
+// The world jobs: out of the hub onto the overworld map, and a random encounter there.
 public class WorldTests
 {
     // The shared test game as Game.Start leaves it for a saved character: the AI manager, the
@@ -244,7 +244,7 @@ public class WorldTests
         Assert.Equal(17, rupert.CurrentHat);
     }
 
-    // Issue 34: the first zombie repellent a new character picks up shows how to select and use
+    // The first zombie repellent a new character picks up shows how to select and use
     // items; the next one shows it no more.
     [Fact]
     public void TheFirstRepellentPickedUpShowsHowToSelectAndUseItemsOnce()
