@@ -184,6 +184,22 @@ public class BaseDefenceTests
         Assert.IsType<Workbench>(((BaseDefenceLevel)game.Level).Grid[14][0]);
     }
 
+    // Past wave 100 a wave's enemies at once grow with its own cap: a zombie wave (cap 15 to 35)
+    // at wave 150 (multiplier 1.0625) lets at most 38 come at once
+    [Fact]
+    public void AnEndlessWaveKeepsItsOwnCapOfZombiesAtOnce()
+    {
+        var game = Enter(Game.LEVEL.BASE_DEFENCE_FOREST, GameMode.BaseDefence);
+        game.Player.SaveData.Progress.ClearedInitBase = true;
+        game.ChangeLevel(Game.LEVEL.CHURCH);
+        game.Player.SaveData.Bases[0].Wave = 150;
+        game.Player.SaveData.Bases[0].WaveInfo = new System.Collections.Generic.List<int> { 1, 60, 1 };
+        game.ChangeLevel(Game.LEVEL.BASE_DEFENCE_FOREST, 1, GameMode.BaseDefence);
+
+        var zombies = ((BaseDefenceLevel)game.Level).WaveSpawner.Waves[0].Encounter.SpawnInfo[0];
+        Assert.InRange(zombies.Max, 16, 38);
+    }
+
     [Fact]
     public void AWaveEndsWhenItsZombiesAreDeadCountsAsClearedAndSavesTheBase()
     {

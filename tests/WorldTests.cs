@@ -170,6 +170,22 @@ public class WorldTests
     }
 
     [Fact]
+    public void AMoveKeyLetGoInThePauseMenuLeavesThePlayerStandingAfter()
+    {
+        var game = InLevel(Game.LEVEL.GRASSY_HILLS);
+        var rupert = game.Player.Character;
+        var controls = typeof(Character).GetMethod("Controls", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        controls.Invoke(rupert, new object[] { SFML.Window.Keyboard.Key.D, true });
+        // The menu key (released) pauses; the move key is let go in the menu, then Resume
+        controls.Invoke(rupert, new object[] { SFML.Window.Keyboard.Key.Escape, false });
+        controls.Invoke(rupert, new object[] { SFML.Window.Keyboard.Key.D, false });
+        game.PauseMenu.OnFunction(0);
+
+        Assert.True(game.Running);
+        Assert.False(rupert.IsTryingToMove());
+    }
+
+    [Fact]
     public void NoEncounterStartsOnTheMapWhileTheZombieRepellentIsInUse()
     {
         var game = InLevel(Game.LEVEL.OVERMAP);
