@@ -314,4 +314,76 @@ public class NetworkTests
             BackOffline(game, oldConn, oldPlayers, oldPlayer);
         }
     }
+
+    // A joiner numbers the clients by their slots in the host's list (InitServerInfo): past a slot
+    // that a player who left freed, it is the third client.
+    [Fact]
+    public void OnlineAJoinerTakesItsClientNumberFromItsSlotInTheHostsList()
+    {
+        Game game = TestGame.InLevel(Game.LEVEL.CHURCH);
+        Connection oldConn = game.Conn;
+        SaveData oldData = game.Save.Data;
+        var conn = Conn(game, out Client host);
+        game.Conn = conn;
+        game.Save.Data = new Save(game).NewGame("Bob");
+        try
+        {
+            Receive(conn, host, DataMessageType.InitServerInfo, m =>
+            {
+                m.Write((byte)3);
+                m.Write((ulong)0);
+                m.Write(SteamUser.GetSteamID().m_SteamID);
+                m.Write((byte)Game.LEVEL.CHURCH); m.Write((byte)0); m.Write((byte)0); m.Write((byte)4); m.Write((byte)0); m.Write(false);
+            });
+
+            Assert.Equal(2, conn.Client.ClientNo);
+            Assert.Same(conn.Client, conn.GetClient(2));
+        }
+        finally
+        {
+            game.Conn = oldConn;
+            game.Save.Data = oldData;
+        }
+    }
+
+    // The host crossing the tower bridge takes the map's players across (its MiscEvent), while a
+    // third player is in another level with that level's character.
+    [Fact]
+    public void OnlineTheHostsTowerBridgeCrossingMovesItOnTheMapWhileAPlayerIsInALevel()
+    {
+        Game game = TestGame.InLevel(Game.LEVEL.CHURCH);
+        Connection oldConn = game.Conn;
+        Player oldPlayer = game.Player;
+        var oldPlayers = new System.Collections.Generic.List<Player>(game.Players);
+        var conn = Conn(game, out Client host);
+        conn.Client = new Client(new CSteamID(4242), 1);
+        conn.Clients.Add(conn.Client);
+        var alice = new Player(null, new Save(game).NewGame("Alice")) { LevelID = 21 };
+        SaveData carolsSave = new Save(game).NewGame("Carol");
+        var carol = new Player(null, carolsSave) { LevelID = 22 };
+        carol.SetCharacter(new TALBETRA.Entities.Characters.Rupert(game, carolsSave));
+        game.Players.Clear();
+        game.Players.Add(alice);
+        game.Players.Add(game.Player = new Player(null, new Save(game).NewGame("Bob")));
+        game.Players.Add(carol);
+        game.Conn = conn;
+        game.Multiplayer = true;
+        game.IsServer = false;
+        try
+        {
+            game.ChangeLevel(Game.LEVEL.OVERMAP, 21);
+            var across = alice.OverMapCharacter.Y > 600 ? new SFML.System.Vector2f(4073, 485) : new SFML.System.Vector2f(4298, 880);
+
+            Receive(conn, host, DataMessageType.MiscEvent, m => m.Write((byte)MiscEventType.OverMap_TowerBridge_Teleport));
+            conn.Update();
+            for (int i = 0; i < 60 && alice.OverMapCharacter.Position != across; i++)
+                game.Step(1 / 30f);
+
+            Assert.Equal(across, alice.OverMapCharacter.Position);
+        }
+        finally
+        {
+            BackOffline(game, oldConn, oldPlayers, oldPlayer);
+        }
+    }
 }
