@@ -349,6 +349,35 @@ public class CombatTests
     }
 
     [Fact]
+    public void OfTwoWeaponPickupsComingInReachOfAStandingPlayerTheNearestIsTheOneToUse()
+    {
+        var game = TestGame.InLevel(Game.LEVEL.GRASSY_HILLS);
+        var rupert = NewPlayer(game);
+        for (int i = 0; i < 60; i++)
+            game.Step(1 / 60f);
+
+        // The pipe lying on the player comes into reach just after the bat a little way off, the
+        // player standing still
+        var bat = new TALBETRA.Entities.Objects.Pickups.MeleeWeaponPickup(game, 1) { Position = rupert.Position + new Vector2f(40, 0) };
+        var pipe = new TALBETRA.Entities.Objects.Pickups.MeleeWeaponPickup(game, 2) { Position = rupert.Position };
+        game.Layer_Objects.AddChild(bat);
+        game.Layer_Objects.AddChild(pipe);
+        game.Step(1 / 60f);
+        Assert.True(rupert.ClosestInteractable(pipe));
+    }
+
+    [Fact]
+    public void AWeaponTakenWhileTheShovelIsHeldGoesToTheBackupSlotAndIsUnlocked()
+    {
+        var game = TestGame.InLevel(Game.LEVEL.GRASSY_HILLS);
+        var rupert = NewPlayer(game);
+        new TALBETRA.Entities.Objects.Pickups.MeleeWeaponPickup(game, 9).Activate(rupert);
+        new TALBETRA.Entities.Objects.Pickups.MeleeWeaponPickup(game, 3).Activate(rupert);
+        Assert.Equal(3, rupert.BackupWeaponID);
+        Assert.True(game.Player.SaveData.WeaponUnlocks_Melee[2]);
+    }
+
+    [Fact]
     public void AZombieAloneComesForAStandingPlayerAndHurtsHim()
     {
         var game = TestGame.InLevel(Game.LEVEL.GRASSY_HILLS);
