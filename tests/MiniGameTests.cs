@@ -184,6 +184,13 @@ public class MiniGameTests
             Assert.True(level.Ended);
             Assert.Single(Enumerable.Range(0, game.Layer_GUI.NumChildren).Select(i => (object)game.Layer_GUI.GetChildAt(i)).OfType<RoundResultsSurfing>());
             Assert.Equal(money + 1 + (int)System.Math.Ceiling(level.TotalAirTime * SurfLevel.AirTimeMulti), game.Player.Money);
+            // Its figures count up from nothing to their values
+            System.Func<object, System.Collections.Generic.IEnumerable<NumberCountUp>> figures = null;
+            figures = o => o is NumberCountUp n ? new[] { n } : o is TALBETRA.Display.DisplayObject d ? Enumerable.Range(0, d.NumChildren).SelectMany(i => figures((object)d.GetChildAt(i))) : Enumerable.Empty<NumberCountUp>();
+            game.Step(1 / 60f);
+            var counts = figures(game.Layer_GUI).ToList();
+            Assert.Equal(4, counts.Count);
+            Assert.All(counts, n => Assert.InRange(int.Parse(n.DisplayedString), 0, n.Number));
         }
         finally
         {
