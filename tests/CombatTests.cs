@@ -348,6 +348,34 @@ public class CombatTests
         });
     }
 
+    // Online, a player who has joined but is not spawned yet has no character
+    [Fact]
+    public void FoodAndAnEasterEggComeToTheNearPlayerPastOneWithNoCharacterYet()
+    {
+        var game = TestGame.InLevel(Game.LEVEL.GRASSY_HILLS);
+        game.Players.Clear();
+        var player = game.SpawnPlayer(0, -1, saveData: new Save(game).NewGame("Rupert"));
+        game.Player = player;
+        game.Players.Add(new Player(null, new Save(game).NewGame("Bob")));
+        try
+        {
+            var rupert = player.Character;
+            rupert.Health -= 30000;
+            foreach (var type in new[] { ObjectSpawnType.Pickup_Food, ObjectSpawnType.Pickup_EasterEgg })
+            {
+                Entity pickup = Spawning.Spawn(type, game);
+                pickup.Position = rupert.Position + new Vector2f(90, 0);
+                game.Layer_Objects.AddChild(pickup);
+                pickup.Update(1 / 60f);
+                Assert.True(pickup.X < rupert.X + 90);
+            }
+        }
+        finally
+        {
+            game.Players.RemoveAt(1);
+        }
+    }
+
     [Fact]
     public void OfTwoWeaponPickupsComingInReachOfAStandingPlayerTheNearestIsTheOneToUse()
     {
@@ -576,5 +604,25 @@ public class CombatTests
         for (int i = 0; i < 30 * 11; i++)
             game.Step(1 / 30f);
         Assert.Equal(rupert.HealthMax / 4 + 20000, rupert.Health);
+    }
+
+    [Fact]
+    public void TheFoodCratesAuraHealingWithItsLastUnitLeavesItEmpty()
+    {
+        var game = BaseDefenceTests.Enter(Game.LEVEL.BASE_DEFENCE_FOREST, GameMode.BaseDefence);
+        var level = (BaseDefenceLevel)game.Level;
+        game.Player.SaveData.BuildUpgrades.bu14 = true;
+        level.PlaceObject(ObjectSpawnType.Base_FoodCrate, new Vector2i(5, 5), 1, false, level.GridPosToPos(5, 5), 0);
+        var crate = (TALBETRA.Entities.Objects.Base.FoodCrate)level.Grid[5][5];
+        var rupert = game.Player.Character;
+        rupert.Position = crate.Position + new Vector2f(100, 50);
+        rupert.Health = rupert.HealthMax / 4;
+        // One unit left while the aura heals (no refill meanwhile); a heal costs two
+        crate.FoodAmount = 1;
+        crate.AuraHealing = true;
+        for (int i = 0; i < 30 * 6; i++)
+            game.Step(1 / 30f);
+        Assert.Equal(rupert.HealthMax / 4 + 10000, rupert.Health);
+        Assert.Equal(0, crate.GetSaveValue());
     }
 }

@@ -141,6 +141,43 @@ public class NetworkTests
         }
     }
 
+    // An object made while only the host played is in reach of a character of a machine that
+    // joined after it, as the third player (the second another machine's)
+    [Fact]
+    public void OnlineAnObjectMadeBeforeTwoPlayersJoinedComesInReachOfTheThirdsCharacter()
+    {
+        Game game = TestGame.InLevel(Game.LEVEL.CHURCH);
+        Connection oldConn = game.Conn;
+        Player oldPlayer = game.Player;
+        var oldPlayers = new System.Collections.Generic.List<Player>(game.Players);
+        var conn = Conn(game, out Client host);
+        var me = new Client(new CSteamID(4242), 2);
+        conn.Clients.Add(new Client(new CSteamID(4444), 1));
+        conn.Clients.Add(me);
+        game.Conn = conn;
+        game.Multiplayer = true;
+        try
+        {
+            conn.Client = host;
+            game.SpawnPlayer(0, -1, "Alice");
+            Assert.Single(game.Players);
+            var pipe = new TALBETRA.Entities.Objects.Pickups.MeleeWeaponPickup(game, 2);
+            game.Layer_Objects.AddChild(pipe);
+
+            conn.Client = me;
+            game.IsServer = false;
+            game.SpawnPlayer(1, 76, "Bob");
+            Player joined = game.SpawnPlayer(2, 77, "Carol");
+            pipe.Position = joined.Character.Position;
+            pipe.Update(1 / 60f);
+            Assert.True(((TALBETRA.Entities.Characters.Rupert)joined.Character).ClosestInteractable(pipe));
+        }
+        finally
+        {
+            BackOffline(game, oldConn, oldPlayers, oldPlayer);
+        }
+    }
+
     // A client follows the host into a level (Connection's ChangeLevel message marks the host's
     // player as in it, OnChangeLevelFadeEnd changes level and tells Game whether a fight goes on):
     // the host's character is there under its network id, the yard is barricaded for the fight,
