@@ -192,6 +192,48 @@ public class GameStartTests
 // Local co-op on the character screen.
 public class CharacterScreenTests
 {
+    // With the language list turned off in the settings and a pad plugged in, the title screen
+    // shows the pad's START prompt in place of its button, so going back to it from the
+    // character screen leaves nothing to focus.
+    [Fact]
+    public void WithoutTheLanguageListATitleScreenForAPadOpens()
+    {
+        var game = TestGame.InLevel(Game.LEVEL.CHURCH);
+        TestGame.StartSteamStandIn();
+        string pads = Path.Combine(Path.GetTempPath(), "pads-" + Guid.NewGuid().ToString("N") + ".txt");
+        File.WriteAllText(pads, "0");
+        Environment.SetEnvironmentVariable("XINPUT_STANDIN_FILE", pads);
+        var (player, players) = (game.Player, game.Players.ToList());
+        var (languageList, joystick, mouse) = (game.Config.ShowLanguageDropDown, game.TouchedJoystickLast, game.NavigatedUIWithMouseLast);
+        game.Config.ShowLanguageDropDown = false;
+        game.NavigatedUIWithMouseLast = false;
+        MainMenu menu = null;
+        try
+        {
+            menu = game.MainMenu = new MainMenu(game);
+            game.ControlTutorials.Update(1 / 60f); // the next frame shows the pad's prompts
+            menu.SetSection(1);
+            menu.SetSection(0);
+            Assert.True(game.TouchedJoystickLast);
+            Assert.Null(menu.SelectionDefault);
+        }
+        finally
+        {
+            if (menu != null)
+            {
+                menu.Deinit();
+                menu.Clear();
+            }
+            game.MainMenu = null;
+            Environment.SetEnvironmentVariable("XINPUT_STANDIN_FILE", null);
+            File.Delete(pads);
+            (game.Config.ShowLanguageDropDown, game.TouchedJoystickLast, game.NavigatedUIWithMouseLast) = (languageList, joystick, mouse);
+            game.Players.Clear();
+            game.Players.AddRange(players);
+            game.Player = player;
+        }
+    }
+
     // A player with a character picks it with the keyboard; a pad's START, as the main loop polls
     // the pads through the Controller, adds a second player on that pad, and the keyboard stays
     // player 1's. The pad is the stand-in's, held through its file.
