@@ -214,12 +214,12 @@ namespace TALBETRA.Levels
                     Goliath.Kill();
             }
 
-            // Saved placements with type OBJ_VINES are gravestones. Other icons load only if they
+            // Saved placements with type 10 are gravestones. Other icons load only if they
             // keep the same 40 px cross-band spacing used when spawning.
             if(!LoadedInitMiniGameIcons && Game.IsServer && Game.Player != null && Game.Player.SaveData.MiniGamePlacements.Count != 0) {
                 for(int i = 0; i < Game.Player.SaveData.MiniGamePlacements.Count; i++) {
                     Vector2f p = new Vector2f(Game.Player.SaveData.MiniGamePlacements[i].X, Game.Player.SaveData.MiniGamePlacements[i].Y);
-                    if(Game.Player.SaveData.MiniGamePlacements[i].Type == OBJ_VINES) {
+                    if(Game.Player.SaveData.MiniGamePlacements[i].Type == 10) {
                         AddGravestoneIcon(p);
                     }else if(!MiniGameIcons.Exists(m => m.Equals(p) || Math.Abs(m.X - p.X) < 40 || Math.Abs(m.Y - p.Y) < 40))
                         AddMiniGameIcon(p, Game.Player.SaveData.MiniGamePlacements[i].Type);
@@ -328,9 +328,8 @@ namespace TALBETRA.Levels
                                 if(!(Clients.Count > 0)) return;
                             }
 
-                            // MINIGAME_TREASURE is used here only as a message code byte, followed
-                            // by client, state 1, zone type and X/Y.
-                            buffer.Write((byte)MINIGAME_TREASURE);
+                            // A Battle message: client, state 1, zone type and X/Y.
+                            buffer.Write((byte)DataMessageType.Battle);
                             buffer.Write((byte)Game.ClientNo);
                             buffer.Write((byte)1);
                             buffer.Write((byte)Game.Players[Game.ClientNo].BattleZone.Type);
@@ -1627,7 +1626,7 @@ namespace TALBETRA.Levels
 
                                 if(Game.Multiplayer) {
                                     NetBuffer buffer = Game.Conn.CreateMessage(DataMessageType.MiscEvent);
-                                    buffer.Write((byte)OBJ_VINES);
+                                    buffer.Write((byte)MiscEventType.OverMap_TowerBridge_Teleport);
                                     Game.Conn.SendMessage(buffer, EP2PSend.k_EP2PSendReliable, Connection.CHANNEL_EVENT);
                                 }
                             }else
@@ -1644,7 +1643,7 @@ namespace TALBETRA.Levels
 
                             if(Game.Multiplayer) {
                                 NetBuffer buffer = Game.Conn.CreateMessage(DataMessageType.MiscEvent);
-                                buffer.Write((byte)OBJ_VINES);
+                                buffer.Write((byte)MiscEventType.OverMap_TowerBridge_Teleport);
                                 Game.Conn.SendMessage(buffer, EP2PSend.k_EP2PSendReliable, Connection.CHANNEL_EVENT);
                             }
                         }else
@@ -1854,9 +1853,8 @@ namespace TALBETRA.Levels
         }
 
         /// <summary>
-        /// This is a hand-written adjacency table for the open zones. Values 10, 11 and 12 reuse
-        /// OBJ_VINES, OBJ_LUMBERJACK and PORT_TOWERBRIDGE2 only as numbers equal to those zone
-        /// indices. With onlyFirst2Zones set, results stay within zones 0..5.
+        /// This is a hand-written adjacency table for the open zones. With onlyFirst2Zones set,
+        /// results stay within zones 0..5.
         /// </summary>
         public int GetAdjacentOpenZoneID(int openZoneID, bool onlyFirst2Zones = false)
         {
@@ -1872,10 +1870,10 @@ namespace TALBETRA.Levels
             else if(onlyFirst2Zones) return 0;
             else if(openZoneID == 7) return Utils.RandomInt(0, 1) == 0 ? 5 : 8;
             else if(openZoneID == 8) return Utils.RandomInt(0, 1) == 0 ? 7 : 9;
-            else if(openZoneID == 9) return Utils.RandomInt(0, 1) == 0 ? 8 : OBJ_VINES; 
-            else if(openZoneID == OBJ_VINES) return Utils.RandomInt(0, 1) == 0 ? 9 : OBJ_LUMBERJACK; 
-            else if(openZoneID == OBJ_LUMBERJACK) return Utils.RandomInt(0, 1) == 0 ? OBJ_VINES : PORT_TOWERBRIDGE2; 
-            else if(openZoneID >= PORT_TOWERBRIDGE2) return Utils.RandomInt(0, 1) == 0 ? OBJ_VINES : OBJ_LUMBERJACK; 
+            else if(openZoneID == 9) return Utils.RandomInt(0, 1) == 0 ? 8 : 10; 
+            else if(openZoneID == 10) return Utils.RandomInt(0, 1) == 0 ? 9 : 11; 
+            else if(openZoneID == 11) return Utils.RandomInt(0, 1) == 0 ? 10 : 12; 
+            else if(openZoneID >= 12) return Utils.RandomInt(0, 1) == 0 ? 10 : 11; 
             return 0;
         }
 
@@ -1943,9 +1941,9 @@ namespace TALBETRA.Levels
 
             #region House           
             // Halloween houses appear only after the vines are cut. The odds are 1 in 6 once the
-            // bridge is repaired, and otherwise 1 in 13, since RandomInt(0, 12) with
-            // PORT_TOWERBRIDGE2 as its bound gives 13 outcomes.
-            if(Game.Player.Progress.CutVines && Game.CurrentSpecialEvent == Game.SpecialEvent.Halloween && (Game.Player.Progress.RepairedBridge && Utils.RandomInt(0, 5) == 0 || !Game.Player.Progress.RepairedBridge && Utils.RandomInt(0, PORT_TOWERBRIDGE2) == 0)) {
+            // bridge is repaired, and otherwise 1 in 13, since RandomInt(0, 12) gives
+            // 13 outcomes.
+            if(Game.Player.Progress.CutVines && Game.CurrentSpecialEvent == Game.SpecialEvent.Halloween && (Game.Player.Progress.RepairedBridge && Utils.RandomInt(0, 5) == 0 || !Game.Player.Progress.RepairedBridge && Utils.RandomInt(0, 12) == 0)) {
                 int oid = GetAdjacentOpenZoneID(GetOpenZoneID(Game.Player.Character.Position));
                 AddHouseIcon(GetRandomPointInOpenZone(oid), oid);
             }
@@ -2039,9 +2037,9 @@ namespace TALBETRA.Levels
             // (type 3) never widens past the vines range.
             int safe = 3;
             if(TowerBridge.CurrentFrame == 2 && miniGameType != 3)
-                safe = PORT_PARLIAMENT;
+                safe = 13;
             else if(Bridge.CurrentFrame == 2 && miniGameType != 3)
-                safe = OBJ_VINES;
+                safe = 10;
             else if(Vines.CurrentFrame == 2)
                 safe = 6;
 

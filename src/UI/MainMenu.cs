@@ -231,8 +231,8 @@ namespace TALBETRA.UI
 
 			// Stretches the shadow node across the full window width and cancels the menu offset,
 			// so it covers the whole window from x = 0.
-			Menu.GetNode("shadow", false, CLOSE_PROMPT).ScaleX = (float)Game.Size.X / (Game.BaseResolution.X * Menu.Data.TextureScale);
-			Menu.GetNode("shadow", false, CLOSE_PROMPT).X = -Menu.X;
+			Menu.GetNode("shadow", false, 10).ScaleX = (float)Game.Size.X / (Game.BaseResolution.X * Menu.Data.TextureScale);
+			Menu.GetNode("shadow", false, 10).X = -Menu.X;
 
 			AddChild(Menu);
 

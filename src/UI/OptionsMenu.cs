@@ -783,13 +783,13 @@ namespace TALBETRA.UI
         {
             base.OnFunction(id, joystickID, args);
 
-            // Every id from RESET_CONTROLS + 20 (50) upward stands for a control graphic in the
+            // Every id from 50 upward stands for a control graphic in the
             // bindings tab. The index is id - 50, so id 53 goes to graphic 3, with the bound input
             // in args[0]. Every named function id must stay below 50, or it will be routed here
             // instead of the switch.
-            if (id >= RESET_CONTROLS + 20)
+            if (id >= 50)
             {
-                Tab_Controls.ClickControlGraphic(id - (RESET_CONTROLS + 20), (int)args[0]);
+                Tab_Controls.ClickControlGraphic(id - 50, (int)args[0]);
                 return;
             }
             switch (id)

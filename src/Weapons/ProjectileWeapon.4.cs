@@ -322,21 +322,21 @@ namespace TALBETRA.Weapons
             Reloading = false;
             AnimatedSprite armAnim = SourceObject.Model.Anim.GetNode("armfront");
             if (armAnim == null) return;
-            if (armAnim.GetNode("arm2", false, AUTOMATIC_RIFLE) != null)
+            if (armAnim.GetNode("arm2", false, 10) != null)
             {
-                armAnim.GetNode("arm2", false, AUTOMATIC_RIFLE).Rotation = 0;
-                armAnim.GetNode("arm2", false, AUTOMATIC_RIFLE).Position = new Vector2f();
+                armAnim.GetNode("arm2", false, 10).Rotation = 0;
+                armAnim.GetNode("arm2", false, 10).Position = new Vector2f();
             }
-            if (armAnim.GetNode("hand2", false, AUTOMATIC_RIFLE) != null)
+            if (armAnim.GetNode("hand2", false, 10) != null)
             {
-                armAnim.GetNode("hand2", false, AUTOMATIC_RIFLE).Rotation = 0;
-                armAnim.GetNode("hand2", false, AUTOMATIC_RIFLE).Position = new Vector2f();
+                armAnim.GetNode("hand2", false, 10).Rotation = 0;
+                armAnim.GetNode("hand2", false, 10).Position = new Vector2f();
             }
 
-            if (armAnim.GetNode("special", false, AUTOMATIC_RIFLE) != null)
+            if (armAnim.GetNode("special", false, 10) != null)
             {
-                armAnim.GetNode("special", false, AUTOMATIC_RIFLE).Rotation = 0;
-                armAnim.GetNode("special", false, AUTOMATIC_RIFLE).Position = new Vector2f();
+                armAnim.GetNode("special", false, 10).Rotation = 0;
+                armAnim.GetNode("special", false, 10).Position = new Vector2f();
             }
         }
 

@@ -60,7 +60,7 @@ namespace TALBETRA.Weapons
                (!sourceOnly || sourceOnly && SourceObject.BelongsToClient == Game.ClientNo))
             {
                 Lidgren.Network.NetBuffer m = new Lidgren.Network.NetBuffer();
-                m.Write((byte)SCOPED_RIFLE);
+                m.Write((byte)Network.DataMessageType.ObjectEvent);
                 // The network ID is narrowed to a short here, and the receiver reads the entity
                 // IDs back with ReadInt16.
                 m.Write((short)SourceObject.NetworkID);

@@ -35,12 +35,12 @@ namespace TALBETRA.Weapons
                     switch ((int)targetCharacter.Model.CurrentFrame)
                     {
                         case 5:
-                            if (targetCharacter.Model.Anim.CurrentFrame <= PUMP_SHOTGUN)
+                            if (targetCharacter.Model.Anim.CurrentFrame <= 11)
                                 return compareBlunt ? 1 : 2;
                             break;
 
                         case 6:
-                            if (targetCharacter.Model.Anim.CurrentFrame <= DYNAMITE_LAUNCHER)
+                            if (targetCharacter.Model.Anim.CurrentFrame <= 17)
                                 return compareBlunt ? 1 : 2;
                             break;
 
@@ -51,13 +51,13 @@ namespace TALBETRA.Weapons
 
                         case 24:
                         case 26:
-                            if (targetCharacter.Model.Anim.CurrentFrame <= SCOPED_RIFLE)
+                            if (targetCharacter.Model.Anim.CurrentFrame <= 15)
                                 return compareBlunt ? 1 : 2;
                             break;
 
                         case 25:
                         case 27:
-                            if (targetCharacter.Model.Anim.CurrentFrame <= BOLT_ACTION_RIFLE)
+                            if (targetCharacter.Model.Anim.CurrentFrame <= 12)
                                 return compareBlunt ? 1 : 2;
                             break;
                     } // end switch

@@ -41,8 +41,8 @@ namespace TALBETRA.Entities.Characters
 
 			HealthMax = 6000;
 			Health = HealthMax;
-			SpeedMax = Utils.RandomInt(3000, 5000) / NET_ATTACK;
-			Acc = Utils.RandomInt(12000, 20000)/ NET_ATTACK;
+			SpeedMax = Utils.RandomInt(3000, 5000) / 10;
+			Acc = Utils.RandomInt(12000, 20000)/ 10;
 			Friction = Acc;
 
 			RemoveOnDeath = false;
@@ -146,7 +146,7 @@ namespace TALBETRA.Entities.Characters
 								HitPlayer = true;
 							}
 						}
-						if (HitPlayer) Audio.PlaySound("weapons/melee/sfx_sharp_hit_1.ogg", 0, -1, Audio.VolumeScaleBasedOnPos(X, Game.Camera), 1 + Utils.RandomInt(15, LUNGE_SPEED_START) / 100F);
+						if (HitPlayer) Audio.PlaySound("weapons/melee/sfx_sharp_hit_1.ogg", 0, -1, Audio.VolumeScaleBasedOnPos(X, Game.Camera), 1 + Utils.RandomInt(15, 30) / 100F);
 					}
 
 					if (AI != null) AI.TargetClosestPlayer(false);

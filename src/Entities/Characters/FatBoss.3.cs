@@ -173,9 +173,9 @@ namespace TALBETRA.Entities.Characters
                     }
                     else
                     {
-                        // The boss can move only while airborne, strictly between NET_DEATH and
-                        // frame 59, where it lands.
-                        CanMove = Model.Anim.CurrentFrame > NET_DEATH && Model.Anim.CurrentFrame < 59;
+                        // The boss can move only while airborne, strictly between frames 20 and
+                        // 59, where it lands.
+                        CanMove = Model.Anim.CurrentFrame > 20 && Model.Anim.CurrentFrame < 59;
 
                         if (Model.Anim.CurrentFrame == 59)
                         {
@@ -223,7 +223,7 @@ namespace TALBETRA.Entities.Characters
                                 Shockwave(new Vector2f(), 40000, 65);
                             }
                         }
-                        else if (Model.Anim.CurrentFrame > NET_DEATH && Model.Anim.CurrentFrame < 59 && AI != null)
+                        else if (Model.Anim.CurrentFrame > 20 && Model.Anim.CurrentFrame < 59 && AI != null)
                         {
                             if (!Intro)
                             {

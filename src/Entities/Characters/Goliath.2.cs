@@ -140,10 +140,9 @@ namespace TALBETRA.Entities.Characters
             }
             else
             {
-              // Compares the animation frame with NET_DEATH, a network event id, used here as a
-              // frame threshold. When SpitHeadFrame is 2 and nothing is being spat, the animation
+              // When SpitHeadFrame is 2 and nothing is being spat, the animation
               // skips ahead to frame 46.
-              if (SpitHeadFrame == 2 && Model.Anim.CurrentFrame < 46 && Model.Anim.CurrentFrame >= NET_DEATH) Model.Anim.GotoAndPlay(46);
+              if (SpitHeadFrame == 2 && Model.Anim.CurrentFrame < 46 && Model.Anim.CurrentFrame >= 20) Model.Anim.GotoAndPlay(46);
             }
 
             // A mirrored boss needs the negated angle minus 180. The head turns at most 60 units

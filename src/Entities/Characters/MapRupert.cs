@@ -19,7 +19,7 @@ namespace TALBETRA.Entities.Characters
     class MapRupert : Character
     {
         // Values
-        public int Orientation = ANIM_RIGHT;
+        public int Orientation = 1;
         public int CurrentHead = 1;
         public int CurrentHair = 1;
         public int CurrentBody = 1;
@@ -133,16 +133,14 @@ namespace TALBETRA.Entities.Characters
                 this.Position = Utils.Lerp(this.Position, this.Following.Position + Utils.NormaliseVector2f(this.Position - this.Following.Position) * 40, 10 * dt, true, 1, true);
 
                 // Facing values used by SetOrientation: 3 draws frame 1 unmirrored, 2 draws frame
-                // 1 mirrored, 1 draws frame 2 and 0 draws frame 3. ANIM_UP and ANIM_RIGHT are
-                // passed as plain 3 and 1, so the constant names do not match the facing they
-                // select.
+                // 1 mirrored, 1 draws frame 2 and 0 draws frame 3.
                 float fAngle = (float)Utils.GetAngle(this.Position, this.Following.Position, true);
                 // Angles of exactly 45, 135, -45 or -135 degrees match no branch, so the facing is
                 // left unchanged there.
                 if (fAngle > -45 && fAngle < 45)
-                    this.SetOrientation(ANIM_UP);
+                    this.SetOrientation(3);
                 else if (fAngle > 45 && fAngle < 135)
-                    this.SetOrientation(ANIM_RIGHT);
+                    this.SetOrientation(1);
                 else if (fAngle < -45 && fAngle > -135)
                     this.SetOrientation(0);
                 else if (fAngle > 135 || fAngle < -135)
@@ -161,7 +159,7 @@ namespace TALBETRA.Entities.Characters
                     if (Velocity.X != 0 && (Velocity.Y == 0 || this.Model.CurrentFrame == ANIM_RIGHT))
                     {
                         if (this.Velocity.X > 0)
-                            this.SetOrientation(ANIM_UP);
+                            this.SetOrientation(3);
                         else if (this.Velocity.X < 0)
                             this.SetOrientation(2);
                     }
@@ -170,7 +168,7 @@ namespace TALBETRA.Entities.Characters
                     if (this.Velocity.X == 0 || this.Model.CurrentFrame == ANIM_DOWN || this.Model.CurrentFrame == ANIM_UP)
                     {
                         if (this.Velocity.Y > 0)
-                            this.SetOrientation(ANIM_RIGHT);
+                            this.SetOrientation(1);
                         else if (this.Velocity.Y < 0)
                             this.SetOrientation(0);
                     }
@@ -180,9 +178,9 @@ namespace TALBETRA.Entities.Characters
                 {
                     float fAngle = (float)Utils.ToDegrees(this.MoveAngle);
                     if (fAngle > -45 && fAngle < 45)
-                        this.SetOrientation(ANIM_UP);
+                        this.SetOrientation(3);
                     else if (fAngle > 45 && fAngle < 135)
-                        this.SetOrientation(ANIM_RIGHT);
+                        this.SetOrientation(1);
                     else if (fAngle < -45 && fAngle > -135)
                         this.SetOrientation(0);
                     else if (fAngle > 135 || fAngle < -135)

@@ -157,9 +157,9 @@ namespace TALBETRA.Entities.Characters
             if (this.Game.CurrentLevel == Game.LEVEL.CHURCH || this.Game.CurrentLevel == Game.LEVEL.PUB || KillStreakDisableOverride || this.Game.Level.Mode == GameMode.GatlingDefence || this.Game.Level.Mode == GameMode.Surfing) return;
             if (Perks.p1_1_3 || Perks.p1_2_3 || Perks.p1_3_3)
             {
-                if ((Weapon_SpecialID == 8 || Weapon_SpecialID == 11) || Weapon_SpecialID == ANIM_LEAP_FORWARD_STAND) KillStreakEnabled = Perks.p1_1_3;
-                else if ((Weapon_SpecialID == 9 || Weapon_SpecialID == ANIM_LEAP_BACK_STAND) || Weapon_SpecialID == ANIM_HUGGER_ATTACK) KillStreakEnabled = Perks.p1_2_3;
-                else if ((Weapon_SpecialID == 10 || Weapon_SpecialID == ANIM_LEAP_FORWARD) || Weapon_SpecialID == ANIM_HUGGER_PUSHOFF) KillStreakEnabled = Perks.p1_3_3;
+                if ((Weapon_SpecialID == 8 || Weapon_SpecialID == 11) || Weapon_SpecialID == Weapons.ProjectileWeapon.BLUNDERBUSS) KillStreakEnabled = Perks.p1_1_3;
+                else if ((Weapon_SpecialID == 9 || Weapon_SpecialID == Weapons.ProjectileWeapon.BOLT_ACTION_RIFLE) || Weapon_SpecialID == Weapons.ProjectileWeapon.SCOPED_RIFLE) KillStreakEnabled = Perks.p1_2_3;
+                else if ((Weapon_SpecialID == 10 || Weapon_SpecialID == Weapons.ProjectileWeapon.MONDRAGON_RIFLE) || Weapon_SpecialID == Weapons.ProjectileWeapon.TOMMY_GUN) KillStreakEnabled = Perks.p1_3_3;
                 // The tracker is cleared whenever any tier-3 perk is owned, even if the new weapon
                 // matches none of the groups.
                 KillStreakTracker.Clear();

@@ -16,7 +16,7 @@ namespace TALBETRA.Entities.Characters
 			Audio.PlaySound(@"weapons/sfx_weapon_swap_1.ogg", volume: Audio.VolumeScaleBasedOnPos(X, Game.Camera));
 			if (Weapon_Melee is ChainBoneSaw)
 				(Weapon_Melee as ChainBoneSaw).Release();
-			if (CurrentWeapon == ANIM_LEAP_FORWARD || CurrentWeapon == ANIM_LEAP_FORWARD_STAND)
+			if (CurrentWeapon == 13 || CurrentWeapon == 14)
 			{
 				// Restores the weapon held before the leap so the leap animation does not persist.
 				CurrentWeapon = LastWeapon;
@@ -25,7 +25,7 @@ namespace TALBETRA.Entities.Characters
 			Attacking = false;
 			Attack = false;
 			CanMove = true;
-			if (type == ANIM_LEAP_BACK_STAND)
+			if (type == WeaponMeleeTypes.ChainSaw)
 			{
 				int anim_leap_frame = Model.Anim.CurrentFrame;
 				if (Model.CurrentFrame == 24 || Model.CurrentFrame == 25)
@@ -63,7 +63,7 @@ namespace TALBETRA.Entities.Characters
 				Game.Players[PlayerNo].Weapon_MeleeID = Weapon_MeleeID;
 			if (Game.Multiplayer && sendNetworkEvent)
 				NetworkObjectEvent(31, new object[] { (byte)type, false });
-			if (Weapon_MeleeID >= ANIM_KNOCKBACK || PlayerNo == -1)
+			if (Weapon_MeleeID >= 10 || PlayerNo == -1)
 				return;
 			if (Game.LocalMultiplayer)
 			{

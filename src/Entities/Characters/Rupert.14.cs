@@ -68,9 +68,9 @@ namespace TALBETRA.Entities.Characters
                     // The gas-mask unlock triggers at 600 fire kills and only while it is still
                     // locked. The local fire counter is kept separately from the platform stat
                     // below.
-                    if (Game.Players[PlayerNo].Stats.KillsWithFire >= 600 && !Game.Players[PlayerNo].SaveData.FacewearUnlocks[ANIM_LEAP_BACK_STAND])
+                    if (Game.Players[PlayerNo].Stats.KillsWithFire >= 600 && !Game.Players[PlayerNo].SaveData.FacewearUnlocks[(int)FacewearUnlocks.BlackGasMask])
                     {
-                        Game.Players[PlayerNo].SaveData.FacewearUnlocks[ANIM_LEAP_BACK_STAND] = true;
+                        Game.Players[PlayerNo].SaveData.FacewearUnlocks[(int)FacewearUnlocks.BlackGasMask] = true;
                         if (Game.SteamworksEnabled)
                         {
                             Steamworks.SteamUserStats.SetAchievement("UNLOCK_BLACKGASMASK");
@@ -139,9 +139,9 @@ namespace TALBETRA.Entities.Characters
                         Steamworks.SteamUserStats.SetStat("kills_explosives", value13);
                         // The unlock fires once, when kills_explosives first reaches 1000 and the
                         // hat is still locked.
-                        if (value13 >= 1000 && !Game.Players[PlayerNo].SaveData.HatUnlocks[ANIM_HUGGER_PUSHOFF])
+                        if (value13 >= 1000 && !Game.Players[PlayerNo].SaveData.HatUnlocks[(int)HatUnlocks.MiningHelmet])
                         {
-                            Game.Players[PlayerNo].SaveData.HatUnlocks[ANIM_HUGGER_PUSHOFF] = true;
+                            Game.Players[PlayerNo].SaveData.HatUnlocks[(int)HatUnlocks.MiningHelmet] = true;
                             Steamworks.SteamUserStats.SetAchievement("EXPLOSIVE");
                             Steamworks.SteamUserStats.StoreStats();
                         }
@@ -495,14 +495,14 @@ namespace TALBETRA.Entities.Characters
             switch (FacewearBuff)
             {
                 case 5:
-                    if (id == 1 || id == 10 || id == 13 || id == ANIM_HUGGER_PUSHOFF)
+                    if (id == 1 || id == 10 || id == 13 || id == ProjectileWeapon.TOMMY_GUN)
                     {
                         weap.Recoil = 2;
                         weap.Spread = 4;
                     }
                     break;
                 case 6:
-                    if (id == 3 || id == 9 || id == 12 || id == ANIM_HUGGER_ATTACK)
+                    if (id == 3 || id == 9 || id == 12 || id == ProjectileWeapon.SCOPED_RIFLE)
                         weap.HitMax.Max += 1;
                     break;
                 case 17:
@@ -680,8 +680,8 @@ namespace TALBETRA.Entities.Characters
                 case 16:
                     weap.KnockBack += weap.KnockBack * 0.6f;
                     weap.KnockBackAnim = true;
-                    // The knockback animation chance rises by 2 but never above ANIM_KNOCKBACK.
-                    weap.KnockBackAnimChance = Math.Min(weap.KnockBackAnimChance + 2, ANIM_KNOCKBACK);
+                    // The knockback animation chance rises by 2 but never above 10.
+                    weap.KnockBackAnimChance = Math.Min(weap.KnockBackAnimChance + 2, 10);
                     break;
                 case 22:
                     // Face-wear 22 doubles Damage outright rather than going through

@@ -17,7 +17,7 @@ namespace TALBETRA.Entities.Characters
             Attacking = false;
             // A pending attack is cleared unless the current weapon value matches one of the leap
             // animations.
-            if (CurrentWeapon != ANIM_LEAP_FORWARD && CurrentWeapon != ANIM_LEAP_FORWARD_STAND)
+            if (CurrentWeapon != 13 && CurrentWeapon != 14)
                 Attack = false;
             // These frames keep the hitbox active while leaping, even though Attacking was just
             // cleared.

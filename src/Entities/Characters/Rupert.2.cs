@@ -50,7 +50,7 @@ namespace TALBETRA.Entities.Characters
                         dynamic node = Model.Anim.GetNode("armfront").GetNode("anim");
                         charhand = node == null ? null : (TALBETRA.Display.AnimatedSprite)node.GetNode("arm", true);
                     }
-                    else if (CurrentWeapon == ANIM_LEAP_FORWARD || CurrentWeapon == ANIM_LEAP_FORWARD_STAND)
+                    else if (CurrentWeapon == 13 || CurrentWeapon == 14)
                     {
                         dynamic node = Model.Anim.GetNode("armfront").GetNode("wepAnim", true);
                         TALBETRA.Display.AnimatedSprite wepAnim = node == null ? null : (TALBETRA.Display.AnimatedSprite)node.GetNode("arm", true);

@@ -16,9 +16,8 @@ namespace TALBETRA.Entities.Characters
                     {
                         Model.Anim.GetNode("body").GotoAndStop(MaggotCount > 0 ? CurrentBody + 9 : CurrentBody);
                     }
-                    // Above ANIM_KNOCKBACK maggots, the particle spawns from a random slot between
-                    // 1 and ANIM_KNOCKBACK.
-                    Particle.SpawnParticle(GetMaggotPos(MaggotCount > ANIM_KNOCKBACK ? Utils.RandomInt(1, ANIM_KNOCKBACK) : MaggotCount), Game.Layer_Objects, Game, ObjectSpawnType.Character_Maggot, Y, new MinMax(-100, 100), new MinMax(-1600, -600), new MinMax(-400, 400), 500, true, false, -1, true, false, ObjectSpawnType.Invalid, false, 0f, -1, -1, 100, 255, 1f, true, false, null, null, false, new Vector2f(), 0f);
+                    // Above 10 maggots, the particle spawns from a random slot between 1 and 10.
+                    Particle.SpawnParticle(GetMaggotPos(MaggotCount > 10 ? Utils.RandomInt(1, 10) : MaggotCount), Game.Layer_Objects, Game, ObjectSpawnType.Character_Maggot, Y, new MinMax(-100, 100), new MinMax(-1600, -600), new MinMax(-400, 400), 500, true, false, -1, true, false, ObjectSpawnType.Invalid, false, 0f, -1, -1, 100, 255, 1f, true, false, null, null, false, new Vector2f(), 0f);
                 }
                 MaggotCount -= 1;
                 UpdateMaggots();

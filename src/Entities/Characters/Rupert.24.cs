@@ -12,13 +12,13 @@ namespace TALBETRA.Entities.Characters
         {
             if (MaggotCount > 0)
             {
-                // The switch happens only while the body frame is below NET_UPDATE_INVENTORY, so a
+                // The switch happens only while the body frame is below 41, so a
                 // body already on a later frame is not moved back.
-                if (Model.Anim.GetNode("body").CurrentFrame < NET_UPDATE_INVENTORY)
+                if (Model.Anim.GetNode("body").CurrentFrame < 41)
                 {
-                    Model.Anim.GetNode("body").GotoAndStop(MaggotCount > 0 ? (CurrentBody + NET_UPDATE_MONEY) : CurrentBody);
+                    Model.Anim.GetNode("body").GotoAndStop(MaggotCount > 0 ? (CurrentBody + 40) : CurrentBody);
                 }
-                for (int i = 1; i <= ANIM_KNOCKBACK; ++i)
+                for (int i = 1; i <= 10; ++i)
                 {
                     if (i <= MaggotCount)
                     {
@@ -26,13 +26,13 @@ namespace TALBETRA.Entities.Characters
                         // playing without restarting on each update.
                         if (!Model.Anim.GetNode("body").GetNode($"maggot{i}").Visible)
                         {
-                            Model.Anim.GetNode("body").GetNode($"maggot{i}").GotoAndPlay(Utils.RandomInt(0, NET_THROW_DYNAMITE));
+                            Model.Anim.GetNode("body").GetNode($"maggot{i}").GotoAndPlay(Utils.RandomInt(0, 48));
                             Model.Anim.GetNode("body").GetNode($"maggot{i}").Show();
                         }
                     }
                     else
                     {
-                        // Slots above MaggotCount, up to ANIM_KNOCKBACK, are hidden.
+                        // Slots above MaggotCount, up to 10, are hidden.
                         Model.Anim.GetNode("body").GetNode($"maggot{i}").Hide();
                     }
                 }
@@ -42,10 +42,10 @@ namespace TALBETRA.Entities.Characters
                 // Only a body on a maggot frame is moved back; an animation without a body, or a
                 // plain frame without maggot nodes, is left alone.
                 TALBETRA.Display.AnimatedSprite body = Model.Anim.GetNode("body");
-                if (body != null && body.CurrentFrame >= NET_UPDATE_INVENTORY)
+                if (body != null && body.CurrentFrame >= 41)
                 {
                     body.GotoAndStop(CurrentBody);
-                    for (int i = 1; i <= ANIM_KNOCKBACK; ++i)
+                    for (int i = 1; i <= 10; ++i)
                     {
                         body.GetNode($"maggot{i}")?.Hide();
                     }

@@ -367,7 +367,7 @@ namespace TALBETRA.Entities.Characters
 				}
 				else if(Config.IsControl(key, Game.Config.PlayerControls[this.Game.LocalMultiplayer ? PlayerNo : 0].Control_ToggleWeapon))
 				{
-					if(!value && ((Weapon_Special != null || CurrentWeapon == 3) && (CurrentWeapon != ANIM_LEAP_FORWARD && CurrentWeapon != ANIM_LEAP_FORWARD_STAND && !InBuildMode && !Surfing) && !UsingMountedGun))
+					if(!value && ((Weapon_Special != null || CurrentWeapon == 3) && (CurrentWeapon != 13 && CurrentWeapon != 14 && !InBuildMode && !Surfing) && !UsingMountedGun))
 						ToggleWeapon();
 				}
 				else if(Config.IsControl(key, Game.Config.PlayerControls[this.Game.LocalMultiplayer ? PlayerNo : 0].Control_Select_Throwable))

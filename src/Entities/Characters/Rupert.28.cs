@@ -37,10 +37,9 @@ namespace TALBETRA.Entities.Characters
             // Reset hugger animation
             if (EnemyOnTop == null && Model.CurrentFrame != ANIM_HUGGER_PUSHOFF && Model.CurrentFrame != ANIM_HUGGER_PUSHOFF_DEATH)
             {
-                // Frame 22 is four frames past the hug-death frame; UpdateNodes must follow
-                // SetFrame so attached nodes match the new frame before the weapon animation
-                // resets.
-                Model.SetFrame(ANIM_HUGGER_HUG_DEATH + 4);
+                // UpdateNodes must follow SetFrame so attached nodes match the new frame before
+                // the weapon animation resets.
+                Model.SetFrame(ANIM_KNOCKOUT);
                 UpdateNodes();
 
                 Weapon?.ResetAnimation();

@@ -36,14 +36,13 @@ namespace TALBETRA.Entities.Characters
                         // RUPERTBUFF: attack block
                         switch ((int)Model.CurrentFrame) {
                             case 5:
-                                // The cases compare the model's frame index against animation
-                                // constants used here as plain frame bounds. A hit is blocked only
-                                // while the current animation frame is within the listed range.
-                                if (Model.Anim.CurrentFrame <= ANIM_HUGGER_HUG_DEATH)
+                                // A hit is blocked only while the current animation frame is
+                                // within the listed range.
+                                if (Model.Anim.CurrentFrame <= 18)
                                     return Health;
                                 break;
                             case 6:
-                                if (Model.Anim.CurrentFrame <= ANIM_HUGGER_HUG_DEATH)
+                                if (Model.Anim.CurrentFrame <= 18)
                                     return Health;
                                 break;
                             case 7:
@@ -54,12 +53,12 @@ namespace TALBETRA.Entities.Characters
                                 break;
                             case 24:
                             case 26:
-                                if (Model.Anim.CurrentFrame <= ANIM_HUGGER_ATTACK)
+                                if (Model.Anim.CurrentFrame <= 15)
                                     return Health;
                                 break;
                             case 25:
                             case 27:
-                                if (Model.Anim.CurrentFrame <= ANIM_LEAP_BACK_STAND)
+                                if (Model.Anim.CurrentFrame <= 12)
                                     return Health;
                                 break;
                         }
@@ -86,7 +85,7 @@ namespace TALBETRA.Entities.Characters
                     amount = (uint)Ceiling(amount * 0.6f);
 
                 // RUPERTBUFF: hat buffs
-                if (HatBuff == ANIM_LEAP_BACK)
+                if (HatBuff == 11)
                 {
                     // Each reducer rounds up, so stacked cuts never reach zero from a positive
                     // hit. For example, 10 damage becomes 6 after one 0.6 cut, and 6 becomes 3
@@ -135,9 +134,9 @@ namespace TALBETRA.Entities.Characters
                     // the hit proceeds and can kill.
                     if (Game.Players.Count > PlayerNo)
                     {
-                        if (HatBuff == 33 && Game.Players[PlayerNo].Money >= NET_SET_SCORE)
+                        if (HatBuff == 33 && Game.Players[PlayerNo].Money >= 50)
                         {
-                            Game.Players[PlayerNo].MoneyDec(NET_SET_SCORE, true, false);
+                            Game.Players[PlayerNo].MoneyDec(50, true, false);
                             Game.HUD?.UpdatePlayersMoney(PlayerNo);
                             // The save data's money is copied after the decrement so the persisted
                             // total matches the new balance.

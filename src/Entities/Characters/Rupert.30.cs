@@ -136,7 +136,7 @@ namespace TALBETRA.Entities.Characters
 			if (playerNo != -1)
 			{
 				list = new List<int>(Game.Config.PlayerControls[Game.LocalMultiplayer ? playerNo : 0].Control_AcceptUse);
-				list.Remove(NET_BUILD_MODE_SET);
+				list.Remove((int)SFML.Window.Keyboard.Key.Return);
 				if (Game.Players[playerNo].ControlType == ControlType.Keyboard ||
 					(Game.Players[playerNo].ControlType == ControlType.Joypad1_Keyboard && !Game.TouchedJoystickLast))
 				{
@@ -222,9 +222,9 @@ namespace TALBETRA.Entities.Characters
 				{
 					Game.HUD.TutorialHealDance = Game.ControlTutorials.AddTutorial(new List<int>(), Language.UI_TUT_HEAL_DANCE, new Vector2f());
 					Game.HUD.TutorialHealDance.Position = new Vector2f(Game.Size.X - (Game.HUD.TutorialHealDance.Instruction.GetLocalBounds().Width / 2) - 10, -6);
-					// Removes tutorial messages for ANIM_LEAP_BACK_STAND so they don't show at the
+					// Removes tutorial messages after 12 seconds so they don't show at the
 					// same time as the heal tutorial.
-					Game.ControlTutorials.RemoveTutorialMessagesIn(ANIM_LEAP_BACK_STAND);
+					Game.ControlTutorials.RemoveTutorialMessagesIn(12);
 					// In local multiplayer every present player is marked as having seen the
 					// tutorial, so it shows only once per session.
 					if (Game.LocalMultiplayer)
@@ -296,12 +296,12 @@ namespace TALBETRA.Entities.Characters
 				// Outline is the line colour brightened four times; the byte cast keeps only the
 				// low bits of any result above 255.
 				AimLine.OutlineColor = new Color((byte)(AimLine.Color.R * 4f), (byte)(AimLine.Color.G * 4f),
-					(byte)(AimLine.Color.B * 4f), NET_BUILD_MODE_PLACING);
+					(byte)(AimLine.Color.B * 4f), 60);
 				AimLine.OutlineThickness = 1;
 			}
 			else
 			{
-				AimLine.Color = new Color(255, 255, 255, NET_BUILD_MODE_PLACING);
+				AimLine.Color = new Color(255, 255, 255, 60);
 				AimLine.OutlineThickness = 0;
 			}
 

@@ -83,10 +83,7 @@ namespace TALBETRA.Entities.Characters
 			{
 				ControlTutorial t = Game.ControlTutorials.AddTutorial(Game.Config.PlayerControls[0].Control_MoveUp.Concat(Game.Config.PlayerControls[0].Control_MoveDown).ToList(), Language.UI_TUT_ROTATE, new Vector2f());
 				t.Position = new Vector2f((float)Game.Size.X / 2, 300);
-				// Calling RemoveTutorialMessagesIn with ANIM_KNOCKBACK as its argument (a name
-				// taken from the animation constants) looks odd, but the call is kept exactly as
-				// written.
-				Game.ControlTutorials.RemoveTutorialMessagesIn(ANIM_KNOCKBACK);
+				Game.ControlTutorials.RemoveTutorialMessagesIn(10);
 				// In local multiplayer every player's tutorial flag is set, so the tutorial is
 				// shown only once.
 				if (Game.LocalMultiplayer)

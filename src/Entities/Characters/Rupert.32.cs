@@ -65,7 +65,7 @@ namespace TALBETRA.Entities.Characters
             Surfing = true;
 
             // Each surf rolls a new random zombie look. RandomInt's bounds are taken as passed.
-            ZombieBody = Utils.RandomInt(1, ANIM_KNOCKBACK);
+            ZombieBody = Utils.RandomInt(1, 10);
             ZombieHead = Utils.RandomInt(1, 25);
             ZombieMouth = Utils.RandomInt(1, 8);
             int[] zombieHairColours = { 1, 2, 3, 4, 5, 8 };
@@ -138,7 +138,7 @@ namespace TALBETRA.Entities.Characters
 
             // The previous melee weapon and frame are stored before ChangeMeleeWeapon(9) replaces
             // them, so DropShovel can restore them.
-            CurrentWeapon = ANIM_LEAP_BACK_STAND;
+            CurrentWeapon = 12;
             BackupWeaponID = Weapon_MeleeID;
             BackupWeaponFrame = Weapon_Melee.Frame;
             ChangeMeleeWeapon(9, sendNetworkEvent: false);

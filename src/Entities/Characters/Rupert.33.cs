@@ -248,8 +248,8 @@ namespace TALBETRA.Entities.Characters
             {
                 buffer.Write(Attack);
 
-                buffer.Write(CurrentWeapon == ANIM_LEAP_FORWARD || CurrentWeapon == ANIM_LEAP_FORWARD_STAND);
-                if (CurrentWeapon == ANIM_LEAP_FORWARD || CurrentWeapon == ANIM_LEAP_FORWARD_STAND)
+                buffer.Write(CurrentWeapon == 13 || CurrentWeapon == 14);
+                if (CurrentWeapon == 13 || CurrentWeapon == 14)
                     buffer.Write(Shoot);
             }
 

@@ -420,7 +420,7 @@ partial class Rupert : MeleeComboCharacter
 
             case NET_WEAPON_STAB:
             {
-                if (CurrentWeapon != ANIM_LEAP_FORWARD && CurrentWeapon != ANIM_LEAP_FORWARD_STAND)
+                if (CurrentWeapon != 13 && CurrentWeapon != 14)
                     return;
                 WeaponStab = true;
                 var arm = Model.Anim.GetNode("armfront");

@@ -194,7 +194,7 @@ namespace TALBETRA.Entities.Characters
                 CurrentWeaponNodeName = "anim";
                 arm = armFront.GetNode("anim")?.GetNode("arm", true);
             }
-            else if (CurrentWeapon == ANIM_LEAP_FORWARD || CurrentWeapon == ANIM_LEAP_FORWARD_STAND)
+            else if (CurrentWeapon == 13 || CurrentWeapon == 14)
             {
                 CurrentWeaponNodeName = "wepAnim";
                 arm = armFront.GetNode("wepAnim", true)?.GetNode("arm", true);

@@ -101,12 +101,12 @@ namespace TALBETRA.Entities.Characters
                 // --- Held weapon (AnimType 2, the chain saw) ---
                 // Attack raises it into the front arm (its frame 13) in place of the gun in hand,
                 // letting go lowers it again; a shot stabs with it (ShootWeapon).
-                bool held = CurrentWeapon == ANIM_LEAP_FORWARD || CurrentWeapon == ANIM_LEAP_FORWARD_STAND;
+                bool held = CurrentWeapon == 13 || CurrentWeapon == 14;
                 if (Attack && !held && CanAttack && !busy && Weapon_WerewolfClaws == null && Weapon_Melee?.AnimType == 2)
                 {
                     ReleaseWeapon();
                     LastWeapon = CurrentWeapon;
-                    CurrentWeapon = ANIM_LEAP_FORWARD;
+                    CurrentWeapon = 13;
                     ToggleAimline(false);
                     UpdateNodes();
                 }
@@ -185,7 +185,7 @@ namespace TALBETRA.Entities.Characters
             // after each cut (as the Surgeon's); its sound follows the aim, the stab and the cutting.
             if (Weapon_Melee is Weapons.Melee.ChainBoneSaw saw)
             {
-                if (CurrentWeapon == ANIM_LEAP_FORWARD || CurrentWeapon == ANIM_LEAP_FORWARD_STAND)
+                if (CurrentWeapon == 13 || CurrentWeapon == 14)
                 {
                     saw.DamageTimer -= dt;
                     if (owner && !busy && saw.DamageTimer <= 0 && saw.Attack((int)ScaleX))

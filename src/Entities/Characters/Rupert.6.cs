@@ -28,7 +28,7 @@ namespace TALBETRA.Entities.Characters
 		{
 			switch (facewear)
 			{
-				case ANIM_HUGGER_HUG_DEATH:
+				case 18:
 				case 20:
 				case 21:
 				case 22:
@@ -44,9 +44,9 @@ namespace TALBETRA.Entities.Characters
 
 		public static bool FacewearCanBeSeen(int facewear, int hat)
 		{
-			// With hat 28, facewear from ANIM_HUGGER_HUG_DEATH through 23 is hidden; any facewear
+			// With hat 28, facewear from 18 through 23 is hidden; any facewear
 			// that replaces the head is never counted as seen.
-			return !FacewearReplacesHead(facewear) && (hat != 28 || (hat == 28 && (facewear < ANIM_HUGGER_HUG_DEATH || facewear > 23)));
+			return !FacewearReplacesHead(facewear) && (hat != 28 || (hat == 28 && (facewear < 18 || facewear > 23)));
 		}
 
 		public bool FacewearCanBeSeen() => FacewearCanBeSeen(CurrentFaceWear, CurrentHat);
@@ -58,7 +58,7 @@ namespace TALBETRA.Entities.Characters
 				case 1:
 				case 21:
 				case 31:
-				case ANIM_LEAP_BACK:
+				case 11:
 					return false;
 				default:
 					return true;

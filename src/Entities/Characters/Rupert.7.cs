@@ -47,7 +47,7 @@ namespace TALBETRA.Entities.Characters
                 {
                     // Without hand2, the arm follows the aim angle, mirrored as above, at natural
                     // length.
-                    Model.Anim.GetNode("armback").Rotation = -AimAngleTotal - 180 + (CurrentWeapon == ANIM_LEAP_FORWARD || CurrentWeapon == ANIM_LEAP_FORWARD_STAND ? Weapon_Melee.ArmRotBack + Weapon_Melee.ArmRot : 0);
+                    Model.Anim.GetNode("armback").Rotation = -AimAngleTotal - 180 + (CurrentWeapon == 13 || CurrentWeapon == 14 ? Weapon_Melee.ArmRotBack + Weapon_Melee.ArmRot : 0);
                     Model.Anim.GetNode("armback").ScaleX = 1;
                 }
             }
@@ -65,7 +65,7 @@ namespace TALBETRA.Entities.Characters
                 }
                 else
                 {
-                    Model.Anim.GetNode("armback").Rotation = AimAngleTotal + (CurrentWeapon == ANIM_LEAP_FORWARD || CurrentWeapon == ANIM_LEAP_FORWARD_STAND ? Weapon_Melee.ArmRotBack + Weapon_Melee.ArmRot : 0);
+                    Model.Anim.GetNode("armback").Rotation = AimAngleTotal + (CurrentWeapon == 13 || CurrentWeapon == 14 ? Weapon_Melee.ArmRotBack + Weapon_Melee.ArmRot : 0);
                     Model.Anim.GetNode("armback").ScaleX = 1;
                 }
             }

@@ -35,7 +35,7 @@ namespace TALBETRA.Entities.Characters
                     return;
                 }
 
-                if ((this.CurrentWeapon == ANIM_LEAP_FORWARD || this.CurrentWeapon == ANIM_LEAP_FORWARD_STAND) && !this.WeaponStab)
+                if ((this.CurrentWeapon == 13 || this.CurrentWeapon == 14) && !this.WeaponStab)
                 {
                     this.WeaponStab = true;
                     Model.Anim.GetNode("armfront")?.GetNode("wepAnim")?.GotoAndPlay(2);
@@ -109,7 +109,7 @@ namespace TALBETRA.Entities.Characters
                 if (!this.Weapon.IgnoreGravity)
                 {
                     if (this.Weapon is Flamethrower)
-                        targetPosition += new Vector2f(Utils.RandomInt(-40, NET_UPDATE_MONEY), Utils.RandomInt(-40, NET_UPDATE_MONEY));
+                        targetPosition += new Vector2f(Utils.RandomInt(-40, 40), Utils.RandomInt(-40, 40));
                     angle = this.Weapon.CalculateAngle(this.ProjSpawnPos, targetPosition, false);
                 }
 
@@ -137,7 +137,7 @@ namespace TALBETRA.Entities.Characters
                 // A remote copy ignores a replayed shot while its dynamite throw or stab has not
                 // started, because those actions are played through their own network events
                 // instead.
-                if (this.CurrentWeapon == 3 && !this.ThrowDynamite || (this.CurrentWeapon == ANIM_LEAP_FORWARD || this.CurrentWeapon == ANIM_LEAP_FORWARD_STAND) && !this.WeaponStab)
+                if (this.CurrentWeapon == 3 && !this.ThrowDynamite || (this.CurrentWeapon == 13 || this.CurrentWeapon == 14) && !this.WeaponStab)
                     return;
                 this.Weapon.CanShoot = true;
                 if (this.Weapon.ChargeShots)

@@ -58,11 +58,10 @@ namespace TALBETRA.Entities.Characters
 
             if (FallOff)
             {
-                // On the first tick of the die clip, this frame test and the nested one below both
-                // compare against the same constant, so the impact effect fires only there.
+                // On frame 7 of the die clip the impact effect fires.
                 if (this.CurrentFrame == ANIM_DIE)
                 {
-                    if (Anim.CurrentFrame == (int)ANIM_DIE)
+                    if (Anim.CurrentFrame == 7)
                     {
                         Audio.PlayRandomSound(Assets.Sounds_ImpactBone, 0, 0.9f, (float)Utils.RandomInt(65, 80) / 100f);
 

@@ -81,7 +81,7 @@ namespace TALBETRA.Entities.Characters
 				{
 					if (Model.CurrentFrame == G_ANIM_MOVE || Model.CurrentFrame == G_ANIM_MOVE_START)
 					{
-						if (Model.CurrentFrame == 3 && Model.Anim.CurrentFrame >= NET_HIDE && Model.Anim.CurrentFrame <= Model.Anim.TotalFrames - 1)
+						if (Model.CurrentFrame == 3 && Model.Anim.CurrentFrame >= 24 && Model.Anim.CurrentFrame <= Model.Anim.TotalFrames - 1)
 						{
 							Model.SetFrame(G_ANIM_MOVE_STOP2);
 						}
@@ -119,7 +119,7 @@ namespace TALBETRA.Entities.Characters
 				// Movement is allowed only in the middle of the walk or leap cycle: never in its
 				// first two frames, and not near the end, so the boss does not slide during
 				// wind-up or settling.
-				CanMove = !(Model.Anim.CurrentFrame <= 2 || (Model.CurrentFrame == G_ANIM_MOVE && Model.Anim.CurrentFrame >= NET_HIDE) || (Model.CurrentFrame == G_ANIM_LEAP && Model.Anim.CurrentFrame >= 35));
+				CanMove = !(Model.Anim.CurrentFrame <= 2 || (Model.CurrentFrame == G_ANIM_MOVE && Model.Anim.CurrentFrame >= 24) || (Model.CurrentFrame == G_ANIM_LEAP && Model.Anim.CurrentFrame >= 35));
 			}
 
 			// This counts time without attacking; every stab or chainsaw hit below resets it to
@@ -155,7 +155,7 @@ namespace TALBETRA.Entities.Characters
 						}
 						else
 						{
-							arm.TargetRotation = Utils.RandomInt(ANIM_ALT_IDLE, 60) * (Utils.RandomInt(0, 1) == 1 ? 1 : -1);
+							arm.TargetRotation = Utils.RandomInt(10, 60) * (Utils.RandomInt(0, 1) == 1 ? 1 : -1);
 							arm.RotateSpeed = Utils.RandomInt(180, 270);
 
 							if (Math.Abs(arm.RotateSpeed - arm.TargetRotation) >= 60)
@@ -180,7 +180,7 @@ namespace TALBETRA.Entities.Characters
 							{
 								arm.RotateSpeed = 300;
 								if (arm.Rotation == arm.TargetRotation)
-									arm.TargetRotation = arm.TargetRotation == -12 ? ANIM_ALT_MOVE : -12;
+									arm.TargetRotation = arm.TargetRotation == -12 ? 12 : -12;
 							}
 							else
 							{
@@ -220,7 +220,7 @@ namespace TALBETRA.Entities.Characters
 						{
 							// At the first frame the arm holds unless an attack is active, and a
 							// fresh random wait is drawn only when the previous one has run out.
-							if (!Attack || arm.Frame == NET_DEATH)
+							if (!Attack || arm.Frame == 20)
 							{
 								anim.GotoAndStop(1);
 

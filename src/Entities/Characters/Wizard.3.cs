@@ -38,7 +38,7 @@ namespace TALBETRA.Entities.Characters
                             // This looks up the hair layer with the same extra arguments used in
                             // the nested path below. Keep the two calls the same so both paths
                             // find the same layer.
-                            var hair = headSprite.GetNode("h", true, NET_THROW_ROCK_DEBRIS);
+                            var hair = headSprite.GetNode("h", true, 20);
 
                             if (hair != null)
                                 hair.GotoAndStop(CurrentHair);
@@ -90,7 +90,7 @@ namespace TALBETRA.Entities.Characters
 
                         if (player != null)
                         {
-                            var hair = player.GetNode("h", true, NET_THROW_ROCK_DEBRIS);
+                            var hair = player.GetNode("h", true, 20);
 
                             if (hair != null)
                                 hair.GotoAndStop(CurrentHair);

@@ -322,7 +322,7 @@ namespace TALBETRA.Entities.Characters
                                         SteamUserStats.SetAchievement("BEAT_HARDCORE");
                                     }
                                         p.SaveData.Progress.GotHardcoreAchiev = true;
-                                    p.SaveData.FacewearUnlocks[NET_UNMASK] = true;
+                                    p.SaveData.FacewearUnlocks[(int)FacewearUnlocks.DarkKnightHelmet] = true;
                                 }
                             }
                         }
@@ -333,7 +333,7 @@ namespace TALBETRA.Entities.Characters
                             {
                                 SteamUserStats.SetAchievement("BEAT_HARDCORE");
                                 Game.Player.SaveData.Progress.GotHardcoreAchiev = true;
-                                Game.Player.SaveData.FacewearUnlocks[NET_UNMASK] = true;
+                                Game.Player.SaveData.FacewearUnlocks[(int)FacewearUnlocks.DarkKnightHelmet] = true;
                             }
                         }
                     }

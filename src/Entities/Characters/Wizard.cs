@@ -224,9 +224,7 @@ namespace TALBETRA.Entities.Characters
 
             GasBot = Graphics.GetAnimatedSprite(Game, "character/wizard/gas.xml");
             GasBot.Position = new Vector2f(-8.28f, 54.95f);
-            // Gas frame numbers share their values with the net constants, so NET_UNMASK is used
-            // here only as a frame number.
-            GasBot.GotoAndPlay(NET_UNMASK); //start off GotoAndPlay so the gas doesn't fill out
+            GasBot.GotoAndPlay(21); //start off GotoAndPlay so the gas doesn't fill out
             GasEmitterBack.AddChild(GasBot);
 
             GasTop = Graphics.GetAnimatedSprite(Game, "character/wizard/gas.xml");
@@ -425,10 +423,10 @@ namespace TALBETRA.Entities.Characters
                     if(Game.Players.Count >= 1)
                         SpawnOverTimeMinMax = (int)Math.Max(SpawnOverTimeMinMax * (1-((Game.Players.Count-1) * 0.2f)), 400);
 
-                    // The gap range runs from the base value up to the base plus
-                    // MONEYREWARD_DEFEAT (1000). For 600, that range is 600 to 1600.
+                    // The gap range runs from the base value up to the base plus 1000.
+                    // For 600, that range is 600 to 1600.
                     Game.AIManager.SpawnEnemiesOverTime(list, list2,
-                        -1, SpawnOverTimeMinMax, SpawnOverTimeMinMax + MONEYREWARD_DEFEAT);
+                        -1, SpawnOverTimeMinMax, SpawnOverTimeMinMax + 1000);
                 }
             }
             else

@@ -48,7 +48,7 @@ internal partial class Zombie : Character
                             : new MinMax(200, 800), 
                     500f, true, true, BodyParts[0] + 1, false, false,
                     ObjectSpawnType.Invalid, Game.Config.GibShadows,
-                    Utils.RandomInt(-15, ANIM_CRAWL_ATTACK), -1, -1f, 100f, (byte)255, 1f, true,
+                    Utils.RandomInt(-15, 15), -1, -1f, 100f, (byte)255, 1f, true,
                     ScaleX == -1f,
                     Game.Level.Mode == GameMode.Mayhem || Game.Level.Mode == GameMode.BaseDefence
                         ? Game.Layer_Other : null,
@@ -172,7 +172,7 @@ internal partial class Zombie : Character
                     
                     // Once the head slot is in a decapitated frame, the arm gib takes the shirt
                     // tint, unless that tint is white.
-                    if (BodyParts[1] >= ANIM_DECAPITATED1)
+                    if (BodyParts[1] >= 11)
                         if (ShirtColor != Color.White)
                             GibPart.Model.SetBaseColor(ShirtColor, false);
 

@@ -62,7 +62,7 @@ internal partial class Zombie : Character
 			if (Model.Anim.OnLastFrame())
 			{
 				CanMove = true;
-				if (Model.CurrentFrame == ANIM_KNOCKDOWN || Model.CurrentFrame == 8 || Model.CurrentFrame == 8 || Model.CurrentFrame == NET_DECAPPITTATION)
+				if (Model.CurrentFrame == ANIM_KNOCKDOWN || Model.CurrentFrame == 8 || Model.CurrentFrame == 8 || Model.CurrentFrame == 22)
 				{
 					IgnoreEntityCollision = false;
 					if (AI != null)
@@ -117,7 +117,7 @@ internal partial class Zombie : Character
 					Model.SetFrame(3);
 					// Walk frames in these two ranges hold the zombie still, so it moves only on
 					// the stepping frames.
-					if ((Model.Anim.CurrentFrame >= ANIM_DEATH1 && Model.Anim.CurrentFrame <= 28) || (Model.Anim.CurrentFrame >= 49 && Model.Anim.CurrentFrame <= 60))
+					if ((Model.Anim.CurrentFrame >= 17 && Model.Anim.CurrentFrame <= 28) || (Model.Anim.CurrentFrame >= 49 && Model.Anim.CurrentFrame <= 60))
 					{
 						Velocity = default(Vector2f);
 						CanMove = false;
@@ -146,7 +146,7 @@ internal partial class Zombie : Character
 						return;
 					}
 				}
-				if ((Model.Anim.CurrentFrame >= NET_REMOVE_FROM_NETLIST && Model.Anim.CurrentFrame <= 40) || (Model.Anim.CurrentFrame >= 70 && Model.Anim.CurrentFrame <= 80))
+				if ((Model.Anim.CurrentFrame >= 30 && Model.Anim.CurrentFrame <= 40) || (Model.Anim.CurrentFrame >= 70 && Model.Anim.CurrentFrame <= 80))
 				{
 					Velocity = default(Vector2f);
 					CanMove = false;

@@ -60,7 +60,7 @@ namespace TALBETRA.Entities.Characters
                 
                 var act = Utils.RandomInt(0, 2);
                 if (HasVoice)
-                    Audio.PlaySound("voice/zombie/Zombie_Death2.ogg", 3, ANIM_KNOCKDOWN, Utils.RandomInt(35, 50) / 100f * Audio.VolumeScaleBasedOnPos(X, Game.Camera), Utils.RandomInt(55, 120) / 100f);
+                    Audio.PlaySound("voice/zombie/Zombie_Death2.ogg", 3, 10, Utils.RandomInt(35, 50) / 100f * Audio.VolumeScaleBasedOnPos(X, Game.Camera), Utils.RandomInt(55, 120) / 100f);
                 if (!HasLegs())
                     Model.SetFrame(ANIM_CRAWL_ATTACK);
                 else if (act == 0) // Lunge

@@ -113,16 +113,16 @@ namespace TALBETRA.Entities.Characters
 
             if (randomisation)
             {
-                // The upper bound reuses ANIM_DEATH_CRAWLGRAB (18) as a number, so shirt/arm types
-                // range 1 to 18; the same value picks torso and both arms so they always match.
-                int tt_type = Utils.RandomInt(1, ANIM_DEATH_CRAWLGRAB);
+                // Shirt/arm types range 1 to 18; the same value picks torso and both arms so they
+                // always match.
+                int tt_type = Utils.RandomInt(1, 18);
                 BodyParts[0] = Utils.RandomInt(1, 25);
                 BodyParts[1] = tt_type;
                 BodyParts[3] = tt_type;
                 BodyParts[4] = BodyParts[3];
-                // Types at or above ANIM_DECAPITATED1 (11) get a shirt colour set with -1; lower
+                // Types at or above 11 get a shirt colour set with -1; lower
                 // types keep the default white.
-                if (tt_type >= ANIM_DECAPITATED1) SetShirtColour(-1);
+                if (tt_type >= 11) SetShirtColour(-1);
                 // Legs are tinted to a grey between 120 and 255 on all three channels, e.g. 180
                 // gives Color(180,180,180).
                 LegTint = (byte)Utils.RandomInt(120, 255);
@@ -144,12 +144,12 @@ namespace TALBETRA.Entities.Characters
                     {
                         int basechance = 200;
                         // On the Halloween roll the head becomes 26 and basechance drops from 200
-                        // to ANIM_KNOCKDOWN (10), making a hat or facewear about 1 in 11 instead
+                        // to 10, making a hat or facewear about 1 in 11 instead
                         // of 1 in 201.
                         if (Game.CurrentSpecialEvent == SpecialEvent.Halloween && Utils.RandomInt(1, 800) == 1)
                         {
                             BodyParts[0] = 26;
-                            basechance = ANIM_KNOCKDOWN;
+                            basechance = 10;
                         }
 
                         if (Utils.RandomInt(0, basechance) == 0) CurrentHat = AIManager.GetFindableHat(true, Game.CurrentZoneID);
@@ -161,8 +161,7 @@ namespace TALBETRA.Entities.Characters
                         else if (Utils.RandomInt(0, basechance) == 0)
                         {
                             CurrentFacewear = AIManager.GetFindableFacewear(true, Game.CurrentZoneID);
-                            // ANIM_CRAWL is used here as the hat number 14, not an animation.
-                            if (CurrentHat == ANIM_CRAWL && CurrentFacewear == 7) //Black Leather Eyepatch
+                            if (CurrentHat == 14 && CurrentFacewear == 7) //Black Leather Eyepatch
                                 CurrentFacewear = 0;
                         }
                     }

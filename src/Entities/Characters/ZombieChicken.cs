@@ -15,7 +15,7 @@ namespace TALBETRA.Entities.Characters
     class ZombieChicken : Character
     {
         private Sound FuseSound = null;
-        private int Head = ANIM_MOVE;
+        private int Head = 1;
         private Vector2f HeadPos = new Vector2f(12.2f, -41.5f);
         const int ANIM_MOVE = 1;
         const int ANIM_EXPLODE = 2;

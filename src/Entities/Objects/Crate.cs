@@ -242,17 +242,17 @@ namespace TALBETRA.Entities.Objects
                     if (this.Game.LocalMultiplayer || this.Game.Multiplayer)
                     {
                         if (Type == WEAPON_TIER1)
-                            gun.SetType(WEAPON_TIER2 + Utils.RandomInt(0, 2), false);
+                            gun.SetType(8 + Utils.RandomInt(0, 2), false);
                         else
-                            gun.SetType(WEAPON_MELEE_TIER2 + Utils.RandomInt(0, 2), false);
+                            gun.SetType(11 + Utils.RandomInt(0, 2), false);
                     }
                     else
                     {
                         List<int> spawnableGuns;
                         if (Type == WEAPON_TIER1)
-                            spawnableGuns = new List<int> { WEAPON_TIER2, WEAPON_SIDEARM, WEAPON_MELEE_TIER1 };
+                            spawnableGuns = new List<int> { Weapons.ProjectileWeapon.DOUBLE_BARREL_SHOTGUN, Weapons.ProjectileWeapon.LEVER_ACTION_RIFLE, Weapons.ProjectileWeapon.AUTOMATIC_RIFLE };
                         else
-                            spawnableGuns = new List<int> { WEAPON_MELEE_TIER2, WEAPON_MELEE_TIER3, HAT };
+                            spawnableGuns = new List<int> { Weapons.ProjectileWeapon.PUMP_SHOTGUN, Weapons.ProjectileWeapon.BOLT_ACTION_RIFLE, Weapons.ProjectileWeapon.MONDRAGON_RIFLE };
 
                         // This avoids the same pick twice in a row in single player. The removal
                         // does nothing when the last pick is not in this list, for example a tier

@@ -40,8 +40,8 @@ namespace TALBETRA.Entities.Objects.Base
 			SpawnType = ObjectSpawnType.Base_TNTCrate;
 
 			StickAlphas = new List<float>();
-			// One alpha per stick; the stick count equals the NET_AMOUNT_CHANGE value of 20.
-			for (int i = 0; i < NET_AMOUNT_CHANGE; i++)
+			// One alpha per stick; there are 20 sticks.
+			for (int i = 0; i < 20; i++)
 				StickAlphas.Add(255);
 
 			Health = 1;
@@ -118,12 +118,12 @@ namespace TALBETRA.Entities.Objects.Base
 
 			if (!Ghost && BodyFrame == 1)
 			{
-				for (int i = 0; i < NET_AMOUNT_CHANGE; i++)
+				for (int i = 0; i < 20; i++)
 				{
 					// Stick i is shown only when i >= 20 - Amount, so the last Amount sticks are
 					// visible; with Amount 15, sticks 6..20 (indices 5..19) show and the first
 					// five are hidden.
-					StickAlphas[i] = ((NET_AMOUNT_CHANGE - Amount <= i) ? 255 : 0);
+					StickAlphas[i] = ((20 - Amount <= i) ? 255 : 0);
 					var node = Model.GetNode("body");
 
 					if (node == null)
@@ -223,12 +223,12 @@ namespace TALBETRA.Entities.Objects.Base
 			// network events.
 			if (BodyFrame == 1 && (Amount < AmountMax || StickAlphas[0] < 255))
 			{
-				for (int i = 0; i < NET_AMOUNT_CHANGE; i++)
+				for (int i = 0; i < 20; i++)
 				{
 					// Same visibility rule as in Init; the loop only runs while a stick is missing
 					// or still fading back in, since StickAlphas[0] below 255 means a refill has
 					// not finished fading.
-					float n = ((NET_AMOUNT_CHANGE - Amount <= i) ? 255 : 0);
+					float n = ((20 - Amount <= i) ? 255 : 0);
 
 					if (StickAlphas[i] != n)
 					{
@@ -330,7 +330,7 @@ namespace TALBETRA.Entities.Objects.Base
 			if (BodyFrame != 1)
 				return;
 
-			for (int i = 0; i < NET_AMOUNT_CHANGE; i++)
+			for (int i = 0; i < 20; i++)
 			{
 				var node = Model.GetNode("body");
 
@@ -408,7 +408,7 @@ namespace TALBETRA.Entities.Objects.Base
 
 			if (BodyFrame == 1)
 			{
-				for (int i = 0; i < NET_AMOUNT_CHANGE; i++)
+				for (int i = 0; i < 20; i++)
 				{
 					// Sticks still fading at death are hidden so the death animation shows only
 					// sticks that were present.
