@@ -427,24 +427,24 @@ namespace TALBETRA
             if (str.Length <= lineLength)
                 return str;
             List<string> split = new List<string>(str.Split(' '));
-            string str2 = split[0];
+            string result = split[0];
             int after = 0;
             for (int i = 1; i < split.Count; i++)
             {
-                string str3 = str2 + " " + split[i];
+                string withWord = result + " " + split[i];
                 // after holds the string length at the last break, so this measures only the
                 // current line. A single word longer than lineLength still stays unbroken on its
                 // own line.
-                if ((str3.Length - after) > lineLength)
+                if ((withWord.Length - after) > lineLength)
                 {
-                    after = str2.Length + 1;
-                    str2 = str2 + "\n" + split[i];
+                    after = result.Length + 1;
+                    result = result + "\n" + split[i];
                 } else
                 {
-                    str2 = str3;
+                    result = withWord;
                 }
             }
-            return str2;
+            return result;
         }
 
         public static byte[] ConvertVector2fToBytes(Vector2f vec)

@@ -101,20 +101,20 @@ namespace TALBETRA.Entities.Objects.Base
             this.Interactable.CanBeUsedOverride = this;
             // Pip alphas are set directly here rather than faded, so a crate loaded with saved
             // stock shows it at once.
-            int num1 = (int)Math.Ceiling((double)this.FoodAmount / 8.0);
-            for (int index1 = 0; index1 < 5; ++index1)
+            int pips = (int)Math.Ceiling((double)this.FoodAmount / 8.0);
+            for (int i = 0; i < 5; ++i)
             {
-                int num2 = 5 - num1 <= index1 ? (int)byte.MaxValue : 0;
-                if ((double)this.FoodAlphas[index1] != (double)num2)
+                int alpha = 5 - pips <= i ? byte.MaxValue : 0;
+                if (this.FoodAlphas[i] != alpha)
                 {
-                    this.FoodAlphas[index1] = (float)num2;
-                    this.Model.GetNode("food" + Convert.ToString(index1 + 1)).SetBaseAlpha((byte)this.FoodAlphas[index1]);
+                    this.FoodAlphas[i] = alpha;
+                    this.Model.GetNode("food" + Convert.ToString(i + 1)).SetBaseAlpha((byte)this.FoodAlphas[i]);
                 }
             }
             var glow = this.Model.GetNode("glow");
             if (glow == null)
                 return;
-            glow.GotoAndStop(num1 <= 0 ? 3 : (num1 >= 4 ? 1 : 2));
+            glow.GotoAndStop(pips <= 0 ? 3 : (pips >= 4 ? 1 : 2));
         }
 
         public override void OnRemoved()
@@ -153,22 +153,22 @@ namespace TALBETRA.Entities.Objects.Base
         {
             if (!this.HasAura)
                 return;
-            Vector2f vector2f = new Vector2f(5f, 5f);
-            float num = 0.0f;
+            Vector2f size = new Vector2f(5f, 5f);
+            float shift = 0.0f;
             // Near the top and bottom grid rows the aura is made shorter so it stays within the
             // grid; at row 0 it loses 2 rows of height and is shifted down to match.
             if (this.GridPos.Y < 2)
             {
-                vector2f.Y -= (float)(2 - this.GridPos.Y);
-                num = (float)(2 - this.GridPos.Y);
+                size.Y -= 2 - this.GridPos.Y;
+                shift = 2 - this.GridPos.Y;
             }
             else if (this.GridPos.Y > 11)
-                vector2f.Y -= (float)(this.GridPos.Y - 11);
+                size.Y -= this.GridPos.Y - 11;
             this.AuraShape.SetPoint(0U, new Vector2f());
-            this.AuraShape.SetPoint(1U, new Vector2f(70f * vector2f.X, 0.0f));
-            this.AuraShape.SetPoint(2U, new Vector2f((float)((double)vector2f.X * 70.0 - (double)vector2f.Y * 30.0), 50f * vector2f.Y));
-            this.AuraShape.SetPoint(3U, new Vector2f(-30f * vector2f.Y, 50f * vector2f.Y));
-            this.AuraShape.Position = new Vector2f((float)(-140.0 + 30.0 * (2.0 - (double)num)), (float)-(50.0 * (2.0 - (double)num)));
+            this.AuraShape.SetPoint(1U, new Vector2f(70f * size.X, 0.0f));
+            this.AuraShape.SetPoint(2U, new Vector2f((float)((double)size.X * 70.0 - (double)size.Y * 30.0), 50f * size.Y));
+            this.AuraShape.SetPoint(3U, new Vector2f(-30f * size.Y, 50f * size.Y));
+            this.AuraShape.Position = new Vector2f((float)(-140.0 + 30.0 * (2.0 - (double)shift)), (float)-(50.0 * (2.0 - (double)shift)));
             // Remembering the grid position lets a ghost redraw its aura only when it moves to
             // another cell.
             this.AuraGridPosUpdate = this.GridPos;
@@ -203,17 +203,17 @@ namespace TALBETRA.Entities.Objects.Base
                     if ((double)this.AuraTick >= 5.0)
                     {
                         // Whole 5-second periods are consumed at once, so a long frame still heals
-                        // per elapsed period; for example an AuraTick of 12.3 gives num1 = 2 and
+                        // per elapsed period; for example an AuraTick of 12.3 gives periods = 2 and
                         // leaves 2.3 carried over.
-                        uint num1 = (uint)Math.Floor((double)this.AuraTick / 5.0);
-                        this.AuraTick -= (float)((int)num1 * 5);
-                        bool flag = false;
+                        uint periods = (uint)Math.Floor((double)this.AuraTick / 5.0);
+                        this.AuraTick -= (float)((int)periods * 5);
+                        bool healed = false;
                         if (this.FoodAmount > 0)
                         {
                             // The multiplier is capped at the current stock so a large catch-up
                             // step cannot scale a heal beyond what the crate holds.
-                            if ((ulong)num1 > (ulong)this.FoodAmount)
-                                num1 = (uint)this.FoodAmount;
+                            if ((ulong)periods > (ulong)this.FoodAmount)
+                                periods = (uint)this.FoodAmount;
                             for (int index = 0; index < this.Game.Players.Count; ++index)
                             {
                                 if (this.FoodAmount <= 0)
@@ -224,16 +224,16 @@ namespace TALBETRA.Entities.Objects.Base
                                 // AuraShape.
                                 if (this.Game.Players[index]?.Character != null && !this.Game.Players[index].Character.IsDead() && (this.Game.Players[index].Character.Health < this.Game.Players[index].Character.HealthMax && !(((Rupert)this.Game.Players[index].Character).JustHealed < 2f)) && Collision.InPolygon(this.AuraShape, this.Game.Players[index].Character.Position - this.AuraShape.Position - this.Position))
                                 {
-                                    flag = true;
+                                    healed = true;
                                     // In multiplayer only the client that owns a character applies
                                     // its heal, but every peer resets JustHealed and deducts stock
                                     // so their counts stay in step.
                                     if (!this.Game.Multiplayer || this.Game.Players[index].Character.BelongsToClient == this.Game.ClientNo)
-                                        this.Game.Players[index].Character.Heal(10000U * num1);
+                                        this.Game.Players[index].Character.Heal(10000U * periods);
                                     ((Rupert)this.Game.Players[index].Character).JustHealed = 0.0f;
                                     // Each aura heal costs two units per elapsed period, twice the
                                     // rate at which the stock refills.
-                                    this.FoodAmount = Math.Max(0, this.FoodAmount - (int)num1 * 2);
+                                    this.FoodAmount = Math.Max(0, this.FoodAmount - (int)periods * 2);
                                 }
                             }
                             for (int index = 0; index < this.Game.AISurvivors.Count; ++index)
@@ -242,22 +242,22 @@ namespace TALBETRA.Entities.Objects.Base
                                     break;
                                 if (this.Game.AISurvivors[index] is Rupert && !this.Game.AISurvivors[index].IsDead() && (this.Game.AISurvivors[index].Health < this.Game.AISurvivors[index].HealthMax && !(((Rupert)this.Game.AISurvivors[index]).JustHealed < 2f)) && Collision.InPolygon(this.AuraShape, this.Game.AISurvivors[index].Position - this.AuraShape.Position - this.Position))
                                 {
-                                    flag = true;
+                                    healed = true;
                                     // AI survivors are healed only on the server, while every peer
                                     // still spends the stock.
                                     if (this.Game.IsServer)
-                                        this.Game.AISurvivors[index].Heal(10000U * num1);
+                                        this.Game.AISurvivors[index].Heal(10000U * periods);
                                     ((Rupert)this.Game.AISurvivors[index]).JustHealed = 0.0f;
-                                    this.FoodAmount = Math.Max(0, this.FoodAmount - (int)num1 * 2);
+                                    this.FoodAmount = Math.Max(0, this.FoodAmount - (int)periods * 2);
                                 }
                             }
                         }
                         // Healing anyone turns the aura on, and healing no one turns it off, which
                         // also starts the 6-second refill delay in ToggleAura.
-                        this.ToggleAura(flag);
+                        this.ToggleAura(healed);
                         // Only the server broadcasts the new stock, and only when something was
                         // healed; the byte cast assumes FoodAmount stays within 0 to 255.
-                        if (flag && this.Game.IsServer)
+                        if (healed && this.Game.IsServer)
                             this.NetworkObjectEvent(NET_AMOUNT_CHANGE, (object)(byte)this.FoodAmount);
                     }
                     if ((double)this.AuraAlpha != (double)this.AuraAlphaTarget)
@@ -285,23 +285,23 @@ namespace TALBETRA.Entities.Objects.Base
                 return;
             // Each pip stands for 8 units, so 40 units show 5 pips and 17 units show 3; pips light
             // from the highest index down.
-            int num2 = (int)Math.Ceiling((double)this.FoodAmount / 8.0);
-            for (int index1 = 0; index1 < 5; ++index1)
+            int pips = (int)Math.Ceiling((double)this.FoodAmount / 8.0);
+            for (int i = 0; i < 5; ++i)
             {
                 // Pip index i is shown when i is at least 5 minus the pip count, so 3 pips light
                 // indices 2, 3 and 4.
-                float num3 = 5 - num2 <= index1 ? (float)byte.MaxValue : 0.0f;
-                if ((double)this.FoodAlphas[index1] != (double)num3)
+                float alpha = 5 - pips <= i ? byte.MaxValue : 0.0f;
+                if (this.FoodAlphas[i] != alpha)
                 {
-                    this.FoodAlphas[index1] = Utils.LinearInterpolate(this.FoodAlphas[index1], num3, 3f * dt, true, 1f, true);
-                    this.Model.GetNode("food" + Convert.ToString(index1 + 1)).SetBaseAlpha((byte)this.FoodAlphas[index1]);
+                    this.FoodAlphas[i] = Utils.LinearInterpolate(this.FoodAlphas[i], alpha, 3f * dt, true, 1f, true);
+                    this.Model.GetNode("food" + Convert.ToString(i + 1)).SetBaseAlpha((byte)this.FoodAlphas[i]);
                 }
             }
             var glow = this.Model.GetNode("glow");
             if (glow == null)
                 return;
             // Glow frame 3 is used when empty, 1 at 4 or more pips, and 2 in between.
-            glow.GotoAndStop(num2 <= 0 ? 3 : (num2 >= 4 ? 1 : 2));
+            glow.GotoAndStop(pips <= 0 ? 3 : (pips >= 4 ? 1 : 2));
         }
 
         public override void SetColor(Color color, bool colorChildren = true, bool ignoreAlpha = false)
@@ -318,22 +318,22 @@ namespace TALBETRA.Entities.Objects.Base
         {
             // The damage frame runs from 1 at full health to 5 near zero; half health gives
             // floor(5 - 2) = 3.
-            int num = (int)Math.Floor(5.0 - 4.0 * ((double)this.Health / (double)this.HealthMax));
-            bool frameChanged = num != this.Model.CurrentFrame;
-            this.Model.GotoAndStop(num);
+            int frame = (int)Math.Floor(5.0 - 4.0 * ((double)this.Health / (double)this.HealthMax));
+            bool frameChanged = frame != this.Model.CurrentFrame;
+            this.Model.GotoAndStop(frame);
             var front = this.Model.GetNode("front");
             if (front != null)
-                front.GotoAndStop(num);
+                front.GotoAndStop(frame);
             // Pip alphas and the glow are reapplied only when the frame changes, since switching
             // frames resets the child nodes.
             if (!frameChanged)
                 return;
-            int num1 = (int)Math.Ceiling((double)this.FoodAmount / 8.0);
+            int pips = (int)Math.Ceiling((double)this.FoodAmount / 8.0);
             for (int index = 0; index < 5; ++index)
                 this.Model.GetNode("food" + Convert.ToString(index + 1)).SetBaseAlpha((byte)this.FoodAlphas[index]);
             var glow = this.Model.GetNode("glow");
             if (glow != null)
-                glow.GotoAndStop(num1 <= 0 ? 3 : (num1 >= 4 ? 1 : 2));
+                glow.GotoAndStop(pips <= 0 ? 3 : (pips >= 4 ? 1 : 2));
             this.UpdateGlow();
         }
 
