@@ -247,7 +247,7 @@ public class CombatTests
     }
 
     // A new player in the fields, an angered hugger 400 px from him (it roars, runs at him and
-    // grabs him at its leap, hugger.3.cs); still angry afterwards, it is taken away
+    // grabs him at its leap, Hugger.Update.cs); still angry afterwards, it is taken away
     static void WithAnAngryHugger(System.Action<Game, Rupert, Hugger> play)
     {
         var game = TestGame.InLevel(Game.LEVEL.GRASSY_HILLS);

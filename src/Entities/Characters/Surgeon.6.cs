@@ -1,6 +1,0 @@
-namespace TALBETRA.Entities.Characters
-{
-    internal partial class Surgeon : Boss
-    {
-    }
-}
