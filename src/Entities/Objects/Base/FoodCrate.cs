@@ -43,7 +43,7 @@ namespace TALBETRA.Entities.Objects.Base
                 this.FoodAlphas.Add(byte.MaxValue);
             this.Aura = new DisplayObject();
             this.AuraShape = new ConvexShape(4U);
-            this.AuraShape.FillColor = new Color((byte)0, (byte)102, byte.MaxValue, (byte)0);
+            this.AuraShape.FillColor = new Color(0, 102, byte.MaxValue, 0);
             this.Aura.AddChild(this.AuraShape);
             this.GridMovable = true;
         }
@@ -89,9 +89,9 @@ namespace TALBETRA.Entities.Objects.Base
                 if (this.Ghost)
                 {
                     this.AddChildAt(this.Aura, 0);
-                    this.AuraShape.FillColor = new Color((byte)0, (byte)102, byte.MaxValue, (byte)30);
+                    this.AuraShape.FillColor = new Color(0, 102, byte.MaxValue, 30);
                     this.AuraShape.OutlineThickness = 4f;
-                    this.AuraShape.OutlineColor = new Color((byte)0, (byte)102, byte.MaxValue, (byte)200);
+                    this.AuraShape.OutlineColor = new Color(0, 102, byte.MaxValue, 200);
                 }
                 this.DrawAura();
             }
@@ -101,7 +101,7 @@ namespace TALBETRA.Entities.Objects.Base
             this.Interactable.CanBeUsedOverride = this;
             // Pip alphas are set directly here rather than faded, so a crate loaded with saved
             // stock shows it at once.
-            int pips = (int)Math.Ceiling((double)this.FoodAmount / 8.0);
+            int pips = (int)Math.Ceiling(this.FoodAmount / 8.0);
             for (int i = 0; i < 5; ++i)
             {
                 int alpha = 5 - pips <= i ? byte.MaxValue : 0;
@@ -179,14 +179,14 @@ namespace TALBETRA.Entities.Objects.Base
             base.Update(dt);
             // Stock refills only on a placed crate that is below its maximum and not currently
             // healing with its aura.
-            if (!this.Ghost && (double)this.FoodAmount < (double)this.FoodMax && !this.AuraHealing)
+            if (!this.Ghost && this.FoodAmount < this.FoodMax && !this.AuraHealing)
             {
-                if ((double)this.ReplenishDelay <= 0.0)
+                if (this.ReplenishDelay <= 0.0)
                 {
                     this.ReplenishTick += dt;
                     // Looping catches up on several units in one frame; at ReplenishTime 3, a tick
                     // of 7.5 adds 2 units and keeps 1.5.
-                    while ((double)this.ReplenishTick >= (double)this.ReplenishTime)
+                    while (this.ReplenishTick >= this.ReplenishTime)
                     {
                         this.ReplenishTick -= this.ReplenishTime;
                         ++this.FoodAmount;
@@ -200,19 +200,19 @@ namespace TALBETRA.Entities.Objects.Base
                 if (!this.Ghost)
                 {
                     this.AuraTick += dt;
-                    if ((double)this.AuraTick >= 5.0)
+                    if (this.AuraTick >= 5.0)
                     {
                         // Whole 5-second periods are consumed at once, so a long frame still heals
                         // per elapsed period; for example an AuraTick of 12.3 gives periods = 2 and
                         // leaves 2.3 carried over.
-                        uint periods = (uint)Math.Floor((double)this.AuraTick / 5.0);
+                        uint periods = (uint)Math.Floor(this.AuraTick / 5.0);
                         this.AuraTick -= (float)((int)periods * 5);
                         bool healed = false;
                         if (this.FoodAmount > 0)
                         {
                             // The multiplier is capped at the current stock so a large catch-up
                             // step cannot scale a heal beyond what the crate holds.
-                            if ((ulong)periods > (ulong)this.FoodAmount)
+                            if (periods > this.FoodAmount)
                                 periods = (uint)this.FoodAmount;
                             for (int index = 0; index < this.Game.Players.Count; ++index)
                             {
@@ -258,22 +258,22 @@ namespace TALBETRA.Entities.Objects.Base
                         // Only the server broadcasts the new stock, and only when something was
                         // healed; the byte cast assumes FoodAmount stays within 0 to 255.
                         if (healed && this.Game.IsServer)
-                            this.NetworkObjectEvent(NET_AMOUNT_CHANGE, (object)(byte)this.FoodAmount);
+                            this.NetworkObjectEvent(NET_AMOUNT_CHANGE, (byte)this.FoodAmount);
                     }
-                    if ((double)this.AuraAlpha != (double)this.AuraAlphaTarget)
+                    if (this.AuraAlpha != this.AuraAlphaTarget)
                     {
-                        if ((double)this.AuraAlphaTarget == 0.0)
+                        if (this.AuraAlphaTarget == 0.0)
                             this.AuraAlpha = Utils.LinearInterpolate(this.AuraAlpha, this.AuraAlphaTarget, 5f * dt, true, 0.1f, true);
                         else
                             this.AuraAlpha = Utils.CosineInterpolate(this.AuraAlpha, this.AuraAlphaTarget, 15f * dt, true, 0.5f, true);
                         this.AuraShape.FillColor = new Color(this.AuraShape.FillColor.R, this.AuraShape.FillColor.G, this.AuraShape.FillColor.B, (byte)this.AuraAlpha);
                     }
-                    if ((double)this.AuraAlpha == (double)this.AuraAlphaTarget)
+                    if (this.AuraAlpha == this.AuraAlphaTarget)
                     {
-                        if ((double)this.AuraAlphaTarget == 0.0)
+                        if (this.AuraAlphaTarget == 0.0)
                             this.Aura?.Parent?.RemoveChild(this.Aura, true);
                         else
-                            this.AuraAlphaTarget = (double)this.AuraAlphaTarget == 100.0 ? 30f : 100f;
+                            this.AuraAlphaTarget = this.AuraAlphaTarget == 100.0 ? 30f : 100f;
                     }
                 }
                 else if (this.AuraGridPosUpdate != this.GridPos)
@@ -281,11 +281,11 @@ namespace TALBETRA.Entities.Objects.Base
             }
             // The display pass is skipped once the crate is full and the first pip is fully
             // opaque, since no pip can still be fading.
-            if (this.Ghost || ((double)this.FoodAmount >= (double)this.FoodMax && (double)this.FoodAlphas[0] >= (double)byte.MaxValue))
+            if (this.Ghost || (this.FoodAmount >= this.FoodMax && this.FoodAlphas[0] >= byte.MaxValue))
                 return;
             // Each pip stands for 8 units, so 40 units show 5 pips and 17 units show 3; pips light
             // from the highest index down.
-            int pips = (int)Math.Ceiling((double)this.FoodAmount / 8.0);
+            int pips = (int)Math.Ceiling(this.FoodAmount / 8.0);
             for (int i = 0; i < 5; ++i)
             {
                 // Pip index i is shown when i is at least 5 minus the pip count, so 3 pips light
@@ -311,14 +311,14 @@ namespace TALBETRA.Entities.Objects.Base
             // applies.
             if (!this.HasAura || !this.Ghost)
                 return;
-            this.AuraShape.FillColor = new Color((byte)0, (byte)102, byte.MaxValue, (byte)30);
+            this.AuraShape.FillColor = new Color(0, 102, byte.MaxValue, 30);
         }
 
         protected override void UpdateDamageFrame()
         {
             // The damage frame runs from 1 at full health to 5 near zero; half health gives
             // floor(5 - 2) = 3.
-            int frame = (int)Math.Floor(5.0 - 4.0 * ((double)this.Health / (double)this.HealthMax));
+            int frame = (int)Math.Floor(5.0 - 4.0 * ((double)this.Health / this.HealthMax));
             bool frameChanged = frame != this.Model.CurrentFrame;
             this.Model.GotoAndStop(frame);
             var front = this.Model.GetNode("front");
@@ -328,7 +328,7 @@ namespace TALBETRA.Entities.Objects.Base
             // frames resets the child nodes.
             if (!frameChanged)
                 return;
-            int pips = (int)Math.Ceiling((double)this.FoodAmount / 8.0);
+            int pips = (int)Math.Ceiling(this.FoodAmount / 8.0);
             for (int index = 0; index < 5; ++index)
                 this.Model.GetNode("food" + Convert.ToString(index + 1)).SetBaseAlpha((byte)this.FoodAlphas[index]);
             var glow = this.Model.GetNode("glow");
@@ -340,7 +340,7 @@ namespace TALBETRA.Entities.Objects.Base
         public override void SpawnDebris(uint damage, bool death = false)
         {
             base.SpawnDebris(damage, death);
-            Particle.Explosion(this.Position + new Vector2f((float)Utils.RandomInt(0, 70 * this.GridSize.X), (float)Utils.RandomInt(0, 50 * this.GridSize.Y)), death ? (this.Game.Config.LessZombieGibs ? 7 : 14) : (int)Math.Ceiling((double)damage / 4000.0), this.Game.Layer_OtherAbove, this.Game, Display.Graphics.GetAnimatedSpriteData("object/surfing/boxDebris.xml"), (float)((double)this.Y + (double)(50 * this.GridSize.Y)), new MinMax(-50, 50), new MinMax(-1500, -500), new MinMax(-600, 600), 500f, true, true, 0, false, false, ObjectSpawnType.Invalid, false, 0f, 0, 255f, Utils.RandomInt(80, 100), 255, 1f, true, false, this.Game.Layer_Other, null);
+            Particle.Explosion(this.Position + new Vector2f(Utils.RandomInt(0, 70 * this.GridSize.X), Utils.RandomInt(0, 50 * this.GridSize.Y)), death ? (this.Game.Config.LessZombieGibs ? 7 : 14) : (int)Math.Ceiling((double)damage / 4000.0), this.Game.Layer_OtherAbove, this.Game, Display.Graphics.GetAnimatedSpriteData("object/surfing/boxDebris.xml"), (float)((double)this.Y + (double)(50 * this.GridSize.Y)), new MinMax(-50, 50), new MinMax(-1500, -500), new MinMax(-600, 600), 500f, true, true, 0, false, false, ObjectSpawnType.Invalid, false, 0f, 0, 255f, Utils.RandomInt(80, 100), 255, 1f, true, false, this.Game.Layer_Other, null);
         }
 
         protected override void Activated(object sender, InteractableEventArgs e)
@@ -402,7 +402,7 @@ namespace TALBETRA.Entities.Objects.Base
             base.UnpackUpdateSpawn(buffer);
             // Stock travels as a single byte, matching PackUpdateSpawn and the amount-change
             // event.
-            this.FoodAmount = (int)buffer.ReadByte();
+            this.FoodAmount = buffer.ReadByte();
         }
 
         public override void OnNetworkObjectEvent(int eventID, NetBuffer args)
@@ -410,7 +410,7 @@ namespace TALBETRA.Entities.Objects.Base
             base.OnNetworkObjectEvent(eventID, args);
             if (eventID != 20)
                 return;
-            this.FoodAmount = (int)args.ReadByte();
+            this.FoodAmount = args.ReadByte();
         }
     }
 }
