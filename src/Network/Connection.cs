@@ -857,11 +857,11 @@ namespace TALBETRA.Network
 
 			if (IsClient(callback.m_steamIDRemote))
             {
-                Client hld = GetClient(callback.m_steamIDRemote);
+                Client client = GetClient(callback.m_steamIDRemote);
                 NetBuffer msgDisconnect = CreateMessage(DataMessageType.ClientDisconnected);
-                msgDisconnect.Write((Byte)hld.ClientNo);
-                SendMessageTo(msgDisconnect, GetClients(false, hld), EP2PSend.k_EP2PSendReliable, CHANNEL_MAIN);
-                OnClientDisconnected(hld);
+                msgDisconnect.Write((Byte)client.ClientNo);
+                SendMessageTo(msgDisconnect, GetClients(false, client), EP2PSend.k_EP2PSendReliable, CHANNEL_MAIN);
+                OnClientDisconnected(client);
             }
             else
             {
@@ -1168,12 +1168,12 @@ namespace TALBETRA.Network
 
                 // player chat message
                 case DataMessageType.Chat:
-                    string cma = msg.ReadString();
-                    Console.WriteLine("Client {0}: {1}", sender, cma);
+                    string chatMessage = msg.ReadString();
+                    Console.WriteLine("Client {0}: {1}", sender, chatMessage);
                     // let the local of any client (all but local Client)
                     if(Game.HUD != null && Game.HUD.Chat != null) 
                     {
-                        Game.HUD.Chat.WriteMessage(cma, sender.Player, sender.Player.LevelID == Game.Level.ID);
+                        Game.HUD.Chat.WriteMessage(chatMessage, sender.Player, sender.Player.LevelID == Game.Level.ID);
                         Game.HUD.Chat.TogglePlayerTypingBubble(sender.ClientNo, false, true);
                     } 
                     break;
@@ -1197,8 +1197,8 @@ namespace TALBETRA.Network
                     break;
                 // recieving event command from server
                 case DataMessageType.ObjectEvent:
-                    ObjectEvent mll = new ObjectEvent(msg.ReadInt16(), msg.ReadByte(), msg);
-                    PendingObjectEvents.Add(mll);
+                    ObjectEvent objectEvent = new ObjectEvent(msg.ReadInt16(), msg.ReadByte(), msg);
+                    PendingObjectEvents.Add(objectEvent);
                     break;
                 // misc networked events that need executing
                 case DataMessageType.MiscEvent:
@@ -1328,23 +1328,23 @@ namespace TALBETRA.Network
                 case DataMessageType.PlayerInfo:
                     if (IsHost() || sender != Server) return;
 
-                    int sno = msg.ReadByte();
+                    int playerNo = msg.ReadByte();
                     bool isMe = msg.ReadBoolean();
 
-                    if (sno >= Clients.Count || Clients[sno] == null) return;
+                    if (playerNo >= Clients.Count || Clients[playerNo] == null) return;
 
                     saveData = isMe ? Game.Save.Data : Game.Save.GetSaveDataFromNetMessage(msg);
                     if (!isMe) saveData.Owned = false;
 
                     // player
-                    Clients[sno].Player = new Player(null, saveData);
+                    Clients[playerNo].Player = new Player(null, saveData);
 
-                    Clients[sno].Player.UnpackInitInfo(msg);
+                    Clients[playerNo].Player.UnpackInitInfo(msg);
 
-                    while (Game.Players.Count <= sno) Game.Players.Add(null);
-                    Game.Players[sno] = Clients[sno].Player;
+                    while (Game.Players.Count <= playerNo) Game.Players.Add(null);
+                    Game.Players[playerNo] = Clients[playerNo].Player;
 
-                    if (sno == 0) Game.OnFullyJoinedServer();
+                    if (playerNo == 0) Game.OnFullyJoinedServer();
 
                     break;
 
@@ -1476,9 +1476,9 @@ namespace TALBETRA.Network
                     Game.Players[0].LevelID = ChangeLevel_ID;
                     if (ChangeLevel_ID != 0 && Game.Players[0].BattleZone != null) Game.Players[0].BattleZone.Used = true;
 
-					Effects.ScreenFade ssj = new Effects.ScreenFade(Game, 0, 3, true);
-                    ssj.End += OnChangeLevelFadeEnd;
-                    Game.Layer_GUI2.AddChild(ssj);
+					Effects.ScreenFade fade = new Effects.ScreenFade(Game, 0, 3, true);
+                    fade.End += OnChangeLevelFadeEnd;
+                    Game.Layer_GUI2.AddChild(fade);
                     break;
 
                 // client confirming recieved level connection - StopWaiting
@@ -1532,9 +1532,9 @@ namespace TALBETRA.Network
                     if (et == (int)EncounterClearReturn.ClearedEverything)
                     {
                         // cleared!
-                        GraphicPopup ma = new GraphicPopup(Game, "gui/text/cleared.xml", 4f, true, 1f, 0.5f, 0f, 255f, 10);
-                        ma.Position = new Vector2f(Game.Size.X / 2, Game.Size.Y / 2);
-                        Game.Layer_GUI.AddChild(ma);
+                        GraphicPopup clearedPopup = new GraphicPopup(Game, "gui/text/cleared.xml", 4f, true, 1f, 0.5f, 0f, 255f, 10);
+                        clearedPopup.Position = new Vector2f(Game.Size.X / 2, Game.Size.Y / 2);
+                        Game.Layer_GUI.AddChild(clearedPopup);
 
                         // level exit light
                         if (Game.Level != null)
@@ -1570,8 +1570,8 @@ namespace TALBETRA.Network
                         float cash = msg.ReadFloat();
                         List<uint> kc = new List<uint>();
 
-                        int ccs = msg.ReadByte();
-                        for (int i = 0; i < ccs; i++) kc.Add((uint)msg.ReadInt16());
+                        int playerCount = msg.ReadByte();
+                        for (int i = 0; i < playerCount; i++) kc.Add((uint)msg.ReadInt16());
 
                         MiscEvents.Add(new MiscEvent(Game, MiscEventType.MiniGameClearedMayhem, sender, kc, cash));
 
@@ -1603,9 +1603,9 @@ namespace TALBETRA.Network
                         if (Game.Level != null && Game.CurrentLevel != Game.LEVEL.OVERMAP) Game.Level.LightUpExits();
 
                         // cleared!
-                        GraphicPopup sje = new GraphicPopup(Game, "gui/text/cleared.xml", 4f, true, 1f, 0.5f, 0f, 255f, 10);
-                        sje.Position = new Vector2f(Game.Size.X / 2, Game.Size.Y / 2);
-                        Game.Layer_GUI.AddChild(sje);
+                        GraphicPopup clearedPopup = new GraphicPopup(Game, "gui/text/cleared.xml", 4f, true, 1f, 0.5f, 0f, 255f, 10);
+                        clearedPopup.Position = new Vector2f(Game.Size.X / 2, Game.Size.Y / 2);
+                        Game.Layer_GUI.AddChild(clearedPopup);
 
                         // progress
                         for (int i = 0; i < Game.Players.Count; i++)
