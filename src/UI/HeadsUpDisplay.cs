@@ -868,7 +868,7 @@ namespace TALBETRA.UI
 
 			Inventory.Position = Back.Position + new Vector2f(0, 80);
 
-			int widthi = 0, width = 0;
+			int shown = 0, width = 0;
 			int _lastItem = -1, _firstItem = -1;
 			for (int i = 0; i < Items.Count; ++i)
 			{
@@ -880,7 +880,7 @@ namespace TALBETRA.UI
 
 					// Inventory slot i maps to HubShop.Item value i + 1.
 					Items[i] = new ItemButton(Game, (HubShop.Item)(i + 1), amount, Game.ClientNo);
-					Items[i].Position = new Vector2f(52 * widthi, 0);
+					Items[i].Position = new Vector2f(52 * shown, 0);
 					Inventory.AddChild(Items[i]);
 
 					Items[i].Button = AddButton(Items[i].BackOver, 2, new object[] { i });
@@ -889,7 +889,7 @@ namespace TALBETRA.UI
 
 				Items[i].Button.Enabled = (Game.CurrentLevel == Game.LEVEL.OVERMAP || Game.CurrentLevel == Game.LEVEL.CHURCH || Game.CurrentLevel == Game.LEVEL.PUB);
 				Items[i].Amount = Game.Player.Inventory.GetItemAmount(i);
-				Items[i].Position = new Vector2f(52 * widthi, 0);
+				Items[i].Position = new Vector2f(52 * shown, 0);
 				Items[i].SetInUse(Game.Player.ItemsInUse[i], Game.ClientNo == 0);
 
 				// Neighbouring buttons are linked for left/right controller navigation, skipping
@@ -903,9 +903,9 @@ namespace TALBETRA.UI
 
 				// Width grows by 48 per button plus a 4 pixel gap between buttons; e.g. three
 				// items give 48*3 + 4*2 = 152.
-				++widthi;
+				++shown;
 				width += 48;
-				if (widthi != 1)
+				if (shown != 1)
 					width += 4;
 				else
 				{

@@ -475,8 +475,8 @@ namespace TALBETRA.UI
 
 			//Reposition inventory HUD icons in a row
 			Inventory.Position = MoneyBack.Position + new Vector2f(0, 44);
-			int xiw = 0, w = 0;
-			int up = -1, end = -1;
+			int shown = 0, w = 0;
+			int firstItem = -1, lastItem = -1;
 			for (int i = 0; i < Items.Count; i++)
 			{
 				if (Items[i] == null)
@@ -487,7 +487,7 @@ namespace TALBETRA.UI
 
 					// Slot index i maps to item (Item)(i+1).
 					Items[i] = new ItemButton(Game, (HubShop.Item)i + 1, amount, PlayerNo);
-					Items[i].Position = new Vector2f(30 * xiw, 0);
+					Items[i].Position = new Vector2f(30 * shown, 0);
 					Items[i].SetScale(0.6f);
 					Items[i].BarContainer.ScaleY = 0.6f;
 					Inventory.AddChild(Items[i], true, true);
@@ -500,36 +500,36 @@ namespace TALBETRA.UI
 				}
 
 				Items[i].Amount = Game.Players[PlayerNo].Inventory.GetItemAmount(i);
-				Items[i].Position = new Vector2f(30 * xiw, 0);
+				Items[i].Position = new Vector2f(30 * shown, 0);
 				Items[i].Button.Enabled = (Game.CurrentLevel == Game.LEVEL.OVERMAP);
 				Items[i].SetInUse(Game.Players[PlayerNo].ItemsInUse[i], PlayerNo == Game.ClientNo);
 
 				// Each button links left and right to the previous visible one.
-				if (i != 0 && end != -1)
+				if (i != 0 && lastItem != -1)
 				{
-					Items[i].Button.ComponentLeft = Items[end].Button;
-					Items[end].Button.ComponentRight = Items[i].Button;
+					Items[i].Button.ComponentLeft = Items[lastItem].Button;
+					Items[lastItem].Button.ComponentRight = Items[i].Button;
 				}
 
 				// From slot 3 on, the right link wraps to the first visible button, with a
 				// matching back link.
-				if (i >= 3 && up != -1)
+				if (i >= 3 && firstItem != -1)
 				{
-					Items[i].Button.ComponentRight = Items[up].Button;
-					Items[up].Button.ComponentLeft = Items[i].Button;
+					Items[i].Button.ComponentRight = Items[firstItem].Button;
+					Items[firstItem].Button.ComponentLeft = Items[i].Button;
 				}
 
-				end = i;
-				xiw++;
+				lastItem = i;
+				shown++;
 				// The width adds 24 for the first icon and 30 for each one after it. Three icons
 				// give 84, and the row is centred in 137px by (137-84)/2 = 26.5.
 				w += 30 - 6;
-				if (xiw != 1)
+				if (shown != 1)
 					w += 6;
 				else
 				{
 					// The first visible item becomes the default focus and the last-used button.
-					up = i;
+					firstItem = i;
 					FirstItem = Items[i];
 					LastUsedItem = FirstItem.Button;
 				}
