@@ -282,26 +282,26 @@ namespace TALBETRA.Entities.Characters
 
 
             List<int> Categories = new List<int>();
-            List<int> Fillteredri1 = new List<int>();
+            List<int> filteredPrimary = new List<int>();
             for(int i = 0; i < UI.HubShop.WeaponsPrimary.Count; i++)
             {
                 // Locked weapons are always candidates. Unlocked ones get a coin flip, or a 1-in-3
                 // roll for sidearms and melee, so owned items show up less often.
                 if(!Game.Players[0].SaveData.WeaponUnlocks_Primary[i] || Utils.RandomInt(0, 1) == 0)
-                    Fillteredri1.Add(i);
+                    filteredPrimary.Add(i);
             }
-            if(Fillteredri1.Count > 0) Categories.Add(1);
+            if(filteredPrimary.Count > 0) Categories.Add(1);
 
-            List<int> Fillteredri2 = new List<int>();
+            List<int> filteredSidearm = new List<int>();
             // Sidearm and melee lists start at index 1, so entry 0 is never offered.
             for(int i = 1; i < Game.Players[0].SaveData.WeaponUnlocks_Sidearm.Count; i++)
             {
                 if(!Game.Players[0].SaveData.WeaponUnlocks_Sidearm[i] || Utils.RandomInt(0, 2) == 0)
-                    Fillteredri2.Add(i);
+                    filteredSidearm.Add(i);
             }
-            if(Fillteredri2.Count > 0) Categories.Add(2);
+            if(filteredSidearm.Count > 0) Categories.Add(2);
 
-            List<int> Fillteredri3 = new List<int>();
+            List<int> filteredMelee = new List<int>();
             for(int i = 1; i < 8; i++)
             {
                 // Melee index 6 is never offered.
@@ -309,9 +309,9 @@ namespace TALBETRA.Entities.Characters
                     continue;
 
                 if(!Game.Players[0].SaveData.WeaponUnlocks_Melee[i] || Utils.RandomInt(0, 2) == 0)
-                    Fillteredri3.Add(i);
+                    filteredMelee.Add(i);
             }
-            if(Fillteredri3.Count > 0) Categories.Add(3);
+            if(filteredMelee.Count > 0) Categories.Add(3);
 
             int itemsToAdd = (oneOfThree ? 3 : 4);
 
@@ -329,31 +329,31 @@ namespace TALBETRA.Entities.Characters
                     // practice.
                     default:
                         {
-                            int ri1 = Utils.RandomInt(0, Fillteredri1.Count - 1);
+                            int ri1 = Utils.RandomInt(0, filteredPrimary.Count - 1);
                             ShopItemTypes.Add((byte)17);
-                            ShopItemIDs.Add((byte)Fillteredri1[ri1]);
-                            Fillteredri1.RemoveAt(ri1);
-                            if(Fillteredri1.Count == 0)
+                            ShopItemIDs.Add((byte)filteredPrimary[ri1]);
+                            filteredPrimary.RemoveAt(ri1);
+                            if(filteredPrimary.Count == 0)
                                 Categories.Remove(1);
                             break;
                         }
                     case 2:
                         {
-                            int ri2 = Utils.RandomInt(0, Fillteredri2.Count - 1);
+                            int ri2 = Utils.RandomInt(0, filteredSidearm.Count - 1);
                             ShopItemTypes.Add((byte)18);
-                            ShopItemIDs.Add((byte)Fillteredri2[ri2]);
-                            Fillteredri2.RemoveAt(ri2);
-                            if(Fillteredri2.Count == 0)
+                            ShopItemIDs.Add((byte)filteredSidearm[ri2]);
+                            filteredSidearm.RemoveAt(ri2);
+                            if(filteredSidearm.Count == 0)
                                 Categories.Remove(2);
                             break;
                         }
                     case 3:
                         {
-                            int ri3 = Utils.RandomInt(0, Fillteredri3.Count - 1);
+                            int ri3 = Utils.RandomInt(0, filteredMelee.Count - 1);
                             ShopItemTypes.Add((byte)19);
-                            ShopItemIDs.Add((byte)Fillteredri3[ri3]);
-                            Fillteredri3.RemoveAt(ri3);
-                            if(Fillteredri3.Count == 0)
+                            ShopItemIDs.Add((byte)filteredMelee[ri3]);
+                            filteredMelee.RemoveAt(ri3);
+                            if(filteredMelee.Count == 0)
                                 Categories.Remove(3);
                             break;
                         }
@@ -361,47 +361,47 @@ namespace TALBETRA.Entities.Characters
             }
 
 
-            int itemsToAddHabs = 3;
             int itemsToAddHats = 3;
+            int itemsToAddFacewear = 3;
             // The expander takes the place of one hat or one facewear slot, so the stock size
             // stays the same.
             if(DynamiteExpander)
             {
                 if(Utils.RandomInt(0, 1) == 0)
-                    itemsToAddHabs--;
-                else
                     itemsToAddHats--;
+                else
+                    itemsToAddFacewear--;
             }
 
-            List<int> filteredHabs = new List<int>();
             List<int> filteredHats = new List<int>();
+            List<int> filteredFacewear = new List<int>();
             // Candidates are stored 1-based so SpecialHats and SpecialFacewear IDs can be removed
             // by value. The stored ID then subtracts 1 again.
             for(int i = 0; i < UI.HubShop.Hats.Count; i++)
-                filteredHabs.Add(i + 1);
+                filteredHats.Add(i + 1);
             for(int i = 0; i < UI.HubShop.SpecialHats.Count; i++)
-                filteredHabs.Remove(UI.HubShop.SpecialHats[i]);
+                filteredHats.Remove(UI.HubShop.SpecialHats[i]);
 
             for(int i = 0; i < UI.HubShop.Facewear.Count; i++)
-                filteredHats.Add(i + 1);
+                filteredFacewear.Add(i + 1);
             for(int i = 0; i < UI.HubShop.SpecialFacewear.Count; i++)
-                filteredHats.Remove(UI.HubShop.SpecialFacewear[i]);
+                filteredFacewear.Remove(UI.HubShop.SpecialFacewear[i]);
 
-            for(int i = 0; i < itemsToAddHabs; i++)
+            for(int i = 0; i < itemsToAddHats; i++)
             {
                 // Assumes at least three non-special candidates are left. With none, RandomInt(0,
                 // -1) would index an empty list.
-                int rhabs = Utils.RandomInt(0, filteredHabs.Count - 1);
-                ShopItemTypes.Add((byte)14);
-                ShopItemIDs.Add((byte)(filteredHabs[rhabs] - 1));
-                filteredHabs.RemoveAt(rhabs);
-            }
-            for(int i = 0; i < itemsToAddHats; i++)
-            {
                 int rhats = Utils.RandomInt(0, filteredHats.Count - 1);
-                ShopItemTypes.Add((byte)15);
+                ShopItemTypes.Add((byte)14);
                 ShopItemIDs.Add((byte)(filteredHats[rhats] - 1));
                 filteredHats.RemoveAt(rhats);
+            }
+            for(int i = 0; i < itemsToAddFacewear; i++)
+            {
+                int rfacewear = Utils.RandomInt(0, filteredFacewear.Count - 1);
+                ShopItemTypes.Add((byte)15);
+                ShopItemIDs.Add((byte)(filteredFacewear[rfacewear] - 1));
+                filteredFacewear.RemoveAt(rfacewear);
             }
 
             if(oneOfThree)
