@@ -72,12 +72,12 @@ namespace TALBETRA.Levels
             AddInlineObject("level/Hospital/DoorCover1.xml", 0, 591);
             AddInlineObject("level/Hospital/DoorCover2.xml", 0, 998);
 
-            var ddo = AddInlineObject("level/Hospital/DoorCoverBack.xml", 0, 410);
-            DoorBackCover = ddo;
+            var doorBackCover = AddInlineObject("level/Hospital/DoorCoverBack.xml", 0, 410);
+            DoorBackCover = doorBackCover;
 
             var ledsign = Graphics.GetAnimatedSprite(Game, "object/level/signNoDynamite.xml");
             ledsign.Position = new Vector2f(1838, -27);
-            ddo.AddChild(ledsign, true, true);
+            doorBackCover.AddChild(ledsign, true, true);
 
             var door2 = Graphics.GetAnimatedSprite(Game, "level/Hospital/DoorBacking.xml");
             door2.Position = new Vector2f(2340, 408);

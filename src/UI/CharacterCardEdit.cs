@@ -408,12 +408,12 @@ namespace TALBETRA.UI
             // Every code below is at least 7 characters long. Shorter text is rejected before the
             // string is trimmed and lowered.
             if (InputCharName.DisplayedString.Length < 7) return;
-            string cev = InputCharName.DisplayedString.Trim().ToLowerInvariant();
+            string toTest = InputCharName.DisplayedString.Trim().ToLowerInvariant();
             // Checked again after trimming, since surrounding spaces can bring the length under 7.
-            if (cev.Length < 7) return;
+            if (toTest.Length < 7) return;
             // Matching ignores case and surrounding spaces. Each code sets the gender and then a
             // fixed head. Gender is set first so the head is applied to the final gender.
-            switch (cev)
+            switch (toTest)
             {
                 case "grumparin":
                     Card.SetGender(false);

@@ -116,15 +116,15 @@ namespace TALBETRA.Entities.Characters
       if (!this.Game.IsServer)
         return;
       // Base spawn interval for normal difficulty; easy raises it and hard lowers it below.
-      int val2 = 6000;
+      int spawnInterval = 6000;
       if (this.Game.Difficulty <= -1)
       {
-        val2 = 7000;
+        spawnInterval = 7000;
         this.Game.AIManager.MaxEnemies = 24U;
       }
       else if (this.Game.Difficulty >= 1)
       {
-        val2 = 5500;
+        spawnInterval = 5500;
         this.Game.AIManager.MaxEnemies = 40U;
       }
       else
@@ -140,14 +140,14 @@ namespace TALBETRA.Entities.Characters
         // Cuts the base spawn interval by 20% per extra player. Example: 3 players on normal gives
         // 6000 * 0.6 = 3600. At 6 or more players the factor reaches zero or below, so the
         // interval becomes zero or negative.
-        val2 = (int) ((float) val2 * (1f - (float) (this.Game.Players.Count - 1) * 0.2f));
+        spawnInterval = (int) ((float) spawnInterval * (1f - (float) (this.Game.Players.Count - 1) * 0.2f));
       }
       this.Game.AIManager.SpawnRight = false;
       this.Game.AIManager.SpawnDown = false;
       this.Game.AIManager.SpawnInfrontOfX = 1680f;
-      // Spawn interval ranges from val2 to val2 + 4000, so it is never shorter than the scaled
-      // base.
-      this.Game.AIManager.SpawnEnemiesOverTime(ObjectSpawnType.Character_Skeleton, -1, val2, val2 + 4000);
+      // Spawn interval ranges from spawnInterval to spawnInterval + 4000, so it is never shorter
+      // than the scaled base.
+      this.Game.AIManager.SpawnEnemiesOverTime(ObjectSpawnType.Character_Skeleton, -1, spawnInterval, spawnInterval + 4000);
     }
   }
 }

@@ -398,8 +398,8 @@ namespace TALBETRA.Entities.Characters
                 {
                     // The first list holds the enemy types. The second holds six 0 entries and one
                     // 1 entry, each an index into the first list.
-                    var list = new List<ObjectSpawnType>() { ObjectSpawnType.Character_Zombie, ObjectSpawnType.Character_ZombieModdedPlusArmour };
-                    var list2 = new List<int>() { 0, 0, 0, 0, 0, 0, 1 };
+                    var types = new List<ObjectSpawnType>() { ObjectSpawnType.Character_Zombie, ObjectSpawnType.Character_ZombieModdedPlusArmour };
+                    var chances = new List<int>() { 0, 0, 0, 0, 0, 0, 1 };
 
                     Game.AIManager.MaxEnemies = 80;
 
@@ -425,7 +425,7 @@ namespace TALBETRA.Entities.Characters
 
                     // The gap range runs from the base value up to the base plus 1000.
                     // For 600, that range is 600 to 1600.
-                    Game.AIManager.SpawnEnemiesOverTime(list, list2,
+                    Game.AIManager.SpawnEnemiesOverTime(types, chances,
                         -1, SpawnOverTimeMinMax, SpawnOverTimeMinMax + 1000);
                 }
             }

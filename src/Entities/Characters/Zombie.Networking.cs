@@ -143,9 +143,9 @@ namespace TALBETRA.Entities.Characters
                 // Shirt index travels offset by one, so 0 means no shirt was sent and the current
                 // colour stays; any other byte b selects palette entry b - 1, e.g. 3 gives entry
                 // 2.
-                int shit = buffer.ReadByte();
-                if (shit != 0)
-                    SetShirtColour(shit - 1);
+                int shirt = buffer.ReadByte();
+                if (shirt != 0)
+                    SetShirtColour(shirt - 1);
 
                 HandFront = buffer.ReadByte();
                 HandBack = buffer.ReadByte();

@@ -53,10 +53,10 @@ namespace TALBETRA.Weapons.Enemy
 
         public override object GetProjectileModel()
         {
-            AnimatedSprite ths = Graphics.GetAnimatedSprite(Game, "character/fisherman/fish.xml", true, true);
-            ths.GotoAndStop(Frame);
-            ths.SetScale(ProjectileScale);
-            return ths;
+            AnimatedSprite fish = Graphics.GetAnimatedSprite(Game, "character/fisherman/fish.xml", true, true);
+            fish.GotoAndStop(Frame);
+            fish.SetScale(ProjectileScale);
+            return fish;
         }
 
         public override void OnProjectileCut(Projectile proj, object hitTarget = null)
