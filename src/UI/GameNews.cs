@@ -267,7 +267,7 @@ namespace TALBETRA.UI
 
 			StreamReader file = File.OpenText(path);
 
-			int gigzCount = 0;
+			int listCount = 0;
 
 			Vector2f posStart = new Vector2f(0, 0);
 			int listLayer = 0;
@@ -351,10 +351,10 @@ namespace TALBETRA.UI
 					{
 						posStart.Y += 20;
 
-						gigzCount++;
+						listCount++;
 						// After 20 top-level lists, reading stops and a pointer to the full notes
 						// is added instead.
-						if (gigzCount >= 20)
+						if (listCount >= 20)
 						{
 							posStart.Y += 20;
 

@@ -109,37 +109,37 @@ namespace TALBETRA.Entities.Characters
                     // This else-if chain credits each kill to at most one weapon category. SUPA
                     // variants also raise the broader stat of their family, so a SUPA_SHOTGUN kill
                     // bumps both kills_shotgun and kills_supa_shotgun.
-                    if ((damageType == DamageType.SHOTGUN || damageType == DamageType.SUPA_SHOTGUN) && Steamworks.SteamUserStats.GetStat("kills_shotgun", out int value2))
+                    if ((damageType == DamageType.SHOTGUN || damageType == DamageType.SUPA_SHOTGUN) && Steamworks.SteamUserStats.GetStat("kills_shotgun", out int shotgunKills))
                     {
-                        Steamworks.SteamUserStats.SetStat("kills_shotgun", value2 + 1);
-                        if (damageType == DamageType.SUPA_SHOTGUN && Steamworks.SteamUserStats.GetStat("kills_supa_shotgun", out int value3))
-                            Steamworks.SteamUserStats.SetStat("kills_supa_shotgun", value3 + 1);
+                        Steamworks.SteamUserStats.SetStat("kills_shotgun", shotgunKills + 1);
+                        if (damageType == DamageType.SUPA_SHOTGUN && Steamworks.SteamUserStats.GetStat("kills_supa_shotgun", out int supaShotgunKills))
+                            Steamworks.SteamUserStats.SetStat("kills_supa_shotgun", supaShotgunKills + 1);
                     }
-                    else if ((damageType == DamageType.RIFLE || damageType == DamageType.SUPA_SNIPER) && Steamworks.SteamUserStats.GetStat("kills_rifle", out int value4))
+                    else if ((damageType == DamageType.RIFLE || damageType == DamageType.SUPA_SNIPER) && Steamworks.SteamUserStats.GetStat("kills_rifle", out int rifleKills))
                     {
-                        Steamworks.SteamUserStats.SetStat("kills_rifle", value4 + 1);
-                        if (damageType == DamageType.SUPA_SNIPER && Steamworks.SteamUserStats.GetStat("kills_supa_sniper", out int value5))
-                            Steamworks.SteamUserStats.SetStat("kills_supa_sniper", value5 + 1);
+                        Steamworks.SteamUserStats.SetStat("kills_rifle", rifleKills + 1);
+                        if (damageType == DamageType.SUPA_SNIPER && Steamworks.SteamUserStats.GetStat("kills_supa_sniper", out int supaSniperKills))
+                            Steamworks.SteamUserStats.SetStat("kills_supa_sniper", supaSniperKills + 1);
                     }
-                    else if ((damageType == DamageType.AUTORIFLE || damageType == DamageType.SUPA_MG) && Steamworks.SteamUserStats.GetStat("kills_autorifle", out int value6))
+                    else if ((damageType == DamageType.AUTORIFLE || damageType == DamageType.SUPA_MG) && Steamworks.SteamUserStats.GetStat("kills_autorifle", out int autorifleKills))
                     {
-                        Steamworks.SteamUserStats.SetStat("kills_autorifle", value6 + 1);
-                        if (damageType == DamageType.SUPA_MG && Steamworks.SteamUserStats.GetStat("kills_supa_mg", out int value7))
-                            Steamworks.SteamUserStats.SetStat("kills_supa_mg", value7 + 1);
+                        Steamworks.SteamUserStats.SetStat("kills_autorifle", autorifleKills + 1);
+                        if (damageType == DamageType.SUPA_MG && Steamworks.SteamUserStats.GetStat("kills_supa_mg", out int supaMgKills))
+                            Steamworks.SteamUserStats.SetStat("kills_supa_mg", supaMgKills + 1);
                     }
-                    else if ((damageType == DamageType.PISTOL || damageType == DamageType.REVOLVER || damageType == DamageType.HAND_CROSSBOW) && Steamworks.SteamUserStats.GetStat("kills_sidearm", out int value10))
-                        Steamworks.SteamUserStats.SetStat("kills_sidearm", value10 + 1);
-                    else if (DamageType.MELEE(damageType) && Steamworks.SteamUserStats.GetStat("kills_melee", out int value11))
-                        Steamworks.SteamUserStats.SetStat("kills_melee", value11 + 1);
-                    else if (damageType == DamageType.SAW && Steamworks.SteamUserStats.GetStat("kills_saw", out int value12))
-                        Steamworks.SteamUserStats.SetStat("kills_saw", value12 + 1);
-                    else if (damageType == DamageType.EXPLOSIVE && Steamworks.SteamUserStats.GetStat("kills_explosives", out int value13))
+                    else if ((damageType == DamageType.PISTOL || damageType == DamageType.REVOLVER || damageType == DamageType.HAND_CROSSBOW) && Steamworks.SteamUserStats.GetStat("kills_sidearm", out int sidearmKills))
+                        Steamworks.SteamUserStats.SetStat("kills_sidearm", sidearmKills + 1);
+                    else if (DamageType.MELEE(damageType) && Steamworks.SteamUserStats.GetStat("kills_melee", out int meleeKills))
+                        Steamworks.SteamUserStats.SetStat("kills_melee", meleeKills + 1);
+                    else if (damageType == DamageType.SAW && Steamworks.SteamUserStats.GetStat("kills_saw", out int sawKills))
+                        Steamworks.SteamUserStats.SetStat("kills_saw", sawKills + 1);
+                    else if (damageType == DamageType.EXPLOSIVE && Steamworks.SteamUserStats.GetStat("kills_explosives", out int explosiveKills))
                     {
-                        value13++;
-                        Steamworks.SteamUserStats.SetStat("kills_explosives", value13);
+                        explosiveKills++;
+                        Steamworks.SteamUserStats.SetStat("kills_explosives", explosiveKills);
                         // The unlock fires once, when kills_explosives first reaches 1000 and the
                         // hat is still locked.
-                        if (value13 >= 1000 && !Game.Players[PlayerNo].SaveData.HatUnlocks[(int)HatUnlocks.MiningHelmet])
+                        if (explosiveKills >= 1000 && !Game.Players[PlayerNo].SaveData.HatUnlocks[(int)HatUnlocks.MiningHelmet])
                         {
                             Game.Players[PlayerNo].SaveData.HatUnlocks[(int)HatUnlocks.MiningHelmet] = true;
                             Steamworks.SteamUserStats.SetAchievement("EXPLOSIVE");

@@ -76,9 +76,9 @@ namespace TALBETRA.Entities.Characters
                 // Shorter finishing sequence: frame 5 at 0.02 seconds per frame, with no change to
                 // the HUD or the prompt.
                 case 21:
-                    int i2 = args.ReadByte();
-                    if (!HasPlayerCharacter(i2)) break;
-                    FinishingChar = Game.Players[i2].Character;
+                    int playerNo = args.ReadByte();
+                    if (!HasPlayerCharacter(playerNo)) break;
+                    FinishingChar = Game.Players[playerNo].Character;
                     FinishingChar.Visible = false;
                     FinishingChar.CanTakeDamage = false;
 
