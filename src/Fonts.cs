@@ -42,13 +42,13 @@ namespace TALBETRA
             }
         }
 
-        private static SFML.Graphics.Font _mysh;
-        public static SFML.Graphics.Font mysh
+        private static SFML.Graphics.Font _msyh;
+        public static SFML.Graphics.Font msyh
         {
             get
             {
-                if (_mysh == null) _mysh = new SFML.Graphics.Font(Assets.AssetStream("fonts/msyh.otf"));
-                return _mysh;
+                if (_msyh == null) _msyh = new SFML.Graphics.Font(Assets.AssetStream("fonts/msyh.otf"));
+                return _msyh;
             }
         }
 
@@ -108,7 +108,7 @@ namespace TALBETRA
                 case 4:
                     return TimSale;
                 case 5:
-                    return mysh;
+                    return msyh;
                 default:
                     return ComicBook;
             }
@@ -128,7 +128,7 @@ namespace TALBETRA
                 case 4:
                     return TimSale;
                 case 5:
-                    return mysh;
+                    return msyh;
                 default:
                     return defaultFont;
             }
