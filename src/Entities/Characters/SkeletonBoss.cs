@@ -136,11 +136,11 @@ namespace TALBETRA.Entities.Characters
       {
         // Scales the enemy cap by 25% per extra player, capped at 55. Example: normal with 3
         // players gives 30 + 30*0.5 = 45; hard with 3 players gives 40 + 20 = 60, clipped to 55.
-        this.Game.AIManager.MaxEnemies = Math.Min(this.Game.AIManager.MaxEnemies + (uint) ((float) this.Game.AIManager.MaxEnemies * ((float) (this.Game.Players.Count - 1) * 0.25f)), 55U);
+        this.Game.AIManager.MaxEnemies = Math.Min(this.Game.AIManager.MaxEnemies + (uint) (this.Game.AIManager.MaxEnemies * ((this.Game.Players.Count - 1) * 0.25f)), 55U);
         // Cuts the base spawn interval by 20% per extra player. Example: 3 players on normal gives
         // 6000 * 0.6 = 3600. At 6 or more players the factor reaches zero or below, so the
         // interval becomes zero or negative.
-        spawnInterval = (int) ((float) spawnInterval * (1f - (float) (this.Game.Players.Count - 1) * 0.2f));
+        spawnInterval = (int) (spawnInterval * (1f - (this.Game.Players.Count - 1) * 0.2f));
       }
       this.Game.AIManager.SpawnRight = false;
       this.Game.AIManager.SpawnDown = false;
