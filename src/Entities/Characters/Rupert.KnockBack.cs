@@ -34,18 +34,18 @@ namespace TALBETRA.Entities.Characters
     {
       if (UsingMountedGun)
         DemountGun();
-      var num = 1f;
+      var leapDirection = 1f;
       // Velocity opposite to facing means the hit pushes the fighter backwards, so the back leap
       // plays.
       if ((double) ScaleX == 1.0 && (double) Velocity.X < 0.0 || (double) ScaleX == -1.0 && (double) Velocity.X > 0.0)
       {
         Model.SetFrame(ANIM_LEAP_BACK);
-        num = -ScaleX;
+        leapDirection = -ScaleX;
       }
       else
       {
         Model.SetFrame(ANIM_LEAP_FORWARD);
-        num = ScaleX;
+        leapDirection = ScaleX;
       }
       // Rewinds to frame 4 so a leap already past that point restarts mid-animation.
       if (Model.Anim.CurrentFrame > 4)

@@ -62,12 +62,12 @@ namespace TALBETRA.Entities.Characters
                 }
                 if (Phase == 0 && !Visible && Health > 0u && Game.IsServer)
                 {
-                    int num = 0;
-                    while (num < Game.Players.Count)
+                    int playerNo = 0;
+                    while (playerNo < Game.Players.Count)
                     {
                         // The boss wakes when any player is within 1000 units of the level's right
                         // boundary.
-                        if (!(Game.Players[num] == null || Game.Players[num].Character == null) && !(Game.Players[num].Character.X < Game.Level.Boundaries.Width - 1000f))
+                        if (!(Game.Players[playerNo] == null || Game.Players[playerNo].Character == null) && !(Game.Players[playerNo].Character.X < Game.Level.Boundaries.Width - 1000f))
                         {
                             Visible = true;
                             Model.Anim.GotoAndPlay(1);
@@ -79,7 +79,7 @@ namespace TALBETRA.Entities.Characters
                             NetworkObjectEvent(NET_ACTIVATE, Array.Empty<object>());
                             break;
                         }
-                        num++;
+                        playerNo++;
                     }
                 }
                 // Frames 2 and 6 leave the head rotation untouched.

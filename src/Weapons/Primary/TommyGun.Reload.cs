@@ -7,26 +7,26 @@ namespace TALBETRA.Weapons.Primary
 		public override void Reload(bool syncOverNetwork = true)
 		{
 			base.Reload(syncOverNetwork);
-			float num = 0f;
+			float angleOffset = 0f;
 			if (SourceObject is Rupert)
 			{
 				if (base.SourceObject.Model.CurrentFrame == 11)
 				{
-					num = -90f;
+					angleOffset = -90f;
 				}
 				else if (base.SourceObject.Model.CurrentFrame == 13)
 				{
-					num = 90f;
+					angleOffset = 90f;
 				}
 			}
 			// Grab angle is 45 degrees minus the front arm node's rotation, plus the Rupert frame
 			// offset, wrapped by LimitAngle; e.g. node rotation 30 on frame 11 gives 45 - 30 - 90
 			// = -75 before wrapping.
-			this.ArmRotGrabTarget = Utils.LimitAngle(45 + -base.SourceObject.Model.Anim.GetNode("armfront").Rotation + num);
+			this.ArmRotGrabTarget = Utils.LimitAngle(45 + -base.SourceObject.Model.Anim.GetNode("armfront").Rotation + angleOffset);
 			// A zero result is replaced by the unadjusted 45 plus offset.
 			if (this.ArmRotGrabTarget == 0f)
 			{
-				this.ArmRotGrabTarget = 45f + num;
+				this.ArmRotGrabTarget = 45f + angleOffset;
 			}
 			this.ArmRotStart = this.ArmRot;
 			this.ArmXStart = this.ArmX;
