@@ -160,7 +160,7 @@ namespace TALBETRA.Entities.Characters
 
                         if (p is Character)
                         {
-                            (p as Character).KnockBack(new Vector2f((float) knockBack*ScaleX, GetActualVelocity(1f).Y));
+                            (p as Character).KnockBack(new Vector2f(knockBack*ScaleX, GetActualVelocity(1f).Y));
 
                             // Hitting any player voids the mask achievement for this fight.
                             if ((p as Character).IsPlayer())
@@ -191,7 +191,7 @@ namespace TALBETRA.Entities.Characters
                                             (ScaleX == -1 && Game.Players[i].Character.X > X)))
                             continue;
 
-                        Game.Players[i].Character.KnockBack(new Vector2f((float) knockBack*ScaleX, GetActualVelocity(1f).Y));
+                        Game.Players[i].Character.KnockBack(new Vector2f(knockBack*ScaleX, GetActualVelocity(1f).Y));
                         Game.Players[i].Character.Damage(damage, DamageType.HEAVY_IMPACT, this);
                         HitEntities.Add(Game.Players[i].Character);
                         didDamage = true;

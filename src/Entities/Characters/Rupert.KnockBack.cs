@@ -37,7 +37,7 @@ namespace TALBETRA.Entities.Characters
       var leapDirection = 1f;
       // Velocity opposite to facing means the hit pushes the fighter backwards, so the back leap
       // plays.
-      if ((double) ScaleX == 1.0 && (double) Velocity.X < 0.0 || (double) ScaleX == -1.0 && (double) Velocity.X > 0.0)
+      if (ScaleX == 1.0 && Velocity.X < 0.0 || ScaleX == -1.0 && Velocity.X > 0.0)
       {
         Model.SetFrame(ANIM_LEAP_BACK);
         leapDirection = -ScaleX;
@@ -86,9 +86,9 @@ namespace TALBETRA.Entities.Characters
         {
           // Lunge forward, clamped to ±300; e.g. 200 facing right becomes 500, then 300.
           Velocity.X += 300f * this.ScaleX;
-          if ((double) Velocity.X > 300.0)
+          if (Velocity.X > 300.0)
             Velocity.X = 300f;
-          else if ((double) Velocity.X < -300.0)
+          else if (Velocity.X < -300.0)
             Velocity.X = -300f;
         }
       }
