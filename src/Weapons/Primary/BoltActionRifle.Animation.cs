@@ -85,7 +85,7 @@ namespace TALBETRA.Weapons.Primary
                 SourceObject.Model.Anim.GetNode("armfront").GetNode("arm2").Rotation = ArmRot;
                 // Offsets are in model units, so they are divided by the texture scale to land on
                 // the node.
-                SourceObject.Model.Anim.GetNode("armfront").GetNode("arm2").X = ArmX * (1 / SourceObject.Model.Anim.TextureScale.Data);
+                SourceObject.Model.Anim.GetNode("armfront").GetNode("arm2").X = ArmX * (1 / SourceObject.Model.Anim.Data.TextureScale);
 
 
                 if (ReloadPart >= 3)
@@ -98,13 +98,13 @@ namespace TALBETRA.Weapons.Primary
                 {
                     // Past -5 the bolt follows at half the arm offset, e.g. ArmX -9 gives a bolt X
                     // of -4.
-                    SourceObject.Model.Anim.GetNode("armfront").GetNode("special").GetNode("bolt").X = (ArmX < -5 ? (ArmX + 1) / 2 : 0) * (1 / SourceObject.Model.Anim.TextureScale.Data); //Move the bolt back with the arm when the arm is in back position
+                    SourceObject.Model.Anim.GetNode("armfront").GetNode("special").GetNode("bolt").X = (ArmX < -5 ? (ArmX + 1) / 2 : 0) * (1 / SourceObject.Model.Anim.Data.TextureScale); //Move the bolt back with the arm when the arm is in back position
                 }
             }
 
             if (SourceObject.Model.Anim.GetNode("armfront").NodeExists("hand2")) { 
                 // The hand is set again every frame, even without control animation running.
-                SourceObject.Model.Anim.GetNode("armfront").GetNode("hand2").Position = new Vector2f(5, -5) * (1 / SourceObject.Model.Anim.TextureScale.Data); //Compensate the move
+                SourceObject.Model.Anim.GetNode("armfront").GetNode("hand2").Position = new Vector2f(5, -5) * (1 / SourceObject.Model.Anim.Data.TextureScale); //Compensate the move
             }
         }
     }
