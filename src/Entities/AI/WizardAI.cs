@@ -38,8 +38,8 @@ namespace TALBETRA.Entities.AI
                 if (ZombieSpawningTimer > 0)
                 {
                     ZombieSpawningTimer -= dt;
-                    // While the portal of a ParliamentBuilding level is in state 1, the timer
-                    // stays at or below zero and no new spell is charged or released.
+                    // While the portal of a ParliamentBuilding level is in state 1, no new spell
+                    // is charged or released; the timer waits one frame at a time until it ends.
                     if (ZombieSpawningTimer <= 0 && !(Game.Level is ParliamentBuilding && (Game.Level as ParliamentBuilding).Portal.State == 1))
                     {
                         // Zeroed first so that, if the spell is already charging, the release
@@ -72,6 +72,8 @@ namespace TALBETRA.Entities.AI
                                 ZombieSpawningTimer = Utils.RandomInt(30, 60) / 10f;
                         }
                     }
+                    else if (ZombieSpawningTimer <= 0)
+                        ZombieSpawningTimer = dt;
                 }
                 if (Obj.Attack && HasTarget())
                 {
