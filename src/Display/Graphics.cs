@@ -22,6 +22,7 @@ namespace TALBETRA.Display
 		/// use one row indexed by frame number, with null for frames that have no texture.
 		/// </summary>
 		private static Dictionary<string, List<List<Texture>>> Textures = new Dictionary<string, List<List<Texture>>>(); //path | all textures with the path
+		private static Dictionary<string, float> TextureScales = new Dictionary<string, float>(); //path | scale its graphic pack reported
 		private static Dictionary<string, AnimatedSpriteData> AnimatedSpriteDatas = new Dictionary<string, AnimatedSpriteData>(); //xml file name | sprite data
 
 		public static bool Mipmapping = false;
@@ -82,7 +83,8 @@ namespace TALBETRA.Display
 
 				if (Textures.ContainsKey(fileName) == true)
 				{
-					// The cached list is shared, not copied. On a hit texureScale stays 1.
+					// The cached list is shared, not copied. A hit gives the scale of its load.
+					if (TextureScales.ContainsKey(fileName)) texureScale = TextureScales[fileName];
 					return Textures[fileName];
 				}
 				else
@@ -210,9 +212,10 @@ namespace TALBETRA.Display
 					}
 
 				}
-			}
 
-			Textures.Add(fileName, returnTextures);
+				Textures.Add(fileName, returnTextures);
+				TextureScales[fileName] = texureScale;
+			}
 			return returnTextures;
 		}
 
@@ -356,6 +359,7 @@ namespace TALBETRA.Display
 						data.Texture = null;
 				}
 				Textures.Clear();
+				TextureScales.Clear();
 				AnimatedSpriteDatas.Clear();
 			}
 		}
