@@ -26,8 +26,7 @@ namespace TALBETRA.Weapons.Melee
             {
                 case 0:  Damage = 4700; break;
                 case 1:  ArmRemoveChance = 25; break;
-                // This sets the chance from 15 down to 12, which is lower than the base value.
-                case 2:  HeadRemoveChance = 12; break;
+                case 2:  HeadRemoveChance = 20; break;
                 case 3:  HitMax = new MinMax(4); break;
             }
         }
