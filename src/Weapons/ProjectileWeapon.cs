@@ -357,8 +357,8 @@ namespace TALBETRA.Weapons
             // A gap of 0 or 1 ms is treated as no gap, and CanShoot stays true.
             if (FireGap <= 1)
                 return;
-            FireGapTimer.Start();
             CanShoot = false;
+            FireGapTimer.Start();
             // Shot marks a non-automatic weapon as needing a new trigger press.
             if (!Automatic)
                 Shot = true;
