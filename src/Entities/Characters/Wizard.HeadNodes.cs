@@ -138,7 +138,7 @@ namespace TALBETRA.Entities.Characters
             }
             else
             {
-                if (Model.Anim.CurrentFrame == 6)
+                if (Model.CurrentFrame == 6)
                 {
                     if (Model.Anim.CurrentFrame >= 60)
                     {
