@@ -861,6 +861,7 @@ namespace TALBETRA
         public static CollisionResult SATShapeCollision(SFML.Graphics.Shape a, CollisionShapeInfo b, SFML.System.Vector2f aOffset = default(SFML.System.Vector2f), SFML.System.Vector2f aVelocity = default(SFML.System.Vector2f))
         {
             float shortestDistance = float.MaxValue;
+            float shortestDistanceBeforeMoving = float.MaxValue;
             int shortestDistance_vertex = -1;
 
             // Shape a is tested at its moved position, while b's normals, shape and centre are
@@ -881,10 +882,11 @@ namespace TALBETRA
                 // Update what normal is the shortest overlap so far, judged by the overlap before moving
                 Interval aResult2 = GetShapeAxisProjection(a, normals[n], aOffset);
                 float distance2 = Math.Abs(aResult2.GetOverlap(bResult));
-                if (distance2 < shortestDistance)
+                if (distance2 <= shortestDistanceBeforeMoving)
                 {
-                    // The axis is chosen by the overlap before moving (distance2), but the stored
-                    // depth is the overlap after moving. This keeps a shape that only just entered
+                    shortestDistanceBeforeMoving = distance2;
+                    // The axis is chosen by the overlap before moving (distance2; of equal ones the
+                    // last, so b's own normals win), but the stored depth is the overlap after moving. This keeps a shape that only just entered
                     // from being pushed along an axis it was already deep in before the step.
                     shortestDistance = Math.Abs(aResult.GetOverlap(bResult)); // Overlap = M.T.V for that axis
                     shortestDistance_vertex = n;
