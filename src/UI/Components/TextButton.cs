@@ -51,6 +51,8 @@ namespace TALBETRA.UI.Components
 		public override void Select(int joystickID = -1)
 		{
 			base.Select(joystickID);
+			if (!Selected)
+				return;
 			Text.Color = TextHoverColor;
 			Text.SetScale(ScaleOnHover);
 		}
