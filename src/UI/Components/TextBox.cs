@@ -78,7 +78,6 @@ namespace TALBETRA.UI.Components
             Text = new List<List<TextOutlined>>();
             Lines = new List<string>();
 
-            DisplayedString = str;
             Font = font;
 
             CharacterSize = characterSize;
@@ -87,6 +86,7 @@ namespace TALBETRA.UI.Components
 
             this.Width = width;
             this.Height = height;
+            DisplayedString = str;
         }
         public override void OnAdded()
         {
