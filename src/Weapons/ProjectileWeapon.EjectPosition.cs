@@ -7,7 +7,7 @@ namespace TALBETRA.Weapons
     partial class ProjectileWeapon: Weapon
     {
         /// <summary>
-        /// Returns the eject point in camera-relative coordinates, or null when the source isn't
+        /// Returns the eject point in level coordinates, or null when the source isn't
         /// Rupert, the "armfront" node is missing, or the selected weapon node has no "ejectPos".
         /// </summary>
         public virtual Vector2f? GetEjectPos()
@@ -30,8 +30,8 @@ namespace TALBETRA.Weapons
             if (nodeOffset == null)
                 return null;
 
-            // Subtracting the camera position converts the global point into camera-relative
-            // coordinates.
+            // The global point includes the stage's camera offset; subtracting the camera position
+            // gives the point in the level.
             return SourceObject.Model.Anim.GetNode("armfront").GetNode(sideArmor).LocalToGlobal(SourceObject.Model.Anim.GetNode("armfront").GetNode(sideArmor).GetNode("ejectPos").Position) - this.Game.Camera.Position;
         } 
     }
