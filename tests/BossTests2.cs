@@ -207,6 +207,42 @@ public class BossTests2
         });
     }
 
+    // The Wizard's green spell waits while the portal pulls the players in, and comes again after
+    [Fact]
+    public void TheWizardsGreenSpellWaitsOutThePortalsPullAndComesAgainAfter()
+    {
+        var game = BossTests1.OnTheMap();
+        var wizard = (Wizard)BossTests1.EnterPort(game, OverMap.PORT_PARLIAMENT);
+        game.Player.Character.CanTakeDamage = false;
+        var portal = ((ParliamentBuilding)game.Level).Portal;
+        for (int i = 0; i < 900 && !wizard.CanMove; i++)
+            game.Step(1 / 30f);
+        // His first spell is due in 4 seconds
+        portal.State = Portal.STATE_PULLING_IN;
+        for (int i = 0; i < 30 * 6; i++)
+            game.Step(1 / 30f);
+        Assert.False(wizard.ChargingSpellBlastGreen);
+        portal.State = Portal.STATE_IDLE;
+        for (int i = 0; i < 30 * 6 && !wizard.ChargingSpellBlastGreen; i++)
+            game.Step(1 / 30f);
+        Assert.True(wizard.ChargingSpellBlastGreen);
+    }
+
+    // Dying still hooded (as in Base Defence, with no unmask), the Wizard's death clip hides the
+    // back hood, and from its frame 60 the front hood too
+    [Fact]
+    public void TheHoodedWizardsDeathClipHidesHisHoodLayers()
+    {
+        var game = BossTests1.OnTheMap();
+        var wizard = (Wizard)BossTests1.EnterPort(game, OverMap.PORT_PARLIAMENT);
+        wizard.Model.SetFrame(6);
+        wizard.Model.Anim.GotoAndStop(60);
+        typeof(Wizard).GetMethod("UpdateNodes", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(wizard, null);
+        Assert.False(wizard.Model.Anim.GetNode("hoodBack3").Visible);
+        Assert.False(wizard.Model.Anim.GetNode("hoodFront").Visible);
+        wizard.Parent.RemoveChild(wizard);
+    }
+
     // Below two fifths of his health the Wizard shields himself and raises his pedestal; risen,
     // the pedestal falls to the players' blows and takes his shield with it.
     [Fact]

@@ -507,6 +507,49 @@ public class CombatTests
         return (Rupert)game.Player.Character;
     }
 
+    // The bolt-action rifle (special weapon 12) fires, works its bolt back with the arm and fires
+    // again
+    [Fact]
+    public void TheBoltActionRifleWorksItsBoltBetweenShots()
+    {
+        var game = TestGame.InLevel(Game.LEVEL.GRASSY_HILLS);
+        var rupert = NewPlayer(game, save => save.Weapon_SpecialID = 12);
+        game.WithHUD(() =>
+        {
+            var rifle = (ProjectileWeapon)rupert.Weapon;
+            int ammo = rifle.Ammo;
+            var controls = typeof(Rupert).GetMethod("Controls", BindingFlags.NonPublic | BindingFlags.Instance);
+            for (int shot = 0; shot < 2; shot++)
+            {
+                controls.Invoke(rupert, new object[] { SFML.Window.Mouse.Button.Left, true });
+                // The gap between shots is kept by a timer in real time
+                for (int i = 0; i < 90 || !rifle.CanShoot; i++)
+                {
+                    game.Step(1 / 60f);
+                    System.Threading.Thread.Sleep(5);
+                }
+                controls.Invoke(rupert, new object[] { SFML.Window.Mouse.Button.Left, false });
+                game.Step(1 / 60f);
+            }
+            Assert.Equal(ammo - 2, rifle.Ammo);
+        });
+    }
+
+    // Decapitator: each sharp melee weapon takes heads more often with the perk than without
+    [Fact]
+    public void TheDecapitatorPerkRaisesEverySharpMeleeWeaponsChanceToTakeHeads()
+    {
+        var game = TestGame.InLevel(Game.LEVEL.GRASSY_HILLS);
+        var rupert = NewPlayer(game);
+        foreach (int id in new[] { 5, 6, 7, 8, 11, 13 })
+        {
+            rupert.Perks.p3_1_2 = false;
+            uint without = rupert.GetWeaponMelee(id).HeadRemoveChance;
+            rupert.Perks.p3_1_2 = true;
+            Assert.True(rupert.GetWeaponMelee(id).HeadRemoveChance > without, "melee weapon " + id);
+        }
+    }
+
     [Fact]
     public void HealDanceHealsAHurtPlayerChangingWayInTheFirstSecondsOfAFight()
     {

@@ -234,6 +234,20 @@ public class CharacterScreenTests
         }
     }
 
+    // In a menu that the second player leads, the mouse (the first player's) over its button
+    // neither selects it nor lights it up
+    [Fact]
+    public void AMenuLedByTheSecondPlayerIsNotLitByTheFirstPlayersMouse()
+    {
+        var game = TestGame.InLevel(Game.LEVEL.CHURCH);
+        var ui = new UserInterface(game) { MainPlayerNo = 1 };
+        var button = (TextButton)ui.AddTextButton("Play", 40, 0);
+        button.TextHoverColor = SFML.Graphics.Color.Yellow;
+        button.OnMouseMoved();
+        Assert.False(button.Selected);
+        Assert.Equal(button.TextDefaultColor, button.Text.Color);
+    }
+
     // A player with a character picks it with the keyboard; a pad's START, as the main loop polls
     // the pads through the Controller, adds a second player on that pad, and the keyboard stays
     // player 1's. The pad is the stand-in's, held through its file.
