@@ -440,7 +440,7 @@ namespace TALBETRA.Weapons
             // received projInfo replay them. Everything else spawns locally with fresh randomness.
             if (Game.Multiplayer && ((SourceObject != null && (SourceObject as TALBETRA.Entities.Characters.Character).IsPlayer()) || projInfo != null))
             {
-                if (SourceObject != null && (SourceObject as TALBETRA.Entities.Characters.Character).IsPlayer())
+                if (projInfo == null)
                 {
                     LastProjectilesShotInfo.Clear();
                     for (int i = 0; i < ProjectileAmount; i++)

@@ -15,7 +15,7 @@ namespace TALBETRA.Entities.Characters
         /// </summary>
         private void ShootWeapon(float aimAngle = 0.0f, Vector2f projSpawnPos = default(Vector2f), Vector2f? targetPos = null, List<object> projInfo = null, int netID = -1, float chargeAmount = 0.0f)
         {
-            if (this.Player || this.AI != null)
+            if (this.Player && (!this.Game.Multiplayer || this.BelongsToClient == this.Game.ClientNo) || this.AI != null)
             {
                 if (!Model.Anim.NodeExists("armfront"))
                     return;
