@@ -301,6 +301,47 @@ public class NetworkTests
         }
     }
 
+    // The host's shot (event 20: its aim, spawn point, each projectile's angle, target, heavy hit
+    // and random number, its network ID) comes out on the joiner as sent, not aimed again there.
+    [Fact]
+    public void OnlineTheOtherPlayersShotIsReplayedAsItWasFired()
+    {
+        Game game = TestGame.InLevel(Game.LEVEL.CHURCH);
+        Connection oldConn = game.Conn;
+        Player oldPlayer = game.Player;
+        var oldPlayers = new System.Collections.Generic.List<Player>(game.Players);
+        var conn = Conn(game, out Client host);
+        conn.Client = new Client(new CSteamID(4242), 1);
+        conn.Clients.Add(conn.Client);
+        var alice = new Player(null, "Alice") { CharacterNetworkID = 40, LevelID = 21 };
+        game.Players.Clear();
+        game.Players.Add(alice);
+        game.Players.Add(game.Player = new Player(null, new Save(game).NewGame("Bob")));
+        game.Conn = conn;
+        game.Multiplayer = true;
+        try
+        {
+            game.ChangeLevel(Game.LEVEL.CHURCH_YARD, 21);
+            var shooter = alice.Character;
+            var shot = new System.Collections.Generic.List<object> { 90f, shooter.X, shooter.Y + 1000f, false, (byte)7 };
+            Receive(conn, host, DataMessageType.ObjectEvent, m =>
+            {
+                m.Write((short)shooter.NetworkID);
+                m.Write((byte)20);
+                foreach (var arg in new object[] { 0f, shooter.X, shooter.Y - 60f, shot, (short)500, (byte)0 })
+                    NetUtils.WriteToNetBuffer(m, arg);
+            });
+            conn.DispatchPendingObjectEvents();
+            var projectile = System.Linq.Enumerable.Single(System.Linq.Enumerable.OfType<TALBETRA.Weapons.Projectile>(game.Level.UpdateList));
+            Assert.Equal(90f, projectile.StartRotation);
+            Assert.Equal(500, projectile.NetworkID);
+        }
+        finally
+        {
+            BackOffline(game, oldConn, oldPlayers, oldPlayer);
+        }
+    }
+
     // A coin the other player's character takes on the host: the host's messages for it, read back
     // here as the client reads them, reach the client's copy, which pays this machine's player too
     // (the host's Update pays its own).
