@@ -882,11 +882,13 @@ namespace TALBETRA
                 // Update what normal is the shortest overlap so far, judged by the overlap before moving
                 Interval aResult2 = GetShapeAxisProjection(a, normals[n], aOffset);
                 float distance2 = Math.Abs(aResult2.GetOverlap(bResult));
-                if (distance2 <= shortestDistanceBeforeMoving)
+                // Of equal ones a later axis is taken, unless the one chosen only touches after the
+                // step (a body sliding along a face it touches isn't stopped).
+                if (distance2 < shortestDistanceBeforeMoving || (distance2 == shortestDistanceBeforeMoving && shortestDistance > 0))
                 {
                     shortestDistanceBeforeMoving = distance2;
-                    // The axis is chosen by the overlap before moving (distance2; of equal ones the
-                    // last, so b's own normals win), but the stored depth is the overlap after moving. This keeps a shape that only just entered
+                    // The axis is chosen by the overlap before moving (distance2), but the stored
+                    // depth is the overlap after moving. This keeps a shape that only just entered
                     // from being pushed along an axis it was already deep in before the step.
                     shortestDistance = Math.Abs(aResult.GetOverlap(bResult)); // Overlap = M.T.V for that axis
                     shortestDistance_vertex = n;

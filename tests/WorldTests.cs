@@ -186,15 +186,19 @@ public class WorldTests
     }
 
     // A body already part-way into a level's wall (pushed there) is put out along the axis it was
-    // least deep in before its step, though the step took it deeper along that axis
+    // least deep in before its step, though the step took it deeper along that axis; one that only
+    // touches a face goes on along it
     [Fact]
     public void ABodyInAWallIsPutOutAlongTheAxisItWasLeastDeepInBeforeItsStep()
     {
         var wall = new CollisionShapeInfo(new SFML.Graphics.RectangleShape(new Vector2f(100, 100)));
         // 5 deep across and 6 down before; 10 and 4 after the step
-        var result = Collision.SATShapeCollision(new SFML.Graphics.RectangleShape(new Vector2f(10, 10)), wall, new Vector2f(95, 94), new Vector2f(-5, 2));
+        var body = new SFML.Graphics.RectangleShape(new Vector2f(10, 10));
+        var result = Collision.SATShapeCollision(body, wall, new Vector2f(95, 94), new Vector2f(-5, 2));
         Assert.Equal(10, result.MTV.X, 3);
         Assert.Equal(0, result.MTV.Y, 3);
+        // One walking along the top face that it touches goes on over it
+        Assert.Equal(new Vector2f(), Collision.SATShapeCollision(body, wall, new Vector2f(-12, -10), new Vector2f(5, 0)).MTV);
     }
 
     [Fact]
