@@ -254,11 +254,9 @@ public class NetworkTests
         }
     }
 
-    // A downed player revived by the other: the host's revive event (36, the reviver's number)
-    // starts it on the revived one's machine, which has it up again and gives the reviver back
-    // when the revive's animation ends.
-    [Fact]
-    public void OnlineADownedPlayerRevivedByTheOtherIsUpWhenTheReviveEnds()
+    // This machine joined as client 1 (Bob) with the host's player Alice, both in the church yard
+    // (level 21); back offline after the test.
+    static void AsTheJoinerWithAlice(Action<Game, Connection, Client, Player> test)
     {
         Game game = TestGame.InLevel(Game.LEVEL.CHURCH);
         Connection oldConn = game.Conn;
@@ -276,6 +274,22 @@ public class NetworkTests
         try
         {
             game.ChangeLevel(Game.LEVEL.CHURCH_YARD, 21);
+            test(game, conn, host, alice);
+        }
+        finally
+        {
+            BackOffline(game, oldConn, oldPlayers, oldPlayer);
+        }
+    }
+
+    // A downed player revived by the other: the host's revive event (36, the reviver's number)
+    // starts it on the revived one's machine, which has it up again and gives the reviver back
+    // when the revive's animation ends.
+    [Fact]
+    public void OnlineADownedPlayerRevivedByTheOtherIsUpWhenTheReviveEnds()
+    {
+        AsTheJoinerWithAlice((game, conn, host, alice) =>
+        {
             var bob = game.Player.Character;
             game.WithHUD(() =>
             {
@@ -294,11 +308,7 @@ public class NetworkTests
                 Assert.False(bob.IsDead());
                 Assert.True(alice.Character.Visible);
             });
-        }
-        finally
-        {
-            BackOffline(game, oldConn, oldPlayers, oldPlayer);
-        }
+        });
     }
 
     // The host's shot (event 20: its aim, spawn point, each projectile's angle, target, heavy hit
@@ -306,22 +316,8 @@ public class NetworkTests
     [Fact]
     public void OnlineTheOtherPlayersShotIsReplayedAsItWasFired()
     {
-        Game game = TestGame.InLevel(Game.LEVEL.CHURCH);
-        Connection oldConn = game.Conn;
-        Player oldPlayer = game.Player;
-        var oldPlayers = new System.Collections.Generic.List<Player>(game.Players);
-        var conn = Conn(game, out Client host);
-        conn.Client = new Client(new CSteamID(4242), 1);
-        conn.Clients.Add(conn.Client);
-        var alice = new Player(null, "Alice") { CharacterNetworkID = 40, LevelID = 21 };
-        game.Players.Clear();
-        game.Players.Add(alice);
-        game.Players.Add(game.Player = new Player(null, new Save(game).NewGame("Bob")));
-        game.Conn = conn;
-        game.Multiplayer = true;
-        try
+        AsTheJoinerWithAlice((game, conn, host, alice) =>
         {
-            game.ChangeLevel(Game.LEVEL.CHURCH_YARD, 21);
             var shooter = alice.Character;
             var shot = new System.Collections.Generic.List<object> { 90f, shooter.X, shooter.Y + 1000f, false, (byte)7 };
             Receive(conn, host, DataMessageType.ObjectEvent, m =>
@@ -335,11 +331,7 @@ public class NetworkTests
             var projectile = System.Linq.Enumerable.Single(System.Linq.Enumerable.OfType<TALBETRA.Weapons.Projectile>(game.Level.UpdateList));
             Assert.Equal(90f, projectile.StartRotation);
             Assert.Equal(500, projectile.NetworkID);
-        }
-        finally
-        {
-            BackOffline(game, oldConn, oldPlayers, oldPlayer);
-        }
+        });
     }
 
     // A coin the other player's character takes on the host: the host's messages for it, read back
